@@ -1,0 +1,15 @@
+using System;
+using Zennetia.GeoBase.Routing.Internal;
+
+namespace Zennetia.GeoBase.Routing
+{
+	/// <summary>
+	/// Router behavior wrapping a native handle that Dispose must release.
+	/// </summary>
+	abstract class AbstractRouterBehavior : IDisposable
+	{
+		internal abstract IntPtr UnmanagedBehavior { get; }
+
+		public abstract void Dispose();
+	}
+}

@@ -1,0 +1,17 @@
+using Zennetia.GeoBase.Navigation;
+using Zennetia.GeoBase.Concurrency;
+using Zennetia.GeoBase.Utilities;
+
+namespace Zennetia.GeoBase.Routing
+{
+	/// <summary>
+	/// Receives directions in stages: appended, committed, uncommitted cleared, completed.
+	/// </summary>
+	public interface IAsyncDirectionsHandler
+	{
+		void OnDirectionsAppended(AsyncDirectionsEventArgs args);
+		void OnDirectionsCommitted(AsyncDirectionsEventArgs args);
+		void OnDirectionsClearUncommitted(AsyncDirectionsEventArgs args);
+		void OnDirectionsCompleted(AsyncDirectionsEventArgs args);
+	}
+}

@@ -1,0 +1,3 @@
+namespace Zennetia.GeoBase.Traffic
+{
+}

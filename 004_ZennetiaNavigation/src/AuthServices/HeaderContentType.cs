@@ -1,0 +1,11 @@
+namespace Zennetia.Navigation.AuthServices
+{
+    public enum HeaderContentType
+    {
+        /// <summary>
+        /// UrlEncoded is zero and therefore the default content type.
+        /// </summary>
+        UrlEncoded,
+        Json
+    }
+}

@@ -1,0 +1,12 @@
+namespace Zennetia.Navigation.Comms.Event
+{
+    /// <summary>
+    /// NavMon is zero and therefore the default server name.
+    /// </summary>
+    public enum ServerName
+    {
+        NavMon,
+        Glympse,
+        TDE
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zennetia.Navigation.DataDownloader.Event
+{
+  public class JunctionDataChanged
+  {
+	
+  }
+}

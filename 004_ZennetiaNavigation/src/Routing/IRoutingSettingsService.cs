@@ -1,0 +1,10 @@
+namespace Zennetia.Navigation.Routing
+{
+    public interface IRoutingSettingsService
+    {
+        /// <summary>
+        /// Returns the routing settings.
+        /// </summary>
+        RoutingSettings GetRoutingSettings();
+    }
+}

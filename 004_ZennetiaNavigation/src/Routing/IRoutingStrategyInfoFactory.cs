@@ -1,0 +1,12 @@
+using Zennetia.GeoBase.Routing;
+
+namespace Zennetia.Navigation.Routing
+{
+    public interface IRoutingStrategyInfoFactory
+    {
+        /// <summary>
+        /// Distance is in kilometres, as the parameter name says.
+        /// </summary>
+        RoutingStrategyInfo CreateRouteStrategy ( double distanceInKm, RoutingSettings routingSettings );
+    }
+}

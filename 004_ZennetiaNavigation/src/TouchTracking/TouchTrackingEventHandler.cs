@@ -1,0 +1,5 @@
+namespace TouchTracking
+{
+    // DELEGATE FOR TOUCH EVENT
+    public delegate void TouchActionEventHandler(object sender, TouchActionEventArgs args);
+}
