@@ -146,7 +146,7 @@ namespace Zennetia.GeoBase.Diagnostics
         buf.Append(Message);
       }
 
-      var hasNamedProperties = !Util.ArrayUtils.IsNullOrEmpty(NamedProperties);
+      var hasNamedProperties = !ArrayUtils.IsNullOrEmpty(NamedProperties);
       if (hasNamedProperties)
       {
         var properties = new List<string>(NamedProperties.Count);
@@ -206,7 +206,7 @@ namespace Zennetia.GeoBase.Diagnostics
     static string GetFormattedStringFromArray(Array arrayValue)
     {
       var stringBuilder = new StringBuilder("[");
-      if (!Util.ArrayUtils.IsNullOrEmpty(arrayValue))
+      if (!ArrayUtils.IsNullOrEmpty(arrayValue))
       {
         stringBuilder.Append(GetFormattedValue(arrayValue.GetValue(0)));
 

@@ -1,0 +1,62 @@
+using System;
+using System.Net;
+
+namespace Zennetia.GeoBase.GeoStream.Authentication
+{
+	/// <summary>The authentication server refused a sign-in or a token.</summary>
+	public class AuthenticationException : Exception
+	{
+		public AuthenticationException(string message)
+			: base(message)
+		{
+		}
+	}
+
+	public class UnauthorizedException : Exception
+	{
+		public UnauthorizedException()
+			: base("The user is not authorized.")
+		{
+		}
+	}
+
+	public class AuthenticationRequiredException : Exception
+	{
+		public AuthenticationRequiredException()
+			: base("The server requires authentication.")
+		{
+		}
+	}
+
+	public class AuthenticationTokenExpiredException : Exception
+	{
+		public AuthenticationTokenExpiredException()
+			: base("The authentication token has expired.")
+		{
+		}
+	}
+
+	public class ImmutableTokenException : Exception
+	{
+		public ImmutableTokenException()
+			: base("The authentication token cannot be changed.")
+		{
+		}
+	}
+
+	public class RequestedValidTimeTooLongException : Exception
+	{
+		public RequestedValidTimeTooLongException(uint maximumSeconds)
+			: base("The requested token lifetime is too long; the most allowed is " + maximumSeconds + " seconds.")
+		{
+		}
+	}
+
+	public class UnauthorizedIpException : Exception
+	{
+		public UnauthorizedIpException(IPAddress address)
+			: base("Requests from " + address + " are not authorized.")
+		{
+		}
+	}
+}
