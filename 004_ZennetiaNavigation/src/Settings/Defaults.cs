@@ -13,6 +13,7 @@ using Zennetia.Navigation.Core.Gps;
 using System;
 using System.Collections.Generic;
 using LanguageExt;
+using DefaultsKeys = Zennetia.Navigation.Settings.Keys;
 using RouteTraceColorType = Zennetia.Navigation.Constants.RouteTraceColorType;
 using static LanguageExt.Prelude;
 

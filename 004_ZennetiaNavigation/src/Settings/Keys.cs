@@ -9,7 +9,7 @@ namespace Zennetia.Navigation.Settings
 	/// a field name, leaves values saved earlier under the old key. Every public static field here
 	/// must stay a const string for GetValues to work.
 	/// </summary>
-	public sealed class Keys
+	public class Keys
     {
 		/// <summary>
 		/// This is private, so GetValues does not return it. Every key below that is built from it
