@@ -409,7 +409,7 @@ static int build_adjacency(gb_table *t)
 	return 1;
 }
 
-static char *read_file(const char *path, size_t *len, GBError *error, char **message)
+static char *read_file(const char *folder, const char *path, size_t *len, GBError *error, char **message)
 {
 	FILE *fp = fopen(path, "rb");
 	char *buf = NULL;
@@ -418,7 +418,7 @@ static char *read_file(const char *path, size_t *len, GBError *error, char **mes
 	if (!fp) {
 		if (errno == ENOENT)
 			gb_fail(error, message, GB_NoSuchRepository,
-				"not a repository: %s holds no " GB_STREET_TABLE_FILE, path);
+				"not a repository: %s holds no " GB_STREET_TABLE_FILE, folder);
 		else
 			gb_fail(error, message, gb_errno_error(errno), "cannot open %s: %s", path, strerror(errno));
 		return NULL;
@@ -452,7 +452,7 @@ gb_table *gb_table_load(const char *folder, uint32_t file_no, GBError *error, ch
 		gb_fail(error, message, GB_OutOfMemory, "out of memory");
 		return NULL;
 	}
-	text = read_file(path, &len, error, message);
+	text = read_file(folder, path, &len, error, message);
 	t = text ? calloc(1, sizeof *t) : NULL;
 	if (!t) {
 		if (text)
@@ -490,6 +490,8 @@ gb_table *gb_table_load(const char *folder, uint32_t file_no, GBError *error, ch
 		} else if (!seen_header) {
 			ok = n == 2 && !strcasecmp(f[0], "table") && !strcmp(f[1], "1")
 				? (seen_header = 1) : bad(&p, "the first record must be 'table | 1'", NULL);
+		} else if ((!strcasecmp(f[0], "info") || !strcasecmp(f[0], "country")) && t->nnodes) {
+			ok = bad(&p, "info and country records come before the first node", NULL);
 		} else if (!strcasecmp(f[0], "info")) {
 			ok = read_info(&p, t, f, n, &cap_info);
 		} else if (!strcasecmp(f[0], "country")) {

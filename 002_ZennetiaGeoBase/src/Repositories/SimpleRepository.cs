@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Zennetia.GeoBase.Geocoding;
+using Zennetia.GeoBase.Navigation;
+using Zennetia.GeoBase.Transactional;
+
+namespace Zennetia.GeoBase.Repositories
+{
+	/// <summary>
+	/// One map data set loaded by the native library: a folder holding a street table
+	/// (streets.txt) and the files the other parts read from it.
+	/// </summary>
+	public class SimpleRepository : LocalRepository
+	{
+		const string StreetTableFilename = "streets.txt";
+		const int DefaultBufferSize = 4096;
+
+		Country[] _countries;
+		Dictionary<string, string> _info;
+		Dictionary<Country, DrivingSide> _drivingSides;
+
+		/// <summary>
+		/// Opens the repository in the folder <paramref name="filename"/>.
+		/// </summary>
+		public SimpleRepository(string filename)
+			: this(RepositoryInterop.ReposGetRepositoryDesktop(new[] { filename }, 1, 0, 0))
+		{
+		}
+
+		protected internal SimpleRepository(IntPtr native) : base(native)
+		{
+			lock (padlock)
+			{
+				nativeRepositories[Native] = new WeakReference(this);
+			}
+		}
+
+		/// <summary>
+		/// The repository's number: the file of the features it holds.
+		/// </summary>
+		public uint Id
+		{
+			get { return RepositoryInterop.ReposGetId(Native); }
+		}
+
+		/// <summary>
+		/// The folder the repository was loaded from.
+		/// </summary>
+		public string FileName
+		{
+			get { return StringUtil.UTF8PtrToString(RepositoryInterop.ReposGetFilename(Native)); }
+		}
+
+		/// <summary>
+		/// The open repository with the number <paramref name="id"/>.
+		/// </summary>
+		public static SimpleRepository FindRepository(uint id)
+		{
+			return (SimpleRepository)GetRepositoryByPtr(RepositoryInterop.ReposFindRepository((int)id));
+		}
+
+		public bool FileExists(string filename)
+		{
+			return RepositoryInterop.ReposFileExists(Native, filename) != 0;
+		}
+
+		public Stream GetFileStream(string filename)
+		{
+			return GetFileStream(filename, DefaultBufferSize);
+		}
+
+		public Stream GetFileStream(string filename, int bufferSize)
+		{
+			return new BufferedStream(new GBFSStream(this, filename), bufferSize);
+		}
+
+		public override string ToString()
+		{
+			return FileName;
+		}
+
+		/// <summary>
+		/// The countries the street table's links lie in.
+		/// </summary>
+		public override Country[] Countries
+		{
+			get
+			{
+				if (_countries == null)
+				{
+					var countries = new List<Country>();
+					for (int i = 0; ; i++)
+					{
+						var country = (Country)RepositoryInterop.ReposGetCountryById(Native, i);
+						if (country == Country.Unknown)
+							break;
+						countries.Add(country);
+					}
+					_countries = countries.ToArray();
+				}
+				return _countries;
+			}
+		}
+
+		public override string[] Regions
+		{
+			get
+			{
+				string region;
+				return Info.TryGetValue("region", out region) ? new[] { region } : new string[0];
+			}
+		}
+
+		public override string VendorVersion
+		{
+			get { return InfoValue("vendor"); }
+		}
+
+		public override string CopyrightString
+		{
+			get { return InfoValue("copyright"); }
+		}
+
+		public override bool HasGlobalData
+		{
+			get { return InfoValue("global") == "yes"; }
+		}
+
+		public override DrivingSide GetDrivingSide(Country country)
+		{
+			ReadHeader();
+			DrivingSide side;
+			return _drivingSides.TryGetValue(country, out side) ? side : DrivingSide.Unknown;
+		}
+
+		/// <summary>
+		/// The repository does not know where in a country its streets lie, so it names every
+		/// country it holds.
+		/// </summary>
+		public override Country[] GetCountriesIn(BoundingBox bb)
+		{
+			return Countries;
+		}
+
+		public override List<SimpleRepository> GetRepositoriesForCountry(Country country)
+		{
+			var repositories = new List<SimpleRepository>();
+			if (HasCountry(country))
+				repositories.Add(this);
+			return repositories;
+		}
+
+		internal override bool HasLocationTries(Country country)
+		{
+			return FileExists(IndividualAutocompleteGeocoder.GetStreetsLocationTrieFilename(country))
+				&& FileExists(IndividualAutocompleteGeocoder.GetRegionsLocationTrieFilename(country));
+		}
+
+		internal bool SupportsACGC(Country country)
+		{
+			return HasCountry(country) && HasLocationTries(country);
+		}
+
+		internal override bool HasDrillDownGeoCoder(Country country)
+		{
+			return HasCountry(country) && FileExists(IndividualAutocompleteGeocoder.GetRegionsFilename(country));
+		}
+
+		internal override IndividualDrillDownGeoCoder[] GetDrillDownGeoCoders(Country country)
+		{
+			if (!HasDrillDownGeoCoder(country))
+				return new IndividualDrillDownGeoCoder[0];
+			return new IndividualDrillDownGeoCoder[] { new IndividualLocationTrieDrillDownGeoCoder(Id, country) };
+		}
+
+		internal override IndividualAutocompleteGeocoder[] GetACGeoCoders(Country country)
+		{
+			if (!SupportsACGC(country))
+				return new IndividualAutocompleteGeocoder[0];
+			return new[] { new IndividualAutocompleteGeocoder(this, country) };
+		}
+
+		/// <summary>
+		/// The street table carries no address parser of its own.
+		/// </summary>
+		internal override IGeoCoder FindGeoCoder(Country country)
+		{
+			return null;
+		}
+
+		internal override TransactionalRepository[] GetTransactionals(string filename, bool skipLicensing, Country[] countries, BoundingBox boundingBox)
+		{
+			if (!FileExists(filename) || (countries != null && !Array.Exists(countries, HasCountry)))
+				return new TransactionalRepository[0];
+			return new[] { new TransactionalRepository(Path.Combine(FileName, filename), skipLicensing, FileAccess.Read) };
+		}
+
+		string InfoValue(string key)
+		{
+			string value;
+			return Info.TryGetValue(key, out value) ? value : string.Empty;
+		}
+
+		Dictionary<string, string> Info
+		{
+			get
+			{
+				ReadHeader();
+				return _info;
+			}
+		}
+
+		/// <summary>
+		/// Reads the info and country records at the head of the street table; the native
+		/// library has checked the table when it loaded it.
+		/// </summary>
+		void ReadHeader()
+		{
+			if (_info != null)
+				return;
+			var info = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			var drivingSides = new Dictionary<Country, DrivingSide>();
+			using (var reader = new StreamReader(GetFileStream(StreetTableFilename)))
+			{
+				string line;
+				while ((line = reader.ReadLine()) != null)
+				{
+					string[] fields = line.Split('|');
+					string kind = fields[0].Trim().ToLowerInvariant();
+					if (kind == "node" || kind == "link")
+						break;
+					if (kind == "info" && fields.Length == 3)
+						info[fields[1].Trim()] = fields[2].Trim();
+					else if (kind == "country" && fields.Length == 4)
+						drivingSides[(Country)int.Parse(fields[2].Trim())] =
+							fields[3].Trim().ToLowerInvariant() == "left" ? DrivingSide.Left : DrivingSide.Right;
+				}
+			}
+			_drivingSides = drivingSides;
+			_info = info;
+		}
+	}
+}
