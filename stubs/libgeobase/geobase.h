@@ -231,7 +231,7 @@ typedef struct gb_repos {
 void gb_repos_addref(gb_repos *r);
 void gb_repos_release(gb_repos *r);
 /* The thread-current repository, else the process default (loaded from gb_net_path() when
- * none was set). Borrowed: no reference is added. */
+ * none was set; NULL if that folder can't be read). Borrowed: no reference is added. */
 gb_repos *gb_repos_current(void);
 /* The simple repository with this id (a file_no), or NULL. Borrowed. */
 gb_repos *gb_repos_find(uint32_t id);
