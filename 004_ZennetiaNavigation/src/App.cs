@@ -30,7 +30,7 @@ namespace Zennetia.Navigation
     /// Menu keys open the pages registered in PageBuilders; a key without a page opens a
     /// placeholder that names it.
     /// </summary>
-    public class App : Application, IMainPage
+    public partial class App : Application, IMainPage
     {
         public const string DefaultPageKey = "/pages/navbar/map";
         public const string MapDataPageKey = "phrase/map_region";
@@ -46,7 +46,7 @@ namespace Zennetia.Navigation
         readonly INightModeDetector _nightModeDetector;
         FlyoutPage _shell;
         NavigationPage _navigation;
-        MainMenu _menu;
+        ContentPage _menuPage;
         string _currentKey;
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Zennetia.Navigation
             container.Register(_translator);
             container.Register(_eventBus);
             container.Register(_preferences);
-            Platform.Initialize(platform, _translator);
+            Zennetia.Navigation.Platform.Initialize(platform, _translator);
             _translator.Locale = _preferences.LocaleType;
 
             // The palette follows the night-mode rule: fixed day or night, or auto by daylight.
@@ -97,6 +97,11 @@ namespace Zennetia.Navigation
             var migration = Task.Run(() => new DatabaseMigrator(() => new SQLiteLowLevelDatabase(databasePath)).Migrate());
             MainPage = new MigrationPage(new MigrationPageViewModel(this, mainThreadInvoker, migration, new DeleteDatabaseWorkflow(databasePath)));
         }
+
+        /// <summary>Puts the MainMenu drawer (Views/MainMenu.cs, see AppMainMenu.cs) on the menu page.</summary>
+        partial void BuildMenu(MainMenuViewModel viewModel);
+
+        partial void MarkActiveMenuEntry(string title);
 
         void RegisterPages()
         {
@@ -141,14 +146,13 @@ namespace Zennetia.Navigation
             var app = _app;
             var viewModel = new MainMenuViewModel(app._preferences, app._intent);
             viewModel.Init();
-            app._menu = new MainMenu(viewModel, app._preferences, app._translator);
-            app._menu.Layout();
-            app._menu.Refresh();
+            app._menuPage = new ContentPage { Title = app._translator.Translate("/pages/navbar/menu"), BindingContext = viewModel };
+            app.BuildMenu(viewModel);
             app._navigation = new NavigationPage(app.BuildPage(DefaultPageKey));
             app._currentKey = DefaultPageKey;
             app._shell = new FlyoutPage
             {
-                Flyout = new ContentPage { Title = app._translator.Translate("/pages/navbar/menu"), Content = app._menu },
+                Flyout = app._menuPage,
                 Detail = app._navigation,
             };
             app.MainPage = app._shell;
@@ -184,7 +188,7 @@ namespace Zennetia.Navigation
         {
             _app._currentKey = key;
             SetRoot(_app.BuildPage(key));
-            _app._menu?.SetActiveButton(_app._translator.Translate(key));
+            _app.MarkActiveMenuEntry(_app._translator.Translate(key));
         }
 
         public static void SetPage(Page page)

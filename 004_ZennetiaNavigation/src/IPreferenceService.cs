@@ -7,6 +7,7 @@ using Zennetia.Navigation.AuthServices;
 using Zennetia.Navigation.Constants;
 using Zennetia.Navigation.Core.Gps;
 using Zennetia.Navigation.Locale;
+using Zennetia.Navigation.Login;
 using Zennetia.Navigation.RouteReporting;
 using Zennetia.Navigation.Settings;
 using Zennetia.Navigation.Types;
@@ -24,6 +25,7 @@ namespace Zennetia.Navigation
         T Get<T>(string key);
         void Remove(string key);
         void ResetDefaults();
+        void ResetDriverDetails();
         void ResetVehicleSettingsToLocalDefaults();
         void ResetRoutingSettingsToLocalDefaults();
         DateTime InstallationDateTime { get; set; }

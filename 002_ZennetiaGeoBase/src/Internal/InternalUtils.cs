@@ -37,6 +37,10 @@ namespace Zennetia.GeoBase.Internal
 			PrefixName = prefixName;
 		}
 
+		public MakeNativeEnum(string headerName) : this(headerName, null, null)
+		{
+		}
+
 		public MakeNativeEnum(string headerName, string enumName)
 		{
 			HeaderName = headerName;

@@ -21,7 +21,7 @@ namespace Zennetia.Navigation.Event
         readonly List<Listener> _listeners = new List<Listener>();
         readonly Subject<object> _stream = new Subject<object>();
         readonly Dictionary<Guid, Timer> _pendingRequests = new Dictionary<Guid, Timer>();
-        readonly HashSet<Timer> _scheduled = new HashSet<Timer>();
+        readonly System.Collections.Generic.HashSet<Timer> _scheduled = new System.Collections.Generic.HashSet<Timer>();
 
         class Listener
         {

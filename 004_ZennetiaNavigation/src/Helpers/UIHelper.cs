@@ -40,8 +40,10 @@ namespace Zennetia.Navigation.Helpers
             var property = element.GetType()
                 .GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
                 .First(f => f.Name == "TextProperty").GetValue(null) as BindableProperty;
-            element.SetBinding(property, new Binding(nameof(ViewModels.BaseViewModel.Locale), BindingMode.OneWay,
-                                                     new TextTranslator(key), fallbackValue: Platform.Translate(key)));
+            element.SetBinding(property, new Binding(nameof(ViewModels.BaseViewModel.Locale), BindingMode.OneWay, new TextTranslator(key))
+            {
+                FallbackValue = Platform.Translate(key)
+            });
         }
 
         public static View BuildLabeledTextEntryView(string labelKey, string bindingPath, string automationId)
@@ -60,8 +62,10 @@ namespace Zennetia.Navigation.Helpers
             BindText(label, labelKey);
             var entry = new TextEntry { IsPassword = isPassword, AutomationId = automationId, HasBorder = true };
             // The entry's placeholder carries the label's translation too.
-            entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(ViewModels.BaseViewModel.Locale), BindingMode.OneWay,
-                                                                   new TextTranslator(labelKey), fallbackValue: Platform.Translate(labelKey)));
+            entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(ViewModels.BaseViewModel.Locale), BindingMode.OneWay, new TextTranslator(labelKey))
+            {
+                FallbackValue = Platform.Translate(labelKey)
+            });
             entry.SetBinding(Entry.TextProperty, bindingPath, BindingMode.TwoWay);
             return new StackLayout { Spacing = 2, Children = { label, entry } };
         }

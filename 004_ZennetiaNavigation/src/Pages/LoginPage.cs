@@ -19,7 +19,7 @@ namespace Zennetia.Navigation.Pages
             _viewModel = viewModel;
             BindingContext = viewModel;
             this.BindText("/pages/login/title");
-            SetBinding(BackgroundColorProperty, $"{nameof(LoginViewModel.CurrentPalette)}.{nameof(IColorScheme.LoginBackground)}");
+            SetBinding(BackgroundColorProperty, new Binding($"{nameof(LoginViewModel.CurrentPalette)}.{nameof(IColorScheme.LoginBackground)}"));
 
             var username = UIHelper.BuildLabeledTextEntryView("login/username", nameof(LoginViewModel.Username), "Login.Username");
             var password = UIHelper.BuildPasswordTextEntryView("login/password", nameof(LoginViewModel.Password), "Login.Password");

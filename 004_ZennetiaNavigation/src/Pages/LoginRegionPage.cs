@@ -20,7 +20,7 @@ namespace Zennetia.Navigation.Pages
             var list = new StackLayout();
             foreach (var region in discovery.Locations)
             {
-                var button = new Button { Text = Platform.Translate("login/region/" + region), AutomationId = "LoginRegion." + region };
+                var button = new Button { Text = Zennetia.Navigation.Platform.Translate("login/region/" + region), AutomationId = "LoginRegion." + region };
                 button.Clicked += (sender, args) =>
                 {
                     eventBus.Post(new AuthRequest(loginViewModel.Username, loginViewModel.Password, this) { Region = region });

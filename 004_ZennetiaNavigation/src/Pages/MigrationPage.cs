@@ -24,8 +24,8 @@ namespace Zennetia.Navigation.Pages
             var failed = new Label();
             failed.SetBinding(Label.TextProperty, new Binding(nameof(MigrationPageViewModel.MigrationResult),
                 converter: new GenericFunctionConverter(r => ((MigrationResult)r)?.StepResult == MigrationStepResult.FinishedWithErrors
-                    ? Platform.Translate("migration/finished_with_errors")
-                    : Platform.Translate("migration/failed"))));
+                    ? Zennetia.Navigation.Platform.Translate("migration/finished_with_errors")
+                    : Zennetia.Navigation.Platform.Translate("migration/failed"))));
 
             var accept = new Button();
             accept.BindText("/buttons/ok");

@@ -51,9 +51,9 @@ namespace Zennetia.Navigation.Settings
         /// <summary>
         /// This must stay above _defaults. Static field initializers run in textual order, so if it
         /// were moved below, the vehicle entries in _defaults would be built from the enum's zero
-        /// value instead of VehicleType.Other.
+        /// value instead of VehicleType.Unknown.
         /// </summary>
-        private static VehicleType _defaultVehicleType = VehicleType.Other;
+        private static VehicleType _defaultVehicleType = VehicleType.Unknown;
 
         /// <summary>
         /// Keys must be unique: a duplicate key throws ArgumentException during type
@@ -79,14 +79,14 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.BelbemexNavIsEnabled, true},
             {DefaultsKeys.BelbemexTimeDeviceDeactivated, DateTime.MaxValue},
             {DefaultsKeys.BelbemexTimeNavDisabled, DateTime.MaxValue},
-            {DefaultsKeys.BelbemexGracePeriod, 24.0/*hours*/},
+            {DefaultsKeys.BelbemexGracePeriodToUseNavHours, 24.0/*hours*/},
             {DefaultsKeys.BelbemexTimeoutLicenseAlerts, 30 /*minutes*/},
 
             {DefaultsKeys.AccountType, AuthServices.Platform.Unknown},
             {DefaultsKeys.AccountName, string.Empty},
             {DefaultsKeys.WasVehicleSettingsModified, false},
 
-            {DefaultsKeys.TTSInstructionPreviewIsEnabled, false},
+            {DefaultsKeys.IsTTSInstructionPreviewEnabled, false},
 
             {DefaultsKeys.LongRouteSegementThresholdInMeters, 8000.0},
 
@@ -95,11 +95,11 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.IsTelemetryForMapEnabled, false},
 
             {DefaultsKeys.NavGEEnabled, false},
-            {DefaultsKeys.AllowDriverOverrideRoutingSettings, true},
+            {DefaultsKeys.AllowDriverChangeRoutingSettings, true},
             {DefaultsKeys.LastTimeRoutingSettingsModified, DateTime.MinValue}, // UTC
             {DefaultsKeys.LastTimeVehicleSettingsModified, DateTime.MinValue}, // UTC
 
-            {DefaultsKeys.MinTimeSpanAutoSyncRouteSetting, 4 /*hours*/*60*60},
+            {DefaultsKeys.MinTimeSpanInSecondsAutoSyncRouteSetting, 4 /*hours*/*60*60},
 
             {DefaultsKeys.AlertServerPollingInterval, 24 /*hours*/*60*60},
             {DefaultsKeys.AnnounceSpeedAlerts, true},
@@ -111,7 +111,7 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.DataManifestServer, "https://s3.amazonaws.com"},
             {DefaultsKeys.IsFleetLevelDataManifestEnabled, false},
             {DefaultsKeys.DataManifestUrl, ""},
-            {DefaultsKeys.DefaultAwsDataManifestPath, "navge-manifests/QuailWorld"},
+            {DefaultsKeys.AwsDataManifestPath, "navge-manifests/QuailWorld"},
             {DefaultsKeys.AwsS3DataPathUrl, "https://s3.amazonaws.com/navge-data/Junction/"},
             {DefaultsKeys.LocalDataManifestPath, ""},
             {DefaultsKeys.LocalDataRoot, "sdcard"},
@@ -124,7 +124,7 @@ namespace Zennetia.Navigation.Settings
 
             {DefaultsKeys.DirectionTravel, DirectionTravelType.TravelUp},
             {DefaultsKeys.DisplayCurrentAddress, true},
-            {DefaultsKeys.DisplayNameMode, DisplayNameMode.StreetsOnly},
+            {DefaultsKeys.DisplayNameMode, DisplayNameMode.PrimaryName},
             {DefaultsKeys.GeoStreamTilesUrl, "https://nav.gs.fleetnav.example/tiles"},
             {DefaultsKeys.GeoStreamServerInfo, string.Empty},
 
@@ -143,7 +143,7 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.IsSmartTrafficMgrEnabled, true},
             {DefaultsKeys.RoutingRemoteTimeoutSeconds, 5},
             {DefaultsKeys.DisplayNextTwoTurns, true},
-            {DefaultsKeys.DriverSettingsSyncTstamp, DateTimeHelper.Epoch.Ticks},
+            {DefaultsKeys.DriverSettingsSyncTimestamp, DateTimeHelper.Epoch.Ticks},
             {DefaultsKeys.DriverSettingsMinimumSyncIntervalSeconds, 24 /*hours*/*1.0*60*60},
             {DefaultsKeys.DriverEmail, string.Empty},
             {DefaultsKeys.DriverFirstName, string.Empty},
@@ -159,21 +159,21 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.ExternalNavEntryPoint, ExternalNavEntryPoint.RouteOverview},
             {DefaultsKeys.FirstRun, true},
             {DefaultsKeys.ApplicationBuildNumber, -1},
-            {DefaultsKeys.Gps.Feeder, GpsFeederType.Gps},
-            {DefaultsKeys.Gps.FeedIpAddress, "localhost"},
-            {DefaultsKeys.Gps.FeedPortNumber, 12000},
+            {DefaultsKeys.GpsFeeder, GpsFeederType.Gps},
+            {DefaultsKeys.GpsFeedIpAddress, "localhost"},
+            {DefaultsKeys.GpsFeedPortNumber, 12000},
             {DefaultsKeys.KalmanFilteredGpsUpdateFrequency, 500},
             {DefaultsKeys.GpsFeedFilename, "chch_gps_trace.txt"},
             {DefaultsKeys.GpsPlanningModeEnabled, false},
             {DefaultsKeys.GpsOorTestModeEnabled, false},
             {DefaultsKeys.GpsOorTestModeMinCrowFliesKms, 10},
-            {DefaultsKeys.junctionView, true},
+            {DefaultsKeys.JunctionView, true},
             {DefaultsKeys.LocaleType, LocaleType.en_US},
             {DefaultsKeys.LocaleTypeSelectedFromDidYouKnow, false},
             {DefaultsKeys.LoadInfo, "None"},
             {DefaultsKeys.LoadInfoSelectedFromDidYouKnow, false},
             {DefaultsKeys.Location, "43.651102, -79.371873"},
-            {DefaultsKeys.locationPersistenceThresholdKM, 1},
+            {DefaultsKeys.LocationPersistenceThresholdKM, 1},
             {DefaultsKeys.Heading, 0d},
             {DefaultsKeys.ExternalLoginToken, string.Empty},
             {DefaultsKeys.ExternalLoginTokenType, "None"},
@@ -186,17 +186,17 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.MotionLockLevel, MotionLockLevel.None},
             {DefaultsKeys.MotionLockAutoTest, false},
             {DefaultsKeys.IsMuted, false},
-            {DefaultsKeys.nightmode, NightMode.Auto},
+            {DefaultsKeys.NightMode, NightMode.Auto},
             {DefaultsKeys.NightModeSelectedFromDidYouKnow, false},
             {DefaultsKeys.PreferredGuidanceView, 0},
-            {DefaultsKeys.routeAvoidUTurns, true},
-            {DefaultsKeys.routeSameSideRouting, false},
-            {DefaultsKeys.routeOorThreshold, 30d},
-            {DefaultsKeys.routeAvoidFerries, true},
-            {DefaultsKeys.routeUseHistoricTrafficData, true},
-            {DefaultsKeys.routeUseLiveTrafficData, false},
-            {DefaultsKeys.RouteTraceColor, RouteTraceColorType.Blue},
-            {DefaultsKeys.routeUseTollRoads, true},
+            {DefaultsKeys.RouteAvoidUTurns, true},
+            {DefaultsKeys.RouteSameSideRouting, false},
+            {DefaultsKeys.RouteOorThreshold, 30d},
+            {DefaultsKeys.RouteAvoidFerries, true},
+            {DefaultsKeys.RouteUseHistoricTrafficData, true},
+            {DefaultsKeys.RouteUseLiveTrafficData, false},
+            {DefaultsKeys.RouteTraceColorType, RouteTraceColorType.Blue},
+            {DefaultsKeys.RouteUseTollRoads, true},
             {DefaultsKeys.ShowUnfilteredGps, false},
             {DefaultsKeys.SimulatedLocation, string.Empty},
 
@@ -207,17 +207,17 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.TdeServer, "api.fleetnav.example"},
             {DefaultsKeys.TokenExpiry, string.Empty},
             {DefaultsKeys.TokenExpiryInHours, 30 * 24.0},
-            {DefaultsKeys.Units, UnitSystem.Imperial},
+            {DefaultsKeys.Units, UnitSystem.ImperialFeet},
 
-            {DefaultsKeys.UsernameInput, string.Empty},
+            {DefaultsKeys.LoginUsername, string.Empty},
 
-            {DefaultsKeys.vehicleHeight, NavVehicleSpec.DefaultHeight(_defaultVehicleType)},
-            {DefaultsKeys.vehicleLength, NavVehicleSpec.DefaultLength(_defaultVehicleType)},
+            {DefaultsKeys.VehicleHeight, NavVehicleSpec.DefaultHeight(_defaultVehicleType)},
+            {DefaultsKeys.VehicleLength, NavVehicleSpec.DefaultLength(_defaultVehicleType)},
             {DefaultsKeys.VehicleType, _defaultVehicleType},
-            {DefaultsKeys.vehicleWeight, NavVehicleSpec.DefaultWeight(_defaultVehicleType)},
-            {DefaultsKeys.vehicleWidth, NavVehicleSpec.DefaultWidth(_defaultVehicleType)},
-            {DefaultsKeys.settingsVehicleId, string.Empty},
-            {DefaultsKeys.settingsVehicleName, string.Empty},
+            {DefaultsKeys.VehicleWeight, NavVehicleSpec.DefaultWeight(_defaultVehicleType)},
+            {DefaultsKeys.VehicleWidth, NavVehicleSpec.DefaultWidth(_defaultVehicleType)},
+            {DefaultsKeys.SettingsVehicleId, string.Empty},
+            {DefaultsKeys.SettingsVehicleName, string.Empty},
             {DefaultsKeys.VerbalSpeedAlerts, true},
             {DefaultsKeys.AutoZoom, true},
             {DefaultsKeys.AutoZoomRuleDistanceThresholdForShowManeuver, 3500.0},
@@ -228,24 +228,24 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.DimensionUnits, DimensionUnits.ft},
             {DefaultsKeys.WeightUnits, WeightUnits.lb},
             {DefaultsKeys.ResumeDestinationID, -1},
-            {DefaultsKeys.ResumeDestionationJobId, ""},
+            {DefaultsKeys.ResumeDestinationJobId, ""},
             {DefaultsKeys.AlwaysShowCurrentSpeedAndLimit, false},
             {DefaultsKeys.ShouldSendStandardRouteFeedback, true},
 
             {DefaultsKeys.DistanceToTurnAnnouncePolicy, "[200000,20000],[20000,6100],[6000,2100],[2000,1750],[1000,450]" },
             {DefaultsKeys.TimeToTurnAnnouncePolicy, "20,5" },
             {DefaultsKeys.MinIntervalBetweenSpeechTurnAnnouncePolicy, 10 },
-            {DefaultsKeys.LogToFile, true},
+            {DefaultsKeys.AlwaysLogToFile, true},
             {DefaultsKeys.DoNavMonLogging, true},
             {DefaultsKeys.DoGpsLogging, false},
             {DefaultsKeys.EnabledAnnouncements, true},
             {DefaultsKeys.EnableAA, true},
             {DefaultsKeys.FakeJobId, ""},
             {DefaultsKeys.ScreenLockMinBattery, 20},
-            {DefaultsKeys.ScreenLockStationary, 600},
+            {DefaultsKeys.ScreenLockStationaryTime, 600},
             {DefaultsKeys.TestTimerFrequency, 0},
             {DefaultsKeys.FeedbackLogFileSizeInBytes, 0 },
-            {DefaultsKeys.SendLogsSizeBytes, 512 * 1024},
+            {DefaultsKeys.SendLogsMaxSizeBytes, 512 * 1024},
             {DefaultsKeys.EnableSpeedControl, true},
             {DefaultsKeys.EnableRouteStartTime, false}, // Whether or not to offset the Route startTime from default.
             {DefaultsKeys.RouteStartTimeUtc, DateTime.UtcNow}, // To specify the Routes startTime value.
@@ -258,7 +258,7 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.AllowDataDownloadOverCellular, false},
 
             //HOS
-            {DefaultsKeys.HosExpiredTime, 180},
+            {DefaultsKeys.HosExpireTime, 180},
             {DefaultsKeys.HosRetrieveInterval, 20},
 
             //LiveTraffic
@@ -305,7 +305,7 @@ namespace Zennetia.Navigation.Settings
             { DefaultsKeys.CountRoutesGenerated, 0},
 
             //navigram
-            { DefaultsKeys.NavigramBannerRotationDuration, 10 }, // in seconds
+            { DefaultsKeys.NavigramBannerRotationDurationInSec, 10 }, // in seconds
 
             // Feature Suggestion
             { DefaultsKeys.NavUnits, NavUnits.Automatic },
@@ -318,12 +318,12 @@ namespace Zennetia.Navigation.Settings
             { DefaultsKeys.NavUnitsSelectedFromDidYouKnow, false },
 
             { DefaultsKeys.ShouldSupressFeedbackSentToast, false},
-            { DefaultsKeys.IsWhatsNewAlertDisplayed, false },
+            { DefaultsKeys.IsWhatsNewAlertDisplayedAlready, false },
             { DefaultsKeys.VehicleSettingsPageSelectedFromDidYouKnow, false },
             { DefaultsKeys.RoutingSettingsPageSelectedFromDidYouKnow, false },
             { DefaultsKeys.SearchingForLocationsSelectedFromDidYouKnow, false },
 
-            { DefaultsKeys.shouldUseCustomTDEServer, false },
+            { DefaultsKeys.ShouldUseCustomTDEServer, false },
 
             // Flag to check if we have received the vehicle settings from the integrated app (Junction/Genius).
             { DefaultsKeys.RecievedVehicleSettingsFromIntegratedApp, false },

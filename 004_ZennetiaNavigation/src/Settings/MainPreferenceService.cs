@@ -810,16 +810,16 @@ namespace Zennetia.Navigation.Settings
                 Preferences.Set("com.zennetia.navglobal.settings.Units", value);
                 // When NavUnits is Default it is left alone, so a driver who never chose a display
                 // unit keeps following the default.
-                if (NavUnits == NavUnits.Default)
+                if (NavUnits == NavUnits.Automatic)
                     return;
                 // Only the two listed unit systems map onto NavUnits; any other value changes
                 // DistanceUnits alone.
                 switch (value)
                 {
-                    case UnitSystem.MetricKilometers:
+                    case UnitSystem.Metric:
                         NavUnits = NavUnits.Kilometers;
                         break;
-                    case UnitSystem.ImperialMiles:
+                    case UnitSystem.ImperialFeet:
                         NavUnits = NavUnits.Miles;
                         break;
                 }
@@ -1436,10 +1436,10 @@ namespace Zennetia.Navigation.Settings
                 switch (value)
                 {
                     case NavUnits.Kilometers:
-                        DistanceUnits = UnitSystem.MetricKilometers;
+                        DistanceUnits = UnitSystem.Metric;
                         break;
                     case NavUnits.Miles:
-                        DistanceUnits = UnitSystem.ImperialMiles;
+                        DistanceUnits = UnitSystem.ImperialFeet;
                         break;
                 }
             }

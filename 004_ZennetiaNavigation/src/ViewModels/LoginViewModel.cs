@@ -65,7 +65,7 @@ namespace Zennetia.Navigation.ViewModels
                     OnPropertyChanged(nameof(TdeUrl));
                     OnPropertyChanged(nameof(TdeUrlVisible));
                 }
-                else if (Preferences.UsernameInput.Equals(args.Key))
+                else if (Preferences.LoginUsername.Equals(args.Key))
                 {
                     OnPropertyChanged(UsernamePropertyName);
                 }
@@ -100,7 +100,7 @@ namespace Zennetia.Navigation.ViewModels
         /// the field initialiser runs before the constructor stores _prefService, hence the static
         /// Preferences call.
         /// </summary>
-        private string _username = Preferences.Get<string>(Preferences.UsernameInput);
+        private string _username = Preferences.Get<string>(Preferences.LoginUsername);
 
         /// <summary>
         /// The username bound to the login page.

@@ -92,7 +92,7 @@ namespace Zennetia.Navigation.SQLitePersistence.Migration.DataAccess
             public StatementReader(sqlite3 handle, string query)
             {
                 if (raw.sqlite3_prepare_v2(handle, query, out _statement) != raw.SQLITE_OK)
-                    throw new SQLiteException(SQLite3.Result.Error, raw.sqlite3_errmsg(handle).utf8_to_string());
+                    throw SQLiteException.New(SQLite3.Result.Error, raw.sqlite3_errmsg(handle).utf8_to_string());
             }
 
             public int FieldCount => raw.sqlite3_column_count(_statement);
@@ -102,7 +102,7 @@ namespace Zennetia.Navigation.SQLitePersistence.Migration.DataAccess
                 int rc = raw.sqlite3_step(_statement);
                 if (rc == raw.SQLITE_ROW) return true;
                 if (rc == raw.SQLITE_DONE) return false;
-                throw new SQLiteException((SQLite3.Result)rc, "Reading rows failed.");
+                throw SQLiteException.New((SQLite3.Result)rc, "Reading rows failed.");
             }
 
             public string GetName(int index) => raw.sqlite3_column_name(_statement, index).utf8_to_string();

@@ -1,0 +1,12 @@
+// Namespaces that the app's files import and that hold none of the types in this build yet.
+// Each gets its first type when the class that belongs in it joins the build.
+namespace Zennetia.Navigation.Abstractions { }
+namespace Zennetia.Navigation.Annotations { }
+namespace Zennetia.Navigation.DependencyInjection { }
+namespace Zennetia.Navigation.Fx { }
+namespace Zennetia.Navigation.Interaction { }
+namespace Zennetia.Navigation.Properties { }
+namespace Zennetia.Navigation.Reports { }
+namespace Zennetia.Navigation.Survey { }
+namespace Zennetia.Navigation.TDE.Nav { }
+namespace Zennetia.Navigation.Transitions { }
