@@ -37,9 +37,10 @@ namespace Zennetia.Navigation.Helpers
         /// </summary>
         public static void BindText(this BindableObject element, string key)
         {
-            var property = element.GetType()
-                .GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
-                .First(f => f.Name == "TextProperty").GetValue(null) as BindableProperty;
+            // A page's text is its title.
+            var fields = element.GetType().GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
+            var field = fields.FirstOrDefault(f => f.Name == "TextProperty") ?? fields.First(f => f.Name == "TitleProperty");
+            var property = (BindableProperty)field.GetValue(null);
             element.SetBinding(property, new Binding(nameof(ViewModels.BaseViewModel.Locale), BindingMode.OneWay, new TextTranslator(key))
             {
                 FallbackValue = Platform.Translate(key)

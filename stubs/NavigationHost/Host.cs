@@ -1,0 +1,106 @@
+// Part of the console stand-in for the phone (see Program.cs): starts the app the way the phone
+// does (platform services, then App) and carries out the driver's typed commands.
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Input;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Zennetia.GeoBase;
+using Zennetia.Navigation;
+using Zennetia.Navigation.Pages;
+using Zennetia.Navigation.Util;
+using Zennetia.Navigation.Views;
+
+namespace Zennetia.NavigationHost
+{
+    public class Host
+    {
+        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
+
+        public MainThread MainThread { get; } = new MainThread();
+
+        public ConsolePlatform Platform { get; private set; }
+
+        public App App { get; private set; }
+
+        /// <summary>Starts the app on the calling thread, which becomes its UI thread.</summary>
+        public static Host Start(string storageFolder, LatLon location)
+        {
+            var host = new Host();
+            host.MainThread.Attach();
+            Device.PlatformServices = new HostPlatformServices(host.MainThread);
+            DependencyService.Register<ISystemResourcesProvider, HostResourcesProvider>();
+            host.Platform = new ConsolePlatform(storageFolder, location);
+            host.App = new App(host.Platform, new MainThreadInvoker(), host.Platform, host.Platform);
+            // The migration runs in the background; the page after it comes through the UI thread.
+            var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(30);
+            do host.MainThread.RunUntilIdle(Quiet);
+            while (host.App.MainPage is MigrationPage && DateTime.UtcNow < deadline);
+            return host;
+        }
+
+        public Page VisiblePage => ScreenPrinter.VisiblePage(App);
+
+        public string Screen() => ScreenPrinter.Print(VisiblePage);
+
+        /// <summary>
+        /// Carries out one command: "tap TEXT", "type FIELD=VALUE", "menu", "back". Returns what
+        /// went wrong, or null.
+        /// </summary>
+        public string Execute(string command)
+        {
+            string error = null;
+            command = command.Trim();
+            var verb = command.Split(' ')[0].ToLowerInvariant();
+            var argument = command.Length > verb.Length ? command.Substring(verb.Length).Trim() : string.Empty;
+            switch (verb)
+            {
+                case "tap": error = Tap(argument); break;
+                case "type": error = Type(argument); break;
+                case "menu":
+                    if (App.MainPage is FlyoutPage flyout) flyout.IsPresented = true;
+                    else error = "no menu on this page";
+                    break;
+                case "back": App.NavigateBack(); break;
+                default: error = "commands: tap TEXT | type FIELD=VALUE | menu | back | quit"; break;
+            }
+            MainThread.RunUntilIdle(Quiet);
+            return error;
+        }
+
+        string Tap(string text)
+        {
+            foreach (var view in ScreenPrinter.Views(VisiblePage))
+            {
+                if (view is Button button && Same(button.Text, text))
+                {
+                    if (!button.IsEnabled) return $"'{text}' is disabled";
+                    ((IButtonController)button).SendClicked();
+                    return null;
+                }
+                if (view is MenuButton menuButton && Same(menuButton.Text, text))
+                {
+                    foreach (var tap in menuButton.GestureRecognizers.OfType<TapGestureRecognizer>())
+                        tap.Command?.Execute(tap.CommandParameter);
+                    return null;
+                }
+            }
+            return $"no button '{text}'";
+        }
+
+        string Type(string argument)
+        {
+            var split = argument.IndexOf('=');
+            if (split < 0) return "type FIELD=VALUE";
+            var field = argument.Substring(0, split).Trim();
+            var value = argument.Substring(split + 1);
+            var entry = ScreenPrinter.Views(VisiblePage).OfType<Entry>().FirstOrDefault(e => Same(e.Placeholder, field));
+            if (entry == null) return $"no field '{field}'";
+            entry.Text = value;
+            return null;
+        }
+
+        static bool Same(string a, string b) => string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
+    }
+}

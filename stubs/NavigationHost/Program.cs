@@ -1,0 +1,59 @@
+// Console stand-in for the phone the navigation app runs on (Android and Xamarin.Forms'
+// Android platform can't be had here). It starts the app, prints the page on screen as text and
+// takes the driver's commands on standard input:
+//   tap TEXT          tap the button or menu entry showing TEXT
+//   type FIELD=VALUE  type VALUE into the field whose placeholder is FIELD
+//   menu              open the main menu        back   go back        quit   stop
+// Options: --storage DIR (or ZENNETIA_STORAGE; default ./navigation-data): the app's private
+// folder (database, preferences, log); --location LAT,LON (or ZENNETIA_LOCATION): where the
+// vehicle stands.
+using System;
+using System.IO;
+using System.Threading;
+using Zennetia.GeoBase;
+
+namespace Zennetia.NavigationHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string storage = Environment.GetEnvironmentVariable("ZENNETIA_STORAGE") ?? Path.Combine(Directory.GetCurrentDirectory(), "navigation-data");
+            string location = Environment.GetEnvironmentVariable("ZENNETIA_LOCATION");
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--storage") storage = args[i + 1];
+                else if (args[i] == "--location") location = args[i + 1];
+            }
+            var position = LatLon.Empty;
+            if (!string.IsNullOrEmpty(location))
+            {
+                var parts = location.Split(',');
+                position = new LatLon(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture),
+                                      double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
+            }
+
+            var host = Host.Start(Path.GetFullPath(storage), position);
+            Console.Write(host.Screen());
+            string line;
+            while ((line = ReadLine(host)) != null)
+            {
+                if (line.Trim().Equals("quit", StringComparison.OrdinalIgnoreCase)) break;
+                if (line.Trim().Length == 0) continue;
+                var error = host.Execute(line);
+                if (error != null) Console.WriteLine("! " + error);
+                Console.Write(host.Screen());
+            }
+            return 0;
+        }
+
+        /// <summary>Reads the next command while the UI thread keeps running queued work.</summary>
+        static string ReadLine(Host host)
+        {
+            Console.Write("> ");
+            var read = Console.In.ReadLineAsync();
+            while (!read.Wait(50)) host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(1));
+            return read.Result;
+        }
+    }
+}

@@ -1,0 +1,76 @@
+// Part of the console stand-in for the phone (see Program.cs): the screen as text. It prints the
+// page on top (title, then labels, entries, buttons and list rows in layout order; hidden views
+// are left out) and finds the views that typed commands tap or type into.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Xamarin.Forms;
+using Zennetia.Navigation.Views;
+
+namespace Zennetia.NavigationHost
+{
+    public static class ScreenPrinter
+    {
+        /// <summary>The page the driver sees: the open drawer, or the top page of the stack.</summary>
+        public static Page VisiblePage(Application app)
+        {
+            Page page = app.MainPage;
+            if (page == null) return null;
+            if (page.Navigation.ModalStack.Count > 0) page = page.Navigation.ModalStack.Last();
+            while (true)
+            {
+                if (page is FlyoutPage flyout) page = flyout.IsPresented ? flyout.Flyout : flyout.Detail;
+                else if (page is NavigationPage navigation) page = navigation.CurrentPage;
+                else return page;
+            }
+        }
+
+        public static string Print(Page page)
+        {
+            var text = new StringBuilder();
+            text.AppendLine($"== {page?.Title} ==");
+            if (page != null) Walk(page, text);
+            return text.ToString();
+        }
+
+        static void Walk(Element element, StringBuilder text)
+        {
+            if (element is VisualElement visual && !visual.IsVisible) return;
+            switch (element)
+            {
+                case MenuButton menuButton:
+                    text.AppendLine($"[{menuButton.Text}]");
+                    return;
+                case Button button:
+                    if (!string.IsNullOrEmpty(button.Text)) text.AppendLine($"[{button.Text}]{(button.IsEnabled ? "" : " (disabled)")}");
+                    return;
+                case Entry entry:
+                    var value = entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text;
+                    text.AppendLine($"{entry.Placeholder}: <{value}>{(entry.IsEnabled ? "" : " (disabled)")}");
+                    return;
+                case Label label:
+                    if (!string.IsNullOrWhiteSpace(label.Text)) text.AppendLine(label.Text);
+                    return;
+                case ListView list:
+                    if (list.ItemsSource != null)
+                        foreach (var row in list.ItemsSource) text.AppendLine($"- {row}");
+                    return;
+            }
+            foreach (var child in Children(element)) Walk(child, text);
+        }
+
+        static IEnumerable<Element> Children(Element element) =>
+            ((IElementController)element).LogicalChildren.ToList();
+
+        /// <summary>All views of the page in layout order, hidden ones left out.</summary>
+        public static IEnumerable<Element> Views(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible) yield break;
+            yield return element;
+            if (element is MenuButton) yield break;
+            foreach (var child in Children(element))
+                foreach (var view in Views(child)) yield return view;
+        }
+    }
+}
