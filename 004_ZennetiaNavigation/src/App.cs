@@ -65,6 +65,9 @@ namespace Zennetia.Navigation
             Preferences.Initialize(platform.ResourcePath());
             Util.Util.SetIPlatform(platform);
             Defaults.Initialize(platform);
+            // The style map is static and filled by each construction; a second App (a restart
+            // within the process) starts it afresh.
+            StyleHelper.__uiElementTypeMap.Clear();
             StyleHelper.ConstructResourceDictionary(Resources);
 
             var container = TinyIoCContainer.Current;
