@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using Zennetia.Routing.Internal;
 
 namespace Zennetia.Routing
 {

@@ -12,7 +12,7 @@ namespace Zennetia.Routing
 		TimeSpan Duration { get; }
 		Heading Heading { get; }
 		string Description { get; }
-		GeoBase.LatLon Location { get; }
+		Zennetia.GeoBase.LatLon Location { get; }
 		string Street { get; }
 		DateTimeOffset Timestamp { get; }
 	}

@@ -7,7 +7,7 @@ namespace Zennetia.Routing
 	/// </summary>
 	public interface IRouteStop
 	{
-		GeoBase.LatLon Location { get; }
+		Zennetia.GeoBase.LatLon Location { get; }
 		string Description { get; }
 		IVehicle OutboundVehicle { get; }
 	}

@@ -8,7 +8,7 @@ namespace Zennetia.Routing
 {
 	public interface IPath
 	{
-		IEnumerable<GeoBase.LatLon> Points { get; }
+		IEnumerable<Zennetia.GeoBase.LatLon> Points { get; }
 		TimeAndDistance TotalTimeAndDistance { get; }
 		IEnumerable<TimeAndDistance> StopToStopTimeAndDistances { get; }
 		IEnumerable<PathSegment> StopToStopSegments { get; }

@@ -25,10 +25,16 @@ namespace Zennetia.Routing.Internal
         }
 
         public static bool ContainsExactly<T>(this IEnumerable<T> first, IEnumerable<T> second) =>
-            first.Intersect(second).Count() == second.Count();
+            first.Intersect(second).Count() == second.Count() && first.Count() == second.Count();
+
+        public static bool ContainsExactly<T>(this IEnumerable<T> first, params T[] second) =>
+            first.ContainsExactly((IEnumerable<T>)second);
 
         public static bool ContainsAllOf<T>(this IEnumerable<T> first, IEnumerable<T> second) =>
             first.Intersect(second).Count() >= second.Count();
+
+        public static bool ContainsAllOf<T>(this IEnumerable<T> first, params T[] second) =>
+            first.ContainsAllOf((IEnumerable<T>)second);
 
         /// <summary>
         /// A sequence is equal to another sequence when they both contain element that are equal in value and are on the same position.

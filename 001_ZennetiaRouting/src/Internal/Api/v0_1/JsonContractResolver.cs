@@ -24,7 +24,7 @@ namespace Zennetia.Routing.Internal.Api.v0_1
         /// interface key such as IVehicle or IPath only applies when the declared type is that
         /// interface itself, not a class implementing it.
         /// </summary>
-        private static readonly Dictionary<Type, Func<JsonConverter>> TypeConverters = new Dictionary<Type, Func<JsonConverter>>
+        private static readonly Dictionary<Type, Func<Newtonsoft.Json.JsonConverter>> TypeConverters = new Dictionary<Type, Func<Newtonsoft.Json.JsonConverter>>
         {
             {typeof(LatLon), () => new LatLonConverter()},
 
@@ -50,6 +50,7 @@ namespace Zennetia.Routing.Internal.Api.v0_1
             //Path and directions to generic path
             {typeof (IPath), () => new InterfaceConverter<IPath>()},
             {typeof (Path), () => new PathConverter ()},
+            {typeof (FittedPath), () => new FittedPathConverter ()},
             {typeof (Directions), () => new DirectionsConverter ()},
 
             {typeof (PathSegment), () => new PathSegmentConverter ()},

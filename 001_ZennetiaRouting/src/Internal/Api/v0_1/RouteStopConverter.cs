@@ -1,7 +1,7 @@
 namespace Zennetia.Routing.Internal.Api.v0_1
 {
     using System;
-    using GeoBase;
+    using LatLon = Zennetia.GeoBase.LatLon;
     using Routing.Internal.Json;
     using Vehicle;
     using Newtonsoft.Json;

@@ -34,7 +34,7 @@ namespace Zennetia.Routing.Internal.Api.v0_1
         private const string NumberOfWheels = nameof(IVehicle.NumberOfWheels);
         private const string UnladenWeight = nameof(IVehicle.UnladenWeight);
         private const string Loads = nameof(IVehicle.Loads);
-        private const string DefaultRoutingStrategy = nameof(IVehicle.DefaultRoutingStrategy);
+        private const string DefaultRoutingStrategy = "DefaultRoutingStrategy";
         private const string GrossWeight = nameof(IVehicle.GrossWeight);
 
         public override IVehicle ReadJson(JsonReader reader, Type objectType, IVehicle existingValue, JsonSerializer serializer)

@@ -7,15 +7,15 @@ using Newtonsoft.Json.Linq;
 
 namespace Zennetia.Routing.Internal.Api.v2_0
 {
-    public class ObjectConverter : JsonConverter
+    public class ObjectConverter : Newtonsoft.Json.JsonConverter
     {
         private ImmutableDictionary<Type, TypeInfererDelegate> _typeInferers;
 
-        public ObjectConverter(IDictionary<Type, Func<JsonConverter>> typeConverters)
+        public ObjectConverter(IDictionary<Type, Func<Newtonsoft.Json.JsonConverter>> typeConverters)
         {
             // Each factory runs once, here. Converters that do not implement ITypeInferer are
             // dropped and never used for detection.
-            _typeInferers = typeConverters.Select(kvp => new KeyValuePair<Type, JsonConverter>(kvp.Key, kvp.Value()))
+            _typeInferers = typeConverters.Select(kvp => new KeyValuePair<Type, Newtonsoft.Json.JsonConverter>(kvp.Key, kvp.Value()))
                 .Where(kvp => kvp.Value is ITypeInferer)
                 .ToDictionary(kvp => kvp.Key, kvp => ((ITypeInferer)kvp.Value).TypeInferer)
                 .ToImmutableDictionary();

@@ -2,7 +2,7 @@ namespace Zennetia.Routing.Internal.Api.v1_0.Converters
 {
     using global::Newtonsoft.Json;
     using global::Newtonsoft.Json.Linq;
-    using Zennetia.GeoBase;
+    using LatLon = Zennetia.GeoBase.LatLon;
     using Zennetia.Routing.Vehicle;
 
     /// <summary>

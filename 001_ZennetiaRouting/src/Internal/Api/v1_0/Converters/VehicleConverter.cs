@@ -143,7 +143,7 @@ namespace Zennetia.Routing.Internal.Api.v1_0.Converters
             {
                 grossWeight = new Resolvable<Weight>(json[GrossWeightJsonName].ToObject<Weight>(serializer));
             }
-            return new Vehicle(type: type, height: height, length: length, width: width, kingpinToLastAxle: kingpinToLastAxle,
+            return new Vehicle(vehicleType: type, height: height, length: length, width: width, kingpinToLastAxle: kingpinToLastAxle,
                 numberOfAxles: axles, numberOfTrailers: trailers, numberOfWheels: wheels, unladenWeight: unladenWeight, grossWeight: grossWeight, loads: loads);
         }
 

@@ -11,7 +11,7 @@ namespace Zennetia.Routing.Internal.Api.v2_0.Converters.Resolvable
 #else
 	public
 #endif
-	class ResolvableConverter : JsonConverter
+	class ResolvableConverter : Newtonsoft.Json.JsonConverter
 	{
 		private const string ResolvedJsonName = "resolved";
 		private const string ValueJsonName = "value";
