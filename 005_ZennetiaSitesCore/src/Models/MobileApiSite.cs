@@ -24,17 +24,17 @@ namespace Zennetia.Sites.Core.Models
         }
 
         [JsonProperty("addresses", ItemConverterType = typeof (MobileApiAddressConverter), NullValueHandling = NullValueHandling.Ignore)]
-        public IAddress[] Addresses { get; set; }
+        public override IAddress[] Addresses { get; set; }
 
         [JsonProperty("phoneNumbers", ItemConverterType = typeof(PhoneNumberConverter), NullValueHandling = NullValueHandling.Ignore)]
-        public IPhoneNumber[] PhoneNumbers { get; set; }
+        public override IPhoneNumber[] PhoneNumbers { get; set; }
 
         [JsonProperty("accessPaths", NullValueHandling = NullValueHandling.Ignore)]
         [JsonConverter(typeof(AccessPathConverter))]
-        public IAccessPath[] AccessPaths { get; set; }
+        public override IAccessPath[] AccessPaths { get; set; }
 
         [JsonProperty("attributes", ItemConverterType = typeof(AttributeValueConverter), NullValueHandling = NullValueHandling.Ignore)]
-        public IAttributeValue[] AttributeValues { get; set; }
+        public override IAttributeValue[] AttributeValues { get; set; }
 
         [JsonProperty("primaryCategory", NullValueHandling = NullValueHandling.Ignore)]
         [JsonConverter(typeof(CategoryConverter))]

@@ -24,7 +24,7 @@ namespace Zennetia.Sites.Core.Models
         }
 
         [JsonProperty("addresses", ItemConverterType = typeof(TdeAddressConverter), NullValueHandling = NullValueHandling.Ignore)]
-        public IAddress[] Addresses { get; set; }
+        public override IAddress[] Addresses { get; set; }
 
         /// <summary>
         /// Write-only, so Json.NET reads "attributes" into the inherited AttributeValues but never
@@ -42,6 +42,6 @@ namespace Zennetia.Sites.Core.Models
         /// </summary>
         [JsonProperty("intersection", NullValueHandling = NullValueHandling.Ignore)]
         [JsonConverter(typeof(TdeIntersectionConverter))]
-        public LatLon? Intersection { get; set; }
+        public override LatLon? Intersection { get; set; }
     }
 }

@@ -62,7 +62,7 @@ namespace Zennetia.Sites.Core.Query
 		}
 
 		[Newtonsoft.Json.JsonProperty("version", NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
-		[Newtonsoft.Json.JsonConverter(typeof(SemanticVersionConverter))]
+		[Newtonsoft.Json.JsonConverter(typeof(Serialization.SemanticVersionConverter))]
 		public SemanticVersion SerializedVersion
 		{
 			// Always writes this library's ApiVersion, while reading stores the incoming value, so

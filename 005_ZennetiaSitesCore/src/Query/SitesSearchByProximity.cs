@@ -16,6 +16,7 @@ namespace Zennetia.Sites.Core.Query
 		}
 
 		[Newtonsoft.Json.JsonProperty(PropertyName = "location", NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+		[Newtonsoft.Json.JsonConverter(typeof(LatLonConverter))]
 		public LatLon Location
 		{
 			get;

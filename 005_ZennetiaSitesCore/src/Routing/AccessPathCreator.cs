@@ -20,8 +20,8 @@ namespace Zennetia.Sites.Core.Routing
 		/// </summary>
 		public static PathPoint ToGBPathPoint(this IAccessPathPoint point)
 		{
-			var pointType = point.PointType == PathPoint.PointType.Unknown
-				? PathPoint.PointType.Access
+			var pointType = point.PointType == PathPoint.PointType.None
+				? PathPoint.PointType.Control
 				: point.PointType;
 
 			return new PathPoint(pointType, point.Point, point.IsOnStreet, point.IsKeyPoint,
@@ -38,7 +38,7 @@ namespace Zennetia.Sites.Core.Routing
 				Point = site.Position,
 				IsOnStreet = false,
 				IsKeyPoint = true,
-				PointType = PathPoint.PointType.Access
+				PointType = PathPoint.PointType.Control
 			};
 		}
 
@@ -48,9 +48,9 @@ namespace Zennetia.Sites.Core.Routing
 			// (AccessPath constructor would fail if validation was attempted on an empty sequence of points).
 			var pathList = pathPoints.ToList();
 
-			// ToSite paths are reversed so the point order matches the site-outward order the
+			// Approach paths are reversed so the point order matches the site-outward order the
 			// constructor expects; for example A,B,C becomes C,B,A.
-			if (pathDirection == AccessPathDirection.ToSite)
+			if (pathDirection == AccessPathDirection.Approach)
 			{
 				pathList.Reverse();
 			}

@@ -127,7 +127,7 @@ namespace Zennetia.Sites.Core.Routing
 		{
 			var points = new List<PathPoint>();
 			points.Add(AccessPathCreator.ToGBPathPoint(AccessPathCreator.ToPathPoint(site)));
-			points.Add(new PathPoint(PathPoint.PointType.Normal, intersection, true, true));
+			points.Add(new PathPoint(PathPoint.PointType.Direction, intersection, true, true));
 			var gbAccessPath = AccessPathCreator.ToGBAccessPath(points, pathDirection);
 			return gbAccessPath;
 		}
@@ -177,7 +177,7 @@ namespace Zennetia.Sites.Core.Routing
 			// point; in every other case it becomes the first point.
 			pointList.Insert(offset, new AccessPathPoint(null)
 			{
-				PointType = PathPoint.PointType.Normal, Point = site.Position, IsKeyPoint = true, IsOnStreet = false
+				PointType = PathPoint.PointType.Direction, Point = site.Position, IsKeyPoint = true, IsOnStreet = false
 			});
 			return pointList.ToArray();
 		}

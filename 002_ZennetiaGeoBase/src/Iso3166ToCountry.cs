@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+
+namespace Zennetia.GeoBase
+{
+	/// <summary>
+	/// Maps ISO 3166-1 country codes, two-letter or three-letter and in any case, to Country.
+	/// Anything else, null included, gives Country.Unknown.
+	/// </summary>
+	public static class Iso3166ToCountry
+	{
+		private static readonly Dictionary<string, Country> CountryByCode =
+			new Dictionary<string, Country>(StringComparer.OrdinalIgnoreCase);
+
+		static Iso3166ToCountry()
+		{
+			Add(Country.USA, "US", "USA");
+			Add(Country.Canada, "CA", "CAN");
+			Add(Country.Mexico, "MX", "MEX");
+			Add(Country.UK, "GB", "GBR");
+			Add(Country.Ireland, "IE", "IRL");
+			Add(Country.TrinidadTobago, "TT", "TTO");
+			Add(Country.Afghanistan, "AF", "AFG");
+			Add(Country.Albania, "AL", "ALB");
+			Add(Country.Algeria, "DZ", "DZA");
+			Add(Country.AmericanSamoa, "AS", "ASM");
+			Add(Country.Andorra, "AD", "AND");
+			Add(Country.Angola, "AO", "AGO");
+			Add(Country.Anguilla, "AI", "AIA");
+			Add(Country.Antarctica, "AQ", "ATA");
+			Add(Country.AntiguaandBarbuda, "AG", "ATG");
+			Add(Country.Argentina, "AR", "ARG");
+			Add(Country.Armenia, "AM", "ARM");
+			Add(Country.Aruba, "AW", "ABW");
+			Add(Country.Australia, "AU", "AUS");
+			Add(Country.Austria, "AT", "AUT");
+			Add(Country.Azerbaijan, "AZ", "AZE");
+			Add(Country.Bahamas, "BS", "BHS");
+			Add(Country.Bahrain, "BH", "BHR");
+			Add(Country.Bangladesh, "BD", "BGD");
+			Add(Country.Barbados, "BB", "BRB");
+			Add(Country.Belarus, "BY", "BLR");
+			Add(Country.Belgium, "BE", "BEL");
+			Add(Country.Belize, "BZ", "BLZ");
+			Add(Country.Benin, "BJ", "BEN");
+			Add(Country.Bermuda, "BM", "BMU");
+			Add(Country.Bhutan, "BT", "BTN");
+			Add(Country.Bolivia, "BO", "BOL");
+			Add(Country.BosniaAndHerzegovina, "BA", "BIH");
+			Add(Country.Botswana, "BW", "BWA");
+			Add(Country.Brazil, "BR", "BRA");
+			Add(Country.BritishVirginIslands, "VG", "VGB");
+			Add(Country.Brunei, "BN", "BRN");
+			Add(Country.Bulgaria, "BG", "BGR");
+			Add(Country.BurkinaFaso, "BF", "BFA");
+			Add(Country.Burundi, "BI", "BDI");
+			Add(Country.Cambodia, "KH", "KHM");
+			Add(Country.Cameroon, "CM", "CMR");
+			Add(Country.CapeVerde, "CV", "CPV");
+			Add(Country.CaymanIslands, "KY", "CYM");
+			Add(Country.CentralAfricanRepublic, "CF", "CAF");
+			Add(Country.Chad, "TD", "TCD");
+			Add(Country.Chile, "CL", "CHL");
+			Add(Country.China, "CN", "CHN");
+			Add(Country.Colombia, "CO", "COL");
+			Add(Country.Comoros, "KM", "COM");
+			Add(Country.Congo, "CG", "COG");
+			Add(Country.CongoDR, "CD", "COD");
+			Add(Country.CookIslands, "CK", "COK");
+			Add(Country.CostaRica, "CR", "CRI");
+			Add(Country.Croatia, "HR", "HRV");
+			Add(Country.Cuba, "CU", "CUB");
+			Add(Country.Cyprus, "CY", "CYP");
+			Add(Country.CzechRepublic, "CZ", "CZE");
+			Add(Country.Denmark, "DK", "DNK");
+			Add(Country.Djibouti, "DJ", "DJI");
+			Add(Country.Dominica, "DM", "DMA");
+			Add(Country.DominicanRepublic, "DO", "DOM");
+			Add(Country.EastTimor, "TL", "TLS");
+			Add(Country.Ecuador, "EC", "ECU");
+			Add(Country.Egypt, "EG", "EGY");
+			Add(Country.ElSalvador, "SV", "SLV");
+			Add(Country.EquatorialGuinea, "GQ", "GNQ");
+			Add(Country.Eritrea, "ER", "ERI");
+			Add(Country.Estonia, "EE", "EST");
+			Add(Country.Ethiopia, "ET", "ETH");
+			Add(Country.ExternalTerritoriesofAustralia, "CX", "CXR", "CC", "CCK", "HM", "HMD");
+			Add(Country.FalklandIslands, "FK", "FLK");
+			Add(Country.FaroeIslands, "FO", "FRO");
+			Add(Country.FijiIslands, "FJ", "FJI");
+			Add(Country.Finland, "FI", "FIN");
+			Add(Country.France, "FR", "FRA");
+			Add(Country.FrenchGuiana, "GF", "GUF");
+			Add(Country.FrenchPolynesia, "PF", "PYF");
+			Add(Country.FrenchSouthernTerritories, "TF", "ATF");
+			Add(Country.Gabon, "GA", "GAB");
+			Add(Country.Gambia, "GM", "GMB");
+			Add(Country.Georgia, "GE", "GEO");
+			Add(Country.Germany, "DE", "DEU");
+			Add(Country.Ghana, "GH", "GHA");
+			Add(Country.Gibraltar, "GI", "GIB");
+			Add(Country.Greece, "GR", "GRC");
+			Add(Country.Greenland, "GL", "GRL");
+			Add(Country.Grenada, "GD", "GRD");
+			Add(Country.Guadeloupe, "GP", "GLP");
+			Add(Country.Guam, "GU", "GUM");
+			Add(Country.Guatemala, "GT", "GTM");
+			Add(Country.GuernseyandAlderney, "GG", "GGY");
+			Add(Country.Guinea, "GN", "GIN");
+			Add(Country.GuineaBissau, "GW", "GNB");
+			Add(Country.Guyana, "GY", "GUY");
+			Add(Country.Haiti, "HT", "HTI");
+			Add(Country.Honduras, "HN", "HND");
+			Add(Country.Hungary, "HU", "HUN");
+			Add(Country.Iceland, "IS", "ISL");
+			Add(Country.India, "IN", "IND");
+			Add(Country.Indonesia, "ID", "IDN");
+			Add(Country.Iran, "IR", "IRN");
+			Add(Country.Iraq, "IQ", "IRQ");
+			Add(Country.Israel, "IL", "ISR");
+			Add(Country.Italy, "IT", "ITA");
+			Add(Country.IvoryCoast, "CI", "CIV");
+			Add(Country.Jamaica, "JM", "JAM");
+			Add(Country.Japan, "JP", "JPN");
+			Add(Country.Jersey, "JE", "JEY");
+			Add(Country.Jordan, "JO", "JOR");
+			Add(Country.Kazakhstan, "KZ", "KAZ");
+			Add(Country.Kenya, "KE", "KEN");
+			Add(Country.Kiribati, "KI", "KIR");
+			Add(Country.NorthKorea, "KP", "PRK");
+			Add(Country.SouthKorea, "KR", "KOR");
+			Add(Country.Kuwait, "KW", "KWT");
+			Add(Country.Kyrgyzstan, "KG", "KGZ");
+			Add(Country.Laos, "LA", "LAO");
+			Add(Country.Latvia, "LV", "LVA");
+			Add(Country.Lebanon, "LB", "LBN");
+			Add(Country.Lesotho, "LS", "LSO");
+			Add(Country.Liberia, "LR", "LBR");
+			Add(Country.Libya, "LY", "LBY");
+			Add(Country.Liechtenstein, "LI", "LIE");
+			Add(Country.Lithuania, "LT", "LTU");
+			Add(Country.Luxembourg, "LU", "LUX");
+			Add(Country.Macedonia, "MK", "MKD");
+			Add(Country.Madagascar, "MG", "MDG");
+			Add(Country.Malawi, "MW", "MWI");
+			Add(Country.Malaysia, "MY", "MYS");
+			Add(Country.Maldives, "MV", "MDV");
+			Add(Country.Mali, "ML", "MLI");
+			Add(Country.Malta, "MT", "MLT");
+			Add(Country.MarshallIslands, "MH", "MHL");
+			Add(Country.Martinique, "MQ", "MTQ");
+			Add(Country.Mauritania, "MR", "MRT");
+			Add(Country.Mauritius, "MU", "MUS");
+			Add(Country.Mayotte, "YT", "MYT");
+			Add(Country.Micronesia, "FM", "FSM");
+			Add(Country.Moldova, "MD", "MDA");
+			Add(Country.Monaco, "MC", "MCO");
+			Add(Country.Mongolia, "MN", "MNG");
+			Add(Country.Montserrat, "MS", "MSR");
+			Add(Country.Morocco, "MA", "MAR");
+			Add(Country.Mozambique, "MZ", "MOZ");
+			Add(Country.Myanmar, "MM", "MMR");
+			Add(Country.Namibia, "NA", "NAM");
+			Add(Country.Nauru, "NR", "NRU");
+			Add(Country.Nepal, "NP", "NPL");
+			Add(Country.Netherlands, "NL", "NLD");
+			Add(Country.NetherlandsAntilles, "AN", "ANT");
+			Add(Country.NewCaledonia, "NC", "NCL");
+			Add(Country.NewZealand, "NZ", "NZL");
+			Add(Country.Nicaragua, "NI", "NIC");
+			Add(Country.Niger, "NE", "NER");
+			Add(Country.Nigeria, "NG", "NGA");
+			Add(Country.Niue, "NU", "NIU");
+			Add(Country.NorfolkIsland, "NF", "NFK");
+			Add(Country.NorthernMarianaIslands, "MP", "MNP");
+			Add(Country.Norway, "NO", "NOR");
+			Add(Country.Oman, "OM", "OMN");
+			Add(Country.Pakistan, "PK", "PAK");
+			Add(Country.Palau, "PW", "PLW");
+			Add(Country.Palestine, "PS", "PSE");
+			Add(Country.Panama, "PA", "PAN");
+			Add(Country.PapuaNewGuinea, "PG", "PNG");
+			Add(Country.Paraguay, "PY", "PRY");
+			Add(Country.Peru, "PE", "PER");
+			Add(Country.Philippines, "PH", "PHL");
+			Add(Country.Poland, "PL", "POL");
+			Add(Country.Portugal, "PT", "PRT");
+			Add(Country.PuertoRico, "PR", "PRI");
+			Add(Country.Qatar, "QA", "QAT");
+			Add(Country.Reunion, "RE", "REU");
+			Add(Country.Romania, "RO", "ROU");
+			Add(Country.Russia, "RU", "RUS");
+			Add(Country.Rwanda, "RW", "RWA");
+			Add(Country.SaintHelena, "SH", "SHN");
+			Add(Country.SaintKittsandNevis, "KN", "KNA");
+			Add(Country.SaintLucia, "LC", "LCA");
+			Add(Country.SaintPierreandMiquelon, "PM", "SPM");
+			Add(Country.SaintVincentandTheGrenadines, "VC", "VCT");
+			Add(Country.Samoa, "WS", "WSM");
+			Add(Country.SanMarino, "SM", "SMR");
+			Add(Country.SaudiArabia, "SA", "SAU");
+			Add(Country.Senegal, "SN", "SEN");
+			Add(Country.Serbia, "RS", "SRB");
+			Add(Country.Seychelles, "SC", "SYC");
+			Add(Country.SierraLeone, "SL", "SLE");
+			Add(Country.Singapore, "SG", "SGP");
+			Add(Country.Slovakia, "SK", "SVK");
+			Add(Country.Slovenia, "SI", "SVN");
+			Add(Country.SmallerTerritoriesofNorway, "BV", "BVT");
+			Add(Country.SmallerTerritoriesoftheUK, "GS", "SGS", "IO", "IOT", "PN", "PCN");
+			Add(Country.SolomonIslands, "SB", "SLB");
+			Add(Country.Somalia, "SO", "SOM");
+			Add(Country.SouthAfrica, "ZA", "ZAF");
+			Add(Country.Spain, "ES", "ESP");
+			Add(Country.SriLanka, "LK", "LKA");
+			Add(Country.Sudan, "SD", "SDN");
+			Add(Country.Suriname, "SR", "SUR");
+			Add(Country.SvalbardandJanMayen, "SJ", "SJM");
+			Add(Country.Swaziland, "SZ", "SWZ");
+			Add(Country.Sweden, "SE", "SWE");
+			Add(Country.Switzerland, "CH", "CHE");
+			Add(Country.Syria, "SY", "SYR");
+			Add(Country.SaoTomeandPrincipe, "ST", "STP");
+			Add(Country.Taiwan, "TW", "TWN");
+			Add(Country.Tajikistan, "TJ", "TJK");
+			Add(Country.Tanzania, "TZ", "TZA");
+			Add(Country.Thailand, "TH", "THA");
+			Add(Country.Togo, "TG", "TGO");
+			Add(Country.Tokelau, "TK", "TKL");
+			Add(Country.Tonga, "TO", "TON");
+			Add(Country.Tunisia, "TN", "TUN");
+			Add(Country.Turkey, "TR", "TUR");
+			Add(Country.Turkmenistan, "TM", "TKM");
+			Add(Country.TurksandCaicosIslands, "TC", "TCA");
+			Add(Country.Tuvalu, "TV", "TUV");
+			Add(Country.Uganda, "UG", "UGA");
+			Add(Country.Ukraine, "UA", "UKR");
+			Add(Country.UnitedArabEmirates, "AE", "ARE");
+			Add(Country.UnitedStatesMinorOutlyingIslands, "UM", "UMI");
+			Add(Country.Uruguay, "UY", "URY");
+			Add(Country.Uzbekistan, "UZ", "UZB");
+			Add(Country.Vanuatu, "VU", "VUT");
+			Add(Country.VaticanCity, "VA", "VAT");
+			Add(Country.Venezuela, "VE", "VEN");
+			Add(Country.Vietnam, "VN", "VNM");
+			Add(Country.VirginIslandsoftheUnitedStates, "VI", "VIR");
+			Add(Country.WallisandFutuna, "WF", "WLF");
+			Add(Country.WesternSahara, "EH", "ESH");
+			Add(Country.Yemen, "YE", "YEM");
+			Add(Country.Zambia, "ZM", "ZMB");
+			Add(Country.Zimbabwe, "ZW", "ZWE");
+			Add(Country.HongKong, "HK", "HKG");
+			Add(Country.Macau, "MO", "MAC");
+			Add(Country.Montenegro, "ME", "MNE");
+			Add(Country.Kosovo, "XK", "XKX");
+			Add(Country.SouthSudan, "SS", "SSD");
+		}
+
+		private static void Add(Country country, params string[] codes)
+		{
+			foreach (var code in codes)
+				CountryByCode.Add(code, country);
+		}
+
+		public static Country ToCountry(string code)
+		{
+			Country country;
+			if (code != null && CountryByCode.TryGetValue(code.Trim(), out country))
+				return country;
+			return Country.Unknown;
+		}
+	}
+}
