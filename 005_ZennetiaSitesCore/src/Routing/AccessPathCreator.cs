@@ -15,7 +15,7 @@ namespace Zennetia.Sites.Core.Routing
 	internal static class AccessPathCreator
 	{
 		/// <summary>
-		/// Converts to the geo base point, mapping Unknown to Access so that the point always has a
+		/// Converts to the geo base point, mapping None to Control so that the point always has a
 		/// concrete type.
 		/// </summary>
 		public static PathPoint ToGBPathPoint(this IAccessPathPoint point)
