@@ -30,6 +30,7 @@ namespace Zennetia.NavigationHost
             var host = new Host();
             host.MainThread.Attach();
             Device.PlatformServices = new HostPlatformServices(host.MainThread);
+            ExpressionSearch.Default = new HostExpressionSearch();
             DependencyService.Register<ISystemResourcesProvider, HostResourcesProvider>();
             host.Platform = new ConsolePlatform(storageFolder, location);
             host.App = new App(host.Platform, new MainThreadInvoker(), host.Platform, host.Platform);

@@ -519,7 +519,7 @@ namespace Zennetia.Navigation.Views
 
       btn.SetBinding(MenuButton.FontSizeProperty,
                      "InvalidateFlipSignal",
-                     BindingMode.TwoWay,
+                     BindingMode.OneWay,
                      new GenericFunctionConverter(_ => (object)UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
 
       btn.SetBinding(MenuButton.TextColorProperty, "CurrentPalette.MenuText");
@@ -529,7 +529,7 @@ namespace Zennetia.Navigation.Views
       {
         btn.SetBinding(MenuButton.ImageNameProperty,
                        "CurrentPalette.Mode",
-                       BindingMode.TwoWay,
+                       BindingMode.OneWay,
                        new DayNightIconFileNameConverter(() => icon));
       }
 

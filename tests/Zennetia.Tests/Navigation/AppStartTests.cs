@@ -46,18 +46,15 @@ namespace Zennetia.Tests.Navigation
         public void N3_EachMenuEntryOpensItsPageAndBackReturns()
         {
             var host = StartLoggedIn(NewStorage(), LatLon.Empty);
-            foreach (var (key, title) in new[] { ("/pages/feedback/feedback", "Feedback"), ("settings/menu/alerts", "Alerts"),
-                                                  ("/pages/navbar/settings", "Settings"), ("/buttons/help", "Help") })
+            foreach (var title in new[] { "Favourites", "Recent places", "Map data", "Feedback", "Alerts", "Settings", "Help" })
             {
-                host.MainThread.Invoke(() => App.SetPage(key));
-                host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(100));
+                Assert.Null(host.Execute("menu"));
+                Assert.Contains($"[{title}]", host.Screen());
+                Assert.Null(host.Execute("tap " + title));
                 Assert.Equal(title, host.VisiblePage.Title);
                 Assert.Null(host.Execute("back"));
                 Assert.Equal("Map", host.VisiblePage.Title);
             }
-            host.MainThread.Invoke(() => App.GoToPlaces(Zennetia.Navigation.Types.PlacesListType.Favourites));
-            host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(100));
-            Assert.Equal("Favourites", host.VisiblePage.Title);
         }
 
         [Fact]
