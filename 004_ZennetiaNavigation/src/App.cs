@@ -108,6 +108,7 @@ namespace Zennetia.Navigation
 
         void RegisterPages()
         {
+            RegisterAppData();
         }
 
         public static IColorScheme CurrentPalette => ColorPalette.CurrentPalette;

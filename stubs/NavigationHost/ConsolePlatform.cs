@@ -1,7 +1,9 @@
 // Part of the console stand-in for the phone (see Program.cs): what the device gives the app.
 // The storage folder is the one named at start; the shipped data (translations) is the folder
-// of this program; there is one place the vehicle stands, and no other apps to hand over to.
+// of this program; there is one place the vehicle stands; the other apps are those named as
+// installed (InstalledApps), and an app brought up is only noted (Launched).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using Zennetia.GeoBase;
@@ -36,9 +38,26 @@ namespace Zennetia.NavigationHost
 
         public void SetStatusBarContentToDark() { }
 
-        public bool IsInstalled(AppInfo appInfo) => false;
+        /// <summary>The packages of the other apps on this device.</summary>
+        public HashSet<string> InstalledApps { get; } = new HashSet<string>();
 
-        public void Launch(AppInfo appInfo) => Console.WriteLine($"[no app {appInfo.PackageName} on this device]");
+        /// <summary>The packages brought up, in order.</summary>
+        public List<string> Launched { get; } = new List<string>();
+
+        public bool IsInstalled(AppInfo appInfo) => IsInstalled(appInfo.PackageName);
+
+        public bool IsInstalled(string packageName) => InstalledApps.Contains(packageName);
+
+        public void Launch(AppInfo appInfo)
+        {
+            if (!IsInstalled(appInfo))
+            {
+                Console.WriteLine($"[no app {appInfo.PackageName} on this device]");
+                return;
+            }
+            Launched.Add(appInfo.PackageName);
+            Console.WriteLine($"[{appInfo.PackageName} brought up]");
+        }
 
         /// <summary>Where the vehicle stands (LatLon.Empty: unknown).</summary>
         public LatLon Location { get; set; }

@@ -41,6 +41,15 @@ namespace Zennetia.NavigationHost
             return host;
         }
 
+        /// <summary>An integrated app ("TYPE:PACKAGE") brings navigation up, as its intent would.</summary>
+        public void StartedBy(string typeAndPackage)
+        {
+            var parts = typeAndPackage.Split(':');
+            var type = (Zennetia.Navigation.AppRequests.IntegrateAppType)Enum.Parse(typeof(Zennetia.Navigation.AppRequests.IntegrateAppType), parts[0]);
+            MainThread.Invoke(() => TinyIoC.TinyIoCContainer.Current.Resolve<Zennetia.Navigation.AppRequests.AppRequestManager>().OnLaunchedBy(type, parts[1]));
+            MainThread.RunUntilIdle(Quiet);
+        }
+
         public Page VisiblePage => ScreenPrinter.VisiblePage(App);
 
         public string Screen() => ScreenPrinter.Print(VisiblePage);

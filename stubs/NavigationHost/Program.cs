@@ -6,7 +6,8 @@
 //   menu              open the main menu        back   go back        quit   stop
 // Options: --storage DIR (or ZENNETIA_STORAGE; default ./navigation-data): the app's private
 // folder (database, preferences, log); --location LAT,LON (or ZENNETIA_LOCATION): where the
-// vehicle stands.
+// vehicle stands; --apps PACKAGE,... : the other apps installed on the device; --started-by
+// TYPE:PACKAGE: the integrated fleet app (an IntegrateAppType) that brings navigation up.
 using System;
 using System.IO;
 using System.Threading;
@@ -20,10 +21,13 @@ namespace Zennetia.NavigationHost
         {
             string storage = Environment.GetEnvironmentVariable("ZENNETIA_STORAGE") ?? Path.Combine(Directory.GetCurrentDirectory(), "navigation-data");
             string location = Environment.GetEnvironmentVariable("ZENNETIA_LOCATION");
+            string apps = null, startedBy = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--storage") storage = args[i + 1];
                 else if (args[i] == "--location") location = args[i + 1];
+                else if (args[i] == "--apps") apps = args[i + 1];
+                else if (args[i] == "--started-by") startedBy = args[i + 1];
             }
             var position = LatLon.Empty;
             if (!string.IsNullOrEmpty(location))
@@ -34,6 +38,8 @@ namespace Zennetia.NavigationHost
             }
 
             var host = Host.Start(Path.GetFullPath(storage), position);
+            if (apps != null) host.Platform.InstalledApps.UnionWith(apps.Split(','));
+            if (startedBy != null) host.StartedBy(startedBy);
             Console.Write(host.Screen());
             string line;
             while ((line = ReadLine(host)) != null)

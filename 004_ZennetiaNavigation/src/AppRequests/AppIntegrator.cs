@@ -26,6 +26,8 @@ namespace Zennetia.Navigation.AppRequests
     {
         bool IsInstalled(AppInfo appInfo);
 
+        bool IsInstalled(string packageName);
+
         void Launch(AppInfo appInfo);
     }
 

@@ -6,5 +6,16 @@ namespace Zennetia.Navigation.AppRequests
     /// </summary>
     public class AppRequestManager
     {
+        /// <summary>The menu phrase of an integrated app of the given type.</summary>
+        public static string MenuPhrase(IntegrateAppType type) => "menu/integrated_app/" + type;
+
+        /// <summary>
+        /// An integrated fleet app started navigation: it becomes the app the menu hands back to.
+        /// </summary>
+        public void OnLaunchedBy(IntegrateAppType type, string packageName)
+        {
+            Logging.Logger.Log($"Started by {type} ({packageName}).");
+            AppIntegrator.IntegratedApp = new AppInfo(type, packageName, MenuPhrase(type));
+        }
     }
 }

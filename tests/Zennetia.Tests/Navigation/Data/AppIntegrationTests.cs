@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using TinyIoC;
+using Xunit;
+using Zennetia.GeoBase;
+using Zennetia.Navigation;
+using Zennetia.Navigation.Logging;
+using Zennetia.Navigation.Settings;
+using Zennetia.NavigationHost;
+
+namespace Zennetia.Tests.Navigation.Data
+{
+    [Collection("NavigationApp")]
+    public class AppIntegrationTests
+    {
+        internal static Host StartLoggedIn()
+        {
+            var storage = Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(storage);
+            Preferences.Initialize(storage);
+            Preferences.Set(Keys.LoginToken, "token");
+            return Host.Start(storage, LatLon.Empty);
+        }
+
+        [Fact]
+        public void N17_MenuOffersTheIntegratedAppTheDeviceHas_AndBringsItUpThroughTheIntent()
+        {
+            var host = StartLoggedIn();
+            host.StartedBy("WorkPlan:com.example.workplan");
+            host.Execute("menu");
+            Assert.DoesNotContain("[WorkPlan]", host.Screen());
+
+            host.Platform.InstalledApps.Add("com.example.workplan");
+            host.MainThread.Invoke(App.HideDrawer);
+            host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(50));
+            host.Execute("menu");
+            Assert.Contains("[WorkPlan]", host.Screen());
+            Assert.Null(host.Execute("tap WorkPlan"));
+            Assert.Equal(new[] { "com.example.workplan" }, host.Platform.Launched);
+        }
+
+        [Fact]
+        public void N18_TheLogIsWritten_AndItsNewestPartIsReadForFeedback()
+        {
+            var host = StartLoggedIn();
+            Logger.Log("first line");
+            Logger.Log("second line");
+            var log = File.ReadAllText(Path.Combine(host.Platform.ResourcePath(), "navigation.log"));
+            Assert.Contains("first line", log);
+
+            var center = TinyIoCContainer.Current.Resolve<ILogCenter>();
+            var attached = center.Read(TinyIoCContainer.Current.Resolve<ILoggingCache>(), 60);
+            Assert.InRange(attached.Length, 1, 60);
+            Assert.EndsWith("second line" + Environment.NewLine, attached);
+            Assert.DoesNotContain("first line", attached);
+        }
+    }
+}
