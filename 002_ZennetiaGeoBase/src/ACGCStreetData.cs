@@ -4,7 +4,6 @@ using System.Diagnostics;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Indexes;
-using Zennetia.GeoBase.Measurement;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase
@@ -216,7 +215,7 @@ namespace Zennetia.GeoBase
 		{
 			shortPostcode = _preferredPostcode;
 			return shortPostcode != null
-				? Zennetia.GeoBase.Util.Postcoder.GetFullPostcodeFromShortPostcode(FileNo, Country, shortPostcode, SearchedNumber, Names)
+				? Zennetia.GeoBase.Postcoder.GetFullPostcodeFromShortPostcode(FileNo, Country, shortPostcode, SearchedNumber, Names)
 				: shortPostcode;
 		}
 

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Internal.Demigod;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase
@@ -12,7 +11,7 @@ namespace Zennetia.GeoBase
 	/// An address, including regions, street names and numbers.
 	/// </summary>
 	[JSONSerializable]
-    [global::Android.Runtime.Preserve(AllMembers = true)]
+    [Preserve(AllMembers = true)]
 	public class Address
 	{
 		/// <summary>
@@ -20,7 +19,7 @@ namespace Zennetia.GeoBase
 		/// name or a highway name.
 		/// </summary>
 		[JSONSerializable]
-        [global::Android.Runtime.Preserve(AllMembers = true)]
+        [Preserve(AllMembers = true)]
 		public class NameInfo
 		{
 			/// <summary>

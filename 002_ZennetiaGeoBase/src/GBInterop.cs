@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using TimeZone = Zennetia.GeoBase.Internal.TimeZone; // fixes ambiguity caused by the System.TimeZone class
+using TimeZone = Zennetia.GeoBase.TimeZone; // fixes ambiguity caused by the System.TimeZone class
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Routing;

@@ -5,23 +5,6 @@ using Zennetia.GeoBase.Internal;
 // ReSharper disable once CheckNamespace
 namespace Zennetia.GeoBase
 {
-    [DeclareNativeEnum(NativeCompileConditions = NativeCompileConditions.WithGeoBaseCs)]
-    [Flags]
-    public enum DebugLogSet
-    {
-        /// <summary>
-        /// Each set is one bit so sets can be combined; All sets every bit.
-        /// </summary>
-        None            = 0,
-        AllCommon       = 1 << 0,
-        RouteDetail     = 1 << 1,
-        BackendRequests = 1 << 2,
-        VoiceRequests   = 1 << 3,
-        VoicePlaying    = 1 << 4,
-        VoiceDetail     = 1 << 5,
-        All             = ~0
-    }
-
     [Unobfuscated]
     // ReSharper disable once InconsistentNaming
     internal static class DebugLog

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Platform;
 
 using System.IO;
 
@@ -799,7 +798,7 @@ namespace Zennetia.GeoBase
 		public Routing.RoutingProfile RoutingProfile = null;
 		public Normalization.NormalizationTable NormTable = null;
 		public Addresses.AddressConvention AddressConvention = Addresses.AddressConvention.Unknown;
-		public Dictionary<Addresses.AddressEx.HeadingEnum, string> DirectionOnSign = new Dictionary<Addresses.AddressEx.HeadingEnum, string>();
+		public Dictionary<AddressEx.HeadingEnum, string> DirectionOnSign = new Dictionary<AddressEx.HeadingEnum, string>();
 		public Regex BasenameTrimmer = null;
 	}
 #pragma warning restore

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Zennetia.GeoBase.Geometry;
-using Zennetia.GeoBase.Measurement;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase

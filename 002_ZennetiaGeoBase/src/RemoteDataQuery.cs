@@ -8,6 +8,7 @@ using Zennetia.GeoBase.Util;
 using System;
 using System.Globalization;
 using System.Threading;
+using CancellationToken = Zennetia.GeoBase.Concurrency.CancellationToken;
 
 namespace Zennetia.GeoBase
 {

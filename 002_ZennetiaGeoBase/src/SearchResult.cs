@@ -8,7 +8,6 @@ namespace Zennetia.GeoBase
 	using Zennetia.GeoBase.Internal;
   using Zennetia.GeoBase.Exceptions;
   using Zennetia.GeoBase.Addresses;
-  using Zennetia.GeoBase.Tokens;
   using Zennetia.GeoBase.GeoCoding;
 
     /// <summary>

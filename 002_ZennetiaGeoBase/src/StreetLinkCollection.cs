@@ -81,7 +81,7 @@ namespace Zennetia.GeoBase
                     const int centerSize = 10;
 
                     // Figure out the width of the street.
-                    var laneCats = reverseGeoCode.StreetLink.Flags.LANE_CAT;
+                    var laneCats = reverseGeoCode.StreetLink.Flags.LANE_CAT - '0';
                     // Width is 10 m plus 10 m for each lane category, 5 m on each side; for
                     // example LANE_CAT 2 gives 10 + 5*2*2 = 30 m.
                     bufferSizeMeters = centerSize + bufferSizeWaysMeters*laneCats*2;

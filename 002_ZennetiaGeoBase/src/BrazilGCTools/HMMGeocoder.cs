@@ -5,7 +5,7 @@ using Zennetia.GeoBase;
 using Zennetia.GeoBase.GeoCoding;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
-using Substring = Zennetia.GeoBase.GeoCoding.AddressParser.Substring;
+using Substring = Zennetia.GeoBase.Geocoding.AddressParser.Substring;
 using Zennetia.GeoBase.Exceptions;
 using System.Reflection;
 using System.Linq;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace Zennetia.GeoBase.Diagnostics
 {
-  public delegate void LogEventHandler(LogEntry entry);
-
   /// <exclude/>
   public abstract class AbstractLogger:ILogger
   {

@@ -106,25 +106,6 @@ namespace Zennetia.GeoBase.Exceptions
 	}
 }
 
-namespace Zennetia.GeoBase.InternalAPI.Routing.AccessPath
-{
-	public class LinkWithIdNotFoundException : Exception
-	{
-		public LinkWithIdNotFoundException(string message)
-			: base(message)
-		{
-		}
-	}
-
-	public class InvalidAccessPathException : Exception
-	{
-		public InvalidAccessPathException(string message)
-			: base(message)
-		{
-		}
-	}
-}
-
 namespace Zennetia.GeoBase.Exceptions
 {
 	public class MapStyleVersionMismatchException : Exception

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Zennetia.GeoBase.Overlays;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Normalization;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using Android.Runtime;
+using Zennetia.GeoBase.Normalization;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Collections;
 using Zennetia.GeoBase.Geometry;

@@ -14,7 +14,7 @@ namespace Zennetia.GeoBase.Internal
 		/// </summary>
 		internal static void HandleError(GBError error, IntPtr nativeErrorMessage)
 		{
-			if (error == GBError.NoError)
+			if (error == GBError.None)
 			{
 				return;
 			}

@@ -12,7 +12,6 @@ using System.Threading;
 using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.GeoStream;
-using Zennetia.GeoBase.Mapping.VectorStyles;
 using Zennetia.GeoBase.Serialization;
 using JSONObject = Zennetia.GeoBase.Serialization.JSONObject;
 using SerializationException = Zennetia.GeoBase.Exceptions.SerializationException;

@@ -42,6 +42,11 @@ namespace Zennetia.GeoBase.Internal
 			HeaderName = headerName;
 			EnumName = enumName;
 		}
+
+		public MakeNativeEnum(string headerName)
+		{
+			HeaderName = headerName;
+		}
 	}
 
 	[AttributeUsage(AttributeTargets.Enum)]

@@ -11,7 +11,6 @@ namespace Zennetia.GeoBase.Internal
     using System.Text;
 
     using Zennetia.GeoBase;
-    using Zennetia.GeoBase.BaseTypes;
     using Zennetia.GeoBase.Serialization;
     using Zennetia.GeoBase.Routing;
 

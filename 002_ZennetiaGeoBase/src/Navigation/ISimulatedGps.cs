@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Utilities;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using Thread = System.Threading.Thread; // Needed due to conflicting declarations on Android
 

@@ -1,6 +1,5 @@
 using System;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Utilities;
 using Zennetia.GeoBase.Repositories;
 namespace Zennetia.GeoBase.Normalization
 {

@@ -1,4 +1,3 @@
-using Zennetia.GeoBase.BinaryFileFormats;
 using Zennetia.GeoBase.Internal;
 
 namespace Zennetia.GeoBase.Repositories

@@ -8,7 +8,6 @@ using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
 using System.Security;
-using Zennetia.GeoBase.DataHandling;
 
 namespace Zennetia.GeoBase.Repositories
 {

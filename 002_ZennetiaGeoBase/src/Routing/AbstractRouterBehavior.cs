@@ -1,5 +1,4 @@
 using System;
-using Zennetia.GeoBase.Routing.Internal;
 
 namespace Zennetia.GeoBase.Routing
 {

@@ -1,7 +1,5 @@
-using Zennetia.GeoBase.Composite;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
-using Preserve = Android.Runtime.PreserveAttribute;
 
 namespace Zennetia.GeoBase.Routing
 {

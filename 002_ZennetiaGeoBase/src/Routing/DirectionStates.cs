@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Zennetia.GeoBase.Exceptions;
-using Zennetia.GeoBase.Marshalling.Routing;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Preserve = Android.Runtime.PreserveAttribute;
-using Zennetia.GeoBase.Composite;
 using Zennetia.GeoBase.Internal;
 
 namespace Zennetia.GeoBase.Routing

@@ -22,6 +22,6 @@ namespace Zennetia.GeoBase.Routing
 		/// <summary>
 		/// A new value is built on every read from the event's raw distance and its units.
 		/// </summary>
-		public GeoBase.DistanceValue NoteDistance { get { return new GeoBase.DistanceValue(dir.NoteDistance, Dir.Units); } }
+		public DistanceValue NoteDistance { get { return new DistanceValue(dir.NoteDistance, Dir.Units); } }
 	}
 }

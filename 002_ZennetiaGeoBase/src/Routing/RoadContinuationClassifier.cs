@@ -3,7 +3,6 @@
 using System;
 using System.Linq;
 using Zennetia.GeoBase.Navigation;
-using Zennetia.GeoBase.Utilities;
 
 #endregion
 

@@ -11,7 +11,6 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internal.Routing;
 using Zennetia.GeoBase.Internal.Routing.ContractionHierarchy;
-using Zennetia.GeoBase.Native;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Util;
@@ -299,7 +298,7 @@ namespace Zennetia.GeoBase.Routing
                 }
                 else if (node2.Attributes.GetNamedItem("Break") != null)
                 {
-                    stop3 = new Zennetia.GeoBase.Routing.Break(node2);
+                    stop3 = new Zennetia.GeoBase.Break(node2);
                 }
                 else
                 {
@@ -758,7 +757,7 @@ namespace Zennetia.GeoBase.Routing
             }
             set
             {
-                if (value is Zennetia.GeoBase.Routing.Waypoint)
+                if (value is Zennetia.GeoBase.Waypoint)
                 {
                     throw new WaypointStartEndException();
                 }
@@ -940,7 +939,7 @@ namespace Zennetia.GeoBase.Routing
             }
             set
             {
-                if (value is Zennetia.GeoBase.Routing.Waypoint)
+                if (value is Zennetia.GeoBase.Waypoint)
                 {
                     throw new WaypointStartEndException();
                 }

@@ -112,7 +112,7 @@ namespace Zennetia.GeoBase.Routing
 
         void DumpNetwork(string p, bool p_2);
 
-        List<ConstraintLinks> GetConstraints(LatLon latLon, uint p, TimeZones.TimeZone tz, bool validOnly);
+        List<ConstraintLinks> GetConstraints(LatLon latLon, uint p, Zennetia.GeoBase.TimeZone tz, bool validOnly);
 
         /// <summary>
         /// The return value is the route cost; travel time comes back separately through time, and
@@ -122,7 +122,7 @@ namespace Zennetia.GeoBase.Routing
 
         Internal.Routing.RouteCalcInfo GetCalcInfo();
 
-        List<ConstraintLinks> GetConstraints(LatLon latLon, uint p, TimeZones.TimeZone tz);
+        List<ConstraintLinks> GetConstraints(LatLon latLon, uint p, Zennetia.GeoBase.TimeZone tz);
 
         void RoutingGetIntersectionInfo(LatLon latLon, ref GBMarshalHelper.gb_address gba, ref GBMarshalHelper.geocode_extra_info gei);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Security;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Transactional;
 using Zennetia.GeoBase.TruckAttributes;
 
 namespace Zennetia.GeoBase.Routing

@@ -19,12 +19,12 @@ namespace Zennetia.GeoBase.Routing
     /// <param name="time">The time of day.</param>
     /// <param name="timezone">The timezone of ConstraintPoint</param>
     /// <returns>A bool which is true if the key can access the constraint.</returns>
-    public delegate bool KeyAccessPredicate(LatLon constraintStart, LatLon constraintEnd, ulong linkId, DateTime time, TimeZones.TimeZone timezone);
+    public delegate bool KeyAccessPredicate(LatLon constraintStart, LatLon constraintEnd, ulong linkId, DateTime time, Zennetia.GeoBase.TimeZone timezone);
     /// <summary>
     /// Native-facing form of KeyAccessPredicate: the time is a raw ulong and the result an int,
     /// where non-zero grants access.
     /// </summary>
-    internal delegate int KeyAccessPredicateInt(LatLon constraintStart, LatLon constraintEnd, ulong linkId, ulong time, TimeZones.TimeZone timezone);
+    internal delegate int KeyAccessPredicateInt(LatLon constraintStart, LatLon constraintEnd, ulong linkId, ulong time, Zennetia.GeoBase.TimeZone timezone);
 
     /// <summary>
     /// A delegate function to adjust the cost of a link while routing.

@@ -11,7 +11,7 @@ namespace Zennetia.GeoBase.Traffic
         /// <summary>
         /// Without a timezone, the time is interpreted in a way the implementation decides.
         /// </summary>
-        TrafficInfo GetTrafficInfo(ulong linkId, TrafficDirectionType direction, DateTime time, TimeZones.TimeZone timezone);
+        TrafficInfo GetTrafficInfo(ulong linkId, TrafficDirectionType direction, DateTime time, Zennetia.GeoBase.TimeZone timezone);
 
         DateTime CreatedTime { get; }
     }
@@ -22,7 +22,7 @@ namespace Zennetia.GeoBase.Traffic
     public interface ITrafficSource : IGenericTrafficSource
     {
         TrafficInfo GetTrafficInfo(string tmc, DateTime time);
-        TrafficInfo GetTrafficInfo(string tmc, DateTime time, TimeZones.TimeZone timezone);
+        TrafficInfo GetTrafficInfo(string tmc, DateTime time, Zennetia.GeoBase.TimeZone timezone);
 
         DateTime CreatedTime { get; }
     }

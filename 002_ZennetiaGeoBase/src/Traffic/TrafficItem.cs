@@ -15,7 +15,7 @@ namespace Zennetia.GeoBase.Traffic
 
         ulong LinkId { get; }
         DateTime Time { get; }
-        TimeZones.TimeZone? TimeZone { get; }
+        Zennetia.GeoBase.TimeZone? TimeZone { get; }
 
         /// <summary>
         /// Kept for compatibility; a link can carry several TMC codes, which only TMCs returns.

@@ -3,7 +3,7 @@ using System.Net;
 
 namespace Zennetia.GeoBase.GeoStream.Authentication
 {
-	/// <summary>The authentication server refused a sign-in or a token.</summary>
+	/// <summary>The authentication server refused a sign-in or a token; the classes below are its kinds.</summary>
 	public class AuthenticationException : Exception
 	{
 		public AuthenticationException(string message)
@@ -12,7 +12,7 @@ namespace Zennetia.GeoBase.GeoStream.Authentication
 		}
 	}
 
-	public class UnauthorizedException : Exception
+	public class UnauthorizedException : AuthenticationException
 	{
 		public UnauthorizedException()
 			: base("The user is not authorized.")
@@ -20,7 +20,7 @@ namespace Zennetia.GeoBase.GeoStream.Authentication
 		}
 	}
 
-	public class AuthenticationRequiredException : Exception
+	public class AuthenticationRequiredException : AuthenticationException
 	{
 		public AuthenticationRequiredException()
 			: base("The server requires authentication.")
@@ -28,7 +28,7 @@ namespace Zennetia.GeoBase.GeoStream.Authentication
 		}
 	}
 
-	public class AuthenticationTokenExpiredException : Exception
+	public class AuthenticationTokenExpiredException : AuthenticationException
 	{
 		public AuthenticationTokenExpiredException()
 			: base("The authentication token has expired.")
@@ -36,7 +36,7 @@ namespace Zennetia.GeoBase.GeoStream.Authentication
 		}
 	}
 
-	public class ImmutableTokenException : Exception
+	public class ImmutableTokenException : AuthenticationException
 	{
 		public ImmutableTokenException()
 			: base("The authentication token cannot be changed.")
@@ -44,7 +44,7 @@ namespace Zennetia.GeoBase.GeoStream.Authentication
 		}
 	}
 
-	public class RequestedValidTimeTooLongException : Exception
+	public class RequestedValidTimeTooLongException : AuthenticationException
 	{
 		public RequestedValidTimeTooLongException(uint maximumSeconds)
 			: base("The requested token lifetime is too long; the most allowed is " + maximumSeconds + " seconds.")
@@ -52,7 +52,7 @@ namespace Zennetia.GeoBase.GeoStream.Authentication
 		}
 	}
 
-	public class UnauthorizedIpException : Exception
+	public class UnauthorizedIpException : AuthenticationException
 	{
 		public UnauthorizedIpException(IPAddress address)
 			: base("Requests from " + address + " are not authorized.")

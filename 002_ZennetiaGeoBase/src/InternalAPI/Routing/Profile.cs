@@ -1,4 +1,3 @@
-using Zennetia.GeoBase.Internal.Yellow;
 
 namespace Zennetia.GeoBase.InternalAPI.Routing
 {

@@ -1,0 +1,36 @@
+using Zennetia.GeoBase.Navigation;
+
+namespace Zennetia.GeoBase.Routing
+{
+	/// <summary>
+	/// A distance given in radians, read in the main unit of a unit system: kilometres for
+	/// Metric, miles for the imperial systems and metres when the system is unknown.
+	/// </summary>
+	public struct DistanceValue
+	{
+		public DistanceValue(double radians, UnitSystem units)
+			: this()
+		{
+			Units = units;
+			Value = MathUtil.DistToUnits(radians, FindPrimaryDistanceUnit(units));
+		}
+
+		public double Value { get; private set; }
+
+		public UnitSystem Units { get; private set; }
+
+		public static DistanceUnit FindPrimaryDistanceUnit(UnitSystem units)
+		{
+			switch (units)
+			{
+				case UnitSystem.Metric:
+					return DistanceUnit.KILOMETERS;
+				case UnitSystem.ImperialFeet:
+				case UnitSystem.ImperialYards:
+					return DistanceUnit.MILES;
+				default:
+					return DistanceUnit.METERS;
+			}
+		}
+	}
+}
