@@ -4,6 +4,7 @@ using System.Diagnostics;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Indexes;
+using Zennetia.GeoBase.Measurement;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Internal.Demigod;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Measurement;
 
 #endregion
 

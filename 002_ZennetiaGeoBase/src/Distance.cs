@@ -1,4 +1,4 @@
-namespace Zennetia.GeoBase
+namespace Zennetia.GeoBase.Measurement
 {
 	/// <summary>A length with its unit, e.g. new Distance(400, DistanceUnit.METERS).</summary>
 	public struct Distance

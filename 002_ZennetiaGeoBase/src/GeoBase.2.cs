@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Platform;
 
 using System.IO;
 

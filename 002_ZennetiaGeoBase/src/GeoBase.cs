@@ -13,6 +13,9 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
+using Zennetia.GeoBase.STD_Containers;
+using Zennetia.GeoBase.STD_Containers.cpp;
+using Zennetia.GeoBase.Search.Parsers;
 
 namespace Zennetia.GeoBase
 {

@@ -5,6 +5,7 @@ using System.IO;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Util;
+using Zennetia.GeoBase.Measurement;
 
 namespace Zennetia.GeoBase
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Zennetia.GeoBase.Geometry;
+using Zennetia.GeoBase.Measurement;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase

@@ -29,7 +29,7 @@ namespace Zennetia.GeoBase
         /// <param name="angle">Angle of the box (not currently supported)</param>
         /// <param name="which">Which mask to test against</param>
         /// <returns>True if available, false if already occupied.</returns>
-		public abstract bool Test( Rectangle rect, int buffer, double angle, RenderMask which );
+		public abstract bool Test( System.Drawing.Rectangle rect, int buffer, double angle, RenderMask which );
 
         /// <summary>
         /// Test if <see cref="RenderMask.Primary"/> is free to render a box of the given <see cref="Rectangle"/>.
@@ -38,7 +38,7 @@ namespace Zennetia.GeoBase
         /// <param name="buffer">Reserved space around this box.</param>
         /// <param name="angle">Angle of the box (not currently supported)</param>
         /// <returns>True if available, false if already occupied.</returns>
-        public abstract bool Test( Rectangle rect, int buffer, double angle );
+        public abstract bool Test( System.Drawing.Rectangle rect, int buffer, double angle );
 
         /// <summary>
         /// Test if a particular <see cref="RenderMask"/> is available to render a box with the given parameters.
@@ -75,7 +75,7 @@ namespace Zennetia.GeoBase
         /// <param name="buffer">Reserved space around this box.</param>
         /// <param name="angle">Angle of the box (not currently supported)</param>
         /// <param name="which">Which mask to place at</param>
-        public abstract void Place( Rectangle rect, int buffer, double angle, RenderMask which );
+        public abstract void Place( System.Drawing.Rectangle rect, int buffer, double angle, RenderMask which );
 
 		/// <summary>
         /// Place <see cref="RenderMask.Primary"/> at the designated <see cref="Rectangle"/>.
@@ -83,7 +83,7 @@ namespace Zennetia.GeoBase
         /// <param name="rect">Bounds you are placing.</param>
         /// <param name="buffer">Reserved space around this box.</param>
         /// <param name="angle">Angle of the box (not currently supported)</param>
-        public abstract void Place( Rectangle rect, int buffer, double angle );
+        public abstract void Place( System.Drawing.Rectangle rect, int buffer, double angle );
 
         /// <summary>
         /// Place a particular <see cref="RenderMask"/> at the designated bounds.
@@ -171,11 +171,11 @@ namespace Zennetia.GeoBase
             _maskSize = map.Size;
         }
 
-        public override bool Test( Rectangle rect, int buffer, double angle, RenderMask which )
+        public override bool Test( System.Drawing.Rectangle rect, int buffer, double angle, RenderMask which )
         {
             return Test(rect.X, rect.Y, rect.Width, rect.Height, buffer, angle, which);
         }
-        public override bool Test( Rectangle rect, int buffer, double angle )
+        public override bool Test( System.Drawing.Rectangle rect, int buffer, double angle )
 	    {
             return Test(rect, buffer, angle, RenderMask.Primary);
         }
@@ -205,11 +205,11 @@ namespace Zennetia.GeoBase
             return Test(x, y, width, height, buffer, angle, RenderMask.Primary);
         }
 
-        public override void Place( Rectangle rect, int buffer, double angle, RenderMask which )
+        public override void Place( System.Drawing.Rectangle rect, int buffer, double angle, RenderMask which )
 	    {
             Place(rect.X, rect.Y, rect.Width, rect.Height, buffer, angle, which);
         }
-        public override void Place( Rectangle rect, int buffer, double angle )
+        public override void Place( System.Drawing.Rectangle rect, int buffer, double angle )
 	    {
             Place(rect, buffer, angle, RenderMask.Primary);
         }

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Zennetia.GeoBase.Collection;
 using Zennetia.GeoBase.Database;
 using Zennetia.GeoBase.Internal;
 

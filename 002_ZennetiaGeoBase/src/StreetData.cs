@@ -7,6 +7,7 @@ using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Indexes;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Measurement;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase

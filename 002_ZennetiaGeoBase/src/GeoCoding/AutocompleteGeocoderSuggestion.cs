@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using Zennetia.GeoBase.Overlays;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Normalization;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Zennetia.GeoBase.Indexes;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Util;
+using Zennetia.GeoBase.Measurement;
 
 namespace Zennetia.GeoBase.Geocoding
 {  

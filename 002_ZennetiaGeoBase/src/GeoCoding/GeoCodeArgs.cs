@@ -1,5 +1,6 @@
 using System;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Logging;
 using System.Linq;
 
 namespace Zennetia.GeoBase.Geocoding {

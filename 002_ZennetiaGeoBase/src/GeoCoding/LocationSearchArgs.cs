@@ -1,5 +1,6 @@
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Platforms;
 
 namespace Zennetia.GeoBase.Geocoding {
     [JSONSerializable]

@@ -1,4 +1,5 @@
 using System;
+using Zennetia.GeoBase.Internal.Geocoding;
 
 namespace Zennetia.GeoBase.Internal
 {

@@ -12,6 +12,7 @@ using System.Threading;
 using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.GeoStream;
+using Zennetia.GeoBase.Mapping.VectorStyles;
 using Zennetia.GeoBase.Serialization;
 using JSONObject = Zennetia.GeoBase.Serialization.JSONObject;
 using SerializationException = Zennetia.GeoBase.Exceptions.SerializationException;
@@ -1409,7 +1410,7 @@ namespace Zennetia.GeoBase.Internal
             AddSurrogate(typeof(LatLon[]), new LatLonArraySurrogate());
             AddSurrogate(typeof(Exception), new ExceptionSurrogate());
             AddSurrogate(typeof(Type), new TypeSurrogate());
-            AddSurrogate(typeof(Rectangle), new RectangleSurrogate());
+            AddSurrogate(typeof(System.Drawing.Rectangle), new RectangleSurrogate());
             AddSurrogate(typeof(Point), new PointSurrogate());
             AddSurrogate(typeof(Set<string>), new SetSurrogate<string>());
 

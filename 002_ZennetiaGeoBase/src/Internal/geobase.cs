@@ -11,6 +11,7 @@ namespace Zennetia.GeoBase.Internal
     using System.Text;
 
     using Zennetia.GeoBase;
+    using Zennetia.GeoBase.BaseTypes;
     using Zennetia.GeoBase.Serialization;
     using Zennetia.GeoBase.Routing;
 
@@ -403,7 +404,7 @@ namespace Zennetia.GeoBase.Internal
         /// <param name="info">Serialization info object into which the values of the object will be stored.</param>
         public void Serialize(Object obj, SerializationInfo info)
         {
-            var rect = (Rectangle)obj;
+            var rect = (System.Drawing.Rectangle)obj;
             info.AddValue("x", rect.X);
             info.AddValue("y", rect.Y);
             info.AddValue("width", rect.Width);
@@ -419,7 +420,7 @@ namespace Zennetia.GeoBase.Internal
         public Object Deserialize(SerializationInfo info, Type expectedType)
         {
             // GetInt32 throws if any of the four members is missing.
-            return new Rectangle(info.GetInt32("x"), info.GetInt32("y"), info.GetInt32("width"), info.GetInt32("height"));
+            return new System.Drawing.Rectangle(info.GetInt32("x"), info.GetInt32("y"), info.GetInt32("width"), info.GetInt32("height"));
         }
 
         /// <summary>

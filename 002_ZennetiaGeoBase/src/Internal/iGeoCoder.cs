@@ -1,3 +1,4 @@
+using Zennetia.GeoBase.Internal.Geocoding;
 
 
 namespace Zennetia.GeoBase.Internal

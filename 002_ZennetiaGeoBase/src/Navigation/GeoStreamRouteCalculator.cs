@@ -1,9 +1,11 @@
 using System;
 using Zennetia.GeoBase.Concurrency;
+using Zennetia.GeoBase.Datum;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internationalization;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
+using Zennetia.GeoBase.Routing.Restrictions;
 
 namespace Zennetia.GeoBase.Navigation
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Zennetia.GeoBase.Geometries;
 using Zennetia.GeoBase.Repositories;
 
 namespace Zennetia.GeoBase.Navigation

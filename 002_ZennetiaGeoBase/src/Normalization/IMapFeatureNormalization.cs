@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.BinaryFileFormats;
 
 namespace Zennetia.GeoBase.Normalization
 {

@@ -8,6 +8,7 @@ using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.GeoStream.Authentication;
 using Zennetia.GeoBase.GeoStream.Server;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.JSON;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Serialization;
 using Zennetia.GeoBase.Traffic;

@@ -8,6 +8,7 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.JSON;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Transactional;
 using Zennetia.GeoBase.Normalization;

@@ -8,6 +8,7 @@ using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
 using System.Security;
+using Zennetia.GeoBase.DataHandling;
 
 namespace Zennetia.GeoBase.Repositories
 {

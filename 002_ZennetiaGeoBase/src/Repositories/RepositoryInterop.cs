@@ -1,5 +1,6 @@
 using System;
 using Zennetia.GeoBase.Internal;
+using Zennetia.Flex;
 using Zennetia.GeoBase.Routing;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;

@@ -1,3 +1,4 @@
+using Zennetia.GeoBase.Composite;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Zennetia.GeoBase.Exceptions;
+using Zennetia.GeoBase.Marshalling.Routing;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 

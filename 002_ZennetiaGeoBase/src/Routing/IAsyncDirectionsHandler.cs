@@ -1,5 +1,6 @@
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Concurrency;
+using Zennetia.GeoBase.Utilities;
 
 namespace Zennetia.GeoBase.Routing
 {

@@ -2,8 +2,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Zennetia.GeoBase.Geometry;
+using Zennetia.GeoBase.Graph;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Internal.Serialization;
 using Zennetia.GeoBase.IO;
+using Zennetia.GeoBase.Mapping.Icons;
 using Zennetia.GeoBase.Navigation;
 
 namespace Zennetia.GeoBase.Routing

@@ -8,9 +8,11 @@ using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Diagnostics;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Internal.Parsing;
 using Zennetia.GeoBase.Internal.Routing;
 using Zennetia.GeoBase.Internationalization;
 using Zennetia.GeoBase.Navigation;
+using Zennetia.GeoBase.Optimizing;
 using Zennetia.GeoBase.Traffic;
 using Zennetia.GeoBase.Util;
 

@@ -3,6 +3,9 @@ using System.Linq;
 
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Internal.Routing.Cache;
+using Zennetia.GeoBase.Internal.Routing.Common;
+using Zennetia.GeoBase.Routing.Common;
 using Zennetia.GeoBase.Internal.Routing.ContractionHierarchy;
 using Zennetia.GeoBase.Concurrency;
 

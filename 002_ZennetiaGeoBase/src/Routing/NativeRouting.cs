@@ -8,9 +8,12 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internal.Routing;
 using Zennetia.GeoBase.InternalAPI.Routing.AccessPath;
+using Zennetia.GeoBase.Routing.DirectionsGenerationProvider;
 using Zennetia.GeoBase.USA.Routing.DirectionsGenerationHelperClasses;
 using Zennetia.GeoBase.Util;
+using Zennetia.GeoBase.Util.Comparer;
 using Zennetia.GeoBase.Concurrency;
+using Zennetia.GeoBase.Drill;
 
 namespace Zennetia.GeoBase.Routing
 {

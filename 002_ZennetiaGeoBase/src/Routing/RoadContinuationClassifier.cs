@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using Zennetia.GeoBase.Navigation;
+using Zennetia.GeoBase.Utilities;
 
 #endregion
 

@@ -2,6 +2,7 @@ using System;
 using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
+using Zennetia.GeoBase.Wrappers;
 
 
 namespace Zennetia.GeoBase.Routing

@@ -5,6 +5,7 @@ using System.Reflection;
 using Zennetia.GeoBase.Diagnostics;
 using Zennetia.GeoBase.Exceptions;
 using ZennetiaJSON = Zennetia.GeoBase.Nii.JSON;
+using Zennetia.GeoBase.Utility;
 
 
 namespace Zennetia.GeoBase.Serialization

@@ -3,6 +3,7 @@
 using System;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internal.Routing;
+using Zennetia.GeoBase.InternalAPI.Routing.Multithreading;
 
 using Zennetia.GeoBase.Concurrency;
 

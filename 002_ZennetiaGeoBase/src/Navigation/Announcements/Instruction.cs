@@ -1,6 +1,8 @@
 using System;
 using System.Text.RegularExpressions;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Navigation.Announcements.Xml;
+using Zennetia.GeoBase.Parsing.Shared;
 using Zennetia.GeoBase.Routing;
 using Zennetia.GeoBase.Util;
 

@@ -8,6 +8,7 @@ using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
+using Zennetia.GeoBase.Routing.Intersection;
 
 namespace Zennetia.GeoBase.InternalAPI.Routing.AccessPath
 {

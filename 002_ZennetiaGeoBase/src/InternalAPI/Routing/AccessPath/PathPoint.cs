@@ -3,7 +3,9 @@ namespace Zennetia.GeoBase.InternalAPI.Routing.AccessPath
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
 
+    using Zennetia.GeoBase.Integral;
     using Zennetia.GeoBase.Internal;
+    using Zennetia.GeoBase.Routing.Intersection;
 
     [System.Serializable]
     public struct PathPoint
