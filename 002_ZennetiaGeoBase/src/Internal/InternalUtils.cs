@@ -37,15 +37,14 @@ namespace Zennetia.GeoBase.Internal
 			PrefixName = prefixName;
 		}
 
+		public MakeNativeEnum(string headerName) : this(headerName, null, null)
+		{
+		}
+
 		public MakeNativeEnum(string headerName, string enumName)
 		{
 			HeaderName = headerName;
 			EnumName = enumName;
-		}
-
-		public MakeNativeEnum(string headerName)
-		{
-			HeaderName = headerName;
 		}
 	}
 
