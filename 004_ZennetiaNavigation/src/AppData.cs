@@ -40,6 +40,8 @@ namespace Zennetia.Navigation
             container.Register<ILoggingCache>(logCache);
             container.Register<ILogCenter>(new LogCenter());
 
+            // On the device, its network statistics report the data used.
+            if (Android.App.Application.Context != null) container.Register<IDataUsageReporter>(new AndroidDataUsageReporter());
             Func<IDataUsageReporter> reporter = () => container.TryResolve(out IDataUsageReporter r) ? r : null;
             var tripMonitor = new DataUsageMonitor(reporter, () => null);
             var scheduledMonitor = new DataUsageMonitor(reporter, () => TimeSpan.FromMinutes(_preferences.ScheduledDataUsageReportIntervalMins));
@@ -47,6 +49,8 @@ namespace Zennetia.Navigation
             container.Register<IDataUsageMonitor>(scheduledMonitor, "scheduledDataUsageMonitor");
             if (_preferences.IsTripDataUsageReportEnabled) tripMonitor.Start();
             if (_preferences.IsScheduledDataUsageReportEnabled) scheduledMonitor.Start();
+
+            StartHos();
         }
 
         /// <summary>Takes up the stored manifests and goes on with the downloads that ran.</summary>

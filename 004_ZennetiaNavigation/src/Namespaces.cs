@@ -4,9 +4,12 @@ namespace Zennetia.Navigation.Abstractions { }
 namespace Zennetia.Navigation.Annotations { }
 namespace Zennetia.Navigation.DependencyInjection { }
 namespace Zennetia.Navigation.Fx { }
+namespace Zennetia.Navigation.Gis { }
 namespace Zennetia.Navigation.Interaction { }
+namespace Zennetia.Navigation.Native { }
 namespace Zennetia.Navigation.Properties { }
 namespace Zennetia.Navigation.Reports { }
 namespace Zennetia.Navigation.Survey { }
 namespace Zennetia.Navigation.TDE.Nav { }
 namespace Zennetia.Navigation.Transitions { }
+namespace Zennetia.Navigation.UI.Controls { }

@@ -1,6 +1,7 @@
 // Part of the console stand-in for the phone (see Program.cs): starts the app the way the phone
 // does (platform services, then App) and carries out the driver's typed commands.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
@@ -25,7 +26,7 @@ namespace Zennetia.NavigationHost
         public App App { get; private set; }
 
         /// <summary>Starts the app on the calling thread, which becomes its UI thread.</summary>
-        public static Host Start(string storageFolder, LatLon location)
+        public static Host Start(string storageFolder, LatLon location, IEnumerable<string> installedApps = null)
         {
             var host = new Host();
             host.MainThread.Attach();
@@ -33,6 +34,9 @@ namespace Zennetia.NavigationHost
             ExpressionSearch.Default = new HostExpressionSearch();
             DependencyService.Register<ISystemResourcesProvider, HostResourcesProvider>();
             host.Platform = new ConsolePlatform(storageFolder, location);
+            if (installedApps != null) host.Platform.InstalledApps.UnionWith(installedApps);
+            Android.App.Application.Context = new HostContext(host.Platform, host.MainThread);
+            Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
             host.App = new App(host.Platform, new MainThreadInvoker(), host.Platform, host.Platform);
             // The migration runs in the background; the page after it comes through the UI thread.
             var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(30);

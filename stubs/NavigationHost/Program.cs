@@ -37,8 +37,7 @@ namespace Zennetia.NavigationHost
                                       double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
             }
 
-            var host = Host.Start(Path.GetFullPath(storage), position);
-            if (apps != null) host.Platform.InstalledApps.UnionWith(apps.Split(','));
+            var host = Host.Start(Path.GetFullPath(storage), position, apps?.Split(','));
             if (startedBy != null) host.StartedBy(startedBy);
             Console.Write(host.Screen());
             string line;

@@ -11,9 +11,9 @@ namespace Zennetia.Navigation.Helpers
     /// </summary>
     public class HosClockFormatter : IValueConverter
     {
-        private HosViewModel _viewModel;
+        private BelbemexHosViewModel _viewModel;
 
-        public HosClockFormatter(HosViewModel viewModel)
+        public HosClockFormatter(BelbemexHosViewModel viewModel)
         {
             _viewModel = viewModel;
         }

@@ -47,6 +47,9 @@ namespace Zennetia.Navigation.ViewModels
             }
         }
 
+        /// <summary>True while the HOS service gives no data.</summary>
+        public bool IsUnavailable => !BelbemexHosData.IsAvailable;
+
         public static string PropertyNameLabel = "Label";
         public string Label
         {

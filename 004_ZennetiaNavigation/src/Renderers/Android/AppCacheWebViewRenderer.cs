@@ -36,7 +36,7 @@ namespace Zennetia.Navigation.Renderers.Android
                     {
                         // The cache path is set only when the new element is this app's web view
                         // type; otherwise no custom path is given.
-                        Control.Settings.SetAppCachePath($"{webView.DevicePlatform.GetResourcePath()}/webcache");
+                        Control.Settings.SetAppCachePath($"{webView.DevicePlatform.ResourcePath()}/webcache");
                     }
                 }
             }

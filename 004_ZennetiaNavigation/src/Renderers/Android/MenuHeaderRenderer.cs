@@ -4,7 +4,7 @@ using Android.Views;
 using Zennetia.Navigation.Views;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: Xamarin.Forms.ExportRenderer(typeof(MenuHeader),
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MenuHeaderBackground),
     typeof(global::Zennetia.Navigation.Renderers.Android.MenuHeaderRenderer))]
 
 namespace Zennetia.Navigation.Renderers.Android

@@ -3,7 +3,7 @@ using Android.Graphics;
 using Zennetia.Navigation.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using ScrollView = Zennetia.Navigation.Views.ScrollView;
+using ScrollView = Xamarin.Forms.ScrollView;
 
 [assembly: ExportRenderer(typeof(ScrollView), typeof(global::Zennetia.Navigation.Renderers.Android.ScrollViewRender))]
 

@@ -40,7 +40,7 @@ namespace Zennetia.Navigation.Renderers.Android
             FontCache.Get("SourceSansPro-Regular")
                 .IfSome(x => { Control.Typeface = x; });
 
-            Control.SetHintTextColor(entry.PlaceholderTextColor.ToAndroid());
+            Control.SetHintTextColor(entry.PlaceholderColor.ToAndroid());
             Control.Gravity = GravityFlags.Bottom;
             if (!string.IsNullOrEmpty(Element.StyleId))
             {
@@ -90,9 +90,9 @@ namespace Zennetia.Navigation.Renderers.Android
                 Control.SetTextColor(Element.TextColor.ToAndroid());
                 Invalidate();
             }
-            else if (e.PropertyName == TextEntry.PlaceholderTextColorProperty.PropertyName)
+            else if (e.PropertyName == TextEntry.PlaceholderColorProperty.PropertyName)
             {
-                Control.SetHintTextColor(entry.PlaceholderTextColor.ToAndroid());
+                Control.SetHintTextColor(entry.PlaceholderColor.ToAndroid());
             }
             else if (e.PropertyName == TextEntry.FontSizeProperty.PropertyName)
             {

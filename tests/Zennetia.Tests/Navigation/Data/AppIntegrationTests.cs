@@ -1,11 +1,14 @@
 using System;
 using System.IO;
+using System.Net.Http;
+using System.Text.RegularExpressions;
 using TinyIoC;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.Navigation;
 using Zennetia.Navigation.Logging;
 using Zennetia.Navigation.Settings;
+using Zennetia.Navigation.Stats.DataUsage;
 using Zennetia.NavigationHost;
 
 namespace Zennetia.Tests.Navigation.Data
@@ -53,6 +56,23 @@ namespace Zennetia.Tests.Navigation.Data
             Assert.InRange(attached.Length, 1, 60);
             Assert.EndsWith("second line" + Environment.NewLine, attached);
             Assert.DoesNotContain("first line", attached);
+        }
+
+        [Fact]
+        public void N18_DataUsedDuringATripIsCountedAndLogged()
+        {
+            var host = StartLoggedIn();
+            var trip = TinyIoCContainer.Current.Resolve<IDataUsageMonitor>("tripDataUsageMonitor");
+            trip.Start();
+            using (var server = new FileServer())
+            {
+                server.Files["big.bin"] = new byte[300_000];
+                using (var client = new HttpClient()) Assert.Equal(300_000, client.GetByteArrayAsync(server.Url + "big.bin").Result.Length);
+            }
+            trip.Stop();
+            var log = File.ReadAllText(Path.Combine(host.Platform.ResourcePath(), "navigation.log"));
+            var received = long.Parse(Regex.Match(log, @"Data usage captured for route .*\n RxBytes: (\d+)").Groups[1].Value);
+            Assert.True(received >= 300_000, $"{received} bytes counted");
         }
     }
 }
