@@ -1,7 +1,8 @@
 // Part of the console stand-in for the phone (see Program.cs): what the device gives the app.
 // The storage folder is the one named at start; the shipped data (translations) is the folder
 // of this program; there is one place the vehicle stands; the other apps are those named as
-// installed (InstalledApps), and an app brought up is only noted (Launched).
+// installed (apps.txt in the storage folder, one package a line, and InstalledApps), and an app
+// brought up is only noted (Launched).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,6 +22,8 @@ namespace Zennetia.NavigationHost
         {
             _storage = storageFolder;
             Directory.CreateDirectory(storageFolder);
+            var apps = Path.Combine(storageFolder, "apps.txt");
+            if (File.Exists(apps)) InstalledApps.UnionWith(File.ReadAllLines(apps));
             Location = location;
         }
 

@@ -1,7 +1,6 @@
 // Part of the console stand-in for the phone (see Program.cs): starts the app the way the phone
 // does (platform services, then App) and carries out the driver's typed commands.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
@@ -26,15 +25,14 @@ namespace Zennetia.NavigationHost
         public App App { get; private set; }
 
         /// <summary>Starts the app on the calling thread, which becomes its UI thread.</summary>
-        public static Host Start(string storageFolder, LatLon location, IEnumerable<string> installedApps = null)
+        public static Host Start(string storageFolder, LatLon location)
         {
             var host = new Host();
             host.MainThread.Attach();
             Device.PlatformServices = new HostPlatformServices(host.MainThread);
-            ExpressionSearch.Default = new HostExpressionSearch();
             DependencyService.Register<ISystemResourcesProvider, HostResourcesProvider>();
+            ExpressionSearch.Default = new HostExpressionSearch();
             host.Platform = new ConsolePlatform(storageFolder, location);
-            if (installedApps != null) host.Platform.InstalledApps.UnionWith(installedApps);
             Android.App.Application.Context = new HostContext(host.Platform, host.MainThread);
             Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
             host.App = new App(host.Platform, new MainThreadInvoker(), host.Platform, host.Platform);

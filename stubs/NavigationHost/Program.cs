@@ -6,8 +6,7 @@
 //   menu              open the main menu        back   go back        quit   stop
 // Options: --storage DIR (or ZENNETIA_STORAGE; default ./navigation-data): the app's private
 // folder (database, preferences, log); --location LAT,LON (or ZENNETIA_LOCATION): where the
-// vehicle stands; --apps PACKAGE,... : the other apps installed on the device; --started-by
-// TYPE:PACKAGE: the integrated fleet app (an IntegrateAppType) that brings navigation up.
+// vehicle stands.
 using System;
 using System.IO;
 using System.Threading;
@@ -19,15 +18,16 @@ namespace Zennetia.NavigationHost
     {
         public static int Main(string[] args)
         {
+            // --started-by TYPE:PACKAGE: the integrated fleet app (an IntegrateAppType) that brings
+            // navigation up. The other apps on the device are listed in apps.txt of the storage folder.
+            string startedBy = null;
             string storage = Environment.GetEnvironmentVariable("ZENNETIA_STORAGE") ?? Path.Combine(Directory.GetCurrentDirectory(), "navigation-data");
             string location = Environment.GetEnvironmentVariable("ZENNETIA_LOCATION");
-            string apps = null, startedBy = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
+                if (args[i] == "--started-by") startedBy = args[i + 1];
                 if (args[i] == "--storage") storage = args[i + 1];
                 else if (args[i] == "--location") location = args[i + 1];
-                else if (args[i] == "--apps") apps = args[i + 1];
-                else if (args[i] == "--started-by") startedBy = args[i + 1];
             }
             var position = LatLon.Empty;
             if (!string.IsNullOrEmpty(location))
@@ -37,7 +37,7 @@ namespace Zennetia.NavigationHost
                                       double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
             }
 
-            var host = Host.Start(Path.GetFullPath(storage), position, apps?.Split(','));
+            var host = Host.Start(Path.GetFullPath(storage), position);
             if (startedBy != null) host.StartedBy(startedBy);
             Console.Write(host.Screen());
             string line;

@@ -24,7 +24,8 @@ namespace Zennetia.Tests.Navigation.Data
             Preferences.Set(Keys.LoginToken, "token");
             File.WriteAllText(Path.Combine(storage, "hos.txt"), "status=Driving;timetoviolation=05:12;consecutivetimeoff=00:00");
 
-            var host = Host.Start(storage, LatLon.Empty, new[] { "com.allera.ignition" });
+            File.WriteAllText(Path.Combine(storage, "apps.txt"), "com.allera.ignition");
+            var host = Host.Start(storage, LatLon.Empty);
             Assert.Equal(new[] { "On duty, time to violation", "05:12" }, Shown());
 
             // Without the service there are no hours to show.
