@@ -10,3 +10,17 @@ namespace Zennetia.Navigation.Reports { }
 namespace Zennetia.Navigation.Survey { }
 namespace Zennetia.Navigation.TDE.Nav { }
 namespace Zennetia.Navigation.Transitions { }
+namespace Zennetia.Navigation.Analytics { }
+namespace Zennetia.Navigation.Announcer { }
+namespace Zennetia.Navigation.Cancel { }
+namespace Zennetia.Navigation.Commands.TelematicsSettingCommands { }
+namespace Zennetia.Navigation.Controls { }
+namespace Zennetia.Navigation.Events { }
+namespace Zennetia.Navigation.Language { }
+namespace Zennetia.Navigation.Maneuvers { }
+namespace Zennetia.Navigation.Models { }
+namespace Zennetia.Navigation.ServiceDependencies { }
+namespace Zennetia.Navigation.Services { }
+namespace Zennetia.Navigation.Services.Interfaces { }
+namespace Zennetia.Navigation.Settings.Experiments { }
+namespace Zennetia.Navigation.Utilities { }

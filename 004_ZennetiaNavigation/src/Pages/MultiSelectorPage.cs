@@ -56,7 +56,7 @@ namespace Zennetia.Navigation.Pages
         private MultiSelectorPage(BaseViewModel viewModel, string title, List<MultiSelectable<T>> options, HashSet<T> selectedValues) : base(title, false)
         {
             BindingContext = viewModel;
-            SetBinding(BackgroundColorProperty, $"{nameof(IPageViewModel.CurrentPalette)}.{nameof(IColorScheme.LightBackground)}");
+            this.SetBinding(BackgroundColorProperty, $"{nameof(BaseViewModel.CurrentPalette)}.{nameof(IColorScheme.LightBackground)}");
 
             _options = options;
             _selectedValues = selectedValues;

@@ -24,7 +24,7 @@ namespace Zennetia.Navigation.Pages
 
             // Bound rather than set, so the colour follows CurrentPalette changes made in
             // UpdateColors.
-            SetBinding(VisualElement.BackgroundColorProperty, "CurrentPalette.LightBackground");
+            this.SetBinding(VisualElement.BackgroundColorProperty, "CurrentPalette.LightBackground");
             Title = title;
 
             var stackLayout = new StackLayout

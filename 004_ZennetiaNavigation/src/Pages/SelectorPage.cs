@@ -35,7 +35,7 @@ namespace Zennetia.Navigation.Pages
             string title,
             List<Selectable<T>> options,
             string groupAutomationId = "")
-            : base(title, autoNavigated: false)
+            : base(title)
         {
 
             BindingContext = viewModel;

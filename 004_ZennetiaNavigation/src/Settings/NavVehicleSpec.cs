@@ -1,3 +1,4 @@
+using UnitsNet;
 using Zennetia.GeoBase.Routing;
 
 namespace Zennetia.Navigation.Settings
@@ -9,16 +10,19 @@ namespace Zennetia.Navigation.Settings
     {
         static bool IsTruck(VehicleType type) => (type & VehicleType.Truck) != 0 || type == VehicleType.Unknown;
 
-        /// <summary>Default height in feet (the default dimension unit): 13'6" for trucks.</summary>
-        public static double DefaultHeight(VehicleType type) => IsTruck(type) ? 13.5 : 6.0;
+        // The preferences keep dimensions in metres and the weight in kilograms; the defaults are
+        // whole feet and pounds (the default units) converted.
 
-        /// <summary>Default length in feet: a 53' trailer behind a tractor.</summary>
-        public static double DefaultLength(VehicleType type) => IsTruck(type) ? 70.0 : 16.0;
+        /// <summary>Default height: 13'6" for trucks.</summary>
+        public static double DefaultHeight(VehicleType type) => Length.FromFeet(IsTruck(type) ? 13.5 : 6.0).Meters;
 
-        /// <summary>Default weight in pounds (the default weight unit).</summary>
-        public static double DefaultWeight(VehicleType type) => IsTruck(type) ? 80000.0 : 5000.0;
+        /// <summary>Default length: a 53' trailer behind a tractor, 70'.</summary>
+        public static double DefaultLength(VehicleType type) => Length.FromFeet(IsTruck(type) ? 70.0 : 16.0).Meters;
 
-        /// <summary>Default width in feet.</summary>
-        public static double DefaultWidth(VehicleType type) => IsTruck(type) ? 8.5 : 6.5;
+        /// <summary>Default weight: 80,000 lb for trucks.</summary>
+        public static double DefaultWeight(VehicleType type) => Mass.FromPounds(IsTruck(type) ? 80000.0 : 5000.0).Kilograms;
+
+        /// <summary>Default width: 8'6" for trucks.</summary>
+        public static double DefaultWidth(VehicleType type) => Length.FromFeet(IsTruck(type) ? 8.5 : 6.5).Meters;
     }
 }

@@ -65,7 +65,7 @@ namespace Zennetia.Navigation.Settings
 			}
 
 			_label.BindingContext = viewModel;
-			_label.SetBinding(Label.TextColorProperty, nameof(viewModel.CurrentPalette) + "." + nameof(IColorPalette.DarkText));
+			_label.SetBinding(Label.TextColorProperty, nameof(viewModel.CurrentPalette) + "." + nameof(IColorScheme.DarkText));
 
 			_image = new Views.BadgeButton(Views.BadgeButton.Tick, null, null, double.MaxValue, UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Heading))
 			{
@@ -74,7 +74,7 @@ namespace Zennetia.Navigation.Settings
 			_image.BindingContext = viewModel;
 			_image.SetBinding(
 				Views.BadgeButton.TextColorProperty,
-				nameof(viewModel.CurrentPalette) + "." + nameof(IColorPalette.DarkText)
+				nameof(viewModel.CurrentPalette) + "." + nameof(IColorScheme.DarkText)
 			);
 
 			var pad = UISizeManager.ScaledX(30);

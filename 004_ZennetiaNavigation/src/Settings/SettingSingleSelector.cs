@@ -104,7 +104,7 @@ namespace Zennetia.Navigation.Settings
         }
 
         private string GetFriendlyTextLocalized<TEnum>(TEnum value) =>
-            Platform.Translate(EnumHelper.GetDescription(value, true));
+            Zennetia.Navigation.Platform.Translate(EnumHelper.GetDescription(value, true));
 
         private void ShowOptions(string titleKey, T curreentValue, SettingsViewModel settings, T[] options = null)
         {
@@ -116,7 +116,7 @@ namespace Zennetia.Navigation.Settings
                     ValueChanged(curreentValue, newValue);
                     ValueLabel.Text = GetFriendlyTextLocalized(newValue);
                 }
-            }, options: options, automationId: _groupAutomationId));
+            }, values: options, groupAutomationId: _groupAutomationId));
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace Zennetia.Navigation.Settings
                                                 {
                                                     FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow),
                                                     TextColor = ColorPalette.CurrentPalette.TextButtonForeground,
-                                                    Text = Platform.Translate("Switch Traffic Server")
+                                                    Text = Zennetia.Navigation.Platform.Translate("Switch Traffic Server")
                                                 };
             // The button does nothing itself; its action is the model's
             // SwapLiveTrafficServerCommand, found through the page's binding context.

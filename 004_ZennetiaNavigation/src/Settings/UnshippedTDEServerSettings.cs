@@ -1,6 +1,7 @@
 using Acr.UserDialogs;
 using Zennetia.Navigation.Pages;
 using Zennetia.Navigation.Types;
+using Zennetia.Navigation.Views;
 
 namespace Zennetia.Navigation.Settings
 {

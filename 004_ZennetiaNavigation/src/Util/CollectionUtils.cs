@@ -28,6 +28,13 @@ namespace Zennetia.Navigation.Util
             };
         }
 
+        /// <summary>Runs the action on each item, in order.</summary>
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
+        }
+
         public static string Dump<T>(this List<T> list)
         {
             return "["+string.Join(",", list)+"]";

@@ -1,4 +1,4 @@
-using static BadgeButton;
+using static Zennetia.Navigation.Views.BadgeButton;
 using Zennetia.Navigation.Constants;
 using Zennetia.Navigation.Helpers;
 using Xamarin.Forms;
@@ -27,11 +27,11 @@ namespace Zennetia.Navigation.Views
 
         private void BuildUI()
         {
-            BadgeButtonGlyph CurvedAirIconGlyph = new BadgeButtonGlyph(Fonts.fontzennetia, '\uE965', null);
+            BadgeButtonGlyph CurvedAirIconGlyph = new BadgeButtonGlyph("\uE965", "fontzennetia");
             // The width is 1.8 times the icon font size, so a size of 20 gives 36.
             var DisclaimerMessageIcon = new Label
             {
-                Text = CurvedAirIconGlyph.Glyph.ToString(),
+                Text = CurvedAirIconGlyph.Text,
                 FontFamily = GetFontName(CurvedAirIconGlyph),
                 FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.IconButton, true),
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
