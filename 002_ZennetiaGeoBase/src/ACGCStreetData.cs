@@ -216,7 +216,7 @@ namespace Zennetia.GeoBase
 		{
 			shortPostcode = _preferredPostcode;
 			return shortPostcode != null
-				? Zennetia.GeoBase.Util.Postcoder.GetFullPostcodeFromShortPostcode(FileNo, Country, shortPostcode, SearchedNumber, Names)
+				? Zennetia.GeoBase.Postcoder.GetFullPostcodeFromShortPostcode(FileNo, Country, shortPostcode, SearchedNumber, Names)
 				: shortPostcode;
 		}
 

@@ -12,7 +12,7 @@ namespace Zennetia.GeoBase
 	/// An address, including regions, street names and numbers.
 	/// </summary>
 	[JSONSerializable]
-    [global::Android.Runtime.Preserve(AllMembers = true)]
+    [Preserve(AllMembers = true)]
 	public class Address
 	{
 		/// <summary>
@@ -20,7 +20,7 @@ namespace Zennetia.GeoBase
 		/// name or a highway name.
 		/// </summary>
 		[JSONSerializable]
-        [global::Android.Runtime.Preserve(AllMembers = true)]
+        [Preserve(AllMembers = true)]
 		public class NameInfo
 		{
 			/// <summary>

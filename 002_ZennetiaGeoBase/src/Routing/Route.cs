@@ -299,7 +299,7 @@ namespace Zennetia.GeoBase.Routing
                 }
                 else if (node2.Attributes.GetNamedItem("Break") != null)
                 {
-                    stop3 = new Zennetia.GeoBase.Routing.Break(node2);
+                    stop3 = new Zennetia.GeoBase.Break(node2);
                 }
                 else
                 {
@@ -758,7 +758,7 @@ namespace Zennetia.GeoBase.Routing
             }
             set
             {
-                if (value is Zennetia.GeoBase.Routing.Waypoint)
+                if (value is Zennetia.GeoBase.Waypoint)
                 {
                     throw new WaypointStartEndException();
                 }
@@ -940,7 +940,7 @@ namespace Zennetia.GeoBase.Routing
             }
             set
             {
-                if (value is Zennetia.GeoBase.Routing.Waypoint)
+                if (value is Zennetia.GeoBase.Waypoint)
                 {
                     throw new WaypointStartEndException();
                 }
