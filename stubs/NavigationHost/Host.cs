@@ -30,6 +30,7 @@ namespace Zennetia.NavigationHost
             var host = new Host();
             host.MainThread.Attach();
             Device.PlatformServices = new HostPlatformServices(host.MainThread);
+            ExpressionSearch.Default = new HostExpressionSearch();
             DependencyService.Register<ISystemResourcesProvider, HostResourcesProvider>();
             host.Platform = new ConsolePlatform(storageFolder, location);
             host.App = new App(host.Platform, new MainThreadInvoker(), host.Platform, host.Platform);
@@ -73,7 +74,7 @@ namespace Zennetia.NavigationHost
         {
             foreach (var view in ScreenPrinter.Views(VisiblePage))
             {
-                if (view is Button button && Same(button.Text, text))
+                if (view is Button button && (Same(button.Text, text) || text == "<" && button.Text == BadgeButton.BackArrow.Text))
                 {
                     if (!button.IsEnabled) return $"'{text}' is disabled";
                     ((IButtonController)button).SendClicked();
@@ -86,6 +87,32 @@ namespace Zennetia.NavigationHost
                     return null;
                 }
             }
+            var label = ScreenPrinter.Views(VisiblePage).OfType<Label>().FirstOrDefault(l => Same(l.Text, text));
+            return label == null ? $"no button '{text}'" : TapRow(label, text);
+        }
+
+        /// <summary>
+        /// A tapped text: the switch beside it toggles, or the row around it takes the tap.
+        /// </summary>
+        string TapRow(Label label, string text)
+        {
+            for (var parent = label.Parent as View; parent != null; parent = parent.Parent as View)
+            {
+                if (!parent.IsEnabled) return $"'{text}' is disabled";
+                var toggle = (parent as Layout<View>)?.Children.OfType<Switch>().FirstOrDefault();
+                if (toggle != null)
+                {
+                    if (!toggle.IsEnabled) return $"'{text}' is disabled";
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return null;
+                }
+                var taps = parent.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                if (taps.Count > 0)
+                {
+                    foreach (var tap in taps) tap.Command?.Execute(tap.CommandParameter);
+                    return null;
+                }
+            }
             return $"no button '{text}'";
         }
 
@@ -95,8 +122,9 @@ namespace Zennetia.NavigationHost
             if (split < 0) return "type FIELD=VALUE";
             var field = argument.Substring(0, split).Trim();
             var value = argument.Substring(split + 1);
-            var entry = ScreenPrinter.Views(VisiblePage).OfType<Entry>().FirstOrDefault(e => Same(e.Placeholder, field));
+            var entry = ScreenPrinter.Views(VisiblePage).OfType<Entry>().FirstOrDefault(e => Same(e.Placeholder, field) || Same(e.AutomationId, field));
             if (entry == null) return $"no field '{field}'";
+            if (!entry.IsEnabled) return $"'{field}' is disabled";
             entry.Text = value;
             return null;
         }

@@ -2,7 +2,9 @@
 // Xamarin.Forms asks the device for (normally set up by Forms.Init on Android). Nothing is drawn,
 // so sizes come from the text length and the font size.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq.Expressions;
 using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -113,5 +115,35 @@ namespace Zennetia.NavigationHost
     public class HostResourcesProvider : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    /// <summary>
+    /// Finds the views a layout constraint's expression reads (RelativeLayout's
+    /// Constraint.FromExpression), as the device platform's search does: the captured values
+    /// of type T.
+    /// </summary>
+    public class HostExpressionSearch : ExpressionVisitor, IExpressionSearch
+    {
+        List<object> _found;
+        Type _type;
+
+        public List<T> FindObjects<T>(Expression expression) where T : class
+        {
+            _found = new List<object>();
+            _type = typeof(T);
+            Visit(expression);
+            return _found.ConvertAll(o => (T)o);
+        }
+
+        protected override Expression VisitMember(MemberExpression node)
+        {
+            if (node.Expression is ConstantExpression constant && constant.Value != null)
+            {
+                var value = node.Member is FieldInfo field ? field.GetValue(constant.Value)
+                          : ((PropertyInfo)node.Member).GetValue(constant.Value);
+                if (_type.IsInstanceOfType(value)) _found.Add(value);
+            }
+            return base.VisitMember(node);
+        }
     }
 }

@@ -1,8 +1,9 @@
 // Console stand-in for the phone the navigation app runs on (Android and Xamarin.Forms'
 // Android platform can't be had here). It starts the app, prints the page on screen as text and
 // takes the driver's commands on standard input:
-//   tap TEXT          tap the button or menu entry showing TEXT
-//   type FIELD=VALUE  type VALUE into the field whose placeholder is FIELD
+//   tap TEXT          tap the button, menu entry or row showing TEXT (a switch's label toggles it;
+//                     "tap <" taps the page's back arrow)
+//   type FIELD=VALUE  type VALUE into the field whose placeholder (or automation id) is FIELD
 //   menu              open the main menu        back   go back        quit   stop
 // Options: --storage DIR (or ZENNETIA_STORAGE; default ./navigation-data): the app's private
 // folder (database, preferences, log); --location LAT,LON (or ZENNETIA_LOCATION): where the

@@ -42,12 +42,22 @@ namespace Zennetia.NavigationHost
                 case MenuButton menuButton:
                     text.AppendLine($"[{menuButton.Text}]");
                     return;
+                case BadgeButton badge when badge.Text == BadgeButton.Tick.Text || badge.Text == BadgeButton.BackArrow.Text:
+                    // A tick marks the chosen option of the text after it; [<] is the page's back arrow.
+                    if (badge.Text == BadgeButton.Tick.Text) text.Append("[x] ");
+                    else text.AppendLine("[<]");
+                    return;
+                case Switch toggle:
+                    // The state goes after the text before the switch (its label).
+                    if (text.ToString().EndsWith(System.Environment.NewLine)) text.Length -= System.Environment.NewLine.Length;
+                    text.AppendLine($" [{(toggle.IsToggled ? "on" : "off")}]{(toggle.IsEnabled ? "" : " (disabled)")}");
+                    return;
                 case Button button:
                     if (!string.IsNullOrEmpty(button.Text)) text.AppendLine($"[{button.Text}]{(button.IsEnabled ? "" : " (disabled)")}");
                     return;
                 case Entry entry:
                     var value = entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text;
-                    text.AppendLine($"{entry.Placeholder}: <{value}>{(entry.IsEnabled ? "" : " (disabled)")}");
+                    text.AppendLine($"{entry.Placeholder ?? entry.AutomationId}: <{value}>{(entry.IsEnabled ? "" : " (disabled)")}");
                     return;
                 case Label label:
                     if (!string.IsNullOrWhiteSpace(label.Text)) text.AppendLine(label.Text);

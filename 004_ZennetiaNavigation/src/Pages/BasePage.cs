@@ -60,7 +60,7 @@ namespace Zennetia.Navigation.Pages
 
         public BasePage(string title, bool isStatusBarTransparent = false)
         {
-            Title = title;
+            this.BindText(title);
             NavigationPage.SetHasNavigationBar(this, false);
 
             _deviceStatusBarBackground = new BoxView()

@@ -25,7 +25,7 @@ namespace Zennetia.Navigation.Pages
             // Bound rather than set, so the colour follows CurrentPalette changes made in
             // UpdateColors.
             this.SetBinding(VisualElement.BackgroundColorProperty, "CurrentPalette.LightBackground");
-            Title = title;
+            this.BindText(title);
 
             var stackLayout = new StackLayout
             {

@@ -103,7 +103,7 @@ namespace Zennetia.Navigation.Pages
 
             var options = new List<Selectable<T>>();
             // Without explicit values, every member of T is offered.
-            values = (values ?? (T[])(from T i in Enum.GetValues(typeof(T)) select i));
+            values = (values ?? (from T i in Enum.GetValues(typeof(T)) select i).ToArray());
 
             // Except also removes duplicates in values. A null ignore list excludes nothing.
             foreach (var optionValue in values.Except(ignore ?? new T[] { }))

@@ -12,10 +12,10 @@ namespace Zennetia.Navigation.Util
     public static class EnumHelper
     {
         /// <summary>
-        /// The value's description; a value without one gives its name when useNameWhenMissing,
-        /// else null.
+        /// The value's description; a value without one gives its name, or null when
+        /// useNameWhenMissing is false.
         /// </summary>
-        public static string GetDescription<T>(this T value, bool useNameWhenMissing = false)
+        public static string GetDescription<T>(this T value, bool useNameWhenMissing = true)
         {
             var name = value.ToString();
             var field = value.GetType().GetField(name);
