@@ -1,5 +1,4 @@
 using System;
-using Zennetia.GeoBase.Routing;
 
 namespace Zennetia.Navigation.Settings
 {
@@ -13,32 +12,17 @@ namespace Zennetia.Navigation.Settings
             : this(preferenceService.VehicleType, preferenceService.VehicleHeight, preferenceService.VehicleLength,
                    preferenceService.VehicleWidth, preferenceService.VehicleWeight, preferenceService)
         {
-        }
-
-        /// <summary>A vehicle of the given type and size carrying the loads the preferences hold.</summary>
-        public NavVehicleSpec(VehicleType type, double heightMeters, double lengthMeters, double widthMeters, double weightKg,
-            IPreferenceService preferenceService)
-        {
-            VehicleType = type;
-            HeightMeters = heightMeters;
-            LengthMeters = lengthMeters;
-            WidthMeters = widthMeters;
-            WeightKg = weightKg;
             LoadInfo = preferenceService.LoadInfo;
         }
 
-        public VehicleType VehicleType { get; }
-        public double HeightMeters { get; }
-        public double LengthMeters { get; }
-        public double WidthMeters { get; }
-        public double WeightKg { get; }
+        /// <summary>The loads carried (IPreferenceService.LoadInfo); null for a vehicle from the back office.</summary>
         public string LoadInfo { get; }
 
         public override bool Equals(object obj) =>
             obj is NavVehicleSpec other && VehicleType == other.VehicleType && HeightMeters == other.HeightMeters &&
-            LengthMeters == other.LengthMeters && WidthMeters == other.WidthMeters && WeightKg == other.WeightKg &&
+            LengthMeters == other.LengthMeters && WidthMeters == other.WidthMeters && GrossWeightKg == other.GrossWeightKg &&
             LoadInfo == other.LoadInfo;
 
-        public override int GetHashCode() => HashCode.Combine(VehicleType, HeightMeters, LengthMeters, WidthMeters, WeightKg, LoadInfo);
+        public override int GetHashCode() => HashCode.Combine(VehicleType, HeightMeters, LengthMeters, WidthMeters, GrossWeightKg, LoadInfo);
     }
 }

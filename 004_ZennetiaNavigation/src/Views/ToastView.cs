@@ -35,7 +35,7 @@ namespace Zennetia.Navigation.Views
       // the row.
       if (glyph != null) {
         _toastIcon = new Label {
-          Text = glyph.Text,
+          Text = glyph.Glyph.ToString(),
           FontFamily = BadgeButton.GetFontName(glyph),
           FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Small, true),
           WidthRequest = UISizeManager.ScaledX(12),

@@ -31,7 +31,7 @@ namespace Zennetia.Navigation.Views
             // The width is 1.8 times the icon font size, so a size of 20 gives 36.
             var DisclaimerMessageIcon = new Label
             {
-                Text = CurvedAirIconGlyph.Text,
+                Text = CurvedAirIconGlyph.Glyph.ToString(),
                 FontFamily = GetFontName(CurvedAirIconGlyph),
                 FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.IconButton, true),
                 HorizontalOptions = LayoutOptions.CenterAndExpand,

@@ -139,7 +139,7 @@ namespace Zennetia.Tests.Navigation.Settings
         public void TheServersVehicleBecomesASpecInMetresAndKilograms()
         {
             var spec = new GetServerVehicleSettingsReply().FillWithTestData().CreateNavVehicleSpec(new MainPreferenceService());
-            Assert.Equal((VehicleType.Truck, 1.5, 5.0, 2.0, 3000.0), (spec.VehicleType, spec.HeightMeters, spec.LengthMeters, spec.WidthMeters, spec.WeightKg));
+            Assert.Equal((VehicleType.Truck, 1.5, 5.0, 2.0, 3000.0), (spec.VehicleType, spec.HeightMeters, spec.LengthMeters, spec.WidthMeters, spec.GrossWeightKg));
             Assert.Equal(VehicleType.StandardDouble, GetServerVehicleSettingsReply.GetVehicleType("StandardDoubleTruck"));
         }
     }

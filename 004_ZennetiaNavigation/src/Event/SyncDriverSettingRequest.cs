@@ -1,19 +1,19 @@
 using System;
-using Zennetia.Navigation.Event;
 
-namespace Zennetia.Navigation.Settings
+namespace Zennetia.Navigation.Event
 {
     /// <summary>
-    /// Asks, through the event bus, for the driver's settings of one kind to be fetched again
-    /// from the back office and stored, replacing the local values. The answer is a
-    /// SyncDriverSettingsReply, or a RequestTimeout when none comes.
+    /// Asks for the driver's settings to be fetched from the back office and written into the
+    /// preferences (all of them, or forced for the vehicle or routing part); a
+    /// SyncDriverSettingsReply follows.
     /// </summary>
     public class SyncDriverSettingRequest : EventBusRequest
     {
         public enum SettingsType
         {
-            ForceSyncRoutingSettings,
+            All,
             ForceSyncVehicleSettings,
+            ForceSyncRoutingSettings
         }
 
         public SyncDriverSettingRequest(SettingsType type)
@@ -21,15 +21,15 @@ namespace Zennetia.Navigation.Settings
             Type = type;
         }
 
-        public SettingsType Type { get; }
-
         public Guid RequestId { get; } = Guid.NewGuid();
+
+        public SettingsType Type { get; }
     }
 
-    /// <summary>The settings were synchronised (Error null) or could not be (Error says why).</summary>
+    /// <summary>The settings sync is done; Error tells why it failed, null when it worked.</summary>
     public class SyncDriverSettingsReply : IEventBusReply
     {
-        public SyncDriverSettingsReply(SyncDriverSettingRequest request, Exception error = null)
+        public SyncDriverSettingsReply(EventBusRequest request, Exception error)
         {
             Request = request;
             Error = error;
