@@ -46,7 +46,7 @@ namespace Zennetia.Navigation.Pages
                             IEventBus eventBus,
                             IMapResourceCache mapResourceCache,
                             IPlatform platform,
-                            IInvoker invoker) : base("/pages/navbar/settings", autoNavigated: false)
+                            IInvoker invoker) : base("/pages/navbar/settings")
         {
             _preferenceService = preferenceService;
             _dataManager = dataManager;
@@ -91,7 +91,7 @@ namespace Zennetia.Navigation.Pages
             contentContainer.Children.Add(new SettingSection("vehicle.png",
                                                           "/pages/pack/vehicle",
                                                             _viewModel,
-                                                          delegate { return new VehicleSettings(_preferenceService, _translator, _viewModel, _platform, _eventBus, _mainThreadInvoker); },
+                                                          delegate { return new Settings.VehicleSettings(_preferenceService, _translator, _viewModel, _platform, _eventBus, _mainThreadInvoker); },
                                                           "Settings.VehicleSettings", _translator));
 
             // Checked once at construction. A change to the developer flag shows up only on a
@@ -199,7 +199,7 @@ namespace Zennetia.Navigation.Pages
 
         public void GoToHazmatSettings()
         {
-            var hzmatSettings = new VehicleSettings(_preferenceService, _translator, _viewModel, _platform, _eventBus, _mainThreadInvoker);
+            var hzmatSettings = new Settings.VehicleSettings(_preferenceService, _translator, _viewModel, _platform, _eventBus, _mainThreadInvoker);
             hzmatSettings.VehicleLoadInfo();
         }
 
@@ -226,7 +226,7 @@ namespace Zennetia.Navigation.Pages
             var vehicleScreen = new SettingSection("vehicle.png",
                                                           "/pages/pack/vehicle",
                                                             _viewModel,
-                                                          delegate { return new VehicleSettings(_preferenceService, _translator, _viewModel, _platform, _eventBus, _mainThreadInvoker); },
+                                                          delegate { return new Settings.VehicleSettings(_preferenceService, _translator, _viewModel, _platform, _eventBus, _mainThreadInvoker); },
                                                           "Settings.VehicleSettings", _translator);
             vehicleScreen.OnClick();
         }
@@ -270,11 +270,11 @@ namespace Zennetia.Navigation.Pages
 
         private string BuildVersionString(string geobaseFilenames)
         {
-            string servicesName = Platform.Translate("/search/sites");
-            string versionContextString = Platform.Translate("/pages/supervisor/version");
+            string servicesName = Zennetia.Navigation.Platform.Translate("/search/sites");
+            string versionContextString = Zennetia.Navigation.Platform.Translate("/pages/supervisor/version");
 
             var routeStatusIsEnabled = _preferenceService.EnableRouteStatusReporting;
-            string routeStatusReporting = _preferenceService.EnableRouteStatusReporting ? Platform.Translate("settings/routeStatus/enabled") : Platform.Translate("settings/routeStatus/disabled");
+            string routeStatusReporting = _preferenceService.EnableRouteStatusReporting ? Zennetia.Navigation.Platform.Translate("settings/routeStatus/enabled") : Zennetia.Navigation.Platform.Translate("settings/routeStatus/disabled");
 
             var text = new StringBuilder();
 
@@ -291,11 +291,11 @@ namespace Zennetia.Navigation.Pages
 
                 var datasetNames = mapTileServerInfo.DataSetNamesString;
                 if (!string.IsNullOrWhiteSpace(datasetNames))
-                    text.AppendLine(string.Format("{0}: {1}", Platform.Translate("geostream/dataset_names"), datasetNames));
+                    text.AppendLine(string.Format("{0}: {1}", Zennetia.Navigation.Platform.Translate("geostream/dataset_names"), datasetNames));
 
                 var serverVersion = mapTileServerInfo.ServerVersion;
                 if (!string.IsNullOrWhiteSpace(serverVersion))
-                    text.AppendLine(string.Format("{0}: {1}", Platform.Translate("geostream/server_version"), serverVersion));
+                    text.AppendLine(string.Format("{0}: {1}", Zennetia.Navigation.Platform.Translate("geostream/server_version"), serverVersion));
 
                 string mapStyleVersion;
                 string dayVersion = mapTileServerInfo.DayMapStyleVersion;
@@ -312,7 +312,7 @@ namespace Zennetia.Navigation.Pages
                     mapStyleVersion = string.Empty;
 
                 if (!string.IsNullOrWhiteSpace(mapStyleVersion))
-                    text.AppendLine(string.Format("{0}: {1}", Platform.Translate("geostream/mapstyle_version"), mapStyleVersion));
+                    text.AppendLine(string.Format("{0}: {1}", Zennetia.Navigation.Platform.Translate("geostream/mapstyle_version"), mapStyleVersion));
 
                 var cachedOffboardMapDataSize = GetSizeOfCachedOffboardMapData();
 
@@ -322,7 +322,7 @@ namespace Zennetia.Navigation.Pages
                     // Bytes to MiB; the 1024.0 forces floating division. For example, 5,242,880
                     // bytes shows as "5.00M".
                     var fileSizeMB = cachedOffboardMapDataSize / (1024 * 1024.0);
-                    text.AppendLine($"{Platform.Translate("map/offboard/cached_offboard_map_data")}: {fileSizeMB:F2}M");
+                    text.AppendLine($"{Zennetia.Navigation.Platform.Translate("map/offboard/cached_offboard_map_data")}: {fileSizeMB:F2}M");
                 }
             }
 

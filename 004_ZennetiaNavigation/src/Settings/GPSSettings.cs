@@ -163,7 +163,7 @@ namespace Zennetia.Navigation.Settings
                 },
                 null,
                 null,
-                displayChanged: "GpsFeeder"));
+                groupAutomationId: "GpsFeeder"));
         }
 
         public override void OnClose()
