@@ -249,4 +249,19 @@ namespace Zennetia.GeoBase {
 
         internal DDGCRegionSearcher(DrillDownGeoCoder gc) : base(new DDGCAsyncRegionSearchable(gc)) { }
     }
+
+    /// <summary>
+    /// 按行政分区级别检索区域的接口。
+    /// </summary>
+    [Unobfuscated]
+    public interface IRegionSearcher
+    {
+        /// <summary>
+        /// Level selects the administrative division depth; the search string narrows the results.
+        /// </summary>
+        [Unobfuscated]
+        RegionSearchResult GetRegions(int level, string searchstring);
+
+        RegionSearchResult GetRegions(int level);
+    }
 }

@@ -1950,11 +1950,11 @@ namespace Zennetia.GeoBase
             }
 		}
 		[DllImport(pinvokeDll)]
-		private static extern void _interop_LatLonDegreesToXY([DeclareNativeType("POINT_TYPE")] out System.Drawing.PointF p, double lat, double lon, [MarshalAs(UnmanagedType.Bool)] bool forReal, ref Zennetia.GeoBase.Internal.MapQuery info, out GBError delegateError, out IntPtr delegateErrorMessage);
+		private static extern void _interop_LatLonDegreesToXY([DeclareNativeType("POINT_TYPE")] out System.Drawing.PointF p, double lat, double lon, [MarshalAs(UnmanagedType.Bool)] bool forReal, ref MapQuery info, out GBError delegateError, out IntPtr delegateErrorMessage);
 
 		
 		[HandleProcessCorruptedStateExceptions()]
-		internal static void LatLonDegreesToXY(out System.Drawing.PointF p, double lat, double lon, bool forReal, ref Zennetia.GeoBase.Internal.MapQuery info)
+		internal static void LatLonDegreesToXY(out System.Drawing.PointF p, double lat, double lon, bool forReal, ref MapQuery info)
 		{
             if (Settings.LoadError == null)
             {

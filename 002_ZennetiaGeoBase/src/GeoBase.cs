@@ -13,9 +13,6 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
-using Zennetia.GeoBase.STD_Containers;
-using Zennetia.GeoBase.STD_Containers.cpp;
-using Zennetia.GeoBase.Search.Parsers;
 
 namespace Zennetia.GeoBase
 {
@@ -420,7 +417,7 @@ namespace Zennetia.GeoBase
             return UTF8PtrToString(p,len);
         }
         
-        internal static string GBStringToString(IntPtr ptr)
+        internal static string GBStringToString(this IntPtr ptr)
         {
             return GBStringToString(new GBMarshalHelper.gb_string(){stringId=ptr});
         }
@@ -430,7 +427,7 @@ namespace Zennetia.GeoBase
             return GBStringToString(new GBMarshalHelper.gb_string(){stringId=ptr}, len);
         }
 
-        internal static string GBStringToString(GBMarshalHelper.gb_string ptr)
+        internal static string GBStringToString(this GBMarshalHelper.gb_string ptr)
         {
             if(ptr.stringId == IntPtr.Zero)
                 return string.Empty;

@@ -63,19 +63,4 @@ namespace Zennetia.GeoBase {
 		/// </summary>
 		double PixelSizeMetersEquatorial { get; }
 	}
-
-	/// <summary>
-	/// 按行政分区级别检索区域的接口。
-	/// </summary>
-	[Unobfuscated]
-	public interface IRegionSearcher
-	{
-		/// <summary>
-		/// Level selects the administrative division depth; the search string narrows the results.
-		/// </summary>
-		[Unobfuscated]
-		RegionSearchResult GetRegions(int level, string searchstring);
-
-		RegionSearchResult GetRegions(int level);
-	}
 }

@@ -16,6 +16,7 @@
 #ifndef GEOBASE_STANDIN_H
 #define GEOBASE_STANDIN_H
 
+#include <math.h>
 #include <stddef.h>
 #include <stdint.h>
 
@@ -211,6 +212,213 @@ static inline int gb_link_street_flags(const gb_link *l)
 
 /* Great-circle distance in metres. */
 double gb_distance_m(gb_point a, gb_point b);
+
+/* ------------------------------------------------------------------------------------------
+ * LatLon: the managed Zennetia.GeoBase.LatLon, passed by value or pointer wherever a native
+ * function takes or returns a point. Fixed point: x = (lon + 180) * 11930464,
+ * y = (lat + 180) * 11930464, rounded to a multiple of 16 (round half to even, as .NET's
+ * Math.Round). The 4 low bits of x are the Z level, those of y the overlay number. The managed
+ * AsInt64 packs a point as ((uint64_t)y << 32) | x. Use these helpers; don't convert by hand.
+ * ---------------------------------------------------------------------------------------- */
+typedef struct { uint32_t x, y; } gb_latlon;
+
+#define GB_LATLON_UNITS_PER_DEGREE 11930464.0
+#define GB_LATLON_LOW_BITS 0xFu
+
+/* Degrees to fixed point (LatLon.from_real): low bits clear, clamped into a uint32. */
+static inline uint32_t gb_fixed_from_degrees(double degrees)
+{
+	double raw = nearbyint((degrees + 180.0) * GB_LATLON_UNITS_PER_DEGREE / 16.0) * 16.0;
+	if (!(raw > 0))
+		return 0;
+	if (raw > (double)(UINT32_MAX - GB_LATLON_LOW_BITS))
+		return UINT32_MAX - GB_LATLON_LOW_BITS;
+	return (uint32_t)raw;
+}
+/* Fixed point to degrees (LatLon.to_real); the low bits are dropped. */
+static inline double gb_fixed_to_degrees(uint32_t raw)
+{
+	return (raw & ~GB_LATLON_LOW_BITS) / GB_LATLON_UNITS_PER_DEGREE - 180.0;
+}
+static inline gb_latlon gb_latlon_from_degrees(double lat, double lon)
+{
+	gb_latlon p = { gb_fixed_from_degrees(lon), gb_fixed_from_degrees(lat) };
+	return p;
+}
+static inline gb_latlon gb_latlon_from_point(gb_point p)
+{
+	return gb_latlon_from_degrees(p.lat, p.lon);
+}
+static inline gb_point gb_latlon_to_point(gb_latlon p)
+{
+	gb_point r = { gb_fixed_to_degrees(p.y), gb_fixed_to_degrees(p.x) };
+	return r;
+}
+static inline uint32_t gb_latlon_zlevel(gb_latlon p) { return p.x & GB_LATLON_LOW_BITS; }
+static inline uint32_t gb_latlon_overlay(gb_latlon p) { return p.y & GB_LATLON_LOW_BITS; }
+static inline uint64_t gb_latlon_as_int64(gb_latlon p) { return ((uint64_t)p.y << 32) | p.x; }
+
+/* ------------------------------------------------------------------------------------------
+ * The structs the managed code marshals (GBMarshalHelper.Structs.cs and the files it names).
+ * Field order and types match the C# declarations; 64-bit: pointers are 8 bytes.
+ * Strings are UTF-8. "Borrowed" pointers stay owned by the library.
+ * ---------------------------------------------------------------------------------------- */
+
+/* FeatureInfo: a feature (street, link, user record) in a repository: file = the repository id,
+ * offset = the feature's number in it (for a street: its link id). pad is unused. */
+typedef struct { uint32_t offset, file, pad; } gb_feature_info;
+
+/* gb_string: a string handle. In the stand-in the id is the UTF-8 text itself, and
+ * _interop_GBToStringPointer(gb_string) returns it. */
+typedef struct { const void *id; } gb_string;
+
+/* MoreNameInformation / PosLenPair: byte positions and lengths inside a UTF-8 street name. */
+typedef struct { uint8_t pos, len; } gb_pos_len;
+typedef struct { gb_pos_len prefix, typ_bef, typ_aft, suffix; } gb_more_name_info;
+
+/* GBMarshalHelper.gb_name_info: where the base name lies (bytes); hasNameInfo 0: mno empty. */
+typedef struct {
+	gb_more_name_info mno;
+	int baseLen, baseLoc;
+	int hasNameInfo;
+} gb_name_info;
+
+/* Delta-encoded points (gb_street.points, LocalStreetLink points; GBMarshalHelper.DeDeltaPoints):
+ * per point two int32 (dx, dy) in LatLon units, the first from the given start (gb_street: 0,0),
+ * each next from the point before. With gb_street.flags2 & GB_STREET_POINTS_Z, each pair is
+ * followed by an int32 Z level, added into that point's x. */
+#define GB_STREET_POINTS_Z 0x8
+
+/* GBMarshalHelper.gb_street: one street (GeoBaseLookupStreet, GeoBaseQueryStreets/NextStreet).
+ * Names packed from slot 0; a NULL id ends them. Borrowed until the query's cleanup. */
+typedef struct {
+	gb_feature_info offset;
+	int flags;		/* gb_link_street_flags() */
+	int flags2;		/* GB_STREET_POINTS_Z */
+	uint32_t num_links;
+	uint32_t leftzip, rightzip;	/* fake zips of each side */
+	gb_string names[8];
+	uint32_t nameid[8];
+	gb_name_info name_info[8];
+	int num_points;
+	const int32_t *points;	/* delta-encoded from 0,0 */
+} gb_street;
+
+/* GBMarshalHelper.gb_streetpoints (GeoBaseLookupStreetPoints; GeoBaseFreeStreetPointsResult). */
+typedef struct {
+	gb_feature_info offset;
+	gb_latlon *points;
+	uint32_t num_points;
+} gb_streetpoints;
+
+/* GBMarshalHelper.NativeLineString (GeoBaseLookupLinkEnds, feature geometry). */
+typedef struct {
+	gb_latlon *points;
+	uint32_t num_points;
+} gb_native_line_string;
+
+/* GBMarshalHelper.NativeList / NativePolygon: rings are gb_native_line_string*, outer first. */
+typedef struct { void **items; int count; } gb_native_list;
+typedef struct { gb_native_list rings; } gb_native_polygon;
+
+/* GBMarshalHelper.NativeColumnData / NativeFeature: numColumns headers (an int FieldDataType,
+ * then a 32-byte name) and the values packed back to back in that order. geometry is a
+ * gb_latlon* (FeatureType Point), gb_native_line_string* (Line) or gb_native_polygon* (Polygon). */
+typedef struct {
+	uint8_t *columns;
+	uint8_t *values;
+	int numColumns;
+} gb_native_column_data;
+typedef struct {
+	gb_feature_info offset;
+	int type;		/* FeatureType */
+	void *geometry;
+	gb_native_column_data columnData;
+} gb_native_feature;
+
+/* GBMarshalHelper.GB_FINDADDRESS_Mask: gb_address.file_type. */
+enum {
+	GB_FINDADDRESS_STRUCTURED_FILE = 0x01,	/* regions/subregions, not city + region code */
+	GB_FINDADDRESS_NO_REGION       = 0x02,
+	GB_FINDADDRESS_SETTLEMENT_FILE = 0x04,	/* subregions are filled */
+	GB_FINDADDRESS_MATCHED_REGION  = 0x08,	/* region is a gb_string id, not a code */
+	GB_FINDADDRESS_SHORT_POSTCODE  = 0x10,	/* zip_code holds a 5-digit postcode */
+	GB_FINDADDRESS_FULL_POSTCODE   = 0x20,	/* post_code holds the full postcode */
+	GB_FINDADDRESS_FILE_NO_FOLLOWS = 0x40
+};
+
+/* GBMarshalHelper.gb_address: an address found by the reverse geocoder or the router
+ * (GeoBase_ReverseGeoCoder_Rgc/RgcFull, RoutingGetIntersectionInfo, GeoBaseQueryLinkInfo).
+ * street_name is malloc'd by the callee and freed by the managed marshaller (never by
+ * GeoBase_ReverseGeoCoder_Cleanup); every other pointer is the library's until Cleanup.
+ * "consecutive" strings are count UTF-8 strings stored one after the other, each NUL-ended. */
+typedef struct {
+	gb_feature_info offset;	/* the street */
+	int street_number;
+	char *street_name;		/* primary name; NULL: no street */
+	const char *full_street_number;	/* as written ("12B"); NULL: none */
+	const char *names;		/* consecutive: every name, names[0] == street_name */
+	int name_count;
+	const uint8_t *name_kinds;	/* per name: low 4 bits DirectionOnSign, 0x10 highway name */
+	int file_type;		/* GB_FINDADDRESS_* */
+	const void *region;	/* two ASCII letters in the low bytes, or a gb_string id (MATCHED_REGION) */
+	const char *city;
+	const char *regions;	/* consecutive, largest first */
+	int region_count;
+	const char *subregions;	/* consecutive */
+	int subregion_count;
+	int zip_code;
+	const void *post_code;	/* gb_string id */
+	int country;		/* Country */
+} gb_address;
+
+/* GBMarshalHelper.geocode_extra_info. */
+typedef struct {
+	uint32_t link_no;	/* the link of gb_address.offset the point snapped to */
+	int on_segment;		/* 1: on the link, 0: beyond its ends */
+} gb_geocode_extra_info;
+
+/* GBMarshalHelper.ReverseGeocodeInteropArgs: ReverseGeoCodeArgs. mode: ReverseGeoCodeMode flags
+ * (0 all links, 1 must have a name, 2 real links only, 4 vehicles allowed only). */
+typedef struct {
+	gb_latlon location;
+	double speed;		/* mph; -1: unknown */
+	int global;
+	int mode;
+	double fallbackThresholdMeters;
+	int fallbackMode;
+	double crossStreetDist;
+	double heading;		/* degrees; DBL_MAX: unknown */
+	const char **lastNames;
+	int numLastNames;
+	double maxDistance;
+	double alignSearchLimit;	/* metres */
+	int useRoadWidth;
+} gb_reverse_geocode_args;
+
+/* GBMarshalHelper.gb_searchStreetParams (searchStreets returns num_results;
+ * searchStreetsCleanup frees results). */
+typedef struct {
+	const char *name;	/* the name, or its start */
+	int file_no;		/* 0: the current repository */
+	int country;		/* 0: any */
+	int max_results;
+	gb_feature_info *results;
+	uint32_t num_results;
+} gb_search_street_params;
+
+/* GBMarshalHelper.Names (GetStreetBasenames): 8 slots, a NULL name for an empty one; start/len:
+ * the base name's bytes in each name. */
+typedef struct {
+	const void *name[8];	/* gb_string ids */
+	int start[8];
+	int len[8];
+} gb_names;
+
+/* Callbacks: GBMarshalHelper.FailDelegate (GeoBaseFailHandler) and sendBackPostCodeDelegate
+ * (GeoBaseGetFullPostcodesOnStreet: once per postcode, its house-number range and suffix). */
+typedef void (*gb_fail_handler)(const char *message);
+typedef void (*gb_send_back_postcode)(int min, int max, const char *suffix, int suffixlen);
 
 /* ------------------------------------------------------------------------------------------
  * Repositories (IRepository* on the managed side): a simple repository is one folder with its

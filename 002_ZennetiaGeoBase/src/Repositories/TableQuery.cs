@@ -4,7 +4,6 @@ using System.Collections.Generic;
 namespace Zennetia.GeoBase.Repositories
 {
     using NativeFeature = GBMarshalHelper.NativeFeature;
-    using NativeTableQuery = GBMarshalHelper.NativeTableQuery;
 
     public class TableQuery
     {

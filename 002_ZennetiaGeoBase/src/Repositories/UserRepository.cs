@@ -8,7 +8,6 @@ using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase.Repositories
 {
-	using NativeTableQuery = GBMarshalHelper.NativeTableQuery;
 
 	internal abstract class UserRepository : LocalRepository
 	{
