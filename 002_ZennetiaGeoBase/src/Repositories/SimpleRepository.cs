@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Transactional;
@@ -160,6 +161,15 @@ namespace Zennetia.GeoBase.Repositories
 		internal bool SupportsACGC(Country country)
 		{
 			return HasCountry(country) && HasLocationTries(country);
+		}
+
+		/// <summary>
+		/// The postcode pattern of the country's normalization profile (Postcoder.SplitPostcode);
+		/// null when the repository has no autocomplete data for the country.
+		/// </summary>
+		internal Regex GetPostcodeRegexForCountry(Country country)
+		{
+			return SupportsACGC(country) ? GetNormalizationProfile(country).PostcodeRegex : null;
 		}
 
 		internal override bool HasDrillDownGeoCoder(Country country)
