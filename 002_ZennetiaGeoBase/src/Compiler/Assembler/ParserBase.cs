@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Zennetia.GeoBase.Rendering;
 
 namespace Zennetia.GeoBase.Compiler.Assembler
 {

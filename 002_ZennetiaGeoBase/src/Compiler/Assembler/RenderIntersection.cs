@@ -32,7 +32,7 @@ namespace Zennetia.GeoBase.Compiler.Assembler
         {
             foreach (int country in CountryFilter)
             {
-                prog.Add((int)OpCodes.drawIntersection);
+                prog.Add((int)OpCodes.rndInter);
                 prog.Add(country);
                 prog.Add(Filter);
                 prog.Add(TrafficSignalSymbol);

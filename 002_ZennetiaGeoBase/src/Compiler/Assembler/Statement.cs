@@ -71,7 +71,7 @@ namespace Zennetia.GeoBase.Compiler.Assembler
 			_objects = objects;
 		}
 
-		public Instruction(OpCodes code, int[] ints)
+		public Instruction(OpCodes code, params int[] ints)
 		{
 			this.code = code;
 			_ints = ints;
