@@ -95,6 +95,7 @@ namespace Zennetia.Navigation
             _nightModeDetector.SetMode(_preferences.NightMode);
 
             RegisterPages();
+            StartBackOffice();
 
             var databasePath = Path.Combine(platform.ResourcePath(), DatabaseMigrator.DatabaseFileName);
             var migration = Task.Run(() => new DatabaseMigrator(() => new SQLiteLowLevelDatabase(databasePath)).Migrate());
@@ -133,6 +134,7 @@ namespace Zennetia.Navigation
         /// <summary>After the migration: the main page when signed in, else the login page.</summary>
         public void GoToDefaultPage()
         {
+            ResumeBackOffice();
             if (IsLoggedIn) EnterApp();
             else ShowLogin();
         }

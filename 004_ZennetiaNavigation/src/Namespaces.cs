@@ -10,3 +10,8 @@ namespace Zennetia.Navigation.Reports { }
 namespace Zennetia.Navigation.Survey { }
 namespace Zennetia.Navigation.TDE.Nav { }
 namespace Zennetia.Navigation.Transitions { }
+namespace Zennetia.Navigation.GeogossticsSDK { }
+namespace Zennetia.Navigation.Serialization { }
+namespace Zennetia.Navigation.ServiceDependencies { }
+namespace Zennetia.Navigation.Settings.Experiments { }
+namespace Zennetia.Navigation.Xam { }

@@ -157,6 +157,12 @@ namespace Zennetia.Navigation.Event
             });
         }
 
+        /// <summary>As above; the caller's name is for the log.</summary>
+        public static void AreWeInterested(Option<RequestInfo> awaited, IEventBusReply reply, Action<RequestInfo> action, string caller)
+        {
+            AreWeInterested(awaited, reply, action);
+        }
+
         class Cancellation : IDisposable
         {
             Action _cancel;

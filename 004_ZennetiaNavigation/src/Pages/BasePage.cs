@@ -208,11 +208,11 @@ namespace Zennetia.Navigation.Pages
         {
             if (ColorPalette.CurrentMode == NightMode.Day)
             {
-                Platform.SetStatusBarContentToLight();
+                Zennetia.Navigation.Platform.SetStatusBarContentToLight();
             }
             else
             {
-                Platform.SetStatusBarContentToDark();
+                Zennetia.Navigation.Platform.SetStatusBarContentToDark();
             }
         }
 
@@ -240,7 +240,7 @@ namespace Zennetia.Navigation.Pages
         protected Task DisplayAlert(string title, string message, string cancel)
         {
             // All three strings are treated as translation keys before display.
-            return base.DisplayAlert(Platform.Translate(title), Platform.Translate(message), Platform.Translate(cancel));
+            return base.DisplayAlert(Zennetia.Navigation.Platform.Translate(title), Zennetia.Navigation.Platform.Translate(message), Zennetia.Navigation.Platform.Translate(cancel));
         }
 
         protected virtual void OnSizeChanged(object sender, EventArgs e)

@@ -1033,7 +1033,7 @@ namespace Zennetia.Navigation.TDE
 
 			// Email is stored here only for fleet accounts, while ResetToDefaultSettings writes it
 			// for every account type.
-			if (_prefService.AccountType == Platform.Fleet)
+			if (_prefService.AccountType == AuthServices.Platform.Fleet)
 			{
 				_prefService.DriverEmail = EmailAddress;
 			}

@@ -20,6 +20,8 @@ namespace Zennetia.Navigation.Views
 
             public string FontFamily { get; }
 
+            public string Glyph => Text;
+
             public override string ToString() => Text;
         }
 

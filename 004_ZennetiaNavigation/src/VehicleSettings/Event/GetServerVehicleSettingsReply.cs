@@ -122,12 +122,12 @@ namespace Zennetia.Navigation.VehicleSettings.Event
 	private static readonly ImmutableDictionary<string, VehicleType> VEHICLE_TYPE_MAPPINGS =
 	  new Dictionary<string, VehicleType>
 	{
-	  { "Automobile", VehicleType.AutoVehicle },
-	  { "StandardSingleTruck", VehicleType.HeavySingleTruck },
-	  { "StandardDoubleTruck", VehicleType.MediumDoubleTruck },
-	  { "IntermediateDoubleTruck", VehicleType.HeavyDoubleTruck },
-	  { "LongDoubleTruck", VehicleType.DoubleXTruck },
-	  { "StandardTripleTruck", VehicleType.TripleTruck }
+	  { "Automobile", VehicleType.Auto },
+	  { "StandardSingleTruck", VehicleType.StraightTruck },
+	  { "StandardDoubleTruck", VehicleType.StandardDouble },
+	  { "IntermediateDoubleTruck", VehicleType.IntermediateDouble },
+	  { "LongDoubleTruck", VehicleType.LongDouble },
+	  { "StandardTripleTruck", VehicleType.Triple }
 	}.ToImmutableDictionary();
 
 	public GetServerVehicleSettingsReply()

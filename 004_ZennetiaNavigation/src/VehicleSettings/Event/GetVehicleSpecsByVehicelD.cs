@@ -25,6 +25,11 @@ namespace Zennetia.Navigation.VehicleSettings.Event
 		.Build();
 	}
 
+	/// <summary>
+	/// A GET carries no body.
+	/// </summary>
+	public string Serialize() => string.Empty;
+
 	public object DeserializeResponse(string json)
 	{
 	  Logger.Log($"Vehicle Info {json}");

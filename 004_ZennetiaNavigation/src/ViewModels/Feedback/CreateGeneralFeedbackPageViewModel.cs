@@ -129,8 +129,8 @@ namespace Zennetia.Navigation.ViewModels.Feedback
                 parentTask.ContinueWith(parentTask1 =>
                     {
                         _eventBus.Post(parentTask1.Exception == null
-                            ? new ShowToast("feedback/general/sent",toastType:ToastType.Success)
-                            : new ShowToast("feedback/general/error",toastType:ToastType.Failure));
+                            ? new ShowToast("feedback/general/sent",toastType:ToastType.success)
+                            : new ShowToast("feedback/general/error",toastType:ToastType.error));
 
                         Logger.Log("Pop page, back to feedback main page when there is no exception");
                         if (parentTask1.Exception == null)

@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Zennetia.Navigation.Comms;
+
+namespace Zennetia.Navigation.AuthServices
+{
+    /// <summary>
+    /// Asks the back office at which server locations (regions) a username is known.
+    /// </summary>
+    public class UserDiscoveryService : IUserDiscoveryService
+    {
+        readonly TdeServer _tde;
+
+        public UserDiscoveryService(TdeServer tde)
+        {
+            _tde = tde;
+        }
+
+        /// <summary>The user's regions (none when the name is unknown); throws when not answered.</summary>
+        public UserDiscoveryResult DiscoverUser(string username)
+        {
+            var answer = new TaskCompletionSource<AsyncCompletedEventArgs<UserDiscoveryResponse>>();
+            _tde.DiscoverUser((sender, e) => answer.TrySetResult(e), username);
+            var response = answer.Task.GetAwaiter().GetResult().Result;
+            var regions = response.Locations
+                .Select(l => Enum.TryParse(l, true, out Region region) ? (Region?)region : null)
+                .Where(r => r.HasValue)
+                .Select(r => r.Value)
+                .ToArray();
+            return new UserDiscoveryResult(username, regions);
+        }
+    }
+}
