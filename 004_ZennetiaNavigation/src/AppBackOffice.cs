@@ -7,6 +7,7 @@ using Zennetia.Navigation.AuthServices;
 using Zennetia.Navigation.Comms;
 using Zennetia.Navigation.Event;
 using Zennetia.Navigation.Feedback;
+using Zennetia.Navigation.Helpers;
 using Zennetia.Navigation.Login;
 using Zennetia.Navigation.Logging;
 using Zennetia.Navigation.Pages;
@@ -45,10 +46,17 @@ namespace Zennetia.Navigation
             container.Register(_alertMonitor);
             _eventBus.Register(new PageRequests(_mainThreadInvoker));
 
-            PageBuilders["/pages/feedback/feedback"] = () => new FeedbackPage(new FeedbackPageViewModel(_eventBus, _translator, _preferences,
-                _mainThreadInvoker, FeedbackPersistence.ForApp(), () => new SendFeedbackOperation()));
-            PageBuilders["settings/menu/alerts"] = () => new AlertsPage(_mainThreadInvoker);
-            PageBuilders["/buttons/help"] = () => new HelpPage("/buttons/help", "help.html", _eventBus, _platform, _preferences.LocaleType);
+            PageBuilders["/pages/feedback/feedback"] = () => Titled(new FeedbackPage(new FeedbackPageViewModel(_eventBus, _translator,
+                _preferences, _mainThreadInvoker, FeedbackPersistence.ForApp(), () => new SendFeedbackOperation())), "/pages/feedback/feedback");
+            PageBuilders["settings/menu/alerts"] = () => Titled(new AlertsPage(_mainThreadInvoker), "settings/menu/alerts");
+            PageBuilders["/buttons/help"] = () => Titled(new HelpPage("/buttons/help", "help.html", _eventBus, _platform, _preferences.LocaleType), "/buttons/help");
+        }
+
+        /// <summary>The page's title is its key's translation (its navigation bar shows the same).</summary>
+        static Page Titled(Page page, string key)
+        {
+            page.BindText(key);
+            return page;
         }
 
         /// <summary>Once the database is ready: a stored sign-in fetches the alerts and sends the kept feedback.</summary>

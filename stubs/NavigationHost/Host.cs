@@ -31,6 +31,7 @@ namespace Zennetia.NavigationHost
             host.MainThread.Attach();
             Device.PlatformServices = new HostPlatformServices(host.MainThread);
             DependencyService.Register<ISystemResourcesProvider, HostResourcesProvider>();
+            ExpressionSearch.Default = new HostExpressionSearch();
             host.Platform = new ConsolePlatform(storageFolder, location);
             host.App = new App(host.Platform, new MainThreadInvoker(), host.Platform, host.Platform);
             // The migration runs in the background; the page after it comes through the UI thread.

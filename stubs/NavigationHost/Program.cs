@@ -6,7 +6,8 @@
 //   menu              open the main menu        back   go back        quit   stop
 // Options: --storage DIR (or ZENNETIA_STORAGE; default ./navigation-data): the app's private
 // folder (database, preferences, log); --location LAT,LON (or ZENNETIA_LOCATION): where the
-// vehicle stands.
+// vehicle stands; --server URL (or ZENNETIA_SERVER): the back office the app signs in at (its
+// TdeServer setting), e.g. http://127.0.0.1:5080 for stubs/FleetServer.
 using System;
 using System.IO;
 using System.Threading;
@@ -20,10 +21,12 @@ namespace Zennetia.NavigationHost
         {
             string storage = Environment.GetEnvironmentVariable("ZENNETIA_STORAGE") ?? Path.Combine(Directory.GetCurrentDirectory(), "navigation-data");
             string location = Environment.GetEnvironmentVariable("ZENNETIA_LOCATION");
+            string server = Environment.GetEnvironmentVariable("ZENNETIA_SERVER");
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--storage") storage = args[i + 1];
                 else if (args[i] == "--location") location = args[i + 1];
+                else if (args[i] == "--server") server = args[i + 1];
             }
             var position = LatLon.Empty;
             if (!string.IsNullOrEmpty(location))
@@ -33,6 +36,12 @@ namespace Zennetia.NavigationHost
                                       double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
             }
 
+            if (!string.IsNullOrEmpty(server))
+            {
+                Directory.CreateDirectory(storage);
+                Zennetia.Navigation.Preferences.Initialize(Path.GetFullPath(storage));
+                Zennetia.Navigation.Preferences.Set(Zennetia.Navigation.Preferences.TdeServer, server);
+            }
             var host = Host.Start(Path.GetFullPath(storage), position);
             Console.Write(host.Screen());
             string line;

@@ -52,12 +52,31 @@ namespace Zennetia.NavigationHost
                 case Label label:
                     if (!string.IsNullOrWhiteSpace(label.Text)) text.AppendLine(label.Text);
                     return;
+                case WebView web:
+                    foreach (var line in WebText(web)) text.AppendLine(line);
+                    return;
                 case ListView list:
                     if (list.ItemsSource != null)
                         foreach (var row in list.ItemsSource) text.AppendLine($"- {row}");
                     return;
             }
             foreach (var child in Children(element)) Walk(child, text);
+        }
+
+        /// <summary>
+        /// The text of a local page a web view shows. As on the phone, file:///android_asset/ is
+        /// the app's shipped data (here the host's folder).
+        /// </summary>
+        static IEnumerable<string> WebText(WebView web)
+        {
+            const string assets = "file:///android_asset/";
+            var url = (web.Source as UrlWebViewSource)?.Url ?? string.Empty;
+            var path = url.StartsWith(assets) ? System.IO.Path.Combine(System.AppContext.BaseDirectory, url.Substring(assets.Length))
+                : url.StartsWith("file://") ? url.Substring("file://".Length) : null;
+            if (path == null || !System.IO.File.Exists(path)) return new[] { $"[web page {url} not found]" };
+            var html = System.IO.File.ReadAllText(path);
+            var body = System.Text.RegularExpressions.Regex.Replace(html, "(?s)<head>.*?</head>|<[^>]+>", "\n");
+            return body.Split('\n').Select(l => System.Net.WebUtility.HtmlDecode(l).Trim()).Where(l => l.Length > 0);
         }
 
         static IEnumerable<Element> Children(Element element) =>
