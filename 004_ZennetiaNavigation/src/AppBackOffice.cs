@@ -36,6 +36,7 @@ namespace Zennetia.Navigation
             var container = TinyIoCContainer.Current;
             container.Register<ICommsLayer>(_commsLayer);
             container.Register<IRestApiClient>(new RestApiClient());
+            container.Register<NavMon.INavMonClient>(new NavMon.NavMonClient(_commsLayer.NavMon, _preferences));
 
             _authService = new AuthService(_eventBus, _preferences, _commsLayer.Tde,
                 new FleetPlatformAuthService(_commsLayer.Tde), new UserDiscoveryService(_commsLayer.Tde));

@@ -15,3 +15,8 @@ namespace Zennetia.Navigation.Serialization { }
 namespace Zennetia.Navigation.ServiceDependencies { }
 namespace Zennetia.Navigation.Settings.Experiments { }
 namespace Zennetia.Navigation.Xam { }
+namespace Zennetia.Navigation.Requests { }
+namespace Zennetia.Navigation.Map { }
+// GeoBase's JSON serialization namespace, imported by a feedback view model; its classes join
+// with 002's Serialization folder.
+namespace Zennetia.GeoBase.Serialization { }

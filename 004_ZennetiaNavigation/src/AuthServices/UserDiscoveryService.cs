@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Zennetia.Navigation.Comms;
 
@@ -22,7 +23,9 @@ namespace Zennetia.Navigation.AuthServices
         {
             var answer = new TaskCompletionSource<AsyncCompletedEventArgs<UserDiscoveryResponse>>();
             _tde.DiscoverUser((sender, e) => answer.TrySetResult(e), username);
-            var response = answer.Task.GetAwaiter().GetResult().Result;
+            var answered = answer.Task.GetAwaiter().GetResult();
+            if (answered.Error != null) ExceptionDispatchInfo.Capture(answered.Error).Throw();
+            var response = answered.Result;
             var regions = response.Locations
                 .Select(l => Enum.TryParse(l, true, out Region region) ? (Region?)region : null)
                 .Where(r => r.HasValue)

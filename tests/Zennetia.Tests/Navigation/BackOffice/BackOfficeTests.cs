@@ -26,7 +26,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
     /// process, on a free port of 127.0.0.1).
     /// </summary>
     [Collection("NavigationApp")]
-    public class BackOfficeTests : IDisposable
+    public partial class BackOfficeTests : IDisposable
     {
         readonly FleetServer.FleetServer _server;
         readonly string _storage = Path.Combine(Path.GetTempPath(), "nav-backoffice-" + Guid.NewGuid().ToString("N"));
