@@ -799,7 +799,7 @@ namespace Zennetia.GeoBase
 		public Routing.RoutingProfile RoutingProfile = null;
 		public Normalization.NormalizationTable NormTable = null;
 		public Addresses.AddressConvention AddressConvention = Addresses.AddressConvention.Unknown;
-		public Dictionary<Addresses.AddressEx.HeadingEnum, string> DirectionOnSign = new Dictionary<Addresses.AddressEx.HeadingEnum, string>();
+		public Dictionary<AddressEx.HeadingEnum, string> DirectionOnSign = new Dictionary<AddressEx.HeadingEnum, string>();
 		public Regex BasenameTrimmer = null;
 	}
 #pragma warning restore

@@ -1410,7 +1410,7 @@ namespace Zennetia.GeoBase.Internal
             AddSurrogate(typeof(LatLon[]), new LatLonArraySurrogate());
             AddSurrogate(typeof(Exception), new ExceptionSurrogate());
             AddSurrogate(typeof(Type), new TypeSurrogate());
-            AddSurrogate(typeof(Rectangle), new RectangleSurrogate());
+            AddSurrogate(typeof(System.Drawing.Rectangle), new RectangleSurrogate());
             AddSurrogate(typeof(Point), new PointSurrogate());
             AddSurrogate(typeof(Set<string>), new SetSurrogate<string>());
 
