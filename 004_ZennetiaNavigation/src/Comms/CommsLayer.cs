@@ -30,6 +30,11 @@ namespace Zennetia.Navigation.Comms
             _servers[Tde.Name] = Tde;
             _servers[NavMon.Name] = NavMon;
             RestoreLogin();
+            // Signing out (the stored token cleared) ends the back office's authorization.
+            _preferences.OnPreferencesChangedEvent += (sender, args) =>
+            {
+                if (args.Key == Preferences.LoginToken && string.IsNullOrEmpty(_preferences.LoginToken)) Tde.Authorization = null;
+            };
             _eventBus.Register(this);
         }
 

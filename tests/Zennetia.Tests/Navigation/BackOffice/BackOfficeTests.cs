@@ -119,6 +119,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
             host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(100));
             Assert.IsType<LoginPage>(host.VisiblePage);
             Assert.Equal("", new MainPreferenceService().LoginToken);
+            Assert.Null(Zennetia.Navigation.Comms.CommsLayer.Instance.Tde.Authorization);
         }
 
         [Fact]
