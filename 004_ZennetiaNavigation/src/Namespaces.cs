@@ -24,3 +24,13 @@ namespace Zennetia.Navigation.Survey { }
 namespace Zennetia.Navigation.TDE.Nav { }
 namespace Zennetia.Navigation.Utilities { }
 namespace Zennetia.Navigation.Transitions { }
+namespace Zennetia.Navigation.GeogossticsSDK { }
+namespace Zennetia.Navigation.Serialization { }
+namespace Zennetia.Navigation.ServiceDependencies { }
+namespace Zennetia.Navigation.Settings.Experiments { }
+namespace Zennetia.Navigation.Xam { }
+namespace Zennetia.Navigation.Requests { }
+namespace Zennetia.Navigation.Map { }
+// GeoBase's JSON serialization namespace, imported by a feedback view model; its classes join
+// with 002's Serialization folder.
+namespace Zennetia.GeoBase.Serialization { }

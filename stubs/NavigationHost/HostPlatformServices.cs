@@ -116,34 +116,4 @@ namespace Zennetia.NavigationHost
     {
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
-
-    /// <summary>
-    /// Finds the views a layout constraint's expression reads (RelativeLayout's
-    /// Constraint.FromExpression), as the device platform's search does: the captured values
-    /// of type T.
-    /// </summary>
-    public class HostExpressionSearch : ExpressionVisitor, IExpressionSearch
-    {
-        List<object> _found;
-        Type _type;
-
-        public List<T> FindObjects<T>(Expression expression) where T : class
-        {
-            _found = new List<object>();
-            _type = typeof(T);
-            Visit(expression);
-            return _found.ConvertAll(o => (T)o);
-        }
-
-        protected override Expression VisitMember(MemberExpression node)
-        {
-            if (node.Expression is ConstantExpression constant && constant.Value != null)
-            {
-                var value = node.Member is FieldInfo field ? field.GetValue(constant.Value)
-                          : ((PropertyInfo)node.Member).GetValue(constant.Value);
-                if (_type.IsInstanceOfType(value)) _found.Add(value);
-            }
-            return base.VisitMember(node);
-        }
-    }
 }

@@ -173,7 +173,8 @@ namespace Zennetia.Tests.GeoBase
 							body = refusal;
 						}
 						var bytes = Encoding.UTF8.GetBytes(body ?? "");
-						response.OutputStream.Write(bytes, 0, bytes.Length);
+						try { response.OutputStream.Write(bytes, 0, bytes.Length); }
+						catch (HttpListenerException) { } // the client hung up on a refusal
 					}
 				}
 			}
