@@ -2,7 +2,9 @@
 // Xamarin.Forms asks the device for (normally set up by Forms.Init on Android). Nothing is drawn,
 // so sizes come from the text length and the font size.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq.Expressions;
 using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;

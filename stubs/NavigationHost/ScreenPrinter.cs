@@ -42,15 +42,28 @@ namespace Zennetia.NavigationHost
                 case MenuButton menuButton:
                     text.AppendLine($"[{menuButton.Text}]");
                     return;
+                case BadgeButton badge when badge.Text == BadgeButton.Tick.Text || badge.Text == BadgeButton.BackArrow.Text:
+                    // A tick marks the chosen option of the text after it; [<] is the page's back arrow.
+                    if (badge.Text == BadgeButton.Tick.Text) text.Append("[x] ");
+                    else text.AppendLine("[<]");
+                    return;
+                case Switch toggle:
+                    // The state goes after the text before the switch (its label).
+                    if (text.ToString().EndsWith(System.Environment.NewLine)) text.Length -= System.Environment.NewLine.Length;
+                    text.AppendLine($" [{(toggle.IsToggled ? "on" : "off")}]{(toggle.IsEnabled ? "" : " (disabled)")}");
+                    return;
                 case Button button:
                     if (!string.IsNullOrEmpty(button.Text)) text.AppendLine($"[{button.Text}]{(button.IsEnabled ? "" : " (disabled)")}");
                     return;
                 case Entry entry:
                     var value = entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text;
-                    text.AppendLine($"{entry.Placeholder}: <{value}>{(entry.IsEnabled ? "" : " (disabled)")}");
+                    text.AppendLine($"{entry.Placeholder ?? entry.AutomationId}: <{value}>{(entry.IsEnabled ? "" : " (disabled)")}");
                     return;
                 case Label label:
                     if (!string.IsNullOrWhiteSpace(label.Text)) text.AppendLine(label.Text);
+                    return;
+                case WebView web:
+                    foreach (var line in WebText(web)) text.AppendLine(line);
                     return;
                 case ListView list:
                     if (list.ItemsSource != null)
@@ -58,6 +71,22 @@ namespace Zennetia.NavigationHost
                     return;
             }
             foreach (var child in Children(element)) Walk(child, text);
+        }
+
+        /// <summary>
+        /// The text of a local page a web view shows. As on the phone, file:///android_asset/ is
+        /// the app's shipped data (here the host's folder).
+        /// </summary>
+        static IEnumerable<string> WebText(WebView web)
+        {
+            const string assets = "file:///android_asset/";
+            var url = (web.Source as UrlWebViewSource)?.Url ?? string.Empty;
+            var path = url.StartsWith(assets) ? System.IO.Path.Combine(System.AppContext.BaseDirectory, url.Substring(assets.Length))
+                : url.StartsWith("file://") ? url.Substring("file://".Length) : null;
+            if (path == null || !System.IO.File.Exists(path)) return new[] { $"[web page {url} not found]" };
+            var html = System.IO.File.ReadAllText(path);
+            var body = System.Text.RegularExpressions.Regex.Replace(html, "(?s)<head>.*?</head>|<[^>]+>", "\n");
+            return body.Split('\n').Select(l => System.Net.WebUtility.HtmlDecode(l).Trim()).Where(l => l.Length > 0);
         }
 
         static IEnumerable<Element> Children(Element element) =>

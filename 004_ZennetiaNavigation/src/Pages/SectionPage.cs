@@ -24,8 +24,8 @@ namespace Zennetia.Navigation.Pages
 
             // Bound rather than set, so the colour follows CurrentPalette changes made in
             // UpdateColors.
-            SetBinding(VisualElement.BackgroundColorProperty, "CurrentPalette.LightBackground");
-            Title = title;
+            this.SetBinding(VisualElement.BackgroundColorProperty, "CurrentPalette.LightBackground");
+            this.BindText(title);
 
             var stackLayout = new StackLayout
             {
