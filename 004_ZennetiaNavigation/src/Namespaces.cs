@@ -6,6 +6,7 @@ namespace Zennetia.Navigation.Annotations { }
 namespace Zennetia.Navigation.Announcer { }
 namespace Zennetia.Navigation.Cancel { }
 namespace Zennetia.Navigation.Commands.TelematicsSettingCommands { }
+namespace Zennetia.Navigation.Components.Common.SmallTreeView { }
 namespace Zennetia.Navigation.Controls { }
 namespace Zennetia.Navigation.DependencyInjection { }
 namespace Zennetia.Navigation.Events { }
@@ -35,3 +36,6 @@ namespace Zennetia.Navigation.Map { }
 // GeoBase's JSON serialization namespace, imported by a feedback view model; its classes join
 // with 002's Serialization folder.
 namespace Zennetia.GeoBase.Serialization { }
+namespace Zennetia.Navigation.Util.Compatibility { }
+namespace Zennetia.Navigation.Ui.Views { }
+namespace ZennetiaRoadDataStreamingService.MapDataManager { }

@@ -32,8 +32,8 @@ namespace Zennetia.NavigationHost
             Device.PlatformServices = new HostPlatformServices(host.MainThread);
             ExpressionSearch.Default = new HostExpressionSearch();
             DependencyService.Register<ISystemResourcesProvider, HostResourcesProvider>();
-            ExpressionSearch.Default = new HostExpressionSearch();
             host.Platform = new ConsolePlatform(storageFolder, location);
+            Acr.UserDialogs.UserDialogs.Shown += (title, message, buttons) => host.Dialog = (title, message, buttons);
             Android.App.Application.Context = new HostContext(host.Platform, host.MainThread);
             Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
             host.App = new App(host.Platform, new MainThreadInvoker(), host.Platform, host.Platform);
@@ -55,7 +55,11 @@ namespace Zennetia.NavigationHost
 
         public Page VisiblePage => ScreenPrinter.VisiblePage(App);
 
-        public string Screen() => ScreenPrinter.Print(VisiblePage);
+        /// <summary>The open dialog (Acr.UserDialogs): title, message, buttons; null when none.</summary>
+        public (string Title, string Message, string[] Buttons)? Dialog { get; private set; }
+
+        public string Screen() => ScreenPrinter.Print(VisiblePage) +
+            (Dialog is var (title, message, buttons) ? $"-- {title} --\n{message}\n{string.Join(" ", buttons.Select(b => $"[{b}]"))}\n" : "");
 
         /// <summary>
         /// Carries out one command: "tap TEXT", "type FIELD=VALUE", "menu", "back". Returns what
@@ -84,6 +88,14 @@ namespace Zennetia.NavigationHost
 
         string Tap(string text)
         {
+            if (Dialog is var (_, _, buttons))
+            {
+                var index = Array.FindIndex(buttons, b => Same(b, text));
+                if (index < 0) return $"the dialog offers {string.Join(", ", buttons)}";
+                Dialog = null;
+                ((Acr.UserDialogs.UserDialogs)Acr.UserDialogs.UserDialogs.Instance).Answer(index == 0);
+                return null;
+            }
             foreach (var view in ScreenPrinter.Views(VisiblePage))
             {
                 if (view is Button button && (Same(button.Text, text) || text == "<" && button.Text == BadgeButton.BackArrow.Text))

@@ -26,6 +26,8 @@ namespace Acr.UserDialogs
     public interface IUserDialogs
     {
         IDisposable Alert(AlertConfig config);
+
+        IDisposable Confirm(ConfirmConfig config);
     }
 
     public class UserDialogs : IUserDialogs
@@ -41,6 +43,13 @@ namespace Acr.UserDialogs
         {
             _pending = _ => config.OnAction?.Invoke();
             Shown?.Invoke(config.Title, config.Message, new[] { config.OkText });
+            return new Closer(this);
+        }
+
+        public IDisposable Confirm(ConfirmConfig config)
+        {
+            _pending = ok => config.OnAction?.Invoke(ok);
+            Shown?.Invoke(config.Title, config.Message, new[] { config.OkText, config.CancelText });
             return new Closer(this);
         }
 

@@ -27,6 +27,7 @@ namespace Zennetia.Navigation.Comms
             _preferences = preferences;
             Tde = new TdeServer(() => _preferences.TdeServer, this, preferences);
             NavMon = new NavMonServer(preferences, () => Tde.Authorization, this);
+            Manifest = new ManifestServer(this);
             _servers[Tde.Name] = Tde;
             _servers[NavMon.Name] = NavMon;
             RestoreLogin();
@@ -49,6 +50,8 @@ namespace Zennetia.Navigation.Comms
         public TdeServer Tde { get; }
 
         public NavMonServer NavMon { get; }
+
+        public ManifestServer Manifest { get; }
 
         public void StartRequest(ICommsRequest req, bool isHighestPriority = false)
         {

@@ -108,11 +108,11 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.CustomerId, string.Empty},
             {DefaultsKeys.CustomerName, "unset"},
 
-            {DefaultsKeys.DataManifestServer, "https://s3.amazonaws.com"},
+            {DefaultsKeys.DataManifestServer, "http://127.0.0.1:5080"},
             {DefaultsKeys.IsFleetLevelDataManifestEnabled, false},
             {DefaultsKeys.DataManifestUrl, ""},
             {DefaultsKeys.AwsDataManifestPath, "navge-manifests/QuailWorld"},
-            {DefaultsKeys.AwsS3DataPathUrl, "https://s3.amazonaws.com/navge-data/Junction/"},
+            {DefaultsKeys.AwsS3DataPathUrl, "http://127.0.0.1:5080/navge-data/Junction/"},
             {DefaultsKeys.LocalDataManifestPath, ""},
             {DefaultsKeys.LocalDataRoot, "sdcard"},
             {DefaultsKeys.DisplayDataManifestPage, true},

@@ -9,7 +9,6 @@ using Zennetia.Navigation.Util;
 using Zennetia.Navigation.Views;
 using Xamarin.Forms;
 using ZennetiaRoadDataStreamingService.MapDataManager;
-using static Zennetia.Navigation.ViewModels.TripListViewModel;
 using Zennetia.Navigation.Colors;
 
 namespace Zennetia.Navigation.ViewModels
@@ -71,7 +70,7 @@ namespace Zennetia.Navigation.ViewModels
             InitDataInfo(manifestBundle);
 
 
-            _eventBus.Unregister(typeof(MapDataListViewModel));
+            _eventBus.Unregister(typeof(RegionListViewModel));
             _eventBus.Register(this);
         }
 

@@ -82,7 +82,7 @@ namespace Zennetia.Navigation.Views
             var footNote = new Label
             {
                 BindingContext = _viewModel,
-                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading, spaceBelow: true),
+                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading),
             };
             footNote.SetBinding(Label.TextColorProperty, $"{nameof(CurrentPalette)}.{nameof(ColorPalette.DarkText)}");
             footNote.SetBinding(Label.TextProperty, $"{nameof(DataFileViewModel.DataInfoOfDataOnDevice)}");
@@ -96,7 +96,7 @@ namespace Zennetia.Navigation.Views
             var footNote = new Label
             {
                 BindingContext = _viewModel,
-                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading, spaceBelow: true),
+                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading),
             };
             footNote.SetBinding(Label.TextColorProperty, $"{nameof(CurrentPalette)}.{nameof(ColorPalette.DarkText)}");
             footNote.SetBinding(Label.TextProperty, nameof(DataFileViewModel.DataInfoOfUpdates));
@@ -118,7 +118,7 @@ namespace Zennetia.Navigation.Views
             var status = new Label
             {
                 BindingContext = _viewModel,
-                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading, spaceBelow: true),
+                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading),
                 TextColor = color,
                 HorizontalOptions = LayoutOptions.Start,
             };
@@ -128,7 +128,7 @@ namespace Zennetia.Navigation.Views
             var remainingTime = new Label
             {
                 BindingContext = _viewModel,
-                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading, spaceBelow: true),
+                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading),
                 TextColor = color,
             };
             remainingTime.SetBinding(Label.TextProperty, DataFileViewModel.RemainingTimePropertyName);
@@ -139,7 +139,7 @@ namespace Zennetia.Navigation.Views
             var lastError = new Label
             {
                 BindingContext = _viewModel,
-                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading, spaceBelow: true),
+                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading),
                 TextColor = color,
             };
             lastError.SetBinding(Label.TextProperty, nameof(DataFileViewModel.LastError));
@@ -173,7 +173,7 @@ namespace Zennetia.Navigation.Views
             var left = new Label
             {
                 BindingContext = _viewModel,
-                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading, spaceBelow: true),
+                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading),
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
             left.SetBinding(Label.TextColorProperty, $"{nameof(CurrentPalette)}.{nameof(ColorPalette.DarkText)}");
@@ -182,7 +182,7 @@ namespace Zennetia.Navigation.Views
             var right = new Label
             {
                 BindingContext = _viewModel,
-                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading, spaceBelow: true),
+                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.Subheading),
                 HorizontalOptions = LayoutOptions.End,
             };
             right.SetBinding(Label.TextColorProperty, $"{nameof(CurrentPalette)}.{nameof(ColorPalette.DarkText)}");

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using Newtonsoft.Json;
+using Xunit;
+using Zennetia.GeoBase;
+using Zennetia.Navigation;
+using Zennetia.Navigation.Settings;
+using Zennetia.NavigationHost;
+
+namespace Zennetia.Tests.Navigation.Data
+{
+    [Collection("NavigationApp")]
+    public class MapDataTests
+    {
+        internal static byte[] Bytes(int size, int seed)
+        {
+            var bytes = new byte[size];
+            new Random(seed).NextBytes(bytes);
+            return bytes;
+        }
+
+        static string Sha1(byte[] bytes) => Convert.ToHexString(SHA1.HashData(bytes));
+
+        /// <summary>A manifest in the data server's form: one region per file, the file under navge-data/.</summary>
+        internal static string Manifest(string version, params (string Region, string File, byte[] Bytes, string Sha1)[] files) => JsonConvert.SerializeObject(new
+        {
+            Version = version,
+            Regions = files.Select(f => new { Name = f.Region, Groups = new[] { f.File } }),
+            Groups = files.Select(f => new { Key = f.File, Label = f.Region, Files = new[] { f.File } }),
+            Files = files.Select(f => new { Key = f.File, Filename = f.File, Description = f.Region + " streets", Url = "navge-data/" + f.File, Size = f.Bytes.Length, SHA1 = f.Sha1 }),
+        });
+
+        static void WaitFor(Host host, Func<bool> condition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (!condition() && DateTime.UtcNow < deadline) host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(50));
+            Assert.True(condition(), host.Screen());
+        }
+
+        [Fact]
+        public void N9_MapDataPageListsTheRegions_ARegionIsDownloadedCheckedAndInstalled_ADamagedFileIsRefused()
+        {
+            using var server = new FileServer();
+            var streets = Bytes(200_000, 1);
+            var damaged = Bytes(50_000, 2);
+            server.Files["navge-data/nz_streets_24Q1.gbfs"] = streets;
+            server.Files["navge-data/au_streets_24Q1.gbfs"] = damaged;
+            server.Files["navge-manifests/QuailWorld"] = System.Text.Encoding.UTF8.GetBytes(Manifest("202401150000",
+                ("New Zealand", "nz_streets_24Q1.gbfs", streets, Sha1(streets)),
+                ("Australia", "au_streets_24Q1.gbfs", damaged, Sha1(Bytes(50_000, 3)))));
+
+            var storage = Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(storage);
+            Preferences.Initialize(storage);
+            Preferences.Set(Keys.LoginToken, "token");
+            Preferences.Set(Keys.DataManifestServer, server.Url);
+            var host = Host.Start(storage, LatLon.Empty);
+
+            host.Execute("menu");
+            host.Execute("tap Map data");
+            WaitFor(host, () => host.Screen().Contains("Australia"));
+            Assert.Contains("New Zealand", host.Screen());
+
+            Assert.Null(host.Execute("tap New Zealand"));
+            Assert.Contains("To download", host.Screen());
+            Assert.Null(host.Execute("tap Download"));
+            var installed = Path.Combine(storage, "mapdata", "nz_streets_24Q1.gbfs");
+            WaitFor(host, () => File.Exists(installed) && host.Screen().Contains("On this device"));
+            Assert.Equal(streets, File.ReadAllBytes(installed));
+
+            host.Execute("back");
+            host.Execute("tap Australia");
+            host.Execute("tap Download");
+            WaitFor(host, () => host.Screen().Contains("Refused: damaged file"));
+            Assert.False(File.Exists(Path.Combine(storage, "mapdata", "au_streets_24Q1.gbfs")));
+        }
+    }
+}
