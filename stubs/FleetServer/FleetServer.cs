@@ -2,7 +2,7 @@
 // servers can't be had here. It listens on 127.0.0.1 only and answers from its data folder
 // (users.json: drivers, their passwords, regions and settings; vehicles.json; alerts.json) and
 // from what the app sent it (sign-in tokens, feedback, route status). Licence and permission
-// requests are always refused.
+// requests are always refused. The map data host is in FleetServer.MapData.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Zennetia.FleetServer
 {
-    public class FleetServer : IDisposable
+    public partial class FleetServer : IDisposable
     {
         readonly HttpListener _listener = new HttpListener();
         readonly JArray _users;
@@ -32,6 +32,7 @@ namespace Zennetia.FleetServer
         public FleetServer(string dataFolder, int port)
         {
             Port = port;
+            DataFolder = dataFolder;
             _users = Read(dataFolder, "users.json");
             _vehicles = Read(dataFolder, "vehicles.json");
             _alerts = Read(dataFolder, "alerts.json");
@@ -97,6 +98,7 @@ namespace Zennetia.FleetServer
 
         void Answer(HttpListenerContext context)
         {
+            if (ServeMapData(context)) return;
             var request = context.Request;
             int status;
             JToken body;

@@ -76,7 +76,7 @@ namespace Zennetia.Navigation.ViewModels.Feedback
             {
                 Type = FeedbackType.SendLogs,
                 LocalTimeCollected = DateTime.Now,
-                Logs = string.Join(Environment.NewLine, Logger.Tail),
+                Logs = TinyIoC.TinyIoCContainer.Current.Resolve<ILogCenter>().Read(TinyIoC.TinyIoCContainer.Current.Resolve<ILoggingCache>(), _preferences.SendLogsMaxSizeBytes),
             };
             _sendOperation().SendFeedback(feedback).ContinueWith(task => _eventBus.Post(task.Exception == null
                 ? new ShowToast("feedback/logs/sent", toastType: ToastType.success)

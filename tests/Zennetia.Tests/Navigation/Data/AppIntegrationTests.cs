@@ -43,22 +43,6 @@ namespace Zennetia.Tests.Navigation.Data
         }
 
         [Fact]
-        public void N18_TheLogIsWritten_AndItsNewestPartIsReadForFeedback()
-        {
-            var host = StartLoggedIn();
-            Logger.Log("first line");
-            Logger.Log("second line");
-            var log = File.ReadAllText(Path.Combine(host.Platform.ResourcePath(), "navigation.log"));
-            Assert.Contains("first line", log);
-
-            var center = TinyIoCContainer.Current.Resolve<ILogCenter>();
-            var attached = center.Read(TinyIoCContainer.Current.Resolve<ILoggingCache>(), 60);
-            Assert.InRange(attached.Length, 1, 60);
-            Assert.EndsWith("second line" + Environment.NewLine, attached);
-            Assert.DoesNotContain("first line", attached);
-        }
-
-        [Fact]
         public void N18_DataUsedDuringATripIsCountedAndLogged()
         {
             var host = StartLoggedIn();

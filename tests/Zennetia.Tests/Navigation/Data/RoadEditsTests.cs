@@ -31,7 +31,7 @@ namespace Zennetia.Tests.Navigation.Data
             var dataManager = new DataManager(storage, storage, () => new Uri("http://127.0.0.1:9/"), new Immediate(), new DownloadManager(), new NoGroupStatus());
             var edits = MapDataTests.Bytes(100, 4);
             Assert.True(dataManager.HandleDataManifestResponse(MapDataTests.Manifest("202401150600",
-                ("Edits", "202401150600_nz.gbfs", edits, "00")), DataManifestType.RoadEditsManifestType));
+                ("Edits", "202401150600000nz.gbfs", edits, "00")), DataManifestType.RoadEditsManifestType));
 
             var noticed = new List<string>();
             var now = new DateTime(2024, 1, 15, 9, 0, 0);
