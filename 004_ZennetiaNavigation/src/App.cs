@@ -64,6 +64,9 @@ namespace Zennetia.Navigation
             Logger.LogFilePath = Path.Combine(platform.ResourcePath(), "navigation.log");
             Preferences.Initialize(platform.ResourcePath());
             Util.Util.SetIPlatform(platform);
+            _translator = new Translator(Path.Combine(platform.AuxillaryDataPath, Translator.TableFileName));
+            // Defaults read their overlay from the platform's data path.
+            Zennetia.Navigation.Platform.Initialize(platform, _translator);
             Defaults.Initialize(platform);
             // The style map is static and filled by each construction; a second App (a restart
             // within the process) starts it afresh.
@@ -71,7 +74,6 @@ namespace Zennetia.Navigation
             StyleHelper.ConstructResourceDictionary(Resources);
 
             var container = TinyIoCContainer.Current;
-            _translator = new Translator(Path.Combine(platform.AuxillaryDataPath, Translator.TableFileName));
             _eventBus = new EventBus();
             _preferences = new MainPreferenceService();
             container.Register(platform);
@@ -81,7 +83,6 @@ namespace Zennetia.Navigation
             container.Register(_translator);
             container.Register(_eventBus);
             container.Register(_preferences);
-            Zennetia.Navigation.Platform.Initialize(platform, _translator);
             _translator.Locale = _preferences.LocaleType;
 
             // The palette follows the night-mode rule: fixed day or night, or auto by daylight.
