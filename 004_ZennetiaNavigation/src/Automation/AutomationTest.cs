@@ -1,22 +1,14 @@
-using System.Collections.Immutable;
-
 namespace Zennetia.Navigation.Automation
 {
-    /// <summary>One automated UI test: its name, its tags and the commands it runs.</summary>
+    /// <summary>One automated UI test, known by its name.</summary>
     public class AutomationTest
     {
-        public AutomationTest(string name, IImmutableSet<string> tags, ImmutableList<string> commands)
+        public AutomationTest(string name)
         {
             Name = name;
-            Tags = tags;
-            Commands = commands;
         }
 
         public string Name { get; }
-
-        public IImmutableSet<string> Tags { get; }
-
-        public ImmutableList<string> Commands { get; }
     }
 
     /// <summary>How a test or one of its commands ended.</summary>
