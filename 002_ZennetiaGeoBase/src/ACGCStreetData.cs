@@ -575,7 +575,7 @@ namespace Zennetia.GeoBase
 			// PostCodeMatchType.
 			if ((AllowedMatches & Zennetia.GeoBase.Geocoding.AutocompleteGeocoder.AllowedMatches.PostCodeErrors) ==
 				Zennetia.GeoBase.Geocoding.AutocompleteGeocoder.AllowedMatches.None &&
-				 (int)RegionMatches.PostCodeMatch >= (int)Zennetia.GeoBase.Geocoding.PostCodeMatchType.Missing &&
+				 (int)RegionMatches.PostCodeMatch >= (int)Zennetia.GeoBase.Geocoding.PostCodeMatchType.ShortFormMatchWithLastCharError &&
 				 (int)RegionMatches.PostCodeMatch < (int)Zennetia.GeoBase.Geocoding.PostCodeMatchType.Nearby)
 			{
 				return true;

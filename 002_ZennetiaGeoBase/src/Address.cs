@@ -1,9 +1,9 @@
 using System;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Internal.Demigod;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase
@@ -447,7 +447,7 @@ namespace Zennetia.GeoBase
 		public override string ToString()
 		{
 			var str = FormattedAddress;
-			if (Country != Country.NoCountry)
+			if (Country != Country.Unknown)
 			{
 				// FormattedAddress is given string.Empty in place of the country, so the country
 				// name is appended here.

@@ -11,7 +11,7 @@ namespace Zennetia.GeoBase
 	/// </summary>
 	public static class ArrayUtils
 	{
-		public static TOut[] ConvertAll<TIn, TOut>(IEnumerable<TIn> items, Func<TIn, TOut> converter)
+		public static TOut[] ConvertAll<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, TOut> converter)
 		{
 			var result = new List<TOut>();
 			foreach (var item in items)
@@ -19,7 +19,7 @@ namespace Zennetia.GeoBase
 			return result.ToArray();
 		}
 
-		public static T[] FindAll<T>(IEnumerable<T> items, Func<T, bool> match)
+		public static T[] FindAll<T>(this IEnumerable<T> items, Func<T, bool> match)
 		{
 			var result = new List<T>();
 			foreach (var item in items)
@@ -50,6 +50,11 @@ namespace Zennetia.GeoBase
 		}
 
 		public static bool Any<T>(IEnumerable<T> items, Func<T, bool> match)
+		{
+			return FindIndex(items, match) >= 0;
+		}
+
+		public static bool Exists<T>(this T[] items, Func<T, bool> match)
 		{
 			return FindIndex(items, match) >= 0;
 		}
@@ -95,20 +100,20 @@ namespace Zennetia.GeoBase
 			return false;
 		}
 
-		public static bool IsNullOrEmpty(ICollection items)
+		public static bool IsNullOrEmpty(this ICollection items)
 		{
 			return items == null || items.Count == 0;
 		}
 
 		/// <summary>Both null, or the same length with equal elements in order.</summary>
-		public static bool AreEqual<T>(T[] items1, T[] items2)
+		public static bool AreEqual<T>(IList<T> items1, IList<T> items2)
 		{
 			if (items1 == null || items2 == null)
 				return items1 == items2;
-			if (items1.Length != items2.Length)
+			if (items1.Count != items2.Count)
 				return false;
 			var comparer = EqualityComparer<T>.Default;
-			for (int i = 0; i < items1.Length; i++)
+			for (int i = 0; i < items1.Count; i++)
 				if (!comparer.Equals(items1[i], items2[i]))
 					return false;
 			return true;
@@ -162,9 +167,9 @@ namespace Zennetia.GeoBase
 			return result.ToArray();
 		}
 
-		public static T[] Reverse<T>(T[] items)
+		public static T[] Reverse<T>(IEnumerable<T> items)
 		{
-			var result = (T[])items.Clone();
+			var result = new List<T>(items).ToArray();
 			Array.Reverse(result);
 			return result;
 		}
@@ -229,6 +234,11 @@ namespace Zennetia.GeoBase
 			return Extreme(items, key, -1).Value;
 		}
 
+		public static TKey Max<T, TKey>(this T[] items, Func<T, TKey> key)
+		{
+			return Max((IEnumerable<T>)items, key);
+		}
+
 		public static TKey Max<T, TKey>(IEnumerable<T> items, Func<T, TKey> key)
 		{
 			return Extreme(items, key, 1).Value;
@@ -258,7 +268,7 @@ namespace Zennetia.GeoBase
 		}
 
 		/// <summary>A sorted copy in which equal items keep their order.</summary>
-		public static T[] StableSort<T>(IEnumerable<T> items, Comparison<T> comparison)
+		public static List<T> StableSort<T>(IEnumerable<T> items, Comparison<T> comparison)
 		{
 			var indexed = new List<KeyValuePair<int, T>>();
 			foreach (var item in items)
@@ -268,17 +278,17 @@ namespace Zennetia.GeoBase
 				int c = comparison(a.Value, b.Value);
 				return c != 0 ? c : a.Key.CompareTo(b.Key);
 			});
-			return ConvertAll(indexed, pair => pair.Value);
+			return new List<T>(ConvertAll(indexed, pair => pair.Value));
 		}
 
 		/// <summary>A copy sorted by key, equal keys keeping their order.</summary>
 		public static T[] SortBy<T, TKey>(IEnumerable<T> items, Func<T, TKey> key)
 		{
 			var comparer = Comparer<TKey>.Default;
-			return StableSort(items, (a, b) => comparer.Compare(key(a), key(b)));
+			return StableSort(items, (a, b) => comparer.Compare(key(a), key(b))).ToArray();
 		}
 
-		public static T FirstOrNull<T>(IEnumerable<T> items) where T : class
+		public static T FirstOrNull<T>(this IEnumerable<T> items) where T : class
 		{
 			if (items != null)
 				foreach (var item in items)
@@ -286,9 +296,35 @@ namespace Zennetia.GeoBase
 			return null;
 		}
 
-		public static T LastOrNull<T>(T[] items) where T : class
+		public static T LastOrNull<T>(this T[] items) where T : class
 		{
 			return items == null || items.Length == 0 ? null : items[items.Length - 1];
+		}
+
+		/// <summary>The items without repeats, in the order they first appear.</summary>
+		public static T[] Distinct<T>(this T[] items)
+		{
+			return Distinct(new List<T>(items));
+		}
+
+		/// <summary>The items without repeats, in the order they first appear.</summary>
+		public static T[] Distinct<T>(this List<T> items)
+		{
+			var seen = new HashSet<T>();
+			var result = new List<T>();
+			foreach (var item in items)
+				if (seen.Add(item))
+					result.Add(item);
+			return result.ToArray();
+		}
+
+		/// <summary>One result per index of the array, in index order.</summary>
+		public static TOut[] ForeachIndexIn<T, TOut>(this T[] items, Func<int, TOut> converter)
+		{
+			var result = new TOut[items.Length];
+			for (int i = 0; i < items.Length; i++)
+				result[i] = converter(i);
+			return result;
 		}
 	}
 }

@@ -111,7 +111,7 @@ namespace Zennetia.GeoBase {
                 _cachedResults.Count > 0
                 ) {
 
-                newResult.Status = _previousSearchMayBeFiltered ? SearchResult.Success : SearchResult.Searching; // subsequent filtered results
+                newResult.Status = _previousSearchMayBeFiltered ? SearchResult.SearchCompleted : SearchResult.Searching; // subsequent filtered results
 
                 // Locked because the search callback may be appending to the cache on another
                 // thread.

@@ -1,6 +1,5 @@
 using System;
 using Zennetia.GeoBase.Concurrency;
-using Zennetia.GeoBase.Data;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;

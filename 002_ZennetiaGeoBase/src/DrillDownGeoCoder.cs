@@ -437,7 +437,7 @@ namespace Zennetia.GeoBase
                     return false;
                 
                 // Feign completion of search process.
-                _regionSearcher.CurrentAsyncSearch.AsyncWaitHandle.Set();
+                ((System.Threading.ManualResetEvent)_regionSearcher.CurrentAsyncSearch.AsyncWaitHandle).Set();
 
                 // Create a 'blank' search object so that the AsyncResult object does not contain anymore results.
                 lock (_regionSearcher.CurrentSearchLock)
@@ -527,7 +527,7 @@ namespace Zennetia.GeoBase
                     return false;
 
                 // Feign completion of search process.
-                _streetSearcher.CurrentAsyncSearch.AsyncWaitHandle.Set();
+                ((System.Threading.ManualResetEvent)_streetSearcher.CurrentAsyncSearch.AsyncWaitHandle).Set();
 
                 // Create a 'blank' search object so that the AsyncResult object does not contain anymore results.
                 lock (_streetSearcher.CurrentSearchLock)

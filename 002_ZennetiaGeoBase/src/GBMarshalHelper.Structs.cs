@@ -197,6 +197,26 @@ namespace Zennetia.GeoBase
 				get { return ExtractConsecutiveNativeStrings((uint)subregion_count, subregions); }
 			}
 
+			/// <summary>The names, each with its direction on sign and whether it is a highway name (name_kinds).</summary>
+			internal Address.NameInfo[] NameInfos
+			{
+				get
+				{
+					var nameStrings = ExtractConsecutiveNativeStrings((uint)name_count, names);
+					var result = new Address.NameInfo[nameStrings.Length];
+					for (int i = 0; i < nameStrings.Length; i++)
+					{
+						byte kind = name_kinds == IntPtr.Zero ? (byte)0 : Marshal.ReadByte(name_kinds, i);
+						result[i] = new Address.NameInfo(nameStrings[i])
+						{
+							DirectionOnSign = (Address.DirectionOnSign)(kind & 0xF),
+							IsHighwayName = (kind & 0x10) != 0
+						};
+					}
+					return result;
+				}
+			}
+
 			/// <summary>Reads count UTF-8 strings stored one after the other, each NUL-terminated.</summary>
 			internal static string[] ExtractConsecutiveNativeStrings(uint count, IntPtr strings)
 			{

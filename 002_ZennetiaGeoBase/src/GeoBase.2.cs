@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Platform;
 
 using System.IO;
 

@@ -742,7 +742,7 @@ namespace Zennetia.GeoBase
             return (sb.ToString().Normalize(NormalizationForm.FormC));
         }
         
-        public static IntPtr StringToHGlobalUTF8(string s)
+        public static IntPtr StringToHGlobalUTF8(this string s)
         {
             int length = 0;
             return StringToHGlobalUTF8(s, out length);

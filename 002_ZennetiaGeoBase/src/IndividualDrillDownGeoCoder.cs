@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.IO;
-using Zennetia.GeoBase.Records;
 
 namespace Zennetia.GeoBase
 {

@@ -14,6 +14,7 @@ using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Util;
 using Zennetia.GeoBase.Transactional;
 using Zennetia.GeoBase.Routing;
+using Index = Zennetia.GeoBase.Transactional.Index;
 
 namespace Zennetia.GeoBase
 {

@@ -6,7 +6,7 @@ namespace Zennetia.GeoBase
     /// absent.
     /// </summary>
     [Internal.JSONSerializable]
-    public class PointAddress : GISObject, IMapFeature
+    public partial class PointAddress : GISObject, IMapFeature
     {
         private string address;
         private ulong linkId;

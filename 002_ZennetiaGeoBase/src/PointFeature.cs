@@ -1,7 +1,7 @@
 namespace Zennetia.GeoBase
 {
     [Internal.JSONSerializable]
-    public class PointFeature : GISObject, IMapFeature
+    public partial class PointFeature : GISObject, IMapFeature
     {
         [Internal.Unobfuscated, Internal.Serialize]
         internal string m_name;

@@ -7,7 +7,7 @@ using Zennetia.GeoBase.Util;
 namespace Zennetia.GeoBase
 {
     [Internal.JSONSerializable]
-    public class Polygon : GISObject
+    public partial class Polygon : GISObject
     {
         /// <summary>
         /// Values are numbered in order from zero, except that 6 and 7 are skipped and Airports

@@ -122,7 +122,7 @@ namespace Zennetia.GeoBase
 			else if (rep is MultiRepository)
 			{
 				var sr = new List<SimpleRepository>();
-				foreach (var r in rep as MultiRepository)
+				foreach (Repository r in rep as MultiRepository)
 				{
 					sr.AddRange(SimpleRepositoriesInRepository(r));
 				}

@@ -7,7 +7,7 @@ namespace Zennetia.GeoBase
 	/// Internal class used for GeoJSON export of ramps
 	/// </summary>
     [Unobfuscated]
-	internal class RampEnds : GISObject, IMapFeature
+	internal partial class RampEnds : GISObject, IMapFeature
 	{
 		/// <summary>
 		/// Location of the intersection that this ramp leads to

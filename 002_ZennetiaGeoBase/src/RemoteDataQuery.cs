@@ -5,6 +5,7 @@ using Zennetia.GeoBase.Routing;
 using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Util;
+using Zennetia.GeoBase.JSON;
 using System;
 using System.Globalization;
 using System.Threading;

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Zennetia.GeoBase.Collection;
 using Zennetia.GeoBase.Database;
 using Zennetia.GeoBase.Internal;
 

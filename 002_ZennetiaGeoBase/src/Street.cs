@@ -356,7 +356,7 @@ namespace Zennetia.GeoBase
 					// country is Country.NULL and nothing is queried.
 					var linkIds = Links.ConvertAll(o => o.LinkId).Distinct();
 
-					var country = (Links.Length > 0) ? (Country)Links[0].Flags.Country : Country.NULL;
+					var country = (Links.Length > 0) ? (Country)Links[0].Flags.Country : Country.Unknown;
 					
 					foreach (var linkId in linkIds)
 					{

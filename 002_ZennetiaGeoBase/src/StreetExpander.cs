@@ -39,7 +39,7 @@ namespace Zennetia.GeoBase
 
             var baseStreetType = baseLink.Street.StreetType;
 
-            if ((expansionFlags & ExpansionFlags.Fork) > 0) {
+            if ((expansionFlags & ExpansionFlags.ContinuesOnGeoBaseStreetChange) > 0) {
                 // Each location is searched with a box around that one point, so only streets
                 // touching it are found.
                 while (SearchLocations.Count > 0 && !HasReachedSegmentCap()) {
@@ -146,7 +146,7 @@ namespace Zennetia.GeoBase
         {
             var linkStreet = link.Street;
 
-            if ((expansionFlags & ExpansionFlags.DisregardStreetName) > 0)
+            if ((expansionFlags & ExpansionFlags.ContinuesOnNameChange) > 0)
                 return true;
 
             // Only the first name of each street is compared; a street without names never
@@ -157,7 +157,7 @@ namespace Zennetia.GeoBase
             string streetName = street.Name[0];
             string linkName = linkStreet.Name[0];
 
-            if ((expansionFlags & ExpansionFlags.DisregardCompass) > 0)
+            if ((expansionFlags & ExpansionFlags.ContinuesOnCompassNameChange) > 0)
                 return StripCompassDirectionsFromStreetName(streetName)
                     .Equals(StripCompassDirectionsFromStreetName(linkName));
 
@@ -249,7 +249,7 @@ namespace Zennetia.GeoBase
 
         private bool AreStreetLinksSimilar(LogicalStreetLink link1, StreetLink link2)
         {
-            return (expansionFlags & ExpansionFlags.DisregardSpeedLimit) > 0 || link1.SpeedLimit == link2.Flags.ImpliedSpeedLimit;
+            return (expansionFlags & ExpansionFlags.ContinuesOnSpeedLimitChange) > 0 || link1.SpeedLimit == link2.Flags.ImpliedSpeedLimit;
         }
 
         private void AddLinksToObservedSet(IList<LogicalStreetLink> streetLinks, Set<ulong> observedLinkIds)

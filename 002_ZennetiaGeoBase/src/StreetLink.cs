@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
-using Zennetia.GeoBase.Routing.Internal;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using Zennetia.GeoBase.GeoFence;

@@ -53,7 +53,7 @@ namespace Zennetia.GeoBase.Addresses
             if (field == AddressField.State || field == AddressField.Region)
             {
                 var realStateField = field == AddressField.Region ?
-                                        AddressField.StateAlt :
+                                        AddressField.Region :
                                         AddressField.State;
                 if (_fields.ContainsKey(realStateField))
                 {

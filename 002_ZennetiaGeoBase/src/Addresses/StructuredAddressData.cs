@@ -350,7 +350,7 @@ namespace Zennetia.GeoBase.Addresses
         /// </summary>
         public override string ToString()
         {
-            return AddressFormatter.Default.GetLongLineFormWithCountry(this);
+            return AddressFormatter.Default.GetLongLineFormWithCountry(this, String.Empty);
         }
 
         #region IJSONSerializable Members

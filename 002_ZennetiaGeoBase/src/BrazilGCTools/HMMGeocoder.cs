@@ -5,7 +5,7 @@ using Zennetia.GeoBase;
 using Zennetia.GeoBase.GeoCoding;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
-using Substring = Zennetia.GeoBase.Geocoding.AddressParser.Substring;
+using Substring = Zennetia.GeoBase.GeoCoding.AddressParser.Substring;
 using Zennetia.GeoBase.Exceptions;
 using System.Reflection;
 using System.Linq;
@@ -1115,7 +1115,7 @@ namespace Zennetia.GeoBase
             return new BulkResponse<TResponse>(responses, errors);
         }
 
-        internal static BulkResponse<TResponse> From(GeoStream.JSONResponse[] jsonResponses,
+        internal static BulkResponse<TResponse> From(Zennetia.GeoBase.JSON.JSONResponse[] jsonResponses,
                                                      Func<object, TResponse> converter)
         {
             var iMax = jsonResponses.Length;

@@ -61,7 +61,7 @@ namespace Zennetia.GeoBase.Database
 				if (ownHandle)
 				{
 					// A close failure is logged, not thrown, and the pointer is cleared anyway.
-					if (GBDBInterop.gbdb_close(pDB) != SL_Result.OK)
+					if ((SL_Result)GBDBInterop.gbdb_close(pDB) != SL_Result.OK)
 					{
 						string error = GBMarshal.PtrToStringAnsi(GBDBInterop.gbdb_errmsg(pDB));
 						var e = new DatabaseException(error);

@@ -10,6 +10,8 @@ using Zennetia.GeoBase.Internal;
 
 namespace Zennetia.GeoBase.Database
 {
+	using Polygon = Zennetia.GeoBase.Geometry.Polygon;
+
 	/// <summary>
 	/// Class for executing prepared SQL commands
 	/// </summary>

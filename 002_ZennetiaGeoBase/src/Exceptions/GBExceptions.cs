@@ -136,6 +136,21 @@ namespace Zennetia.GeoBase.Exceptions
 				". This could happen because a selection was specified and your stops were too far from that area, or possibly because you've started a route in the middle of the ocean.")
 		{
 		}
+
+		public RouteStopTooFarAwayException(RouteStop stop)
+			: this(new[] { stop.ToString() })
+		{
+		}
+
+		public RouteStopTooFarAwayException(RouteStop stop, int stopIndex)
+			: this(new[] { "stop " + stopIndex + " (" + stop + ")" })
+		{
+		}
+
+		public RouteStopTooFarAwayException(LatLon location)
+			: this(new[] { location.ToString() })
+		{
+		}
 	}
 
 	public class RoutingOutOfMemoryException : Exception

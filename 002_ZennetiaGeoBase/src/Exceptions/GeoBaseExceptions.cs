@@ -96,6 +96,21 @@ namespace Zennetia.GeoBase.Exceptions
 			: base(message, innerException)
 		{
 		}
+
+		/// <summary>A fault the code numbers; its name is the message.</summary>
+		internal GeoBaseInternalException(InternalExceptions code)
+			: this(code.ToString(), code)
+		{
+		}
+
+		internal GeoBaseInternalException(string message, InternalExceptions code)
+			: base(message)
+		{
+			Code = code;
+		}
+
+		/// <summary>The number of the fault, when it has one.</summary>
+		internal InternalExceptions Code { get; private set; }
 	}
 
 	public class InternalGeoCoderException : Exception
@@ -165,6 +180,31 @@ namespace Zennetia.GeoBase.Exceptions
 	public class JournalTooOldException : Exception
 	{
 		public JournalTooOldException(string message)
+			: base(message)
+		{
+		}
+	}
+
+	/// <summary>An IAsyncResult handed to an End call that its Begin call did not make.</summary>
+	public class InvalidAsyncResult : Exception
+	{
+		public InvalidAsyncResult(string message)
+			: base(message)
+		{
+		}
+	}
+
+	public class JournalVersionUnsupported : Exception
+	{
+		public JournalVersionUnsupported(string message)
+			: base(message)
+		{
+		}
+	}
+
+	public class JournalDataSetHashNotEqual : Exception
+	{
+		public JournalDataSetHashNotEqual(string message)
 			: base(message)
 		{
 		}
@@ -590,6 +630,15 @@ namespace Zennetia.GeoBase.Exceptions
 
 namespace Zennetia.GeoBase
 {
+	/// <summary>A query was made while another query of the same object was running.</summary>
+	public class RouteBusyException : Exception
+	{
+		public RouteBusyException()
+			: base("Another query is running on this object.")
+		{
+		}
+	}
+
 	/// <summary>Stops a search from inside; its own thrower catches it.</summary>
 	public class AbortException : System.Exception
 	{

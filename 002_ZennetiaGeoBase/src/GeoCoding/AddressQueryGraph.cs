@@ -5,7 +5,6 @@ using System.Text;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Util;
-using Zennetia.GeoBase.Search.Trie;
 using Zennetia.GeoBase.Normalization;
 
 namespace Zennetia.GeoBase.Geocoding

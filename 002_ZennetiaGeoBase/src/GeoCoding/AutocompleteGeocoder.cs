@@ -633,7 +633,7 @@ namespace Zennetia.GeoBase.Geocoding
 			// These checks run in order. An invalid country finishes quietly. A query that is too
 			// short gives TooGeneric. Mile markers are searched directly. Only Searching lets the
 			// country go on to the normal operations.
-			if (country == Country.Invalid)
+			if (country == Country.Unknown)
 				status = SearchResult.SearchCompleted;
 			else if (tokenizedQuery.QueryLength < MinimumQueryLength)
 				status = SearchResult.TooGeneric;
@@ -758,6 +758,16 @@ namespace Zennetia.GeoBase.Geocoding
 			SpellingErrors = 512,
 			WordErrors = 1024,
 			PostCodeErrors = 2048,
+			// The names the search code tests; the relaxations are aliases of the ones above, and
+			// the low bits are matching behaviours that Strict already includes.
+			None = 0,
+			AllowPartialMatch = 1,
+			EstimateIncompleteMatch = 2,
+			DuplicateTokenErrors = 4,
+			MatchNeighbouringRegions = NearbyRegions,
+			FuzzyMatching = SpellingErrors,
+			DetectFuzzyMatchesInRegions = SpellingErrors,
+			FuzzyWord = WordErrors,
 		}
 
 		//__________________________________________________________________________________
@@ -967,6 +977,7 @@ namespace Zennetia.GeoBase.Geocoding
 			AllowPartialMatch = 1,
 			AllowPrefixMatch = 2,
 			AllowNearby = 4,
+			IgnoreFuzzyMatches = 8,
 		}
 
 		//_________________________________________________________________________________

@@ -409,7 +409,7 @@ namespace Zennetia.GeoBase.Geocoding
                         // PenaltyForStreetResultFromCrossStreetQuery, as multipliers of 1 minus
                         // the penalty.
                         if (suggestion.StreetData.CrossStreetDetails.BestIntersectionPriority >=
-                            CrossStreetDetails.IntersectionType.TypeMovementChange)
+                            IntersectionPriority.Medium)
                             resultScore = resultScore * 0.85;
                     }
                     else if (suggestion.StreetData.IsStreetResultFromCrossStreetQuery)

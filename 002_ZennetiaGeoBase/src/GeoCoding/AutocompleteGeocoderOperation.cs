@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Zennetia.GeoBase.Addresses;
-using Zennetia.GeoBase.Containers;
 using Zennetia.GeoBase.Internal;
 
 namespace Zennetia.GeoBase.Geocoding

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Zennetia.GeoBase.Overlays;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Normalization;
@@ -160,16 +159,16 @@ namespace Zennetia.GeoBase.Geocoding
       {
         // StreetNumberFirst is checked first, so if both flags are set the convention reads as
         // StreetNumFirst.
-        if((AddressFormatFlags & AddressFormatFlags.StreetNumberFirst) != 0) { return AddressConvention.StreetNumFirst; }
-        if((AddressFormatFlags & AddressFormatFlags.StreetNumberLast) != 0) { return AddressConvention.StreetNumLast; }
+        if((AddressFormatFlags & AddressFormatFlags.StreetNumFirst) != 0) { return AddressConvention.StreetNumFirst; }
+        if((AddressFormatFlags & AddressFormatFlags.StreetNumLast) != 0) { return AddressConvention.StreetNumLast; }
         return AddressConvention.Unknown;
       }
       set
       {
         switch(value)
         {
-          case AddressConvention.StreetNumFirst: AddressFormatFlags = AddressFormatFlags.StreetNumberFirst;break;
-          case AddressConvention.StreetNumLast: AddressFormatFlags = AddressFormatFlags.StreetNumberLast; break;
+          case AddressConvention.StreetNumFirst: AddressFormatFlags = AddressFormatFlags.StreetNumFirst;break;
+          case AddressConvention.StreetNumLast: AddressFormatFlags = AddressFormatFlags.StreetNumLast; break;
           case AddressConvention.Unknown:
           // Unknown and any unrecognised value clear all format flags.
           default: AddressFormatFlags = 0; break;

@@ -62,8 +62,8 @@ namespace Zennetia.GeoBase.Geocoding
 
             // Force the first search for each state to not expand the intersection query as much as the primary query
             InnerSearchOperation.PrimaryQueryPrefixAllowed = InnerSearchOperation.SupportsNameComponents
-                                                                 ? LocationTrieSearchOperation.PrefixAllowance.BEGIN_WORD
-                                                                 : LocationTrieSearchOperation.PrefixAllowance.END_WORD;
+                                                                 ? LocationTrieSearchOperation.PrefixAllowance.AllowedIfStandalone
+                                                                 : LocationTrieSearchOperation.PrefixAllowance.SuffixOnly;
 
             // Zero means no boundary policy was set, so implicit component changes within a
             // subtree are allowed by default.
@@ -303,7 +303,7 @@ namespace Zennetia.GeoBase.Geocoding
             {
                 // This relies on the StreetType enum order: every type up to and including Ramp
                 // counts as highway.
-                get { return StreetType <= StreetType.Ramp; }
+                get { return StreetType <= StreetType.SEC_HWY; }
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic.Extensions;
 using Zennetia.GeoBase.Util;
 
 namespace Zennetia.GeoBase.Geocoding

@@ -1,6 +1,5 @@
 using System;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Logging;
 using System.Linq;
 
 namespace Zennetia.GeoBase.Geocoding {

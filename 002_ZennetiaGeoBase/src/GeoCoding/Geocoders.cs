@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zennetia.GeoBase.Util;
-using Zennetia.GeoBase.Geocoding.Autocomplete;
 
 namespace Zennetia.GeoBase.Geocoding
 {

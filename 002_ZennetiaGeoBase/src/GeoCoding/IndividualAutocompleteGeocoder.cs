@@ -33,7 +33,7 @@ namespace Zennetia.GeoBase.Geocoding
         {
             // A null repository gives FileNo uint.MaxValue through the cast of -1, but the
             // Postcoder call below still reads Repository.Id.
-            FileNo = (uint) (repo == null ? -1 : repo.Id);
+            FileNo = (uint) (repo == null ? -1 : (int)repo.Id);
             Country = country;
             InitializeNormalizationData(FileNo, country);
             GeocoderBoundingBox = CalculateGeocoderBoundingBox();
@@ -507,16 +507,16 @@ namespace Zennetia.GeoBase.Geocoding
                         bool skippedLazyLoading = false;
                         bool componentChangePerformed = false;
 
-                        var listOfIndexesToAdvanceFrom = new List<AddressQueryGraph.Index> { node.Index };
-                        listOfIndexesToAdvanceFrom.AddRange(query.QueryGraph.AdvanceAllEmptyNodes(ref node.Index));
+                        var indexesToAdvanceFrom = new List<AddressQueryGraph.Index> { node.Index };
+                        indexesToAdvanceFrom.AddRange(query.QueryGraph.AdvanceAllEmptyNodes(ref node.Index));
                         // When only explicit component changes are allowed, start points that are
                         // not at the end of a component are dropped.
                         if (query.AllowedComponentChanges == LocationTrieSearchOperation.AllowedComponentChanges.ExplicitOnly)
-                            listOfIndexesToAdvanceFrom.RemoveAll(index => !index.IsEndOfComponent);
+                            indexesToAdvanceFrom.RemoveAll(index => !index.IsEndOfComponent);
                         
                         var addressAdvanceResults = new List<AddressQueryGraph.AdvanceResult>();
                         
-                        foreach (AddressQueryGraph.Index index in listOfIndexesToAdvanceFrom)
+                        foreach (AddressQueryGraph.Index index in indexesToAdvanceFrom)
                         {
                             // Nothing is left to match against the region text at the end of the
                             // query.
@@ -916,7 +916,7 @@ namespace Zennetia.GeoBase.Geocoding
                 // ShortPostCodeMatched up count one fewer. For example, a value of 3 at or above
                 // that type gives 2 × 0.25 = 0.5.
                 var numMatchedComponents = (int)postCodeMatchType;
-                if (postCodeMatchType >= PostCodeMatchType.ShortPostCodeMatched)
+                if (postCodeMatchType >= PostCodeMatchType.ShortFormPostCodeMatch)
                     numMatchedComponents -= 1;
                 return 0.25 * numMatchedComponents;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using Zennetia.GeoBase.EmbededGC.DataAccess.Internal;
 
 namespace Zennetia.GeoBase.GeoCoding
 {
@@ -582,7 +581,7 @@ namespace Zennetia.GeoBase.GeoCoding
 				Tokenization t = new Tokenization();
 				t.misc = "";
 				t.tokNum = token == "\0" ? 0u : LexiconTokens[index] & 0x7F;
-				t.tokenizer = token == "\0" ? TokenizedBy.String0 : TokenizedBy.Lexicon;
+				t.tokenizer = token == "\0" ? TokenizedBy.EndOfLine : TokenizedBy.Lexicon;
 				soFar.Add(new KeyValuePair<Tokenization, string>(t, token));
 				DoTokenise(address, soFar, next, callback);
 				soFar.RemoveAt(soFar.Count - 1);

@@ -1,6 +1,5 @@
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Platforms;
 
 namespace Zennetia.GeoBase.Geocoding {
     [JSONSerializable]

@@ -27,7 +27,7 @@ namespace Zennetia.GeoBase.Geocoding {
             searchResult.Errors = new string[0];
             // Reaching ResultsLimit is treated as possibly truncated, so it reports
             // SearchIncomplete.
-            searchResult.Status = (suggestions.Length < _args.ResultsLimit) ? SearchResult.SearchCompleted : SearchResult.SearchIncomplete;
+            searchResult.Status = (suggestions.Length < _args.ResultsLimit) ? SearchResult.SearchCompleted : SearchResult.TooManyResults;
             return searchResult;
         }
 

@@ -27,7 +27,7 @@ namespace Zennetia.GeoBase.Geocoding
             searchResult.Suggestions = suggestions;
             searchResult.Errors = new string[0];
             // A full page means more results may exist.
-            searchResult.Status = suggestions.Length < _args.ResultsLimit ? SearchResult.SearchCompleted : SearchResult.HasMoreResults;
+            searchResult.Status = suggestions.Length < _args.ResultsLimit ? SearchResult.SearchCompleted : SearchResult.TooManyResults;
 
             return searchResult;
         }

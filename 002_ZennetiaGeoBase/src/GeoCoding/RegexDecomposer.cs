@@ -3,7 +3,6 @@
 
 using System;
 using System.Collections.Generic;
-using System.Collections.Generic.Extensions;
 using System.Text.RegularExpressions;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Util;

@@ -44,7 +44,7 @@ namespace Zennetia.GeoBase.Geocoding
             {
                 Suggestions = suggestions,
                 Errors = _errors.ToArray(),
-                Status = suggestions.Length < SearchArgs.ResultsLimit ? SearchResult.SearchCompleted : SearchResult.HasMoreResults
+                Status = suggestions.Length < SearchArgs.ResultsLimit ? SearchResult.SearchCompleted : SearchResult.TooManyResults
             };
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Generic.Extensions;
 using Zennetia.GeoBase.Normalization;
 using Zennetia.GeoBase.Util;
 

@@ -158,7 +158,7 @@ namespace Zennetia.GeoBase.Geocoding
 			skippedLazyLoadingNodes = false;
 			shouldCullOtherNodesAtSameQueryIndex = false;
 			// The search text is updated before region validation, which reads the street.
-			street.UpdateSearchText(new[] { primaryQueryMatched });
+			street.UpdateSearchText(new[] { primaryQueryMatched }, false);
 
 			// A region or postcode mismatch short-circuits the street-number name check below.
 			wasRegionValidationError = (!skipRegionValidation &&
@@ -467,7 +467,7 @@ namespace Zennetia.GeoBase.Geocoding
 						AddressQueryGraph.SubstituteType.Region,
 						advanceFlags,
 						AddressQueryGraph.CurrentComponentFlags.None,
-						chunk: true);
+						false);
 				foreach (AddressQueryGraph.AdvanceResult advanceResult in advanceResults)
 				{
 					string matchedQueryString = advanceResult.GetMatchedString(query.QueryGraph, node.Index);

@@ -160,8 +160,8 @@ namespace Zennetia.GeoBase.Geocoding{
             List<StreetNumberMatch> matches = new List<StreetNumberMatch>();
             if (!IsMileMarker)
             {
-                bool allowCommas = (AddressFormatFlags & AddressFormatFlags.CommaAroundStreetNumber) != 0;
-                bool numberFirst = (AddressFormatFlags & AddressFormatFlags.StreetNumberFirst) != 0;
+                bool allowCommas = (AddressFormatFlags & AddressFormatFlags.AllowStreetNumberComma) != 0;
+                bool numberFirst = (AddressFormatFlags & AddressFormatFlags.StreetNumFirst) != 0;
                 foreach (PossibleNumberToken token in GetTokens(primaryQuery))
                 {
                     // With number-first formats, the last token is taken to be the street name.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Zennetia.GeoBase.FileStream.Internal;
 using Zennetia.GeoBase.Internal;
 
 namespace Zennetia.GeoBase.GeoFence

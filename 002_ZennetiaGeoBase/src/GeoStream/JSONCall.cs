@@ -577,7 +577,7 @@ namespace Zennetia.GeoBase.GeoStream
             // is a flag set, so a token may go both in the URL and in a cookie.
             var authenticateRequest = !isTileRequest || ((_authenticationMode & GeoStreamRepository.AuthenticationMode.UnauthenticatedTileRequests) == 0);
 
-            if (authenticateRequest && (_authenticationMode & GeoStreamRepository.AuthenticationMode.Params) > 0)
+            if (authenticateRequest && (_authenticationMode & GeoStreamRepository.AuthenticationMode.Url) > 0)
             {
                 url = AddAuthTokenToUrl(url);
             }

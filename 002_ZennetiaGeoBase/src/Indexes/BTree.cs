@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Internal.Serialisation;
 using Zennetia.GeoBase.Repositories;
 
 namespace Zennetia.GeoBase.Indexes

@@ -1,5 +1,4 @@
 using System;
-using Android.Runtime;
 
 namespace Zennetia.GeoBase.Indexes {
     public class WordLevenshtein : IDisposable {

@@ -242,12 +242,12 @@ namespace Zennetia.GeoBase.Internal
 			var unNormalChars = new Set<char>();
 
 			// The level is a flag set, so several separator groups can be lost at once.
-			if ((level & AutocompleteGeocoder.NormalizationLevel.RemoveSpaces) > 0)
+			if ((level & AutocompleteGeocoder.NormalizationLevel.Whitespace) > 0)
 			{
 				unNormalChars.AddRange(new[] {' ', '\t', '\n'});
 			}
 
-			if ((level & AutocompleteGeocoder.NormalizationLevel.RemoveHyphens) > 0)
+			if ((level & AutocompleteGeocoder.NormalizationLevel.Separators) > 0)
 			{
 				unNormalChars.Add('-');
 			}

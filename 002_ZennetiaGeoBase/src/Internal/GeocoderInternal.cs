@@ -1,5 +1,4 @@
 using System;
-using Zennetia.GeoBase.Internal.Geocoding;
 
 namespace Zennetia.GeoBase.Internal
 {

@@ -12,8 +12,8 @@ using System.Threading;
 using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.GeoStream;
-using Zennetia.GeoBase.Mapping.VectorStyles;
 using Zennetia.GeoBase.Serialization;
+using Zennetia.GeoBase.Mapping.VectorStyles;
 using JSONObject = Zennetia.GeoBase.Serialization.JSONObject;
 using SerializationException = Zennetia.GeoBase.Exceptions.SerializationException;
 
@@ -1414,8 +1414,8 @@ namespace Zennetia.GeoBase.Internal
             AddSurrogate(typeof(Point), new PointSurrogate());
             AddSurrogate(typeof(Set<string>), new SetSurrogate<string>());
 
-            AddSurrogate(typeof(Routing.Route), new RouteSurrogate());
-            AddSurrogate(typeof(Routing.RouteHighlightData), new RouteHighlightDataSurrogate());
+            AddSurrogate(typeof(Zennetia.GeoBase.Routing.Route), new RouteSurrogate());
+            AddSurrogate(typeof(Zennetia.GeoBase.Routing.RouteHighlightData), new RouteHighlightDataSurrogate());
         }
         #endregion
 
@@ -1805,7 +1805,7 @@ namespace Zennetia.GeoBase.Internal
                 return deserializeObj;
             }
 
-            if (stage == JSONDeserializeStage.PartOne)
+            if (stage == JSONDeserializeStage.Quick)
             {
                 var serAttribs = AttributeCache.GetCustomAttributes(objectType, typeof(JSONSerializableAttribute), true);
                 bool success = false;
@@ -1813,7 +1813,7 @@ namespace Zennetia.GeoBase.Internal
                 {
                     foreach (JSONSerializableAttribute a in serAttribs)
                     {
-                        if (a.DeserializeStage == JSONDeserializeStage.PartOne)
+                        if (a.DeserializeStage == JSONDeserializeStage.Quick)
                         {
                             success = true;
                             break;

@@ -11,11 +11,9 @@ namespace Zennetia.GeoBase.Internal
     using System.Text;
 
     using Zennetia.GeoBase;
-    using Zennetia.GeoBase.BaseTypes;
     using Zennetia.GeoBase.Serialization;
     using Zennetia.GeoBase.Routing;
 
-    using TraceLevel = Zennetia.GeoBase.TraceLevel;
     using Zennetia.GeoBase.GeoStream;
     using Zennetia.GeoBase.InternalAPI.Routing;
 
@@ -218,12 +216,12 @@ namespace Zennetia.GeoBase.Internal
             // skipped.
             if (pathPointObj.IsKeyPoint && pathPointObj.IsOnStreet)
             {
-                if (pathPointObj.PrevLinkID != Routing.Intersection.Link.OffStreetLinkId)
+                if (pathPointObj.PrevLinkID != Zennetia.GeoBase.Routing.Intersection.Link.OffStreetLinkId)
                 {
                     info.AddValue("PrevLinkId", pathPointObj.PrevLinkID);
                 }
 
-                if (pathPointObj.NextLinkID != Routing.Intersection.Link.OffStreetLinkId)
+                if (pathPointObj.NextLinkID != Zennetia.GeoBase.Routing.Intersection.Link.OffStreetLinkId)
                 {
                     info.AddValue("NextLinkId", pathPointObj.NextLinkID);
                 }
@@ -244,8 +242,8 @@ namespace Zennetia.GeoBase.Internal
             var type = InternalAPI.Routing.AccessPath.PathPoint.PointType.Control;
             // These two defaults must stay equal to the value Serialize leaves out. Otherwise an
             // omitted link id would not round-trip.
-            var prevLinkId = Routing.Intersection.Link.OffStreetLinkId;
-            var nextLinkId = Routing.Intersection.Link.OffStreetLinkId;
+            var prevLinkId = Zennetia.GeoBase.Routing.Intersection.Link.OffStreetLinkId;
+            var nextLinkId = Zennetia.GeoBase.Routing.Intersection.Link.OffStreetLinkId;
             var enumerator = info.GetEnumerator();
             while (enumerator.MoveNext())
             {

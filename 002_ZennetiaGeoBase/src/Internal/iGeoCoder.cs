@@ -1,4 +1,3 @@
-using Zennetia.GeoBase.Internal.Geocoding;
 
 
 namespace Zennetia.GeoBase.Internal

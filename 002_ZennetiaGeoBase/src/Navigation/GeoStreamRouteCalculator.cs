@@ -1,17 +1,15 @@
 using System;
 using Zennetia.GeoBase.Concurrency;
-using Zennetia.GeoBase.Datum;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internationalization;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
-using Zennetia.GeoBase.Routing.Restrictions;
 
 namespace Zennetia.GeoBase.Navigation
 {
 	public class GeoStreamRouteCalculator : IHasPathServiceConnector, IRouteCalculator, IDisposable, IHasRouteStartTime
 	{
-		private VehicleSpec m_VehicleSpec = null;
+		private VehicleSpec m_VehicleSpec;
 		private GeoStreamRepository m_repo;
 		public GeoStreamRouteCalculator (GeoStreamRepository repo) : this (repo, null)
 		{

@@ -55,7 +55,7 @@ namespace Zennetia.GeoBase.Navigation
                     // variant, and the same holds for the cases below.
                     switch (ev.TurnDirection)
                     {
-                        case TurnDirection.Straight:
+                        case TurnDirection.None:
                             return MovementDescription.Straight;
                         case TurnDirection.Left:
                             return MovementDescription.BearLeft;
@@ -65,7 +65,7 @@ namespace Zennetia.GeoBase.Navigation
                 case DirectionType.Turn:
                     switch (ev.TurnDirection)
                     {
-                        case TurnDirection.Straight:
+                        case TurnDirection.None:
                             return MovementDescription.Straight;
                         case TurnDirection.Left:
                             return MovementDescription.TurnLeft;
@@ -75,7 +75,7 @@ namespace Zennetia.GeoBase.Navigation
                 case DirectionType.Sharp:
                     switch (ev.TurnDirection)
                     {
-                        case TurnDirection.Straight:
+                        case TurnDirection.None:
                             return MovementDescription.Straight;
                         case TurnDirection.Left:
                             return MovementDescription.SharpLeft;
@@ -85,7 +85,7 @@ namespace Zennetia.GeoBase.Navigation
                 case DirectionType.GetInLane:
                     switch (ev.TurnDirection)
                     {
-                        case TurnDirection.Straight:
+                        case TurnDirection.None:
                             return MovementDescription.Straight;
                         case TurnDirection.Left:
                             return MovementDescription.ChangeLaneLeft;
@@ -208,7 +208,7 @@ namespace Zennetia.GeoBase.Navigation
         {
             switch (ev.TurnDirection)
             {
-                case TurnDirection.Straight:
+                case TurnDirection.None:
                     return "straight";
                 case TurnDirection.Left:
                     return rootString + "_l";

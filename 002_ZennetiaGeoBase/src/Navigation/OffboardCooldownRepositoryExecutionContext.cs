@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zennetia.GeoBase.Geometries;
 using Zennetia.GeoBase.Repositories;
 
 namespace Zennetia.GeoBase.Navigation

@@ -45,9 +45,12 @@ namespace Zennetia.GeoBase.Navigation
 			}
 		}
 
+		/// <summary>The largest heading that is a real direction; larger values mean none is known.</summary>
+		public const double MaxValidHeading = 360;
+
 		public bool HasValidHeading
 		{
-			get { return heading >= 0 && heading <= 360; }
+			get { return heading >= 0 && heading <= MaxValidHeading; }
 		}
 	}
 }

@@ -23,5 +23,9 @@ namespace Zennetia.GeoBase.Normalization
 		AllowPostcodeBeforeRegions = 8,
 		/// <summary>"600 George St, Nashville" OR "George St, Clarksville, 600"</summary>
 		ReversedFormat = 16,
+		/// <summary>Street names that begin with their number ("5 de Mayo")</summary>
+		NumberPathFirst = 32,
+		/// <summary>Street names that end with their number ("Calle 5")</summary>
+		NumberPathLast = 64,
 	}
 }

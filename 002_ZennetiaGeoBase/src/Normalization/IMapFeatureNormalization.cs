@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.BinaryFileFormats;
 
 namespace Zennetia.GeoBase.Normalization
 {

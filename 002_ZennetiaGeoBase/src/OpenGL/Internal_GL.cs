@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Overlays;
 namespace Zennetia.GeoBase.OpenGL
 {
     /// <summary>

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using Zennetia.GeoBase.Geocoding;
+using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
+using Zennetia.GeoBase.Normalization;
+using Zennetia.GeoBase.Routing;
 using Zennetia.GeoBase.Transactional;
 
 namespace Zennetia.GeoBase.Repositories
@@ -205,6 +208,68 @@ namespace Zennetia.GeoBase.Repositories
 				return new TransactionalRepository[0];
 			return new[] { new TransactionalRepository(Path.Combine(FileName, filename), skipLicensing, FileAccess.Read) };
 		}
+
+		/// <summary>The maker of the map data.</summary>
+		public string VendorName
+		{
+			get { return InfoValue("vendor"); }
+		}
+
+		/// <summary>The custom data tables the repository carries, by lower-case name.</summary>
+		public Dictionary<string, CustomTable> CustomTables
+		{
+			get { throw new NotImplementedException("issue 10"); }
+		}
+
+		/// <summary>Whether the repository's data serves the feature.</summary>
+		public bool Supports(FeatureSupport feature)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		/// <summary>The regions (states, provinces) of the country the repository covers.</summary>
+		internal List<string> GetCountryRegions(Country country)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		/// <summary>The name as text-to-speech should say it.</summary>
+		internal string GetTTSStreetName(NameInformation name, Country country)
+		{
+			throw new NotImplementedException("issue 8");
+		}
+
+		internal override NormalizationProfile GetNormalizationProfile(Country country)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		internal TypeBeforeDetector GetTypeBeforeDetector(Country country)
+		{
+			return new TypeBeforeDetector(this, country);
+		}
+
+		internal TypeAfterDetector GetTypeAfterDetector(Country country)
+		{
+			return new TypeAfterDetector(this, country);
+		}
+
+		/// <summary>The route flags the map data numbers flag.</summary>
+		internal RouteFlag GetFullFlags(int flag)
+		{
+			lock (_fullFlags)
+			{
+				RouteFlag flags;
+				if (!_fullFlags.TryGetValue(flag, out flags))
+				{
+					flags = new RouteFlag((int)Id, RepositoryInterop.ReposGetFullFlags(Native, flag), 0);
+					_fullFlags[flag] = flags;
+				}
+				return flags;
+			}
+		}
+
+		readonly Dictionary<int, RouteFlag> _fullFlags = new Dictionary<int, RouteFlag>();
 
 		string InfoValue(string key)
 		{

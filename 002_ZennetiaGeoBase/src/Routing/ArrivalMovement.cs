@@ -1,4 +1,3 @@
-using Zennetia.GeoBase.Composite;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
 

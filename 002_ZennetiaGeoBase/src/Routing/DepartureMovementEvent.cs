@@ -92,7 +92,7 @@ namespace Zennetia.GeoBase.Routing
 		public override Movement CreateMovement()
 		{
 			m_Direction = new DepartureMovement( this );
-			return m_Direction;
+			return (Movement)m_Direction;
 		}
 	}
 }

@@ -518,8 +518,8 @@ namespace Zennetia.GeoBase.Routing
 
             AddressEx addressEx = new AddressEx(-1, new string[] { info.ExitStreet }, info.City, info.Region, "", info.Country);
             Intersection.Link link = new Intersection.Link();
-            link.flags.speed_lim = info.GetSpeedLimit(info.m_SpeedLimitUnit);
-            link.flags.mSpeedUnits = info.m_SpeedLimitUnit;
+            link.flags.ImpliedSpeedLimit = info.GetSpeedLimit(info.m_SpeedLimitUnit);
+            link.flags.SPEED_UNITS = info.m_SpeedLimitUnit;
             link.flags.cflags = new char[12];
 
             link.Start = interApp.Location;
@@ -545,8 +545,8 @@ namespace Zennetia.GeoBase.Routing
         private DirectionLink CreateDirectionLink(IntersectionAppearance from, IntersectionAppearance to, LatLon[] points, MovementInfo info)
         {
             Intersection.Link link = new Intersection.Link();
-            link.flags.speed_lim = info.GetSpeedLimit(info.m_SpeedLimitUnit);
-            link.flags.mSpeedUnits = info.m_SpeedLimitUnit;
+            link.flags.ImpliedSpeedLimit = info.GetSpeedLimit(info.m_SpeedLimitUnit);
+            link.flags.SPEED_UNITS = info.m_SpeedLimitUnit;
 
             link.Start = from.Location;
             link.End = to.Location;
@@ -938,7 +938,7 @@ namespace Zennetia.GeoBase.Routing
             {
                 throw new ArgumentOutOfRangeException("Speed limit must be set to a positive non-zero value");
             }
-            if (unit != SpeedUnit.none)
+            if (unit != SpeedUnit.Unknown)
             {
                 m_SpeedLimitUnit = unit;
             }

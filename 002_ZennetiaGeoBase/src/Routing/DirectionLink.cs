@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Zennetia.GeoBase.Addresses;
 using Zennetia.GeoBase.Exceptions;
-using Zennetia.GeoBase.GeometryExtensions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;

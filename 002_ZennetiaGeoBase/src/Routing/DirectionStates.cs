@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Zennetia.GeoBase.Exceptions;
-using Zennetia.GeoBase.Marshalling.Routing;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 
@@ -928,7 +927,7 @@ namespace Zennetia.GeoBase.Routing
 			var depthFirstRoundAboutSearch = new DepthFirstRoundaboutLinkSearch(roundAboutMovementEvent.FirstLink.LastPoint);
 
 			var country = roundAboutMovementEvent.FirstLink.QueryCountry();
-			if (country == Country.None)
+			if (country == Country.Unknown)
 				country = roundAboutMovementEvent.LastLink.QueryCountry();
 			var drivingSide = SimpleRepository.FindRepository(roundAboutMovementEvent.FirstLink.Street.file).GetDrivingSide(country);
 			RoundAboutTurnDirection earlyTurnDirection, lateTurnDirection;

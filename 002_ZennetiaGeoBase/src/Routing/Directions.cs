@@ -10,7 +10,6 @@ using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Routing;
 using Zennetia.GeoBase.Internationalization;
-using PointList = System.Collections.Generic.List<Zennetia.GeoBase.Point>;
 
 namespace Zennetia.GeoBase.Routing
 {

@@ -1,6 +1,5 @@
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Concurrency;
-using Zennetia.GeoBase.Utilities;
 
 namespace Zennetia.GeoBase.Routing
 {

@@ -2,11 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Zennetia.GeoBase.Geometry;
-using Zennetia.GeoBase.Graph;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Internal.Serialization;
 using Zennetia.GeoBase.IO;
-using Zennetia.GeoBase.Mapping.Icons;
 using Zennetia.GeoBase.Navigation;
 
 namespace Zennetia.GeoBase.Routing
@@ -1008,7 +1005,7 @@ namespace Zennetia.GeoBase.Routing
 					   && Intersection.routing != null 
 					   && Intersection.routing.RoutingPtr != System.IntPtr.Zero 
 					? (VehicleType)Intersection.routing.VehicleSpec.VehicleType
-					: VehicleType.Any;
+					: VehicleType.Default;
 
 			return LinkCanBeTraversedFromHere(link, type, loc);
 		}

@@ -8,11 +8,9 @@ using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Diagnostics;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Internal.Parsing;
 using Zennetia.GeoBase.Internal.Routing;
 using Zennetia.GeoBase.Internationalization;
 using Zennetia.GeoBase.Navigation;
-using Zennetia.GeoBase.Optimizing;
 using Zennetia.GeoBase.Traffic;
 using Zennetia.GeoBase.Util;
 
@@ -44,6 +42,17 @@ namespace Zennetia.GeoBase.Routing
         }
 
         internal readonly IRouting routing = new NativeRouting();
+
+        /// <summary>The links the router must keep the route on.</summary>
+        internal unsafe IList<ulong> BondedLinks
+        {
+            set
+            {
+                var links = new List<ulong>(value ?? new ulong[0]).ToArray();
+                fixed (ulong* pLinks = links)
+                    RoutingInterop.RoutingSetBondedLinks(routing.RoutingPtr, pLinks, links.Length);
+            }
+        }
 
         internal override string[] CustomRoutingAccessKeys
         {

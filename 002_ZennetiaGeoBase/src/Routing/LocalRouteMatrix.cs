@@ -3,9 +3,6 @@ using System.Linq;
 
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Internal.Routing.Cache;
-using Zennetia.GeoBase.Internal.Routing.Common;
-using Zennetia.GeoBase.Routing.Common;
 using Zennetia.GeoBase.Internal.Routing.ContractionHierarchy;
 using Zennetia.GeoBase.Concurrency;
 
@@ -54,7 +51,7 @@ namespace Zennetia.GeoBase.Routing
 			};
 
 			// Any mode except NoJournal, including Load, records to journalFile.
-			if (journalling != JournalMode.NoJournal)
+			if (journalling != JournalMode.None)
 			{
 				theRoute.RecordJournal = true;
 				theRoute.JournalFile = journalFile;

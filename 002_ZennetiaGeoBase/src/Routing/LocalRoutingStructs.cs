@@ -3,12 +3,10 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Collections;
 using System.Threading;
-using Zennetia.GeoBase.Network;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Routing;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Concurrency;
-using Zennetia.GeoBase.Routing.Locators;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Internal;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Routing.RouteChecking;
 
 namespace Zennetia.GeoBase.Routing
 {

@@ -8,12 +8,9 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internal.Routing;
 using Zennetia.GeoBase.InternalAPI.Routing.AccessPath;
-using Zennetia.GeoBase.Routing.DirectionsGenerationProvider;
 using Zennetia.GeoBase.USA.Routing.DirectionsGenerationHelperClasses;
 using Zennetia.GeoBase.Util;
-using Zennetia.GeoBase.Util.Comparer;
 using Zennetia.GeoBase.Concurrency;
-using Zennetia.GeoBase.Drill;
 
 namespace Zennetia.GeoBase.Routing
 {
@@ -681,7 +678,7 @@ namespace Zennetia.GeoBase.Routing
 				LatLon[] points = new[] {end.Location};
                 var link = new Intersection.Link();
                 // The synthetic link has a speed limit of 0.
-                link.flags.speed_lim = 0;
+                link.flags.ImpliedSpeedLimit = 0;
 				link.Start = startApp.Location;
 				link.End = endApp.Location;
                 link.RoutingNetwork = startApp.RoutingNetwork;

@@ -148,7 +148,7 @@ namespace Zennetia.GeoBase.Routing
 
 						// If there is no secondary type, or it equals the primary, the ramp ends
 						// here and only a turn after the ramp may be added.
-						if (interDesc.SecondType == IntersectionType.None || interDesc.SecondType == interDesc.Type)
+						if (interDesc.SecondType == IntersectionType.int_None || interDesc.SecondType == interDesc.Type)
 						{
 							// process heading difference [headings at entry and exit for the ramp intersection] and possibly create a TurnMovementEvent.
 							FSRampMovementEvent fsrme = rme as FSRampMovementEvent;

@@ -3,7 +3,6 @@
 using System;
 using System.Linq;
 using Zennetia.GeoBase.Navigation;
-using Zennetia.GeoBase.Utilities;
 
 #endregion
 
@@ -82,7 +81,7 @@ namespace Zennetia.GeoBase.Routing
 			var inboundFlags = inbound.Flags;
 
 			// Max allowable through link deviation
-			uint maxTurnForThroughLink = (uint)(120 - (Math.Max(inboundFlags.FUNC_CLASS, 4) * 10));
+			uint maxTurnForThroughLink = (uint)(120 - (Math.Max((int)inboundFlags.FUNC_CLASS, 4) * 10));
 
 			DirectionsGenerator.IntersectionLink result = null;
 			int roadclass = GetRoadClass(inboundFlags);

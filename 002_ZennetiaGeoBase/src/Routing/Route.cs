@@ -11,7 +11,6 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internal.Routing;
 using Zennetia.GeoBase.Internal.Routing.ContractionHierarchy;
-using Zennetia.GeoBase.Native;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Util;

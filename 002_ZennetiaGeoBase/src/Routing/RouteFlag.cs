@@ -78,6 +78,9 @@ namespace Zennetia.GeoBase.Routing
 		[Serialize] public bool AR_TRAFF;
 		[Serialize] public bool AR_TRUCK;
 
+		/// <summary>The flags as the legacy character record (DirectionFactory sets an empty one).</summary>
+		internal char[] cflags;
+
 		/// <summary>For the serializer.</summary>
 		public RouteFlag()
 		{

@@ -2,7 +2,6 @@ using System;
 using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
-using Zennetia.GeoBase.Wrappers;
 
 
 namespace Zennetia.GeoBase.Routing

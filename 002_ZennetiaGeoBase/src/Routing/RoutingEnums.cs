@@ -336,6 +336,9 @@ namespace Zennetia.GeoBase.Routing
         Right = 1 << 6,
         Merge = 1 << 7,
         DrivingSide = 1 << 8,
+        /// <summary>A straight movement that bends slightly clockwise or anticlockwise.</summary>
+        StraightClockwise = 1 << 9,
+        StraightAntiClockwise = 1 << 10,
         Turn = 1 << 11,
         UTurn = 1 << 12,
         Roundabout = 1 << 13,
@@ -378,7 +381,16 @@ namespace Zennetia.GeoBase.Routing
         Left = 1,
         Right = 2,
         None = 4,
-        UTurn = 8
+        UTurn = 8,
+        /// <summary>
+        /// Angle classes between the plain directions share the bits of the directions they lie
+        /// between, so an exit count can settle them.
+        /// </summary>
+        MildLeft = Left | None,
+        MildRight = Right | None,
+        SharpLeft = Left | UTurn,
+        SharpRight = Right | UTurn,
+        SharpLeftUTurn = Left | Right | UTurn
     }
 
     /// <summary>

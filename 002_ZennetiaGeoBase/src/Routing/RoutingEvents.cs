@@ -97,7 +97,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			// Each call builds a new movement and replaces the one stored in m_Direction.
 			m_Direction = new SFRampMovement( this );
-			return m_Direction;
+			return (Movement)m_Direction;
 		}
 	}
 }

@@ -6,7 +6,6 @@ using System.Text;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internal.Routing.ContractionHierarchy;
-using Zennetia.GeoBase.Internal.Marshal;
 using Zennetia.GeoBase.Routing.LinkEdit;
 using Zennetia.GeoBase.Traffic;
 

@@ -520,7 +520,7 @@ abstract public class RoutingStrategy : IDisposable
 			default:
 				// With Implied, a dead-end U-turn is allowed when U-turns are on, or when road
 				// crossing is not FullyRestricted.
-				return AllowUTurns || (!AllowUTurns && RoadCrossingBehavior != RoadCrossingBehavior.FullyRestricted);
+				return AllowUTurns || (!AllowUTurns && RoadCrossingBehavior != RoadCrossingBehavior.Forbidden);
 		}
 	}
 

@@ -96,7 +96,7 @@ namespace Zennetia.GeoBase.Routing
 		public override Movement CreateMovement() {
 			// Each call builds a new movement and replaces the stored one.
 			m_Direction		= new SplitMovement(this, idesc);
-			return m_Direction;
+			return (Movement)m_Direction;
 		}		
 	}
 }

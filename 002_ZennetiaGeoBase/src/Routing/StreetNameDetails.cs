@@ -196,7 +196,7 @@ namespace Zennetia.GeoBase.Routing
         {
             foreach( Address.DirectionOnSign value in Enum.GetValues( typeof( Address.DirectionOnSign ) ) )
             {
-                if (value != Address.DirectionOnSign.NotShown && street.Length > 1 && street[street.Length - 2] == ' ' && street[street.Length - 1] == value.ToString()[0])
+                if (value != Address.DirectionOnSign.None && street.Length > 1 && street[street.Length - 2] == ' ' && street[street.Length - 1] == value.ToString()[0])
                     return street.Substring( 0, street.Length - 2);
             }
             return street;

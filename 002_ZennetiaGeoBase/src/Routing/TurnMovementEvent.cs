@@ -144,7 +144,7 @@ namespace Zennetia.GeoBase.Routing
 			}
 		}
 
-		public override global::Zennetia.GeoBase.Navigation.MovementType GetMovementType()
+		public override global::Zennetia.GeoBase.Routing.MovementType GetMovementType()
 		{
 			var type = MovementType.Turn;
 
@@ -200,7 +200,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			// Keeps the created movement in m_Direction as well as returning it.
 			m_Direction = new TurnMovement(this, InterDesc);
-			return m_Direction;
+			return (Movement)m_Direction;
 		}
 	}
 }

@@ -27,7 +27,7 @@ using System;
 		{
 			m_Direction = new WayPointNote (this);
 			Loc = location;
-			return m_Direction;
+			return (Note)m_Direction;
 		}
 	}
 }

@@ -5,7 +5,6 @@ using System.Reflection;
 using Zennetia.GeoBase.Diagnostics;
 using Zennetia.GeoBase.Exceptions;
 using ZennetiaJSON = Zennetia.GeoBase.Nii.JSON;
-using Zennetia.GeoBase.Utility;
 
 
 namespace Zennetia.GeoBase.Serialization

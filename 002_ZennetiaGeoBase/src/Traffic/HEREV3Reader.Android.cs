@@ -37,7 +37,7 @@ namespace Zennetia.GeoBase.Traffic
 							if(reader.GetAttribute("TY") == "TR")
 							{
 								double speed = double.Parse(reader.GetAttribute("SP"), NumberFormatInfo.InvariantInfo);
-								if(header.SpeedUnits == SpeedUnits.UNITS_MILES)
+								if(header.SpeedUnits == SpeedUnit.MilesPerHour)
 								{
 									if(countryCode == "C" || countryCode == "F")
 									{

@@ -193,6 +193,34 @@ namespace Zennetia.GeoBase.Traffic
 		}
 
 		/// <summary>
+		/// As above, for a link known by its TMC codes (at most 16) instead of its id.
+		/// </summary>
+		internal static unsafe TrafficInfo GetTrafficSourceLinkSpeed(IntPtr nativeTrafficSource, string[] tmcs, DateTime date, TimeZone? timeZone)
+		{
+			LinkInfo info = default (LinkInfo);
+
+			uint* codes = &info.tmcs.FixedElementField;
+			for (int i = 0; i < tmcs.Length && i < 16; i++)
+				codes[i] = LinkIdToTMC.PackTMC(tmcs[i]);
+
+			info.time = (ulong) NativeRouting.ConvertRoutingTime (date);
+			if (timeZone != null) {
+				TimeZone tz = timeZone.Value;
+				info.timeZonePtr = new IntPtr (&tz);
+			}
+
+			info.routeFlagsPtr = IntPtr.Zero;
+			info.trafficSpeedMph = -1;
+
+			TrafficInterop.TrafficFillLinkSpeedsMph(nativeTrafficSource, &info, 1);
+
+			if (info.trafficSpeedMph < 0)
+				return null;
+
+			return new TrafficInfo (info.trafficSpeedMph);
+		}
+
+		/// <summary>
 		/// The caller owns linkInfos, which must hold numLinkInfos entries. Speeds are written in
 		/// place in mph.
 		/// </summary>

@@ -108,6 +108,19 @@ namespace Zennetia.GeoBase.Traffic
             }
         }
 
+        public string[] TMCs
+        {
+            get
+            {
+                // The codes fill the 16-slot buffer from the start; the first zero ends them.
+                var tmcs = new List<string>();
+                uint* codes = &link->tmcs.FixedElementField;
+                for (int i = 0; i < 16 && codes[i] != 0; i++)
+                    tmcs.Add(LinkIdToTMC.UnPackTMC(codes[i]));
+                return tmcs.ToArray();
+            }
+        }
+
         public DateTime Time
         {
             get { return NativeRouting.ConvertRoutingTime(this.link->time); }

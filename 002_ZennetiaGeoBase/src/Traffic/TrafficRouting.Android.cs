@@ -2,7 +2,7 @@ using System;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Routing;
-using Zennetia.GeoBase.Routing.Intersection;
+using static Zennetia.GeoBase.Routing.Intersection;
 
 namespace Zennetia.GeoBase.Traffic
 {
@@ -102,10 +102,10 @@ namespace Zennetia.GeoBase.Traffic
 				double newTime = (curLink.Time - lastTime) / 100.0;
 				if(!(curLink is WayPointLink))
 				{
-					var timeZone = TimeZone.GetTimeZone(curLink2.Street.file, curLink2.TimeZone);
+					var timeZone = TimeZone.GetTimeZone((int)curLink2.Street.file, curLink2.TimeZone);
 					speedInt = traffic.GetSpeedInt(null, linkId, endTime, timeZone, curLink2.Flags.SPEED_UNITS, curLink2.TrafficDirection);
 					
-					newTime = (curLink2.distance * 2) / MathUtil.ConvertUnits(curLink2.Flags.ImpliedSpeedLimit, (SpeedUnits)curLink2.Flags.SPEED_UNITS, SpeedUnit.MetersPerSecond);
+					newTime = (curLink2.distance * 2) / MathUtil.ConvertUnits(curLink2.Flags.ImpliedSpeedLimit, (SpeedUnit)curLink2.Flags.SPEED_UNITS, SpeedUnit.MetersPerSecond);
 				}
 				if(speedInt == -1)
 				{

@@ -10,6 +10,8 @@ using Zennetia.GeoBase.Geometry;
 
 namespace Zennetia.GeoBase.Transactional
 {
+	using Polygon = Zennetia.GeoBase.Geometry.Polygon;
+
 	/// <summary>
 	/// Wraps one user table whose physical columns are named in lower case. A LatLon field is
 	/// stored only as &lt;name&gt;_x and &lt;name&gt;_y. A Polygon field is stored as its own

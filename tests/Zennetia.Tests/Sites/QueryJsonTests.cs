@@ -7,6 +7,7 @@ using Zennetia.Sites.Core.Models;
 using Zennetia.Sites.Core.Query;
 using Zennetia.Sites.Core.Query.SitesIntersectionService;
 using Zennetia.Sites.Core.Serialization;
+using Address = Zennetia.Sites.Core.Models.Address;
 
 namespace Zennetia.Tests.Sites
 {

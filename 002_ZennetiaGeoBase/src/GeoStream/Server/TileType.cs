@@ -2,12 +2,10 @@ namespace Zennetia.GeoBase.GeoStream.Server {
     using Zennetia.GeoBase.Repositories;
     using Zennetia.GeoBase.Exceptions;
     using Zennetia.GeoBase.Compiler;
-    using Zennetia.GeoBase.Tokens;
     using Zennetia.GeoBase.Navigation;
     using Zennetia.GeoBase.Serialization;
     using Zennetia.GeoBase.Diagnostics;
     using Zennetia.GeoBase.Internal;
-    using Zennetia.GeoBase.TileServer;
 
     [Unobfuscated]
     internal enum TileType {

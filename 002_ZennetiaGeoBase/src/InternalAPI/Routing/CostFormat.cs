@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internal.Routing;
+using ContractionHierarchy = Zennetia.GeoBase.Internal.Routing.ContractionHierarchy;
 
 namespace Zennetia.GeoBase.InternalAPI.Routing
 {

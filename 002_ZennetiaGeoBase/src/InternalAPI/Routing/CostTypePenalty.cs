@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Zennetia.GeoBase.Internal.Routing;
+using ContractionHierarchy = Zennetia.GeoBase.Internal.Routing.ContractionHierarchy;
 
 namespace Zennetia.GeoBase.InternalAPI.Routing
 {

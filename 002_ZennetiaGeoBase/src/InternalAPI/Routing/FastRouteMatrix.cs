@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
 using System.Threading;
 using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Diagnostics;
@@ -935,16 +934,16 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
         }
 
         /// <summary>
-        /// Each subscriber is started separately with BeginInvoke, so a slow handler does not hold
-        /// up the others or the thread holding _callbackLock. The handler itself is passed as the
-        /// state for EndAsyncEvent.
+        /// Each subscriber is started separately as a task, so a slow handler does not hold up the
+        /// others or the thread holding _callbackLock; EndAsyncEvent reports its failure.
         /// </summary>
         protected void HandleInvocationListAsync<T>(EventHandler<T> handler, T args) where T : EventArgs
         {
             Delegate[] arr = handler.GetInvocationList();
             foreach (EventHandler<T> h in arr)
             {
-                h.BeginInvoke(this, args, EndAsyncEvent, h);
+                var subscriber = h;
+                System.Threading.Tasks.Task.Run(() => subscriber(this, args)).ContinueWith(EndAsyncEvent);
             }
         }
 
@@ -1028,21 +1027,12 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
             return Math.Min(gbTime, Convert.ToDouble(_maxTime * 60));
         }
 
-        private static void EndAsyncEvent(IAsyncResult result)
+        private static void EndAsyncEvent(System.Threading.Tasks.Task result)
         {
-            var asyncResult = (AsyncResult)result;
-            var ar = asyncResult.AsyncDelegate as EventHandler;
-
-            if (ar == null)
-            {
-                return;
-            }
-
             try
             {
-                // EndInvoke rethrows any exception the handler raised; it is logged and thrown
-                // again.
-                ar.EndInvoke(result);
+                // Wait rethrows any exception the handler raised; it is logged and thrown again.
+                result.Wait();
             }
             catch (Exception ex)
             {
@@ -1871,7 +1861,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
                 writer.Write(_costTypes.Count);
                 foreach (CostType costType in _costTypes)
                 {
-                    writer.Write((int)costType);
+                    writer.Write((int)costType.HeaderFlag);
                 }
 
                 writer.Write(_locations.Count);
@@ -1914,7 +1904,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
                         List<CostType> costTypes = new List<CostType>();
                         for (int i = 0; i < costTypeCount; i++)
                         {
-                            costTypes.Add((CostType)reader.ReadInt32());
+                            costTypes.Add(CostType.FromFlags(new[] { (char)reader.ReadInt32() })[0]);
                         }
                         // The file's cost types replace the ones given to the constructor.
                         _costTypes = costTypes;

@@ -327,7 +327,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
                 extraSettings = new FastRouteMatrixSettings();
 
                 uint nullCount = 0;
-                var costTypes = new[] { CostType.Time, CostType.Distance };
+                var costTypes = new CostType[] { CostType.Time, CostType.Distance };
                 var penalty = new NoPenaltyTranscoder();
 
                 for (ushort row = 0; row < this._size; row++)
@@ -432,7 +432,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
             {
                 extraSettings = new FastRouteMatrixSettings();
 
-                var costTypes = new[] { CostType.Time, CostType.Distance };
+                var costTypes = new CostType[] { CostType.Time, CostType.Distance };
                 var penalty = new NoPenaltyTranscoder();
 
             // Skips size * 8 bytes of row offsets; rows are read in sequence, so the offsets are

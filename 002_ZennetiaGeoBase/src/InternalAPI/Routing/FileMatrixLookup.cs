@@ -50,7 +50,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
             {
                 return (from loc in
                             ArrayUtils.SortBy(_locations, loc => loc.Value)
-                        select loc.Value.Key).ToArray();
+                        select loc.Key).ToArray();
             }
         }
 

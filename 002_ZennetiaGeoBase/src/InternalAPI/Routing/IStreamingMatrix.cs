@@ -3,7 +3,6 @@
 using System;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internal.Routing;
-using Zennetia.GeoBase.InternalAPI.Routing.Multithreading;
 
 using Zennetia.GeoBase.Concurrency;
 

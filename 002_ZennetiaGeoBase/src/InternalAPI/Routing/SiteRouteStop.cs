@@ -3,6 +3,8 @@ using Zennetia.GeoBase.Internal;
 
 namespace Zennetia.GeoBase.InternalAPI.Routing
 {
+    using Polygon = Zennetia.GeoBase.Geometry.Polygon;
+
     /// <summary>
     /// Represents a RouteStop with metadata about the yard at the stop.
     /// This is used as stops for optimized routes with yard geometry.

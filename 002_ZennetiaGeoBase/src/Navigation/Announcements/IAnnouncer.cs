@@ -76,5 +76,7 @@ namespace Zennetia.GeoBase.Navigation.Announcements
         UTurn,
         TakeTheFerry,
         DisembarkTheFerry,
+        TurnSlightlyLeftDist,
+        TurnSlightlyRightDist,
     }
 }

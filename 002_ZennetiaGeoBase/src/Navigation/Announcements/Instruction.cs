@@ -1,8 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Navigation.Announcements.Xml;
-using Zennetia.GeoBase.Parsing.Shared;
 using Zennetia.GeoBase.Routing;
 using Zennetia.GeoBase.Util;
 
@@ -137,7 +135,7 @@ namespace Zennetia.GeoBase.Navigation.Announcements
 					}
 
 					return string.Format("{0} km", dist / 1000);
-				case UnitSystem.Imperial:
+				case UnitSystem.ImperialYards:
 				case UnitSystem.ImperialFeet:
 					var distStr = DistanceFormatter.Format(MathUtil.ConvertUnits(dist, DistanceUnit.METERS, DistanceUnit.RADIANS), units);
 					// These fractions are spoken as they are. Every other string is expected to be
@@ -193,7 +191,7 @@ namespace Zennetia.GeoBase.Navigation.Announcements
 			// so no "0 m" is spoken.
 			case InstructionType.DestDirDist:			result =  AnnouncementGenerator.CanSayDistance((int)Event.GetDistance(DistanceUnit.METERS), UnitSystem.Metric) ? "gb_destination_dir_dist" : "gb_destination_dir"; break;
 			case InstructionType.Turn:					result = "gb_turn"; break;
-			case InstructionType.TurnAP:				result = TurnDirection == TurnDirection.Straight ? "gb_continue_AP" : "gb_turn_AP"; break;
+			case InstructionType.TurnAP:				result = TurnDirection == TurnDirection.None ? "gb_continue_AP" : "gb_turn_AP"; break;
 			case InstructionType.KeepLane:				result = "gb_keep_lane_dir"; break;
 			case InstructionType.ContinueDir:			result = "gb_continue_compass_point"; break;
 			case InstructionType.RoundaboutNthExit:		result = "gb_roundabout_exit"; break;
@@ -263,7 +261,7 @@ namespace Zennetia.GeoBase.Navigation.Announcements
 			{
 				if (playBefore)
 					instr.type = InstructionType.ContinueDist;
-				else if (mvmt.TurnDirection != TurnDirection.Straight)
+				else if (mvmt.TurnDirection != TurnDirection.None)
 					instr.type = InstructionType.DestDirDist;
 				else
 					instr.type = InstructionType.DestInDist;
@@ -395,7 +393,7 @@ namespace Zennetia.GeoBase.Navigation.Announcements
 
 			// A direction type that is not handled leaves type at its default and no instruction
 			// is produced.
-			return instr.type != InstructionType.NoInstruction ? instr : null;
+			return instr.type != InstructionType.None ? instr : null;
 		}
 
 		private static bool IsDepartureWithDescription(NavigationEvent mvmt)

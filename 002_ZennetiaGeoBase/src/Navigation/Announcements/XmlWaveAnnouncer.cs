@@ -90,7 +90,7 @@ namespace Zennetia.GeoBase.Navigation.Announcements
 
 		internal override Instruction CreateInstruction()
 		{
-			var instruction = new Xml.XmlInstruction(GetAnnouncement);
+			var instruction = new XmlInstruction(GetAnnouncement);
 			return instruction;
 		}
 

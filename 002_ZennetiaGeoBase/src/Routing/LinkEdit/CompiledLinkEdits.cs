@@ -8,6 +8,8 @@ using Zennetia.GeoBase.Traffic;
 
 namespace Zennetia.GeoBase.Routing.LinkEdit
 {
+  using Polygon = Zennetia.GeoBase.Geometry.Polygon;
+
   public class CompiledLinkEdits : IDisposable
   {
     private bool m_disposed;

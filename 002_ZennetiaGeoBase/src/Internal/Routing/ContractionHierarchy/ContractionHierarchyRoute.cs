@@ -626,7 +626,7 @@ namespace Zennetia.GeoBase.Internal.Routing.ContractionHierarchy
 																					},
 																					CurrentTime,
 																					maybeCustomerId,
-																					new[] {CostType.Distance, CostType.Time, CostType.Penalty});
+																					new CostType[] {CostType.Distance, CostType.Time, CostType.Penalty});
 					client.PerformRequest(request, cancelToken);
 					distance = sumDistance;
 					time = sumTime;

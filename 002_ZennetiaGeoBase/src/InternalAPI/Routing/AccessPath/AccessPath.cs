@@ -8,7 +8,7 @@ using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
-using Zennetia.GeoBase.Routing.Intersection;
+using static Zennetia.GeoBase.Routing.Intersection;
 
 namespace Zennetia.GeoBase.InternalAPI.Routing.AccessPath
 {
@@ -771,7 +771,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing.AccessPath
                     onStreet = true;
                     snapped = geocode.Intersection;
                 }
-                else if (reqPoint.SnapBehavior == RequestPoint.Snap.IfClosest)
+                else if (reqPoint.SnapBehavior == RequestPoint.Snap.Force)
                 {
                     if (geocode.CrossStreetIntersection.IsValid && !geocode.Intersection.IsValid)
                     {

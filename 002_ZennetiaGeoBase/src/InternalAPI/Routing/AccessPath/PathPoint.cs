@@ -3,9 +3,8 @@ namespace Zennetia.GeoBase.InternalAPI.Routing.AccessPath
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
 
-    using Zennetia.GeoBase.Integral;
     using Zennetia.GeoBase.Internal;
-    using Zennetia.GeoBase.Routing.Intersection;
+    using static Zennetia.GeoBase.Routing.Intersection;
 
     [System.Serializable]
     public struct PathPoint

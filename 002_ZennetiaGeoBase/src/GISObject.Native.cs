@@ -1,0 +1,121 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Text;
+using Zennetia.GeoBase.Internal;
+
+namespace Zennetia.GeoBase
+{
+	// Features handed to the native library (TableQuery): the geometry and the columns in the
+	// layout the GISObject(NativeFeature*) constructor reads.
+	public abstract partial class GISObject
+	{
+		/// <summary>
+		/// A native feature of this object's type over the given geometry, with every column
+		/// written after its header. All memory comes from alloc.
+		/// </summary>
+		internal unsafe GBMarshalHelper.NativeFeature* ToNativeFeature(IntPtr alloc, void* geometry)
+		{
+			var feature = (GBMarshalHelper.NativeFeature*)GBMarshalHelper.Alloc(alloc, sizeof(GBMarshalHelper.NativeFeature));
+			feature->offset = new FeatureInfo();
+			feature->type = (int)FeatureType;
+			feature->geometry = geometry;
+
+			int numColumns = m_columns.Length;
+			var types = new FieldDataType[numColumns];
+			int valuesSize = 0;
+			for (int i = 0; i < numColumns; i++)
+			{
+				types[i] = GetFieldType(m_values[m_columns[i]]);
+				valuesSize += GetField(types[i]).Size();
+			}
+
+			byte* columns = (byte*)GBMarshalHelper.Alloc(alloc, Math.Max(1, COLUMN_SIZE * numColumns));
+			byte* values = (byte*)GBMarshalHelper.Alloc(alloc, Math.Max(1, valuesSize));
+			feature->columnData.columns = columns;
+			feature->columnData.values = values;
+			feature->columnData.numColumns = numColumns;
+
+			for (int i = 0; i < numColumns; i++)
+			{
+				*(int*)columns = (int)types[i];
+				byte[] name = Encoding.ASCII.GetBytes(m_columns[i]);
+				int length = Math.Min(name.Length, COLUMN_NAME_SIZE - 1);
+				Marshal.Copy(name, 0, new IntPtr(columns + sizeof(int)), length);
+				for (int b = length; b < COLUMN_SIZE - sizeof(int); b++)
+					columns[sizeof(int) + b] = 0;
+				columns += COLUMN_SIZE;
+
+				IField field = GetField(types[i]);
+				field.Write(alloc, m_values[m_columns[i]], values);
+				values += field.Size();
+			}
+
+			return feature;
+		}
+
+		partial class StringPointerField
+		{
+			public unsafe object Read(uint file, byte* basePtr)
+			{
+				return Marshal.PtrToStringUTF8(new IntPtr(*(byte**)basePtr));
+			}
+
+			public unsafe void Write(IntPtr alloc, object obj, byte* basePtr)
+			{
+				byte[] text = Encoding.UTF8.GetBytes((string)obj);
+				byte* copy = (byte*)GBMarshalHelper.Alloc(alloc, text.Length + 1);
+				Marshal.Copy(text, 0, new IntPtr(copy), text.Length);
+				copy[text.Length] = 0;
+				*(byte**)basePtr = copy;
+			}
+		}
+	}
+
+	public partial class PointFeature
+	{
+		internal override unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
+		{
+			var point = (LatLon*)GBMarshalHelper.Alloc(alloc, sizeof(LatLon));
+			*point = Point;
+			return ToNativeFeature(alloc, point);
+		}
+	}
+
+	public partial class Line
+	{
+		internal override unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
+		{
+			return ToNativeFeature(alloc, Geometries[0].ToNative(alloc));
+		}
+	}
+
+	public partial class Polygon
+	{
+		internal override unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
+		{
+			return ToNativeFeature(alloc, Geometries[0].ToNative(alloc));
+		}
+	}
+
+	public partial class PointAddress
+	{
+		/// <summary>
+		/// Point addresses come from the map data and have no native feature form.
+		/// </summary>
+		internal override unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
+		{
+			throw new NotSupportedException();
+		}
+	}
+
+	internal partial class RampEnds
+	{
+		/// <summary>
+		/// Ramp ends exist only for export and have no native feature form.
+		/// </summary>
+		internal override unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
+		{
+			throw new NotSupportedException();
+		}
+	}
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using Zennetia.GeoBase.Normalization;
+using Zennetia.GeoBase.Repositories;
+
+namespace Zennetia.GeoBase
+{
+	/// <summary>
+	/// Finds the street types and affixes that stand in the last words of a street name.
+	/// </summary>
+	internal class TypeAfterDetector : TypeDetector
+	{
+		/// <param name="fileNo">The number of the repository whose normalization profile is used.</param>
+		public TypeAfterDetector(uint fileNo, Country country)
+			: base(SimpleRepository.FindRepository(fileNo), country)
+		{
+		}
+
+		public TypeAfterDetector(SimpleRepository repository, Country country)
+			: base(repository, country)
+		{
+		}
+
+		protected override NormalizationProfile.SubstituteType StreetType
+		{
+			get { return NormalizationProfile.SubstituteType.StreetTypeAfter; }
+		}
+
+		protected override NormalizationProfile.SubstituteType AffixType
+		{
+			get { return NormalizationProfile.SubstituteType.StreetNameSuffix; }
+		}
+
+		protected override int GetComboIndex(int innerWordIndex)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		protected override string GetCombo(string type, string affix)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		protected override int GetInnerWordsIndex(List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		protected override string GetInnerWords(string query, List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		protected override int GetInnerWordsLength(List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		protected override int GetOuterWordsIndex(List<int> wordPosInQuery, int numberOfOuterWords)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		protected override string GetOuterWords(string query, List<int> wordPosInQuery, int numberOfOuterWords)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		protected override int GetOuterWordsLength(List<int> wordPosInQuery, int numberOfOuterWords, int queryLength)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+
+		/// <summary>A spelling of a street name with its street type after it expanded.</summary>
+		internal class TypeAfterResult
+		{
+			public string Query;
+		}
+
+		/// <summary>The spellings of the street name with each street type after it expanded.</summary>
+		public List<TypeAfterResult> Expand(string streetQuery, bool allowPrefix)
+		{
+			throw new NotImplementedException("issue 9");
+		}
+	}
+}
