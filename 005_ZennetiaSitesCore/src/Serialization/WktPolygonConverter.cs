@@ -2,6 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Geometry;
+using Polygon = Zennetia.GeoBase.Geometry.Polygon;
 
 namespace Zennetia.Sites.Core.Serialization
 {
