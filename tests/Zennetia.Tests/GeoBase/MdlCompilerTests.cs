@@ -1,36 +1,20 @@
 using System;
-using System.Collections.Generic;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
+using Zennetia.GeoBase;
 using Zennetia.GeoBase.Compiler.Assembler;
-using Zennetia.GeoBase.Compiler.Preprocessor;
 
 namespace Zennetia.Tests.GeoBase
 {
 	public class MdlCompilerTests
 	{
-		/// <summary>
-		/// The steps MapStyle.Create takes with plain MDL text (MapStyle itself waits for the map
-		/// API): preprocess, parse with line markers, write the program.
-		/// </summary>
-		static Parser Compile(string mdl, out int[] words)
+		static MapStyle Create(string mdl, out ArrayList errors)
 		{
-			var text = new StringBuilder();
-			Preprocessor.Process(new MemoryStream(Encoding.UTF8.GetBytes(mdl)), new Dictionary<string, object>(), text);
-			var parser = new Parser(new Scanner(new MemoryStream(Encoding.UTF8.GetBytes(text.ToString()))));
-			parser.Debug = true;
-			parser.Parse();
-			words = null;
-			if (parser.errors.count == 0)
-			{
-				var output = new MemoryStream();
-				parser.Write(output);
-				var bytes = output.ToArray();
-				words = Enumerable.Range(0, bytes.Length / 4).Select(i => BitConverter.ToInt32(bytes, i * 4)).ToArray();
-			}
-			return parser;
+			ArrayList warnings;
+			return MapStyle.Create(new MemoryStream(Encoding.UTF8.GetBytes(mdl)), out errors, out warnings, false);
 		}
 
 		static int F(float f)
@@ -55,13 +39,14 @@ namespace Zennetia.Tests.GeoBase
 				"    RENDER LINES(PEN road) // one pen, no label\n" +
 				"  ENDIF\n" +
 				"END MAP\n";
-			int[] w;
-			var parser = Compile(mdl, out w);
+			ArrayList errors;
+			var style = Create(mdl, out errors);
 
-			Assert.Empty(parser.errors.ErrorList);
-			Assert.Equal("roads", parser.Properties["name"]);
-			Assert.Equal(9, parser.ExposedParams["%ROADS"]);
-			int initP = (int)OpCodes.initP, color = (int)OpCodes.createColor, pen = (int)OpCodes.createPen;
+			Assert.Null(errors);
+			Assert.Equal("roads", style.Name);
+			Assert.Equal(new[] {"ROADS"}, style.ParameterNames);
+			Assert.Equal("2.5", style.GetTemplateVariable("WIDTH"));
+			int initP = (int)OpCodes.initP, color = (int)OpCodes.createColor, pen = (int)OpCodes.createPen, lineNo = (int)OpCodes.lineNo;
 			int[] expected =
 			{
 				// params, variables, objects, program bytes, string bytes, highest line
@@ -70,14 +55,15 @@ namespace Zennetia.Tests.GeoBase
 				color, unchecked((int)0xFFFF0000),          // object 1
 				pen, 0, F(2.5f), 1,                         // object 2: dash, width, colour
 				(int)OpCodes.initDone,
-				(int)OpCodes.lineNo, 5, (int)OpCodes.set, 1, 2,          // road = object 2
-				(int)OpCodes.lineNo, 9, (int)OpCodes.qryLine, 1, 3,      // the #if block is left out
-				(int)OpCodes.lineNo, 10, (int)OpCodes.jumpe_f, 11, F(9), F(0), // %ROADS == 0: skip
-				(int)OpCodes.lineNo, 11, (int)OpCodes.rndLine, 0, 0, 0, 1, -1,  // pen from variable 1
+				lineNo, 5, (int)OpCodes.set, 1, 2,          // road = object 2
+				lineNo, 9, (int)OpCodes.qryLine, 1, 3,      // the #if block is left out
+				lineNo, 10, (int)OpCodes.jumpe_f, 11, F(9), F(0), // %ROADS == 0: skip the render
+				lineNo, 11, (int)OpCodes.rndLine, 0, 0, 0, 1, -1, // pen from variable 1
 				(int)OpCodes.end,
 				0 // string table: the empty string, padded
 			};
-			Assert.Equal(expected, w);
+			var code = style.ByteCode;
+			Assert.Equal(expected, Enumerable.Range(0, code.Length / 4).Select(i => BitConverter.ToInt32(code, i * 4)));
 		}
 
 		[Fact]
@@ -91,21 +77,30 @@ namespace Zennetia.Tests.GeoBase
 				"  RENDER LINES(PEN PEN(COLOR(0, 0, 255), 1)\n" +
 				"#endif\n" +
 				"END MAP\n";
-			int[] w;
-			var parser = Compile(mdl, out w);
+			ArrayList errors;
 
-			Assert.Null(w);
-			Assert.Equal("-- line 7 col 1: \")\" expected", parser.errors.ErrorList[0]);
+			Assert.Null(Create(mdl, out errors));
+			Assert.Equal("-- line 7 col 1: \")\" expected", errors[0]);
 		}
 
 		[Fact]
 		public void ObjectOfTheWrongKind_IsReportedWhereItStands()
 		{
-			int[] w;
-			var parser = Compile("BEGIN MAP\n  RENDER LINES(LABEL COLOR(1, 2, 3))\nEND MAP\n", out w);
+			ArrayList errors;
 
-			Assert.Null(w);
-			Assert.Equal(new object[] {"-- line 2 col 22: Expected a LABEL, found a COLOR"}, parser.errors.ErrorList.ToArray());
+			Assert.Null(Create("BEGIN MAP\n  RENDER LINES(LABEL COLOR(1, 2, 3))\nEND MAP\n", out errors));
+			Assert.Equal(new object[] {"-- line 2 col 22: Expected a LABEL, found a COLOR"}, errors.ToArray());
+			Assert.Null(Create("BEGIN MAP\n  RENDER LINES(PEN ${ROAD})\nEND MAP\n", out errors));
+			Assert.Equal(new object[] {"-- line 2: Template variable 'ROAD' is not defined"}, errors.ToArray());
+		}
+
+		[Fact]
+		public void EncryptedStyle_IsReportedUnreadable()
+		{
+			ArrayList errors;
+			var e = Assert.Throws<NotSupportedException>(() =>
+				MapStyle.CreateFromEncrypted(new MemoryStream(new byte[] {0x45, 0x43, 0x4D, 0x01}), out errors, false));
+			Assert.Contains(".ecm", e.Message);
 		}
 	}
 }
