@@ -18,7 +18,7 @@ namespace Zennetia.GeoBase
 	/// A compiled map style: bytecode, parameter slots and their values, properties and template
 	/// variables. Parameter values are stored in the VM's integer form.
 	/// </summary>
-	public partial class MapStyle
+	public class MapStyle
 	{
         internal byte[] Source;
 		internal bool Encrypted;
@@ -42,6 +42,21 @@ namespace Zennetia.GeoBase
         {
             return new Vm(this);
         }
+
+		/// <summary>
+		/// Index positions match the reserved parameter slots, so this order must not change.
+		/// </summary>
+		internal static readonly List<String> DefaultParams = new List<string> {
+            "****UNUSEDSLOT*****",
+            "%SCALE",
+            "%QUALITY",
+            "%CENTER_LAT",
+            "%CENTER_LON",
+            "%HAVE_GLOBAL",
+            "%PLATFORM",
+            "%ZOOM",
+            "%PSMEQ"
+        };
 
 		internal int HighestAuxiliaryLayer
 		{
