@@ -95,6 +95,18 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void DistinctObjects_AreNotMergedByTheirKey()
+		{
+			// Objects are shared by their text; two pattern files must stay two brushes.
+			ArrayList errors;
+			var style = Create("BEGIN MAP\n  SET a = BRUSH(FILE \"a.png\")\n  SET b = BRUSH(FILE \"b.png\")\n" +
+			                   "  SET c = BRUSH(FILE \"a.png\")\nEND MAP\n", out errors);
+
+			Assert.Null(errors);
+			Assert.Equal(3, BitConverter.ToInt32(style.ByteCode, 8)); // object ids 1 and 2, after 0
+		}
+
+		[Fact]
 		public void EncryptedStyle_IsReportedUnreadable()
 		{
 			ArrayList errors;

@@ -21,6 +21,8 @@ namespace Zennetia.GeoBase.Compiler.Assembler
 				// Hashing the pattern bytes keeps the dedup key short, and identical patterns get
 				// the same key.
 				return String.Format("BRUSH:{0}", GetHash(Data));
+			}else if(FilenameID != -1){
+				return String.Format("BRUSH:FILE:{0}", FilenameID);
 			}else{
 				return String.Format("BRUSH:{0}", Color);
 			}
