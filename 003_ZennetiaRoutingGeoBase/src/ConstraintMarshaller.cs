@@ -47,35 +47,35 @@ namespace Zennetia.Routing.GeoBase
 			{
 				constraintEffects.Add(new TimePenaltyEffect(constraintLinks.TimePenalty));
 			}
-			// MaxStreetLink has been dropped
+			// None blocks carry no condition and are dropped
 
 			return new Constraint(constraintLinks.conditions
-				.Where(cb => cb.blockType != ConstraintBlockType.ctMaxStreets)
+				.Where(cb => cb.blockType != ConstraintBlockType.None)
 				.Select(cb => ConditionBlockToIConstraintCondition(cb)),
 				constraintEffects,
 				allLinks);
 		}
 
 		/// <summary>
-		/// Maps one condition block to a condition. A/B/C-train, ctFuturePurpose and unknown block
+		/// Maps one condition block to a condition. A/B/C-train and unknown block
 		/// types throw instead of being skipped.
 		/// </summary>
 		static IConstraintCondition ConditionBlockToIConstraintCondition(ConditionBlock cb)
 		{
 			switch (cb.blockType)
 			{
-				case ConstraintBlockType.ctMultiLinkRestriction:
+				case ConstraintBlockType.MultiLink:
 					return new MultiLinkCondition();
-				case ConstraintBlockType.ctKeyAccess:
+				case ConstraintBlockType.KeyAccess:
 					return new KeyAccessCondition();
-				case ConstraintBlockType.ctPreferredRoute:
+				case ConstraintBlockType.PreferredRoute:
 					return new PreferredRouteCondition();
-				case ConstraintBlockType.ctRestrictedRoute:
+				case ConstraintBlockType.Restricted:
 					return new RestrictedRouteCondition();
-				case ConstraintBlockType.ctVehicleType:
+				case ConstraintBlockType.VehicleType:
 					var vehicleType = (Zennetia.GeoBase.Routing.VehicleType)cb.blockValue;
 					return new VehicleTypeCondition(new VehicleTypeMarshaller().FromGeoBase(vehicleType));
-				case ConstraintBlockType.ctStartEndTime:
+				case ConstraintBlockType.DayMask:
 					// blockValue packs three 7-bit fields: start quarter-hour in bits 0-6, end in
 					// bits 8-14 and the day mask in bits 16-22. For example, 0x05_40_20 gives
 					// start 32 (8:00), end 64 (16:00) and days 0x05.
@@ -89,89 +89,87 @@ namespace Zennetia.Routing.GeoBase
 					// The end time is passed before the start time, matching the argument order
 					// this constructor expects.
 					return new DayMaskCondition(endTimeSpan, startTimeSpan, blockedDays);
-				case ConstraintBlockType.ctMaxWeight:
-					return new GrossWeightCondition(new Weight(Weight.Unit.Kilogram,
+				case ConstraintBlockType.GrossWeight_kg:
+					return new GrossWeightCondition(new Weight(Weight.Unit.Kg,
 							WeightBlockValueToKg(cb.blockValue)));
-				case ConstraintBlockType.ctMaxWeightPerAxle:
-					return new WeightPerAxleCondition(new Weight(Weight.Unit.Kilogram,
+				case ConstraintBlockType.WeightPerAxle_kg:
+					return new WeightPerAxleCondition(new Weight(Weight.Unit.Kg,
 							WeightBlockValueToKg(cb.blockValue)));
-				case ConstraintBlockType.ctMaxTandemWeight:
-					return new TandemAxleWeightCondition(new Weight(Weight.Unit.Kilogram,
+				case ConstraintBlockType.TandemAxleWeight_kg:
+					return new TandemAxleWeightCondition(new Weight(Weight.Unit.Kg,
 							WeightBlockValueToKg(cb.blockValue)));
-				case ConstraintBlockType.ctMaxTridemWeight:
-					return new TridemAxleWeightCondition(new Weight(Weight.Unit.Kilogram,
+				case ConstraintBlockType.TridemAxleWeight_kg:
+					return new TridemAxleWeightCondition(new Weight(Weight.Unit.Kg,
 							WeightBlockValueToKg(cb.blockValue)));
-				case ConstraintBlockType.ctUnladenWeight:
-					return new UnladenWeightCondition(new Weight(Weight.Unit.Kilogram,
+				case ConstraintBlockType.UnladenWeight_kg:
+					return new UnladenWeightCondition(new Weight(Weight.Unit.Kg,
 							WeightBlockValueToKg(cb.blockValue)));
-				// Length blocks are read as whole feet with no scaling.
-				case ConstraintBlockType.ctVehicleLength:
-					return new LengthCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctDistOverhangAxle:
-					return new ExtremeAxleLengthCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctMaxTrailerLength:
-					return new MaxTrailerLengthCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctMinTrailerLength:
-					return new MinTrailerLengthCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctTractorInnerLength:
-					return new TractorLengthCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctOverallDistKingpinToLastAxle:
-					return new KingpinToLastAxleCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctKingpinToCenterOfLastTandem:
-					return new KingpinToMiddleOfLastTandemCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctOverallDistKingpinToEnd:
-					return new KingpinToEndCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctVehicleWidth:
-					return new WidthCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctVehicleHeight:
-					return new HeightCondition(new Distance(Distance.Unit.Feet, cb.blockValue));
-				case ConstraintBlockType.ctAxleCount:
+				// Length blocks are read as whole centimetres, as their names say.
+				case ConstraintBlockType.Length_cm:
+					return new LengthCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.ExtremeAxleLength_cm:
+					return new ExtremeAxleLengthCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.TrailerLength_cm:
+					return new MaxTrailerLengthCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.TrailerLengthLTE_cm:
+					return new MinTrailerLengthCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.TractorLength_cm:
+					return new TractorLengthCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.KingpinToLastAxle_cm:
+					return new KingpinToLastAxleCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.KingpinToMiddleOfLastTandem_cm:
+					return new KingpinToMiddleOfLastTandemCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.KingpinToEnd_cm:
+					return new KingpinToEndCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.Width_cm:
+					return new WidthCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.Height_cm:
+					return new HeightCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
+				case ConstraintBlockType.NumberOfAxles:
 					return new MaxNumberOfAxlesCondition((int)cb.blockValue);
-				case ConstraintBlockType.ctAxleCountMinimum:
+				case ConstraintBlockType.NumberOfAxlesUpTo:
 					return new MinNumberOfAxlesCondition((int)cb.blockValue);
-				case ConstraintBlockType.ctTrailerAxleCountMinimum:
+				case ConstraintBlockType.NumberOfAxlesOnTrailersGTE:
 					return new MinNumberOfTrailerAxlesCondition((int)cb.blockValue);
-				case ConstraintBlockType.ctTrailerAxleCountMaximum:
+				case ConstraintBlockType.NumberOfAxlesOnTrailers:
 					return new MaxNumberOfTrailerAxlesCondition((int)cb.blockValue);
-				case ConstraintBlockType.ctWheelCount:
+				case ConstraintBlockType.NumberOfWheels:
 					return new MaxNumberOfWheelsCondition((int)cb.blockValue);
-				case ConstraintBlockType.ctTrailerCount:
+				case ConstraintBlockType.NumberOfTrailers:
 					return new MaxNumberOfTrailersCondition((int)cb.blockValue);
-				case ConstraintBlockType.ctTrailerCountMin:
+				case ConstraintBlockType.NumberOfTrailersMax:
 					return new MinNumberOfTrailersCondition((int)cb.blockValue);
-				case ConstraintBlockType.ctABTrain:
-				case ConstraintBlockType.ctBCTrain:
-				case ConstraintBlockType.ctTrain:
+				case ConstraintBlockType.ATrainConverter:
+				case ConstraintBlockType.BTrainConverter:
+				case ConstraintBlockType.CTrainConverter:
 					throw new NotSupportedException(
 						"A/B/C-train converter constraints not current supported");
-				case ConstraintBlockType.ctLoadCountMin:
-				case ConstraintBlockType.ctLoadCountMax:
-				case ConstraintBlockType.ctLoadClass:
-				case ConstraintBlockType.ctLoadCategory:
-				case ConstraintBlockType.ctLoadDivision:
-				case ConstraintBlockType.ctLoadCarryClass:
-				case ConstraintBlockType.ctLoadLimitedAccess:
-				case ConstraintBlockType.ctLoadAccessRestricted:
-				case ConstraintBlockType.ctLoadAccessIndustrial:
-				case ConstraintBlockType.ctLoadWeightMin:
-				case ConstraintBlockType.ctLoadWeightMax:
-				case ConstraintBlockType.ctLoadVehicleRestricted:
-				case ConstraintBlockType.ctLoadUnitRestricted:
-				case ConstraintBlockType.ctLoadExpress:
-				case ConstraintBlockType.ctLoadBicycleMinRatio:
-				case ConstraintBlockType.ctLoadMinRatio:
-				case ConstraintBlockType.ctLoadDaytimeLit:
-				case ConstraintBlockType.ctLoadImpassable:
-					// Every load block is turned into a kilogram weight through the same 7-bit
-					// weight decoding, whatever its load type.
+				case ConstraintBlockType.Hazmat_1_kg:
+				case ConstraintBlockType.Hazmat_2_kg:
+				case ConstraintBlockType.Hazmat_3_kg:
+				case ConstraintBlockType.Hazmat_4_kg:
+				case ConstraintBlockType.Hazmat_5_kg:
+				case ConstraintBlockType.Hazmat_6_kg:
+				case ConstraintBlockType.Hazmat_7_kg:
+				case ConstraintBlockType.Hazmat_8_kg:
+				case ConstraintBlockType.Hazmat_9_kg:
+				case ConstraintBlockType.Hazmat_I_kg:
+				case ConstraintBlockType.Hazmat_kg:
+				case ConstraintBlockType.GoodsHarmfulToWater_kg:
+				case ConstraintBlockType.Agriculture_kg:
+				case ConstraintBlockType.Coal_kg:
+				case ConstraintBlockType.BuildingMaterial_kg:
+				case ConstraintBlockType.SanitaryWaste_kg:
+				case ConstraintBlockType.SandOrGravel_kg:
+				case ConstraintBlockType.NaturalResource_kg:
+					// Every load block is turned into a kilogram weight the same way, whatever its
+					// load type.
 					return new LoadCondition(BlockTypeToLoadType(cb.blockType),
-							new Weight(Weight.Unit.Kilogram, WeightBlockValueToKg(cb.blockValue)));
-				case ConstraintBlockType.ctMaxStreets:
+							new Weight(Weight.Unit.Kg, WeightBlockValueToKg(cb.blockValue)));
+				case ConstraintBlockType.None:
 					throw new NotSupportedException("Condition is deprecated");
-				case ConstraintBlockType.ctRoutingAccessKey:
+				case ConstraintBlockType.CustomRoutingAccessKey:
 					return new CustomRoutingAccessKeyCondition();
-				case ConstraintBlockType.ctFuturePurpose:
-					throw new NotSupportedException("Constraint condition details not clear");
 				default:
 					var name = Enum.GetName(typeof(ConstraintBlockType), cb.blockType);
 					throw new NotImplementedException("Unhandled ConstraintBlockType condition: " + name);
@@ -179,58 +177,58 @@ namespace Zennetia.Routing.GeoBase
 		}
 
 		/// <summary>
-		/// Only the low 7 bits are kept and counted in tens of kilograms, so results range from 0
-		/// to 1270. For example, 0x85 gives 5 * 10 = 50 kg.
+		/// Weight blocks (*_kg) hold whole kilograms, so the value is taken as it is. For example,
+		/// 36000 gives 36000 kg.
 		/// </summary>
 		static int WeightBlockValueToKg(int blockValue)
 		{
-			return (blockValue & 0x7F)*10;
+			return blockValue;
 		}
 
 		/// <summary>
-		/// This covers the same ctLoad* block types listed in ConditionBlockToIConstraintCondition;
+		/// This covers the same *_kg load block types listed in ConditionBlockToIConstraintCondition;
 		/// any other block type throws.
 		/// </summary>
 		static LoadType BlockTypeToLoadType(ConstraintBlockType blockType)
 		{
 			switch (blockType)
 			{
-				case ConstraintBlockType.ctLoadCountMin:
-					return LoadType.CountMinimum;
-				case ConstraintBlockType.ctLoadCountMax:
-					return LoadType.CountMaximum;
-				case ConstraintBlockType.ctLoadClass:
-					return LoadType.RoadClass;
-				case ConstraintBlockType.ctLoadCategory:
-					return LoadType.RoadCategory;
-				case ConstraintBlockType.ctLoadDivision:
-					return LoadType.RoadDivision;
-				case ConstraintBlockType.ctLoadCarryClass:
-					return LoadType.CarryClass;
-				case ConstraintBlockType.ctLoadLimitedAccess:
-					return LoadType.LimitedAccess;
-				case ConstraintBlockType.ctLoadAccessRestricted:
-					return LoadType.AccessRestricted;
-				case ConstraintBlockType.ctLoadAccessIndustrial:
-					return LoadType.AccessIndustrial;
-				case ConstraintBlockType.ctLoadWeightMin:
-					return LoadType.WeightMinimum;
-				case ConstraintBlockType.ctLoadWeightMax:
-					return LoadType.WeightMaximum;
-				case ConstraintBlockType.ctLoadVehicleRestricted:
-					return LoadType.VehicleRestricted;
-				case ConstraintBlockType.ctLoadUnitRestricted:
-					return LoadType.UnitRestricted;
-				case ConstraintBlockType.ctLoadExpress:
-					return LoadType.Express;
-				case ConstraintBlockType.ctLoadBicycleMinRatio:
-					return LoadType.BicycleMinimumRatio;
-				case ConstraintBlockType.ctLoadMinRatio:
-					return LoadType.MinimumRatio;
-				case ConstraintBlockType.ctLoadDaytimeLit:
-					return LoadType.DaytimeLit;
-				case ConstraintBlockType.ctLoadImpassable:
-					return LoadType.Impassable;
+				case ConstraintBlockType.Hazmat_1_kg:
+					return LoadType.Hazmat1;
+				case ConstraintBlockType.Hazmat_2_kg:
+					return LoadType.Hazmat2;
+				case ConstraintBlockType.Hazmat_3_kg:
+					return LoadType.Hazmat3;
+				case ConstraintBlockType.Hazmat_4_kg:
+					return LoadType.Hazmat4;
+				case ConstraintBlockType.Hazmat_5_kg:
+					return LoadType.Hazmat5;
+				case ConstraintBlockType.Hazmat_6_kg:
+					return LoadType.Hazmat6;
+				case ConstraintBlockType.Hazmat_7_kg:
+					return LoadType.Hazmat7;
+				case ConstraintBlockType.Hazmat_8_kg:
+					return LoadType.Hazmat8;
+				case ConstraintBlockType.Hazmat_9_kg:
+					return LoadType.Hazmat9;
+				case ConstraintBlockType.Hazmat_I_kg:
+					return LoadType.HazmatI;
+				case ConstraintBlockType.Hazmat_kg:
+					return LoadType.Hazardous;
+				case ConstraintBlockType.GoodsHarmfulToWater_kg:
+					return LoadType.GoodsHarmfulToWater;
+				case ConstraintBlockType.Agriculture_kg:
+					return LoadType.Agricultural;
+				case ConstraintBlockType.Coal_kg:
+					return LoadType.Coal;
+				case ConstraintBlockType.BuildingMaterial_kg:
+					return LoadType.BuildingMaterials;
+				case ConstraintBlockType.SanitaryWaste_kg:
+					return LoadType.SanitaryWaste;
+				case ConstraintBlockType.SandOrGravel_kg:
+					return LoadType.Sand | LoadType.Gravel;
+				case ConstraintBlockType.NaturalResource_kg:
+					return LoadType.NaturalResource;
 				default:
 					var name = Enum.GetName(typeof(ConstraintBlockType), blockType);
 					throw new NotSupportedException("Load type not supported: " + name);

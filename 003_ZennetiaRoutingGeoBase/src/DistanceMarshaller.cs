@@ -8,17 +8,18 @@ namespace Zennetia.Routing.GeoBase
 	{
 		public Distance FromGeoBase(DistanceValue gbDistance)
 		{
-			// ImperialFeetAndMiles and Unknown are both read as metres; any other unlisted unit
-			// throws.
+			// Both imperial systems hold miles and Unknown holds metres (DistanceValue's primary
+			// units); any other unlisted unit throws.
 			switch (gbDistance.Units)
 			{
-				case UnitSystem.Imperial:
-					return new Distance(Distance.Unit.Mile, gbDistance.Value);
-				case UnitSystem.Metric:
-					return new Distance(Distance.Unit.Kilometre, gbDistance.Value);
-				case UnitSystem.ImperialFeetAndMiles:
-				case UnitSystem.Unknown:
-					return new Distance(Distance.Unit.Meter, gbDistance.Value);
+				case Zennetia.GeoBase.Navigation.UnitSystem.ImperialFeet:
+					return new Distance(Distance.Unit.Miles, gbDistance.Value);
+				case Zennetia.GeoBase.Navigation.UnitSystem.Metric:
+					return new Distance(Distance.Unit.Kilometers, gbDistance.Value);
+				case Zennetia.GeoBase.Navigation.UnitSystem.ImperialYards:
+					return new Distance(Distance.Unit.Miles, gbDistance.Value);
+				case Zennetia.GeoBase.Navigation.UnitSystem.Unknown:
+					return new Distance(Distance.Unit.Meters, gbDistance.Value);
 				default:
 					throw new InvalidCastException("Unhandled unit system: " + gbDistance.Units);
 			}

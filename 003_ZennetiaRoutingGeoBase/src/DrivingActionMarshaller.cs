@@ -79,22 +79,22 @@ namespace Zennetia.Routing.GeoBase
 		{
 			switch (compassDirection)
 			{
-				case Direction.CompassDirection.East:
-					return Compass.East;
-				case Direction.CompassDirection.North:
-					return Compass.North;
-				case Direction.CompassDirection.NorthEast:
-					return Compass.NorthEast;
-				case Direction.CompassDirection.NorthWest:
-					return Compass.NorthWest;
-				case Direction.CompassDirection.South:
-					return Compass.South;
-				case Direction.CompassDirection.SouthEast:
-					return Compass.SouthEast;
-				case Direction.CompassDirection.SouthWest:
-					return Compass.SouthWest;
-				case Direction.CompassDirection.West:
-					return Compass.West;
+				case Direction.CompassDirection.EAST:
+					return Compass.EAST;
+				case Direction.CompassDirection.NORTH:
+					return Compass.NORTH;
+				case Direction.CompassDirection.NORTHEAST:
+					return Compass.NORTHEAST;
+				case Direction.CompassDirection.NORTHWEST:
+					return Compass.NORTHWEST;
+				case Direction.CompassDirection.SOUTH:
+					return Compass.SOUTH;
+				case Direction.CompassDirection.SOUTHEAST:
+					return Compass.SOUTHEAST;
+				case Direction.CompassDirection.SOUTHWEST:
+					return Compass.SOUTHWEST;
+				case Direction.CompassDirection.WEST:
+					return Compass.WEST;
 				default:
 					return null;
 			}

@@ -19,7 +19,7 @@ namespace Zennetia.Routing.GeoBase
 			// The first stop's elapsed time is measured from the route start, and each later
 			// stop's from the previous point.
 			var previousTimestamp = arguments.RouteStartTimestamp;
-			var routeStops = new List<RouteStop>();
+			var routeStops = new List<Zennetia.GeoBase.RouteStop>();
 			foreach (var gpsPoint in arguments.GpsPoints)
 			{
 				routeStops.Add(gpsPointMarshaller.ToGeoBase(gpsPoint, previousTimestamp));
@@ -50,7 +50,7 @@ namespace Zennetia.Routing.GeoBase
 		{
 			var gpsPointMarshaller = new GpsPointMarshaller();
 			var previousTimestamp = arguments.RouteStartTimestamp;
-			var routeStops = new List<RouteStop>();
+			var routeStops = new List<Zennetia.GeoBase.RouteStop>();
 			foreach (var gpsPoint in arguments.GpsPoints)
 			{
 				routeStops.Add(gpsPointMarshaller.ToGeoBase(gpsPoint, previousTimestamp));

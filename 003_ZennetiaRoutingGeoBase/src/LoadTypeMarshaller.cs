@@ -14,52 +14,52 @@ namespace Zennetia.Routing.GeoBase
 			switch (loadType)
 			{
 
-				case LoadType.Express:
-					return Zennetia.GeoBase.Routing.LoadType.loExpress;
-				case LoadType.BicycleMinimumRatio:
-					return Zennetia.GeoBase.Routing.LoadType.loBicycleMinimumRatio;
-				// Impassable corresponds to the engine's passability class, and FromGeoBase maps
+				case LoadType.Hazardous:
+					return Zennetia.GeoBase.Routing.LoadType.Hazardous;
+				case LoadType.Agricultural:
+					return Zennetia.GeoBase.Routing.LoadType.Agricultural;
+				// HazmatI corresponds to the engine's Hazmat_I, and FromGeoBase maps
 				// it back the same way.
-				case LoadType.Impassable:
-					return Zennetia.GeoBase.Routing.LoadType.loPassabilityClass;
-				case LoadType.RestrictedSpeedClass:
-					return Zennetia.GeoBase.Routing.LoadType.loRestrictedSpeedClass;
-				case LoadType.RouteType:
-					return Zennetia.GeoBase.Routing.LoadType.loRouteType;
-				case LoadType.ThroughClass:
-					return Zennetia.GeoBase.Routing.LoadType.loThroughClass;
-				case LoadType.UnitRestricted:
-					return Zennetia.GeoBase.Routing.LoadType.loUnitRestricted;
-				case LoadType.VehicleRestricted:
-					return Zennetia.GeoBase.Routing.LoadType.loVehicleRestricted;
+				case LoadType.HazmatI:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_I;
+				case LoadType.BuildingMaterials:
+					return Zennetia.GeoBase.Routing.LoadType.BuildingMaterials;
+				case LoadType.NaturalResource:
+					return Zennetia.GeoBase.Routing.LoadType.NaturalResource;
+				case LoadType.SanitaryWaste:
+					return Zennetia.GeoBase.Routing.LoadType.SanitaryWaste;
+				case LoadType.GoodsHarmfulToWater:
+					return Zennetia.GeoBase.Routing.LoadType.GoodsHarmfulToWater;
+				case LoadType.Coal:
+					return Zennetia.GeoBase.Routing.LoadType.Coal;
 
-				case LoadType.AccessIndustrial:
-					return Zennetia.GeoBase.Routing.LoadType.loAccessIndustrial;
-				case LoadType.AccessRestricted:
-					return Zennetia.GeoBase.Routing.LoadType.loAccessRestricted;
-				case LoadType.CarryClass:
-					return Zennetia.GeoBase.Routing.LoadType.loCarryClass;
-				case LoadType.CountMaximum:
-					return Zennetia.GeoBase.Routing.LoadType.loCountMaximum;
-				case LoadType.CountMinimum:
-					return Zennetia.GeoBase.Routing.LoadType.loCountMinimum;
-				case LoadType.LimitedAccess:
-					return Zennetia.GeoBase.Routing.LoadType.loLimitedAccess;
-				case LoadType.MinimumRatio:
-					return Zennetia.GeoBase.Routing.LoadType.loMinimumRatio;
-				case LoadType.RoadCategory:
-					return Zennetia.GeoBase.Routing.LoadType.loRoadCategory;
-				case LoadType.RoadClass:
-					return Zennetia.GeoBase.Routing.LoadType.loRoadClass;
-				case LoadType.RoadDivision:
-					return Zennetia.GeoBase.Routing.LoadType.loRoadDivision;
-				case LoadType.WeightMaximum:
-					return Zennetia.GeoBase.Routing.LoadType.loWeightMaximum;
-				case LoadType.WeightMinimum:
-					return Zennetia.GeoBase.Routing.LoadType.loWeightMinimum;
+				case LoadType.Hazmat1:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_1;
+				case LoadType.Hazmat2:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_2;
+				case LoadType.Hazmat3:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_3;
+				case LoadType.Hazmat4:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_4;
+				case LoadType.Hazmat5:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_5;
+				case LoadType.Hazmat6:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_6;
+				case LoadType.Hazmat7:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_7;
+				case LoadType.Hazmat8:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_8;
+				case LoadType.Hazmat9:
+					return Zennetia.GeoBase.Routing.LoadType.Hazmat_9;
+				case LoadType.Forestry:
+					return Zennetia.GeoBase.Routing.LoadType.Forestry;
+				case LoadType.Sand:
+					return Zennetia.GeoBase.Routing.LoadType.Sand;
+				case LoadType.Gravel:
+					return Zennetia.GeoBase.Routing.LoadType.Gravel;
 
-				case LoadType.None:
-					return Zennetia.GeoBase.Routing.LoadType.loNone;
+				case LoadType.NonHazardous:
+					return Zennetia.GeoBase.Routing.LoadType.None;
 
 				// Any load type not listed, in either direction, throws InvalidCastException.
 				default:
@@ -73,50 +73,50 @@ namespace Zennetia.Routing.GeoBase
 			switch (gbLoadType)
 			{
 
-				case Zennetia.GeoBase.Routing.LoadType.loExpress:
-					return LoadType.Express;
-				case Zennetia.GeoBase.Routing.LoadType.loBicycleMinimumRatio:
-					return LoadType.BicycleMinimumRatio;
-				case Zennetia.GeoBase.Routing.LoadType.loPassabilityClass:
-					return LoadType.Impassable;
-				case Zennetia.GeoBase.Routing.LoadType.loRestrictedSpeedClass:
-					return LoadType.RestrictedSpeedClass;
-				case Zennetia.GeoBase.Routing.LoadType.loRouteType:
-					return LoadType.RouteType;
-				case Zennetia.GeoBase.Routing.LoadType.loThroughClass:
-					return LoadType.ThroughClass;
-				case Zennetia.GeoBase.Routing.LoadType.loUnitRestricted:
-					return LoadType.UnitRestricted;
-				case Zennetia.GeoBase.Routing.LoadType.loVehicleRestricted:
-					return LoadType.VehicleRestricted;
+				case Zennetia.GeoBase.Routing.LoadType.Hazardous:
+					return LoadType.Hazardous;
+				case Zennetia.GeoBase.Routing.LoadType.Agricultural:
+					return LoadType.Agricultural;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_I:
+					return LoadType.HazmatI;
+				case Zennetia.GeoBase.Routing.LoadType.BuildingMaterials:
+					return LoadType.BuildingMaterials;
+				case Zennetia.GeoBase.Routing.LoadType.NaturalResource:
+					return LoadType.NaturalResource;
+				case Zennetia.GeoBase.Routing.LoadType.SanitaryWaste:
+					return LoadType.SanitaryWaste;
+				case Zennetia.GeoBase.Routing.LoadType.GoodsHarmfulToWater:
+					return LoadType.GoodsHarmfulToWater;
+				case Zennetia.GeoBase.Routing.LoadType.Coal:
+					return LoadType.Coal;
 
-				case Zennetia.GeoBase.Routing.LoadType.loAccessIndustrial:
-					return LoadType.AccessIndustrial;
-				case Zennetia.GeoBase.Routing.LoadType.loAccessRestricted:
-					return LoadType.AccessRestricted;
-				case Zennetia.GeoBase.Routing.LoadType.loCarryClass:
-					return LoadType.CarryClass;
-				case Zennetia.GeoBase.Routing.LoadType.loCountMaximum:
-					return LoadType.CountMaximum;
-				case Zennetia.GeoBase.Routing.LoadType.loCountMinimum:
-					return LoadType.CountMinimum;
-				case Zennetia.GeoBase.Routing.LoadType.loLimitedAccess:
-					return LoadType.LimitedAccess;
-				case Zennetia.GeoBase.Routing.LoadType.loMinimumRatio:
-					return LoadType.MinimumRatio;
-				case Zennetia.GeoBase.Routing.LoadType.loRoadCategory:
-					return LoadType.RoadCategory;
-				case Zennetia.GeoBase.Routing.LoadType.loRoadClass:
-					return LoadType.RoadClass;
-				case Zennetia.GeoBase.Routing.LoadType.loRoadDivision:
-					return LoadType.RoadDivision;
-				case Zennetia.GeoBase.Routing.LoadType.loWeightMaximum:
-					return LoadType.WeightMaximum;
-				case Zennetia.GeoBase.Routing.LoadType.loWeightMinimum:
-					return LoadType.WeightMinimum;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_1:
+					return LoadType.Hazmat1;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_2:
+					return LoadType.Hazmat2;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_3:
+					return LoadType.Hazmat3;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_4:
+					return LoadType.Hazmat4;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_5:
+					return LoadType.Hazmat5;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_6:
+					return LoadType.Hazmat6;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_7:
+					return LoadType.Hazmat7;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_8:
+					return LoadType.Hazmat8;
+				case Zennetia.GeoBase.Routing.LoadType.Hazmat_9:
+					return LoadType.Hazmat9;
+				case Zennetia.GeoBase.Routing.LoadType.Forestry:
+					return LoadType.Forestry;
+				case Zennetia.GeoBase.Routing.LoadType.Sand:
+					return LoadType.Sand;
+				case Zennetia.GeoBase.Routing.LoadType.Gravel:
+					return LoadType.Gravel;
 
-				case Zennetia.GeoBase.Routing.LoadType.loNone:
-					return LoadType.None;
+				case Zennetia.GeoBase.Routing.LoadType.None:
+					return LoadType.NonHazardous;
 
 				default:
 					var name = Enum.GetName(typeof(Zennetia.GeoBase.Routing.LoadType), gbLoadType);

@@ -19,35 +19,35 @@ namespace Zennetia.Routing.GeoBase
 
 			if (gbFlags.CONTRACC)
 			{
-				yield return RoadFlags.ContraAccess;
+				yield return RoadFlags.ControlledAccess;
 			}
 
-			// A ramp that also has an exit number is reported only as RampInterchange, not as
-			// OnOffRamp.
+			// A ramp that also has an exit number is reported only as HighwayExitRamp, not as
+			// HighwayEntranceRamp.
 			if (gbFlags.RAMP)
 			{
 				if (!gbFlags.EXITNUMBER)
 				{
-					yield return RoadFlags.OnOffRamp;
+					yield return RoadFlags.HighwayEntranceRamp;
 				}
 			}
 
 			if (gbFlags.EXITNUMBER)
 			{
-				yield return RoadFlags.RampInterchange;
+				yield return RoadFlags.HighwayExitRamp;
 			}
 
 			if (gbFlags.INTERINTER)
 			{
-				yield return RoadFlags.Interchange;
+				yield return RoadFlags.IntersectionInternal;
 			}
 
-			// Ferry and Vehicle are only reported when FERRY_TYPE is not 'H'.
+			// PedestrianFerry and VehicleFerry are only reported when FERRY_TYPE is not 'H'.
 			if (gbFlags.FERRY_TYPE != 'H')
 			{
 				if (gbFlags.AR_PEDEST)
 				{
-					yield return RoadFlags.Ferry;
+					yield return RoadFlags.PedestrianFerry;
 				}
 			}
 
@@ -77,13 +77,13 @@ namespace Zennetia.Routing.GeoBase
 						|| gbFlags.AR_DELIV || gbFlags.AR_EMERVEH || gbFlags.AR_TAXIS
 						|| gbFlags.AR_TRAFF || gbFlags.AR_TRUCK)
 				{
-					yield return RoadFlags.Vehicle;
+					yield return RoadFlags.VehicleFerry;
 				}
 			}
 		}
 
 		/// <summary>
-		/// Any truck access flag yields every truck type listed here. PlainStreet is returned only
+		/// Any truck access flag yields every truck type listed here. Unknown is returned only
 		/// when no specific vehicle type matched but delivery, pedestrian or through-traffic access
 		/// is set.
 		/// </summary>
@@ -92,7 +92,7 @@ namespace Zennetia.Routing.GeoBase
 			var plainStreet = true;
 			if (gbFlags.AR_AUTO || gbFlags.AR_CARPOOL)
 			{
-				yield return VehicleType.Auto;
+				yield return VehicleType.Automobile;
 				plainStreet = false;
 			}
 
@@ -104,19 +104,19 @@ namespace Zennetia.Routing.GeoBase
 
 			if (gbFlags.AR_EMERVEH)
 			{
-				yield return VehicleType.EmergencyVehicle;
+				yield return VehicleType.Emergency;
 				plainStreet = false;
 			}
 
 			if (gbFlags.AR_TRUCK)
 			{
 				// Specific truck types can not be read from gbflags
-				yield return VehicleType.Truck4AxlesSingleUnit;
-				yield return VehicleType.Truck5AxlesCombination;
-				yield return VehicleType.Truck5AxlesSingleUnit;
-				yield return VehicleType.Truck6AxlesCombination;
-				yield return VehicleType.Truck6AxlesSingleUnit;
-				yield return VehicleType.TruckPlus;
+				yield return VehicleType.StraightTruck;
+				yield return VehicleType.StandardSingleTruck;
+				yield return VehicleType.StandardDoubleTruck;
+				yield return VehicleType.IntermediateDoubleTruck;
+				yield return VehicleType.LongDoubleTruck;
+				yield return VehicleType.StandardTripleTruck;
 				plainStreet = false;
 			}
 
@@ -128,7 +128,7 @@ namespace Zennetia.Routing.GeoBase
 
 			if (plainStreet && (gbFlags.AR_DELIV || gbFlags.AR_PEDEST || gbFlags.AR_TRAFF))
 			{
-				yield return VehicleType.PlainStreet;
+				yield return VehicleType.Unknown;
 			}
 		}
 	}

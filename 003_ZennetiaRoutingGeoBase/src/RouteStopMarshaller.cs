@@ -9,7 +9,7 @@ namespace Zennetia.Routing.GeoBase
 		/// The engine stop is created through the unchecked helper from the location alone, and
 		/// only the description is copied onto it.
 		/// </summary>
-		public RouteStop ToGeoBase(IRouteStop routeStop)
+		public Zennetia.GeoBase.RouteStop ToGeoBase(IRouteStop routeStop)
 		{
 			var gbRouteStop = GeoBaseRouteHelper.CreateUncheckedRouteStop(routeStop.Location);
 			gbRouteStop.Description = routeStop.Description;

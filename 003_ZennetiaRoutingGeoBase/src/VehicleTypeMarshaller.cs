@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Zennetia.GeoBase.Routing;
 
 namespace Zennetia.Routing.GeoBase
@@ -9,49 +11,60 @@ namespace Zennetia.Routing.GeoBase
     /// </summary>
     internal class VehicleTypeMarshaller
     {
-        public VehicleType ToGeoBase(Vehicle.VehicleType vehicleType)
+        public Zennetia.GeoBase.Routing.VehicleType ToGeoBase(VehicleType vehicleType)
         {
             switch (vehicleType)
             {
-                case Vehicle.VehicleType.Atv:
-                    return VehicleType.Atv;
+                case VehicleType.Automobile:
+                    return Zennetia.GeoBase.Routing.VehicleType.Auto;
 
-                case Vehicle.VehicleType.Automobile:
-                    return VehicleType.Automobile;
+                case VehicleType.Bus:
+                    return Zennetia.GeoBase.Routing.VehicleType.Bus;
 
-                case Vehicle.VehicleType.ArticulatedTruck:
-                    return VehicleType.ArticulatedTruck;
+                case VehicleType.Emergency:
+                    return Zennetia.GeoBase.Routing.VehicleType.Emergency;
 
-                case Vehicle.VehicleType.Bike:
-                    return VehicleType.Bike;
+                case VehicleType.Taxi:
+                    return Zennetia.GeoBase.Routing.VehicleType.Taxi;
 
-                case Vehicle.VehicleType.Carpool:
-                    return VehicleType.Carpool;
+                case VehicleType.StraightTruck:
+                    return Zennetia.GeoBase.Routing.VehicleType.StraightTruck;
 
-                case Vehicle.VehicleType.DualAxleTruck:
-                    return VehicleType.DualAxleTruck;
+                case VehicleType.StandardDoubleTruck:
+                    return Zennetia.GeoBase.Routing.VehicleType.StandardDouble;
 
-                case Vehicle.VehicleType.Hazmat:
-                    return VehicleType.Hazmat;
+                case VehicleType.IntermediateDoubleTruck:
+                    return Zennetia.GeoBase.Routing.VehicleType.IntermediateDouble;
 
-                case Vehicle.VehicleType.LightTruck:
-                    return VehicleType.LightTruck;
+                case VehicleType.LongDoubleTruck:
+                    return Zennetia.GeoBase.Routing.VehicleType.LongDouble;
 
-                case Vehicle.VehicleType.Motorcycle:
-                    return VehicleType.Motorcycle;
+                case VehicleType.StandardTripleTruck:
+                    return Zennetia.GeoBase.Routing.VehicleType.Triple;
 
-                case Vehicle.VehicleType.MaximumWeightTruck:
-                    return VehicleType.MaximumWeightTruck;
+                case VehicleType.Unknown:
+                    return Zennetia.GeoBase.Routing.VehicleType.Unknown;
 
-                // The service's TruckwithTrailer corresponds to the engine's TrailerTruck; the
+                // The service's StandardSingleTruck corresponds to the engine's TractorSemiTrailer; the
                 // names differ, so this case cannot be matched by name.
-                case Vehicle.VehicleType.TruckwithTrailer:
-                    return VehicleType.TrailerTruck;
+                case VehicleType.StandardSingleTruck:
+                    return Zennetia.GeoBase.Routing.VehicleType.TractorSemiTrailer;
                 // Any value without a case here, including future additions to the enum, throws
                 // instead of falling back to a default type.
                 default:
                     throw new InvalidCastException("Cannot marshall " + vehicleType + " to GeoBase");
             }
+        }
+
+        /// <summary>
+        /// The engine's types are flags: every service type whose engine flag is set, in the
+        /// service enum's order. None for Default or flags no service type stands for.
+        /// </summary>
+        public IEnumerable<VehicleType> FromGeoBase(Zennetia.GeoBase.Routing.VehicleType gbVehicleType)
+        {
+            return ((VehicleType[])Enum.GetValues(typeof(VehicleType)))
+                .Where(vehicleType => (gbVehicleType & ToGeoBase(vehicleType)) != 0)
+                .ToList();
         }
     }
 }

@@ -1,6 +1,6 @@
 using System.Linq;
 using Zennetia.GeoBase.Routing;
-using Zennetia.Resources.Routing.RoutingStrategy;
+using Zennetia.Routing;
 
 namespace Zennetia.Routing.GeoBase.Internal
 {
@@ -13,12 +13,12 @@ namespace Zennetia.Routing.GeoBase.Internal
         public Zennetia.GeoBase.Routing.RoutingStrategy ToGeoBase(IRoutingStrategy routingStrategy)
         {
             var gbRoutingStrategy = new RoutingStrategyFastest();
-            // True maps to SameSideOnly; false maps to AnySide, so LeftSideOnly is never produced
+            // True maps to Forbidden; false maps to Allowed, so Discouraged is never produced
             // here.
             if (routingStrategy.SameSideRouting.ResolvedValue)
-                gbRoutingStrategy.RoadCrossingBehavior = RoadCrossingBehavior.SameSideOnly;
+                gbRoutingStrategy.RoadCrossingBehavior = Zennetia.GeoBase.Routing.RoadCrossingBehavior.Forbidden;
             else
-                gbRoutingStrategy.RoadCrossingBehavior = RoadCrossingBehavior.AnySide;
+                gbRoutingStrategy.RoadCrossingBehavior = Zennetia.GeoBase.Routing.RoadCrossingBehavior.Allowed;
             gbRoutingStrategy.AllowUTurns = routingStrategy.AllowUTurns.ResolvedValue;
             gbRoutingStrategy.UseTollRoads = routingStrategy.UseTollRoads.ResolvedValue;
             // When no access keys resolve, an empty sequence is added, so the engine list is left
@@ -33,25 +33,21 @@ namespace Zennetia.Routing.GeoBase.Internal
         /// </summary>
         public IRoutingStrategy FromGeoBase(Zennetia.GeoBase.Routing.RoutingStrategy gbRoutingStrategy)
         {
-            // LeftSideOnly and SameSideOnly both count as same-side routing, so LeftSideOnly does
+            // Discouraged and Forbidden both count as same-side routing, so Discouraged does
             // not survive a round trip.
-            var sameSideRouting = gbRoutingStrategy.RoadCrossingBehavior == RoadCrossingBehavior.LeftSideOnly ||
-                    gbRoutingStrategy.RoadCrossingBehavior == RoadCrossingBehavior.SameSideOnly;
+            var sameSideRouting = gbRoutingStrategy.RoadCrossingBehavior == Zennetia.GeoBase.Routing.RoadCrossingBehavior.Discouraged ||
+                    gbRoutingStrategy.RoadCrossingBehavior == Zennetia.GeoBase.Routing.RoadCrossingBehavior.Forbidden;
             // Same-side routing forces U-turns off, whatever the engine flag says.
             var allowUTurns = (!sameSideRouting) && gbRoutingStrategy.AllowUTurns;
             var useTollRoads = gbRoutingStrategy.UseTollRoads;
             var customRoutingAccessKeys = gbRoutingStrategy.CustomRoutingAccessKeys.ToArray();
 
-            return new Zennetia.Resources.Routing.RoutingStrategy.RoutingStrategy(
+            return new Zennetia.Routing.RoutingStrategy(
                 sameSideRouting: new Resolvable<bool>(sameSideRouting),
                 allowUTurns: new Resolvable<bool>(allowUTurns),
-                avoidHighways: null,
                 useTollRoads: new Resolvable<bool>(useTollRoads),
-                useFerries: new Resolvable<bool>(false),
-                customRoutingAccessKeys: new Resolvable<System.Collections.Generic.IEnumerable<string>>(customRoutingAccessKeys),
-                serverUri: null,
-                responseType: null,
-                routingOptimization: null);
+                allowFerries: new Resolvable<bool>(false),
+                customRoutingAccessKeys: new Resolvable<System.Collections.Generic.IEnumerable<string>>(customRoutingAccessKeys));
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using Zennetia.GeoBase.Routing;
 using Zennetia.Routing.Vehicle;
-using Zennetia.Resources.Routing.RoutingStrategy;
+using Zennetia.Routing;
 
 namespace Zennetia.Routing.GeoBase.Internal
 {
@@ -48,10 +48,10 @@ namespace Zennetia.Routing.GeoBase.Internal
         {
             var unladenWeight = new Weight(Weight.Unit.Kg, gbVehicleSpec.UnladenWeight_kg);
             var grossWeight = new Weight(Weight.Unit.Kg, gbVehicleSpec.GrossWeight_kg);
-            var height = new Distance(Distance.Unit.Cm, gbVehicleSpec.Height_cm);
-            var length = new Distance(Distance.Unit.Cm, gbVehicleSpec.Length_cm);
-            var width = new Distance(Distance.Unit.Cm, gbVehicleSpec.Width_cm);
-            var kingpinToLastAxle = new Distance(Distance.Unit.Cm, gbVehicleSpec.KingpinToLastAxle_cm);
+            var height = new Distance(Distance.Unit.Centimeters, gbVehicleSpec.Height_cm);
+            var length = new Distance(Distance.Unit.Centimeters, gbVehicleSpec.Length_cm);
+            var width = new Distance(Distance.Unit.Centimeters, gbVehicleSpec.Width_cm);
+            var kingpinToLastAxle = new Distance(Distance.Unit.Centimeters, gbVehicleSpec.KingpinToLastAxle_cm);
             var numAxles = (int)gbVehicleSpec.NumberOfAxles;
             var numTrailers = (int)gbVehicleSpec.NumberOfTrailers;
             var numWheels = (int)gbVehicleSpec.NumberOfWheels;
@@ -72,7 +72,7 @@ namespace Zennetia.Routing.GeoBase.Internal
             }
 
             return new Zennetia.Routing.Vehicle.Vehicle(
-                type: Resolvable.Create(vehicleType),
+                vehicleType: Resolvable.Create(vehicleType),
                 height: Resolvable.Create(height),
                 length: Resolvable.Create(length),
                 width: Resolvable.Create(width),

@@ -32,9 +32,9 @@ namespace Zennetia.Routing.GeoBase.Utility
         /// <summary>
         /// Builds a stop straight from the location, with no checks applied.
         /// </summary>
-        public static RouteStop CreateUncheckedRouteStop(LatLon location)
+        public static Zennetia.GeoBase.RouteStop CreateUncheckedRouteStop(LatLon location)
         {
-            return new RouteStop(location);
+            return new Zennetia.GeoBase.RouteStop(location);
         }
     }
 }
