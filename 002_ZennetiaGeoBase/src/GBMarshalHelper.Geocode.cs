@@ -8,20 +8,56 @@ namespace Zennetia.GeoBase
 	// Reverse geocoding, postcodes and street numbers.
 	internal partial class GBMarshalHelper
 	{
+		/// <summary>The address at the point; null when no street is near it.</summary>
 		internal static Address ReverseGeocode(LatLon location)
 		{
-			throw new NotImplementedException("issue 9");
+			var gba = new gb_address();
+			if (GBInterop.GeoBase_ReverseGeoCoder_Rgc(ref gba, location) == 0)
+				return null;
+			try
+			{
+				return gb_addressToAddress(gba);
+			}
+			finally
+			{
+				GBInterop.GeoBase_ReverseGeoCoder_Cleanup(ref gba);
+			}
 		}
 
 		internal static Address ReverseGeocode(double lat, double lon)
 		{
-			throw new NotImplementedException("issue 9");
+			return ReverseGeocode(new LatLon(lat, lon));
 		}
 
 		/// <summary>The address at the point with its link, time zone and intersection; null when there is none.</summary>
 		internal static AddrFullInfo ReverseGeoCodeFull(ReverseGeoCodeArgs args, ZLevelInfo zLevelInfo)
 		{
-			throw new NotImplementedException("issue 9");
+			var gba = new gb_address();
+			var extra = new geocode_extra_info();
+			int found = 0;
+			WithArgsAsInteropArgs(args, interopArgs => found = GBInterop.GeoBase_ReverseGeoCoder_RgcFull(ref gba, ref extra, ref interopArgs));
+			if (found == 0)
+				return null;
+			try
+			{
+				return new AddrFullInfo
+				{
+					gcAddress = gb_addressToAddressEx(gba),
+					gcAddressPlain = gb_addressToAddress(gba),
+					Intersection = zLevelInfo == ZLevelInfo.AddZLevel ? extra.point : extra.point.WithNoZLevel,
+					Location = zLevelInfo == ZLevelInfo.AddZLevel ? extra.node : extra.node.WithNoZLevel,
+					LinkId = gba.offset,
+					LinkNo = extra.link_no,
+					on_segment = extra.on_segment,
+					is_left = extra.left != 0,
+					// The street table carries no time zones.
+					TimeZoneNum = TimeZone.MaxTimeZoneNum,
+				};
+			}
+			finally
+			{
+				GBInterop.GeoBase_ReverseGeoCoder_Cleanup(ref gba);
+			}
 		}
 
 		/// <summary>The postcode area a repository numbers fakezip, read once and kept.</summary>

@@ -242,6 +242,12 @@ namespace Zennetia.GeoBase
 			public uint link_no;
 			/// <summary>1 when the point lies on the link itself, 0 when beyond its ends.</summary>
 			public int on_segment;
+			/// <summary>The point on the link nearest the location.</summary>
+			public LatLon point;
+			/// <summary>The end of the link nearest that point.</summary>
+			public LatLon node;
+			/// <summary>1 when the location lies left of the link (from its first point to its last).</summary>
+			public int left;
 		}
 
 		/// <summary>ReverseGeoCodeArgs as the native reverse geocoder reads them.</summary>
@@ -278,7 +284,7 @@ namespace Zennetia.GeoBase
 			/// <summary>A Country, 0: any.</summary>
 			public int country;
 			public int max_results;
-			/// <summary>FeatureInfo*: the streets found, set by searchStreets.</summary>
+			/// <summary>gb_geocode_addr*: the streets found, one record per street of a city, set by searchStreets.</summary>
 			public IntPtr results;
 			public uint num_results;
 		}

@@ -376,6 +376,9 @@ typedef struct {
 typedef struct {
 	uint32_t link_no;	/* the link of gb_address.offset the point snapped to */
 	int on_segment;		/* 1: on the link, 0: beyond its ends */
+	gb_latlon point;	/* the point on the link nearest the location */
+	gb_latlon node;		/* the end of the link nearest that point */
+	int left;		/* 1: the location lies left of the link (from -> to) */
 } gb_geocode_extra_info;
 
 /* GBMarshalHelper.ReverseGeocodeInteropArgs: ReverseGeoCodeArgs. mode: ReverseGeoCodeMode flags
@@ -396,14 +399,55 @@ typedef struct {
 	int useRoadWidth;
 } gb_reverse_geocode_args;
 
-/* GBMarshalHelper.gb_searchStreetParams (searchStreets returns num_results;
- * searchStreetsCleanup frees results). */
+/* Internal.gb_geocode_addr: a forward-geocode query (GeoBaseGeocode's address) and each record it
+ * finds. In a query, street is the street name; with hasNameInfo its base name is the
+ * basenameLen bytes at basenameLoc. number 0: none; file_no -1: every file of the search files.
+ * In a result the strings are borrowed from the street table. lat/lon, intersect_lat/lon are
+ * LatLon units (the display point beside the street, and the point on it); match_type is a
+ * GeoCodeMatch. */
 typedef struct {
-	const char *name;	/* the name, or its start */
-	int file_no;		/* 0: the current repository */
+	gb_feature_info street_offset;
+	int file_no;
+	int number, min_number, max_number;
+	int match_type;
+	int subregion_count;
+	const char *street;
+	gb_more_name_info parsing;
+	int basenameLen, basenameLoc, hasNameInfo;
+	const char *city;
+	const char *state;
+	const char *state_short;
+	const char *county;
+	const char *subregions;	/* consecutive */
+	const char *post_code;
+	const char *post_code_suffix;
+	int zip;
+	uint32_t lat, lon, intersect_lat, intersect_lon;
+	int country;
+	int isShortState;
+	int file_type;		/* CountryFileStructure */
+	int hasBounds;
+	uint32_t boundsBottom, boundsLeft, boundsTop, boundsRight;
+} gb_geocode_addr;
+
+/* GeoCoding's SEARCH_TYPE: what GeoBaseGeocode looks for. With a street, ZIP and CITY look in the
+ * query's postcode or city, STREET anywhere; _NONUM ignores the house number. Without a street,
+ * ZIP, CITY, STATE and REGION find the area itself. */
+enum { GB_SEARCH_ZIP, GB_SEARCH_CITY, GB_SEARCH_STREET, GB_SEARCH_ZIP_NONUM, GB_SEARCH_CITY_NONUM,
+	GB_SEARCH_STREET_NONUM, GB_SEARCH_STATE, GB_SEARCH_REGION, GB_SEARCH_ZIP_WITHSUFFIX };
+
+/* GeoCodeMatch. */
+enum { GB_MATCH_STREET, GB_MATCH_CITY, GB_MATCH_STATE, GB_MATCH_STATE_ALONE, GB_MATCH_ZIP,
+	GB_MATCH_SUBURB, GB_MATCH_REGION, GB_MATCH_FULL_POSTCODE, GB_MATCH_POINT_ADDRESS };
+
+/* GBMarshalHelper.gb_searchStreetParams (searchStreets returns num_results, one record per street
+ * of a city, as a street search of GeoBaseGeocode gives them; searchStreetsCleanup frees results). */
+typedef struct {
+	const char *name;	/* the start of a street name: whole words, the last one maybe cut short */
+	int file_no;		/* 0: every table of the current repository */
 	int country;		/* 0: any */
 	int max_results;
-	gb_feature_info *results;
+	gb_geocode_addr *results;
 	uint32_t num_results;
 } gb_search_street_params;
 
@@ -419,6 +463,11 @@ typedef struct {
  * (GeoBaseGetFullPostcodesOnStreet: once per postcode, its house-number range and suffix). */
 typedef void (*gb_fail_handler)(const char *message);
 typedef void (*gb_send_back_postcode)(int min, int max, const char *suffix, int suffixlen);
+
+/* Allocator* (CreateGeocoderAllocator, Allocator_Alloc): memory that lives until the allocator
+ * is deleted. gb_alloc gives zeroed bytes, NULL when out of memory. */
+typedef struct gb_allocator gb_allocator;
+void *gb_alloc(gb_allocator *a, size_t size);
 
 /* ------------------------------------------------------------------------------------------
  * Repositories (IRepository* on the managed side): a simple repository is one folder with its
