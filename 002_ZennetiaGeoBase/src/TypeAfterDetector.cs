@@ -33,42 +33,46 @@ namespace Zennetia.GeoBase
 
 		protected override int GetComboIndex(int innerWordIndex)
 		{
-			throw new NotImplementedException("issue 9");
+			return innerWordIndex;
 		}
 
 		protected override string GetCombo(string type, string affix)
 		{
-			throw new NotImplementedException("issue 9");
+			return type + " " + affix;
 		}
 
 		protected override int GetInnerWordsIndex(List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			return wordPosInQuery[wordPosInQuery.Count - 1 - numberOfOuterWords - numberOfInnerWords];
 		}
 
 		protected override string GetInnerWords(string query, List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			return query.Substring(GetInnerWordsIndex(wordPosInQuery, numberOfInnerWords, numberOfOuterWords),
+				GetInnerWordsLength(wordPosInQuery, numberOfInnerWords, numberOfOuterWords));
 		}
 
 		protected override int GetInnerWordsLength(List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			// The inner words end one separator before the first outer word.
+			return wordPosInQuery[wordPosInQuery.Count - 1 - numberOfOuterWords] - 1
+				- GetInnerWordsIndex(wordPosInQuery, numberOfInnerWords, numberOfOuterWords);
 		}
 
 		protected override int GetOuterWordsIndex(List<int> wordPosInQuery, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			// The last entry is the query length, after the last word.
+			return wordPosInQuery[wordPosInQuery.Count - 1 - numberOfOuterWords];
 		}
 
 		protected override string GetOuterWords(string query, List<int> wordPosInQuery, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			return query.Substring(GetOuterWordsIndex(wordPosInQuery, numberOfOuterWords));
 		}
 
 		protected override int GetOuterWordsLength(List<int> wordPosInQuery, int numberOfOuterWords, int queryLength)
 		{
-			throw new NotImplementedException("issue 9");
+			return queryLength - GetOuterWordsIndex(wordPosInQuery, numberOfOuterWords);
 		}
 
 		/// <summary>A spelling of a street name with its street type after it expanded.</summary>
@@ -80,7 +84,11 @@ namespace Zennetia.GeoBase
 		/// <summary>The spellings of the street name with each street type after it expanded.</summary>
 		public List<TypeAfterResult> Expand(string streetQuery, bool allowPrefix)
 		{
-			throw new NotImplementedException("issue 9");
+			var spellings = GetAllQueryCombinations(streetQuery, FindAllReplacementsForQuery(streetQuery, allowPrefix, 0));
+			var results = new List<TypeAfterResult>();
+			foreach (var spelling in spellings)
+				results.Add(new TypeAfterResult { Query = spelling });
+			return results;
 		}
 	}
 }

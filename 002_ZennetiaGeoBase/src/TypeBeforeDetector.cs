@@ -34,42 +34,53 @@ namespace Zennetia.GeoBase
 
 		protected override int GetComboIndex(int innerWordIndex)
 		{
-			throw new NotImplementedException("issue 9");
+			return innerWordIndex;
 		}
 
 		protected override string GetCombo(string type, string affix)
 		{
-			throw new NotImplementedException("issue 9");
+			return affix + " " + type;
 		}
 
 		protected override int GetInnerWordsIndex(List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			return wordPosInQuery[numberOfOuterWords];
 		}
 
 		protected override string GetInnerWords(string query, List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			return query.Substring(GetInnerWordsIndex(wordPosInQuery, numberOfInnerWords, numberOfOuterWords),
+				GetInnerWordsLength(wordPosInQuery, numberOfInnerWords, numberOfOuterWords));
 		}
 
 		protected override int GetInnerWordsLength(List<int> wordPosInQuery, int numberOfInnerWords, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			return WordsEnd(wordPosInQuery, numberOfOuterWords + numberOfInnerWords) - GetInnerWordsIndex(wordPosInQuery, numberOfInnerWords, numberOfOuterWords);
 		}
 
 		protected override int GetOuterWordsIndex(List<int> wordPosInQuery, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			return wordPosInQuery[0];
 		}
 
 		protected override string GetOuterWords(string query, List<int> wordPosInQuery, int numberOfOuterWords)
 		{
-			throw new NotImplementedException("issue 9");
+			return query.Substring(GetOuterWordsIndex(wordPosInQuery, numberOfOuterWords),
+				GetOuterWordsLength(wordPosInQuery, numberOfOuterWords, query.Length));
 		}
 
 		protected override int GetOuterWordsLength(List<int> wordPosInQuery, int numberOfOuterWords, int queryLength)
 		{
-			throw new NotImplementedException("issue 9");
+			return WordsEnd(wordPosInQuery, numberOfOuterWords) - GetOuterWordsIndex(wordPosInQuery, numberOfOuterWords);
+		}
+
+		/// <summary>
+		/// Where the first n words end: one separator before the next word, or at the end of the
+		/// query (the last entry of the word positions).
+		/// </summary>
+		static int WordsEnd(List<int> wordPosInQuery, int words)
+		{
+			return words == wordPosInQuery.Count - 1 ? wordPosInQuery[words] : wordPosInQuery[words] - 1;
 		}
 
 		/// <summary>
@@ -87,7 +98,7 @@ namespace Zennetia.GeoBase
 		/// <summary>The street name with every combination of street types before it replaced.</summary>
 		public Set<string> GetAllQueryCombinations(string streetQuery)
 		{
-			throw new NotImplementedException("issue 9");
+			return GetAllQueryCombinations(streetQuery, FindAllReplacementsForQuery(streetQuery, false, 0));
 		}
 	}
 }

@@ -973,3 +973,13 @@ void _interop_GeoBase_ReverseGeoCoder_Cleanup(gb_address *address, GBError *erro
 	address->subregions = NULL;
 	address->name_count = address->region_count = address->subregion_count = 0;
 }
+
+/* ---- names: the characters that split words ---- */
+
+/* The characters that break a search string into words without being searched for
+ * (DrillDownGeoCoder.SplitChars): the same breaks as the names' normal form uses. */
+const char *_interop_DdgcSplitChars(GBError *error, char **message)
+{
+	gb_ok(error, message);
+	return " -/.'\"()";
+}

@@ -81,7 +81,15 @@ namespace Zennetia.GeoBase.Normalization
 			/// <summary>The kind of query-graph node the set's substitutes make.</summary>
 			public AddressQueryGraph.SubstituteType SubstituteType
 			{
-				get { throw new NotImplementedException("issue 9"); }
+				get
+				{
+					var type = AddressQueryGraph.SubstituteType.None;
+					if ((SubstituteTypes & (NormalizationProfile.SubstituteType.StreetsOrRegions & ~NormalizationProfile.SubstituteType.RegionName)) != 0)
+						type |= AddressQueryGraph.SubstituteType.Street;
+					if ((SubstituteTypes & (NormalizationProfile.SubstituteType.RegionName | NormalizationProfile.SubstituteType.Country)) != 0)
+						type |= AddressQueryGraph.SubstituteType.Region;
+					return type;
+				}
 			}
 			/// <summary>A unidirectional set rewrites every value to PrimaryName only.</summary>
 			public bool IsUnidirectional;
@@ -119,7 +127,7 @@ namespace Zennetia.GeoBase.Normalization
 
 		readonly List<SubstituteSet> _substituteSets = new List<SubstituteSet>();
 		readonly Dictionary<UnitType, List<SubstituteValue>> _unitSubstitutions = new Dictionary<UnitType, List<SubstituteValue>>();
-		readonly UnitFormat _unitFormat;
+		readonly UnitFormat _unitFormat = new UnitFormat();
 		readonly Dictionary<KeyValuePair<SubstituteType, WordPosition>, MemoryTrie<SubstituteSet>> _indexedSets =
 			new Dictionary<KeyValuePair<SubstituteType, WordPosition>, MemoryTrie<SubstituteSet>>();
 		SubstituteDetector _substituteDetector;
@@ -157,19 +165,33 @@ namespace Zennetia.GeoBase.Normalization
 		/// <summary>The region level of the country itself, above its subregions.</summary>
 		internal int CountryRegionLevel
 		{
-			get { throw new NotImplementedException("issue 9"); }
+			get { return -1; }
 		}
 
-		/// <summary>The bit of a region level in a substitute set's RegionLevelMask.</summary>
+		/// <summary>
+		/// The bit of a region level in a substitute set's RegionLevelMask. The reader puts a
+		/// country's subregion levels in the top bits of the low byte, the deepest lowest, so the
+		/// first level (0) is bit 7 and the country (-1) bit 8; a level outside them has none.
+		/// </summary>
 		internal static ushort GetRegionLevelMask(int regionLevel)
 		{
-			throw new NotImplementedException("issue 9");
+			return regionLevel >= -1 && regionLevel <= 7 ? (ushort)(1 << (7 - regionLevel)) : (ushort)0;
 		}
 
-		/// <summary>The profile for queries with no repository behind them.</summary>
+		static readonly NormalizationProfile __defaultProfile = new NormalizationProfile
+		{
+			AddressFormatFlags = AddressFormatFlags.StreetNumFirst,
+			PostcodeRegex = new Regex(string.Empty),
+			CrossStreetRegex = new Regex(@"\s(&|and|@)\s", RegexOptions.IgnoreCase),
+		};
+
+		/// <summary>
+		/// The profile for queries with no repository behind them: no substitutes, any postcode,
+		/// "&amp;", "and" or "@" between cross streets.
+		/// </summary>
 		internal static NormalizationProfile GetDefaultNormalizationProfile()
 		{
-			throw new NotImplementedException("issue 9");
+			return __defaultProfile;
 		}
 
 		internal SubstituteDetector SubstituteDetector

@@ -221,16 +221,57 @@ namespace Zennetia.GeoBase.Repositories
 			get { throw new NotImplementedException("issue 10"); }
 		}
 
-		/// <summary>Whether the repository's data serves the feature.</summary>
+		/// <summary>
+		/// Whether the repository's data serves the feature: a street table serves mapping,
+		/// reverse and forward geocoding and routing.
+		/// </summary>
 		public bool Supports(FeatureSupport feature)
 		{
-			throw new NotImplementedException("issue 9");
+			const FeatureSupport served = FeatureSupport.SupportMapping | FeatureSupport.SupportReverseGeocoding
+				| FeatureSupport.SupportForwardGeocoding | FeatureSupport.SupportRouting;
+			return (feature & ~served) == 0;
 		}
 
-		/// <summary>The regions (states, provinces) of the country the repository covers.</summary>
+		Dictionary<Country, List<string>> _countryRegions;
+
+		/// <summary>The regions (states, provinces) of the country the repository covers: the states its links name.</summary>
 		internal List<string> GetCountryRegions(Country country)
 		{
-			throw new NotImplementedException("issue 9");
+			lock (padlock)
+			{
+				if (_countryRegions == null)
+					_countryRegions = ReadCountryRegions();
+			}
+			List<string> regions;
+			return _countryRegions.TryGetValue(country, out regions) ? new List<string>(regions) : new List<string>();
+		}
+
+		/// <summary>The states of the link records of the street table, by country.</summary>
+		Dictionary<Country, List<string>> ReadCountryRegions()
+		{
+			const int StateField = 13, CountryField = 14;
+			var countryByName = new Dictionary<string, Country>();
+			var regions = new Dictionary<Country, List<string>>();
+			using (var reader = new StreamReader(GetFileStream(StreetTableFilename)))
+			{
+				string line;
+				while ((line = reader.ReadLine()) != null)
+				{
+					string[] fields = line.Split('|');
+					string kind = fields[0].Trim().ToLowerInvariant();
+					if (kind == "country" && fields.Length == 4)
+						countryByName[fields[1].Trim()] = (Country)int.Parse(fields[2].Trim());
+					Country country;
+					if (kind != "link" || fields.Length <= CountryField || !countryByName.TryGetValue(fields[CountryField].Trim(), out country))
+						continue;
+					string state = fields[StateField].Trim();
+					if (!regions.ContainsKey(country))
+						regions[country] = new List<string>();
+					if (state != string.Empty && !regions[country].Contains(state))
+						regions[country].Add(state);
+				}
+			}
+			return regions;
 		}
 
 		/// <summary>The name as text-to-speech should say it.</summary>
@@ -239,9 +280,40 @@ namespace Zennetia.GeoBase.Repositories
 			throw new NotImplementedException("issue 8");
 		}
 
+		/// <summary>The file of a country's address normalization profile (NormalizationProfileReader's format).</summary>
+		internal static string GetNormalizationProfileFilename(Country country)
+		{
+			return "ddgc_normprofile_" + CountryToString.QuickToString(country) + ".lnp";
+		}
+
+		/// <summary>The region levels below the country a street table names: the state and the city.</summary>
+		const int StreetTableSubregionLevels = 2;
+
+		readonly Dictionary<Country, NormalizationProfile> _normalizationProfiles = new Dictionary<Country, NormalizationProfile>();
+
+		/// <summary>
+		/// The country's normalization profile, read once from the repository's profile file;
+		/// DataProblemException when the repository has none for the country.
+		/// </summary>
 		internal override NormalizationProfile GetNormalizationProfile(Country country)
 		{
-			throw new NotImplementedException("issue 9");
+			lock (_normalizationProfiles)
+			{
+				NormalizationProfile profile;
+				if (_normalizationProfiles.TryGetValue(country, out profile))
+					return profile;
+				string filename = GetNormalizationProfileFilename(country);
+				if (!HasCountry(country) || !FileExists(filename))
+					throw new Exceptions.DataProblemException("This repository does not have normalization data for " + CountryToString.QuickToString(country));
+				using (var stream = GetFileStream(filename))
+				{
+					if (!NormalizationProfileReader.IsUsableVersion(stream))
+						throw new Exceptions.DataProblemException("The normalization data for " + CountryToString.QuickToString(country) + " is of an unknown version");
+					profile = new NormalizationProfile(new NormalizationProfileReader(stream, StreetTableSubregionLevels), new Addresses.UnitFormat());
+				}
+				_normalizationProfiles[country] = profile;
+				return profile;
+			}
 		}
 
 		internal TypeBeforeDetector GetTypeBeforeDetector(Country country)
