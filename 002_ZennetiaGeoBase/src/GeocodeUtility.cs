@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using Zennetia.GeoBase.Repositories;
 
 namespace Zennetia.GeoBase
@@ -10,6 +12,10 @@ namespace Zennetia.GeoBase
 	/// </summary>
 	internal static class GeocodeUtility
 	{
+		const string Marker = @"(?:mile\s*marker|mile|mm)\s*(?<distance>[0-9]+(?:\.[0-9]+)?)";
+		static readonly Regex __markerFirst = new Regex(@"^\s*" + Marker + @"[\s,]+(?<road>\S.*?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+		static readonly Regex __markerLast = new Regex(@"^\s*(?<road>\S.*?)[\s,]+" + Marker + @"\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
 		/// <summary>A mile marker on a road.</summary>
 		internal class MileMarkerInfo
 		{
@@ -26,25 +32,36 @@ namespace Zennetia.GeoBase
 		/// </summary>
 		internal static string ExtractMileMarkerDistance(string query, ref double mileMarkerDistance)
 		{
-			throw new NotImplementedException("issue 9");
+			if (query == null)
+				return null;
+			var match = __markerFirst.Match(query);
+			if (!match.Success)
+				match = __markerLast.Match(query);
+			if (!match.Success)
+				return query;
+			mileMarkerDistance = double.Parse(match.Groups["distance"].Value, CultureInfo.InvariantCulture);
+			return match.Groups["road"].Value;
 		}
 
-		/// <summary>The markers at the distance on the roads the name matches.</summary>
+		/// <summary>
+		/// The markers at the distance on the roads the name matches. The street table records
+		/// no mile markers, so its roads have none.
+		/// </summary>
 		internal static List<MileMarkerInfo> SearchForMileMarkers(Repository repository, Country country, string roadName, double mileMarkerDistance)
 		{
-			throw new NotImplementedException("issue 9");
+			return new List<MileMarkerInfo>();
 		}
 
-		/// <summary>The markers at the distance on the named road in the named region.</summary>
+		/// <summary>The markers at the distance on the named road in the named region; none in a street table.</summary>
 		internal static List<MileMarkerInfo> SearchForMileMarkers(Repository repository, Country country, string roadName, string region, float mileMarkerDistance)
 		{
-			throw new NotImplementedException("issue 9");
+			return new List<MileMarkerInfo>();
 		}
 
-		/// <summary>The stretches of mile markers the named road has in the region.</summary>
+		/// <summary>The stretches of mile markers the named road has in the region; none in a street table.</summary>
 		internal static StreetData.MileMarkerRange[] GetRangesForMileMarker(Repository repository, Country country, string roadName, string region)
 		{
-			throw new NotImplementedException("issue 9");
+			return new StreetData.MileMarkerRange[0];
 		}
 	}
 }

@@ -46,7 +46,7 @@ namespace Zennetia.GeoBase
         }
 
         delegate void ExternalCoder(out GeocodeAddress[] addresses);
-        delegate void InternalCoder(out GeocodeAddress[] addresses, out string failedMessage);
+        internal delegate void InternalCoder(out GeocodeAddress[] addresses, out string failedMessage);
 
         const int MaxAddressLength = 65535;
         const int MaxWordsInQuery = 16;
@@ -492,7 +492,7 @@ namespace Zennetia.GeoBase
         /// A mile-marker address skips the parser entirely and is answered from the marker search,
         /// and cancellation is not checked on that path.
         /// </summary>
-        GeocodeAddress[] GeocodeWithGivenCoder(string address, Country country, int maxResults, int[] searchArray, IGeoCoder coder, SearchFunc searcher, RequestContext.Token cancelToken)
+        internal GeocodeAddress[] GeocodeWithGivenCoder(string address, Country country, int maxResults, int[] searchArray, IGeoCoder coder, SearchFunc searcher, RequestContext.Token cancelToken)
         {
             double mileMarkerDistance = -1;
 
@@ -1265,7 +1265,7 @@ namespace Zennetia.GeoBase
             return internalCoder;
         }
 
-        InternalCoder GetInternalCoder(StructuredGeoCodeArgs args, RequestContext.Token cancelToken)
+        internal InternalCoder GetInternalCoder(StructuredGeoCodeArgs args, RequestContext.Token cancelToken)
         {
             InternalCoder internalCoder = delegate(out GeocodeAddress[] geocodeAddresses, out string failedMessage)
                                     {

@@ -401,7 +401,7 @@ typedef struct {
 
 /* Internal.gb_geocode_addr: a forward-geocode query (GeoBaseGeocode's address) and each record it
  * finds. In a query, street is the street name; with hasNameInfo its base name is the
- * basenameLen bytes at basenameLoc. number 0: none; file_no -1: every file of the search files.
+ * basenameLen bytes at basenameLoc. number 0: none; file_no -1 (or 0): every file of the search files.
  * In a result the strings are borrowed from the street table. lat/lon, intersect_lat/lon are
  * LatLon units (the display point beside the street, and the point on it); match_type is a
  * GeoCodeMatch. */

@@ -272,7 +272,7 @@ static int search_tables(const int *files, int file_no, gb_table **out, GBError 
 	}
 	for (i = 0; files[i] != -1 && n < MAX_TABLES; i++) {
 		gb_repos *r;
-		if (file_no != -1 && files[i] != file_no)
+		if (file_no > 0 && files[i] != file_no)
 			continue;
 		r = gb_repos_find((uint32_t)files[i]);
 		if (!r || !r->table) {

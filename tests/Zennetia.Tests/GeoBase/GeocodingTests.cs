@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using Xunit;
 using Zennetia.GeoBase;
+using Zennetia.GeoBase.Exceptions;
+using Zennetia.GeoBase.Geocoding;
+using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Repositories;
 
 namespace Zennetia.Tests.GeoBase
@@ -53,6 +56,65 @@ namespace Zennetia.Tests.GeoBase
 				Heading = double.MaxValue,
 				AlignSearchLimit = 30,
 			};
+		}
+
+		static GeocodeAddress[] GeocodeOneLine(string address)
+		{
+			var geocoder = LocalGeoCoder.Instance;
+			return geocoder.GeocodeWithGivenCoder(address, Country.USA, 5, geocoder.GetSearchFiles(Country.USA), null,
+				GeoCoderIntDesktop.SearchDatabase, new RequestContext().StartRequest());
+		}
+
+		static GeocodeAddress[] GeocodeStructured(StructuredGeoCodeArgs args)
+		{
+			GeocodeAddress[] results;
+			string failed;
+			LocalGeoCoder.Instance.GetInternalCoder(args, new RequestContext().StartRequest())(out results, out failed);
+			return results;
+		}
+
+		[Fact]
+		public void G2_OneLineAndStructuredAddressesGeocodeToTheirStreetAndPoint()
+		{
+			var found = GeocodeOneLine("150 Main Street, Testville, CO 80301")[0];
+			Assert.Equal("Main St", found.Street);
+			Assert.Equal(150, found.Number);
+			Assert.Equal(("Testville", "CO", "80301"), (found.City, found.Region, found.PostalCode));
+			Assert.Equal(GeoCodeMatch.MATCH_STREET, found.MatchType);
+			Assert.Equal(1f, found.Confidence);
+			// Half way along the link, on its right (south) side, where the even numbers are.
+			Assert.Equal(-104.9987, found.Intersection.Lon, 4);
+			Assert.Equal(40.0, found.Intersection.Lat, 5);
+			Assert.True(found.Location.Lat < 40.0);
+
+			found = GeocodeStructured(new StructuredGeoCodeArgs { Address = "1011 1st Ave", City = "Testville", Region = "Colorado", Country = Country.USA, MaxResults = 5 })[0];
+			Assert.Equal(("1st Ave", 1011, "CO"), (found.Street, found.Number, found.Region));
+			Assert.Equal(-105.0, found.Intersection.Lon, 5);
+			Assert.True(found.Location.Lon < -105.0);
+			// Everything asked for matches; the postcode the query left out counts half.
+			Assert.Equal(1f, found.ConfidenceIgnoringAbsentParts);
+			Assert.Equal(0.95f, found.Confidence, 3);
+		}
+
+		[Fact]
+		public void AnAddressThatIsNotThereHasNoMatchAndAWrongNumberOnlyTheStreet()
+		{
+			Assert.Empty(GeocodeOneLine("99 Nowhere Rd, Testville, CO"));
+
+			var street = GeocodeOneLine("5000 Pine St, Testville")[0];
+			Assert.Equal(("Pine St", -1, 100, 299), (street.Street, street.Number, street.MinNumber, street.MaxNumber));
+			Assert.True(street.Confidence < 1f);
+
+			var city = GeocodeOneLine("Testville")[0];
+			Assert.Equal(GeoCodeMatch.MATCH_CITY, city.MatchType);
+			Assert.NotNull(city.BoundingBox);
+		}
+
+		[Fact]
+		public void AnAddressTooLongIsRefused()
+		{
+			var args = new StructuredGeoCodeArgs { Address = new string('a', 70000), Country = Country.USA };
+			Assert.Throws<AddressIsTooLongException>(() => GeocodeStructured(args));
 		}
 
 		[Fact]
