@@ -117,10 +117,10 @@ namespace Zennetia.GeoBase
 			get { return string.Join("|", m_values) + "|" + Number + "|" + Country + "|" + Location.AsInt64; }
 		}
 
-		/// <summary>The address as one line of text.</summary>
+		/// <summary>The address as one line of text, by its country's address format.</summary>
 		public string FormattedAddress
 		{
-			get { throw new NotImplementedException("issue 9"); }
+			get { return AddressFormatter.Default.GetLongLineForm(GetStructuredAddress(), string.Empty); }
 		}
 
 		/// <summary>A UTF-8 native string as text; null for a null pointer.</summary>
@@ -132,7 +132,27 @@ namespace Zennetia.GeoBase
 		/// <summary>The result in the form the address formatter takes.</summary>
 		public virtual IGeocodeResult ToGeocodeResult()
 		{
-			throw new NotImplementedException("issue 9");
+			return new GeocodeResult(RawAddress, GetStructuredAddress());
+		}
+
+		/// <summary>The result as a structured address: its street, number range, city, region and postcode.</summary>
+		internal StructuredAddressData GetStructuredAddress()
+		{
+			return new StructuredAddressData
+			{
+				Building = string.Empty,
+				Units = new AddressUnit[0],
+				StreetNumber = Number > 0 ? Number.ToString() : string.Empty,
+				MinStreetNumber = MinNumber > 0 ? MinNumber.ToString() : string.Empty,
+				MaxStreetNumber = MaxNumber > 0 ? MaxNumber.ToString() : string.Empty,
+				StreetNames = string.IsNullOrEmpty(Street) ? new string[0] : new[] { Street },
+				Subregions = Subregions ?? new string[0],
+				City = City ?? string.Empty,
+				Regions = string.IsNullOrEmpty(Region) ? new string[0] : new[] { Region },
+				PostCode = PostalCode ?? string.Empty,
+				Country = Country,
+				Location = Location,
+			};
 		}
 	}
 }

@@ -161,6 +161,8 @@ namespace Zennetia.GeoBase.Addresses
                     return;
                 }
 
+                if (!_values.ContainsKey("Unit"))
+                    _values["Unit"] = string.Empty;
                 foreach (AddressUnit unit in (AddressUnit[]) _values["Units"])
                 {
                     if (unit.UnitType == UnitType.Unit)

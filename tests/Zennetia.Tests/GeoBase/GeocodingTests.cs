@@ -82,6 +82,7 @@ namespace Zennetia.Tests.GeoBase
 			Assert.Equal(("Testville", "CO", "80301"), (found.City, found.Region, found.PostalCode));
 			Assert.Equal(GeoCodeMatch.MATCH_STREET, found.MatchType);
 			Assert.Equal(1f, found.Confidence);
+			Assert.Equal("150 Main St, Testville, CO 80301", found.FormattedAddress);
 			// Half way along the link, on its right (south) side, where the even numbers are.
 			Assert.Equal(-104.9987, found.Intersection.Lon, 4);
 			Assert.Equal(40.0, found.Intersection.Lat, 5);
