@@ -60,6 +60,42 @@ namespace Zennetia.GeoBase
 			}
 		}
 
+		/// <summary>
+		/// The streets of the repository (0: the current one) whose name holds the words of
+		/// <paramref name="name"/>, the last of them maybe cut short: one address per street of a
+		/// city, at its middle, with its lowest and highest numbers.
+		/// </summary>
+		internal static unsafe GeocodeAddress[] SearchStreets(string name, uint fileNo, Country country, int maxResults)
+		{
+			var parms = new gb_searchStreetParams
+			{
+				name = StringUtil.StringToHGlobalUTF8(name ?? string.Empty),
+				file_no = (int)fileNo,
+				country = (int)country,
+				max_results = maxResults,
+			};
+			try
+			{
+				uint count = GBInterop.searchStreets(ref parms);
+				try
+				{
+					var streets = new GeocodeAddress[count];
+					var records = (Internal.gb_geocode_addr*)parms.results;
+					for (int i = 0; i < count; i++)
+						streets[i] = Internal.GeoCoderIntDesktop.ToAddress(records[i], null);
+					return streets;
+				}
+				finally
+				{
+					GBInterop.searchStreetsCleanup(ref parms);
+				}
+			}
+			finally
+			{
+				GBMarshal.FreeHGlobal(parms.name);
+			}
+		}
+
 		/// <summary>The postcode area a repository numbers fakezip, read once and kept.</summary>
 		internal static FakeZipInfo ReadFakeZipCached(uint fileNo, int fakezip)
 		{
@@ -105,9 +141,12 @@ namespace Zennetia.GeoBase
 			throw new NotImplementedException("issue 9");
 		}
 
+		/// <summary>Whether the repository's point addresses hold the street number as written.</summary>
 		internal static bool PointAddressIsPossibleStreetNumber(LocalRepository repository, string address)
 		{
-			throw new NotImplementedException("issue 9");
+			using (var allocator = new Geocoding.GeocoderAllocator())
+				return GBInterop.PointAddressBinary_IsPossibleStreetNumber(allocator.Native, repository.Native,
+					System.Text.Encoding.UTF8.GetBytes((address ?? string.Empty) + "\0")) != 0;
 		}
 	}
 }

@@ -464,6 +464,11 @@ typedef struct {
 typedef void (*gb_fail_handler)(const char *message);
 typedef void (*gb_send_back_postcode)(int min, int max, const char *suffix, int suffixlen);
 
+/* A postcode's fake zip in the table (gb_street.leftzip/rightzip, PostcodeReader): its 1-based
+ * place among the table's distinct postcodes (each link's left, then right, in file order), 0
+ * for none. */
+uint32_t gb_table_fakezip(const gb_table *t, const char *zip);
+
 /* Allocator* (CreateGeocoderAllocator, Allocator_Alloc): memory that lives until the allocator
  * is deleted. gb_alloc gives zeroed bytes, NULL when out of memory. */
 typedef struct gb_allocator gb_allocator;

@@ -983,3 +983,111 @@ const char *_interop_DdgcSplitChars(GBError *error, char **message)
 	gb_ok(error, message);
 	return " -/.'\"()";
 }
+
+/* ---- postcodes ---- */
+
+/* The table's fake zip of a postcode: its 1-based place among the distinct postcodes of the
+ * links, left before right, in file order; 0 for none. */
+static const char *zip_at(const gb_table *t, int pos)
+{
+	return pos & 1 ? t->links[pos / 2].right_zip : t->links[pos / 2].left_zip;
+}
+
+uint32_t gb_table_fakezip(const gb_table *t, const char *zip)
+{
+	uint32_t n = 0;
+	int pos, k;
+
+	if (is_blank(zip))
+		return 0;
+	for (pos = 0; pos < 2 * t->nlinks; pos++) {
+		const char *z = zip_at(t, pos);
+		int seen = is_blank(z);
+		for (k = 0; k < pos && !seen; k++)
+			seen = same_text(zip_at(t, k), z);
+		if (seen)
+			continue;
+		n++;
+		if (same_text(z, zip))
+			return n;
+	}
+	return 0;
+}
+
+/* PostcodeReader*: the postcodes of one table in one country. */
+typedef struct {
+	const gb_table *t;
+	int country;
+} gb_postcode_reader;
+
+gb_postcode_reader *_interop_CreatePostcodeReader(int fileNo, int country, GBError *error, char **message)
+{
+	gb_repos *r;
+	gb_postcode_reader *reader;
+
+	gb_ok(error, message);
+	r = gb_repos_find((uint32_t)fileNo);
+	if (!r || !r->table) {
+		gb_fail(error, message, GB_NoSuchRepository, "no repository with id %d is open", fileNo);
+		return NULL;
+	}
+	reader = calloc(1, sizeof *reader);
+	if (!reader) {
+		gb_fail(error, message, GB_OutOfMemory, "out of memory");
+		return NULL;
+	}
+	reader->t = r->table;
+	reader->country = country;
+	return reader;
+}
+
+void _interop_DisposePostcodeReader(gb_postcode_reader *reader, GBError *error, char **message)
+{
+	gb_ok(error, message);
+	free(reader);
+}
+
+/* The fake zips of the postcode whose indexed part (the "prefix" of the country's postcode
+ * pattern) is `prefix`: at most *count of them; *count becomes how many were written. */
+void _interop_PostcodeReaderGetFakezipsFromPrefix(gb_postcode_reader *reader, const char *prefix, uint32_t *fakezips,
+	uint32_t *count, GBError *error, char **message)
+{
+	uint32_t capacity = *count, n = 0;
+	int i, side;
+
+	gb_ok(error, message);
+	*count = 0;
+	if (!reader || !prefix || is_blank(prefix))
+		return;
+	for (i = 0; i < reader->t->nlinks && n < capacity; i++) {
+		const gb_link *l = &reader->t->links[i];
+		if (reader->country && link_country(reader->t, l) != reader->country)
+			continue;
+		for (side = 0; side < 2 && n < capacity; side++) {
+			const char *z = side ? l->right_zip : l->left_zip;
+			uint32_t fakezip, k;
+			int known = 0;
+			if (!same_text(z, prefix))
+				continue;
+			fakezip = gb_table_fakezip(reader->t, z);
+			for (k = 0; k < n; k++)
+				known |= fakezips[k] == fakezip;
+			if (!known)
+				fakezips[n++] = fakezip;
+		}
+	}
+	*count = n;
+}
+
+/* ---- point addresses ---- */
+
+/* Whether the repository's point addresses hold the street number as written. A street table
+ * has address ranges only, no point addresses, so none does. */
+int _interop_PointAddressBinary_IsPossibleStreetNumber(gb_allocator *alloc, gb_repos *repos, const char *streetNumber,
+	GBError *error, char **message)
+{
+	gb_ok(error, message);
+	if (!repos || !streetNumber)
+		return gb_fail(error, message, GB_InvalidArgument, "PointAddressBinary_IsPossibleStreetNumber: no repository or number");
+	return 0;
+}

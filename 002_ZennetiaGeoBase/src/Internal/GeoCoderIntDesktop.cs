@@ -183,8 +183,8 @@ namespace Zennetia.GeoBase.Internal
 			return new gb_geocode_addr[0];
 		}
 
-		/// <summary>A record found as a result, with its confidence against the query.</summary>
-		static GeocodeAddress ToResult(gb_geocode_addr found, StreetAddressMatch sam, IGeoCoder coder, Country country)
+		/// <summary>A record found as an address: its fields, where it is and the numbers it has.</summary>
+		internal static GeocodeAddress ToAddress(gb_geocode_addr found, IGeoCoder coder)
 		{
 			var result = coder != null ? coder.CreateAddress(found) : new HMMGeocodeAddress(found);
 			result.Location = LatLon.FromXY(found.lon, found.lat);
@@ -199,6 +199,13 @@ namespace Zennetia.GeoBase.Internal
 					P1 = LatLon.FromXY(found.boundsLeft, found.boundsBottom),
 					P2 = LatLon.FromXY(found.boundsRight, found.boundsTop),
 				};
+			return result;
+		}
+
+		/// <summary>A record found as a result, with its confidence against the query.</summary>
+		static GeocodeAddress ToResult(gb_geocode_addr found, StreetAddressMatch sam, IGeoCoder coder, Country country)
+		{
+			var result = ToAddress(found, coder);
 
 			float asked = 0, matched = 0, absent = 0;
 			var street = Instance.SplitStreetName(StringUtil.Normalize(result.Street ?? string.Empty), false, true, country).StreetAddressMatches[0];

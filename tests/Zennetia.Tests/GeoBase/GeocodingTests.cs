@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Exceptions;
@@ -116,6 +117,41 @@ namespace Zennetia.Tests.GeoBase
 		{
 			var args = new StructuredGeoCodeArgs { Address = new string('a', 70000), Country = Country.USA };
 			Assert.Throws<AddressIsTooLongException>(() => GeocodeStructured(args));
+		}
+
+		static LocationSearchResult Search(string query)
+		{
+			return new LocationSearch(new LocationSearchArgs { Query = query, ResultsLimit = 5 }).Search();
+		}
+
+		[Fact]
+		public void G4_TypingPartOfAStreetNameSuggestsIt()
+		{
+			var result = Search("Mai");
+			Assert.Equal(SearchResult.SearchCompleted, result.Status);
+			Assert.Empty(result.Errors);
+			var main = Assert.Single(result.Suggestions);
+			Assert.Equal(LocationSearch.ResultType.Street, main.ResultType);
+			Assert.Equal("Main St", main.StreetName);
+			Assert.Equal("Main St, Testville, CO 80301", main.DisplayText);
+			Assert.Equal(40.0, main.Location.Lat, 4);
+
+			// A number the street has, and the city after a comma.
+			var pine = Assert.Single(Search("150 pine s, testv").Suggestions);
+			Assert.Equal(("Pine St", 150), (pine.StreetName, pine.StreetNumber));
+
+			Assert.Equal(new[] { "1st Ave", "2nd Ave", "3rd Ave" }, Search("Ave").Suggestions.Select(x => x.StreetName).OrderBy(x => x));
+		}
+
+		[Fact]
+		public void ASearchForNoStreetSuggestsNothing()
+		{
+			var nothing = Search("Elm");
+			Assert.Empty(nothing.Errors);
+			Assert.Empty(nothing.Suggestions);
+			Assert.Equal(SearchResult.SearchCompleted, nothing.Status);
+			Assert.Equal(SearchResult.TooGeneric, Search("M").Status);
+			Assert.Empty(Search("Main, Springfield").Suggestions);
 		}
 
 		[Fact]
