@@ -75,7 +75,7 @@ namespace Zennetia.GeoBase.Geocoding
 			var wordCount = wordPositions.Count;
 			// Only plain words are tried as multi-word groups, limited by the longest known
 			// substitute; other positions try single words.
-			var maxWordsToConsider = position == NormalizationProfile.WordPosition.Word
+			var maxWordsToConsider = position == NormalizationProfile.WordPosition.WholeWord
 										 ? Math.Min(wordCount,
 													profile.GetMaxWordCountOfType(NormalizationProfile.SubstituteType.StreetsOrRegions))
 										 : 1;
@@ -98,7 +98,7 @@ namespace Zennetia.GeoBase.Geocoding
 																									   position,
 																									   maxFuzzyLabelErrorPerToken, true);
 					ret.AddRange(possibleSubstitutes);
-					if (position == NormalizationProfile.WordPosition.Word || position == NormalizationProfile.WordPosition.Suffix)
+					if (position == NormalizationProfile.WordPosition.WholeWord || position == NormalizationProfile.WordPosition.Suffix)
 					{
 						var ngramWithoutEnding = ngram.TrimEnd(DrillDownGeoCoder.SplitChars);
 						// Text with trailing separators is also tried trimmed, but the

@@ -38,7 +38,6 @@ namespace Zennetia.GeoBase.Normalization
 		internal enum WordPosition
 		{
 			WholeWord,
-			Word = WholeWord,
 			Prefix,
 			Suffix,
 			Any,
