@@ -113,6 +113,15 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void ALatLonTextGeocodesToTheAddressAtThePoint()
+		{
+			var found = Assert.Single(LocalGeoCoder.Instance.CheckIfAddressIsALatLon("39.99995, -104.99935"));
+			Assert.Equal(("Main St", 124, "Testville"), (found.Street, found.Number, found.City));
+			Assert.Equal(new LatLon(39.99995, -104.99935), found.Location);
+			Assert.Null(LocalGeoCoder.Instance.CheckIfAddressIsALatLon("95, -104.99935"));
+		}
+
+		[Fact]
 		public void AnAddressTooLongIsRefused()
 		{
 			var args = new StructuredGeoCodeArgs { Address = new string('a', 70000), Country = Country.USA };
