@@ -99,8 +99,38 @@ namespace Zennetia.GeoBase
 		/// <summary>The postcode area a repository numbers fakezip, read once and kept.</summary>
 		internal static FakeZipInfo ReadFakeZipCached(uint fileNo, int fakezip)
 		{
-			throw new NotImplementedException("issue 9");
+			var key = new KeyValuePair<uint, int>(fileNo, fakezip);
+			lock (__fakeZips)
+			{
+				FakeZipInfo known;
+				if (__fakeZips.TryGetValue(key, out known))
+					return known;
+			}
+
+			IntPtr city = IntPtr.Zero;
+			var state = new byte[FakeZipStateBytes];
+			var address = new gb_address();
+			IntPtr postcode = GBInterop.GeoBaseGetCityState((int)fileNo, fakezip, ref city, state, ref address);
+			if (postcode == IntPtr.Zero)
+				throw new Exceptions.InternalGeoCoderException(string.Format("Repository {0} has no postcode area {1}", fileNo, fakezip));
+
+			string stateName = System.Text.Encoding.UTF8.GetString(state, 0, Math.Max(0, Array.IndexOf(state, (byte)0)));
+			var info = new FakeZipInfo
+			{
+				City = StringUtil.UTF8PtrToString(city) ?? string.Empty,
+				Postcode = StringUtil.UTF8PtrToString(postcode),
+				Regions = stateName == string.Empty ? new string[0] : new[] { stateName },
+				Subregions = new string[0],
+			};
+			lock (__fakeZips)
+				__fakeZips[key] = info;
+			return info;
 		}
+
+		/// <summary>The size of the state buffer GeoBaseGetCityState fills.</summary>
+		const int FakeZipStateBytes = 64;
+
+		static readonly Dictionary<KeyValuePair<uint, int>, FakeZipInfo> __fakeZips = new Dictionary<KeyValuePair<uint, int>, FakeZipInfo>();
 
 		/// <summary>Where on the street the number lies, and the number as the data writes it.</summary>
 		internal static StreetNumberLocation GetPointAlongLinkFromNumber(FeatureInfo street, int number, string streetNumberFull,

@@ -1091,3 +1091,52 @@ int _interop_PointAddressBinary_IsPossibleStreetNumber(gb_allocator *alloc, gb_r
 		return gb_fail(error, message, GB_InvalidArgument, "PointAddressBinary_IsPossibleStreetNumber: no repository or number");
 	return 0;
 }
+
+/* The postcode area numbered `fakezip` (gb_table_fakezip): its postcode (the return value, NULL
+ * when the table has no such area), the city of the first link side that has it (*cityname),
+ * the state (NUL-ended in `state`, at least 64 bytes) and, when addr is given, the area as a
+ * reverse-geocoded address without a street: city, region code, postcode and country. Every
+ * string is borrowed from the table. */
+const char *_interop_GeoBaseGetCityState(int file_no, int fakezip, const char **cityname, char *state, gb_address *addr,
+	GBError *error, char **message)
+{
+	gb_repos *r;
+	const gb_table *t;
+	int pos, k, n = 0;
+
+	gb_ok(error, message);
+	r = gb_repos_find((uint32_t)file_no);
+	if (!r || !r->table) {
+		gb_fail(error, message, GB_NoSuchRepository, "no repository with id %d is open", file_no);
+		return NULL;
+	}
+	t = r->table;
+	for (pos = 0; fakezip > 0 && pos < 2 * t->nlinks; pos++) {
+		const char *z = zip_at(t, pos);
+		const gb_link *l = &t->links[pos / 2];
+		int seen = is_blank(z);
+		for (k = 0; k < pos && !seen; k++)
+			seen = same_text(zip_at(t, k), z);
+		if (seen || ++n != fakezip)
+			continue;
+		if (cityname)
+			*cityname = l->city;
+		if (state)
+			snprintf(state, 64, "%s", l->state);
+		if (addr) {
+			memset(addr, 0, sizeof *addr);
+			addr->city = l->city;
+			addr->country = link_country(t, l);
+			if (strlen(l->state) == 2)
+				addr->region = (const void *)(uintptr_t)((unsigned char)l->state[0] | ((unsigned char)l->state[1] << 8));
+			else
+				addr->file_type |= GB_FINDADDRESS_NO_REGION;
+			if (strlen(z) == 5 && strspn(z, "0123456789") == 5) {
+				addr->file_type |= GB_FINDADDRESS_SHORT_POSTCODE;
+				addr->zip_code = atoi(z);
+			}
+		}
+		return z;
+	}
+	return NULL;
+}

@@ -164,6 +164,19 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void APostcodesFakeZipNamesItsArea()
+		{
+			using (var postcoder = new Postcoder((int)_streets.Id, Country.USA))
+			{
+				var fakeZip = Assert.Single(postcoder.GetFakeZipsInPrefix("80302"));
+				var area = GBMarshalHelper.ReadFakeZipCached(_streets.Id, fakeZip);
+				Assert.Equal(("80302", "Testville", "CO"), (area.Postcode, area.City, area.Regions[0]));
+				Assert.Empty(postcoder.GetFakeZipsInPrefix("99999"));
+			}
+			Assert.Throws<InternalGeoCoderException>(() => GBMarshalHelper.ReadFakeZipCached(_streets.Id, 99));
+		}
+
+		[Fact]
 		public void G3_APointReverseGeocodesToItsStreetNumberSideAndCity()
 		{
 			// A quarter of the way along Main St (101-199 left, 100-198 right, eastbound), 5 m south.
