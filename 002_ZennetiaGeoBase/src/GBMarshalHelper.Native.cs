@@ -36,7 +36,13 @@ namespace Zennetia.GeoBase
 
 		internal static AddressEx gb_addressToAddressEx(gb_address gba)
 		{
-			return new AddressEx(gba);
+			var addr = new AddressEx(gba);
+			// The street's names, and its number and names as one text, as AddressEx(number, names, ...) makes them.
+			var names = gba.street_name == null ? new Address.NameInfo[0] : gba.NameInfos;
+			addr.Names = Array.ConvertAll(names, n => new AddressEx.NameDesc { Name = n.Name, HighwayType = n.IsHighwayName ? 1 : 0 });
+			if (names.Length > 0)
+				addr.CatName = (addr.Number > 0 ? addr.Number + " " : "") + string.Join("/", Array.ConvertAll(names, n => n == names[0] ? n.Name : "[" + n.Name + "]"));
+			return addr;
 		}
 
 		/// <summary>

@@ -29,8 +29,11 @@ namespace Zennetia.GeoBase.Routing
 			/// <summary>The time zone number of the link (TimeZone.GetTimeZone).</summary>
 			public int TimeZone;
 			public TrafficDirectionType TrafficDirection;
-			/// <summary>The intersection the link leads to.</summary>
-			public Intersection Other;
+			/// <summary>The intersection the link leads to (the one the network holds at its end).</summary>
+			public Intersection Other
+			{
+				get { return RoutingNetwork == null ? null : RoutingNetwork.GetExistingIntersection(End); }
+			}
 
 			/// <summary>Where the link starts and ends (Network.AddLink sets them).</summary>
 			public LatLon Start;
@@ -155,7 +158,39 @@ namespace Zennetia.GeoBase.Routing
 		/// <summary>Reads the links leaving the intersection from the native network into the managed one.</summary>
 		internal void InitLinks()
 		{
-			throw new NotImplementedException("issue 8");
+			LinksInited = true;
+			var network = RoutingNetwork;
+			if (routing == null || Ptr == IntPtr.Zero || network == null || !network.nativeNetworkAvailable)
+				return;
+			// The native links are a chain: the newest first, each naming the one before it.
+			for (var native = routing.GetIntersectionLinks(Ptr); native != IntPtr.Zero;)
+			{
+				uint distance = 0, isMask = 0;
+				ulong linkId = 0;
+				ushort linkNo = 0;
+				var flags = IntPtr.Zero;
+				var other = IntPtr.Zero;
+				var prev = IntPtr.Zero;
+				var street = new FeatureInfo();
+				RoutingInterop.LinkGetUniDetails(routing.RoutingPtr, native, ref distance, ref linkId, ref flags,
+					ref linkNo, ref street, ref other, ref prev, ref isMask);
+				var end = routing.GetIntersection(other);
+				if (end != null && network.GetExistingLink(LocationWithOverlay, end.LocationWithOverlay) == null)
+				{
+					var link = new Link
+					{
+						Street = street,
+						LinkNo = linkNo,
+						distance = distance,
+						LinkId = linkId,
+						flags = flags == IntPtr.Zero
+							? new RouteFlag()
+							: NativeRouting.GetRouteFlag(street, (int)link_flags.PtrToStructure(flags).bflags)
+					};
+					network.AddLink(link, LocationWithOverlay, end.LocationWithOverlay);
+				}
+				native = prev;
+			}
 		}
 
 		/// <summary>True when no link leaves the intersection but the one that reached it.</summary>
@@ -187,6 +222,20 @@ namespace Zennetia.GeoBase.Routing
 			result.Ptr = iu.native;
 			result.Location = iu.location;
 			result.isRealIntersection = iu.isRealIntersection != 0;
+
+			var stop = result as StopIntersection;
+			if (stop != null && iu.isEndPoint != 0 && routing != null && routing.FullStops != null)
+			{
+				// A stop intersection stands where its route stop is.
+				foreach (var fullStop in routing.FullStops)
+				{
+					if (fullStop != null && fullStop.theStop.Location == iu.location)
+					{
+						stop.EndPoint = fullStop.theStop;
+						break;
+					}
+				}
+			}
 
 			var virtualIntersection = result as VirtualIntersection;
 			if (virtualIntersection != null && routing != null)

@@ -6,7 +6,7 @@ namespace Zennetia.GeoBase.Routing
 	/// An appearance of a stop of the route.
 	/// </summary>
 	[Unobfuscated]
-	internal class StopIntersectionAppearance : IntersectionAppearance
+	internal class StopIntersectionAppearance : VirtualIntersectionAppearance
 	{
 	}
 }
