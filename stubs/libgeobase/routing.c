@@ -1634,8 +1634,11 @@ int _interop_RoutingCalculateRoute(void *routing, void *strat, int start_leg, in
 	rt_app *app = NULL, *first = NULL;
 	int leg, result = RT_FOUND;
 	double base_cost = 0, base_time = 0, base_meters = 0;
+	/* Appearances carry the time from the start of the whole route: the leg starts after
+	 * leg_start_secs; the time handed back is the leg's own. */
+	double offset = leg_start_secs > 0 ? leg_start_secs * 100.0 : 0;
 	ROUTER_R(routing, 0);
-	(void)leg_start_secs; (void)type; (void)max_memory; (void)illegal_retry;
+	(void)type; (void)max_memory; (void)illegal_retry;
 	*violations = NULL;
 	*culled = 0;
 	*start_app = *end_app = NULL;
@@ -1658,13 +1661,13 @@ int _interop_RoutingCalculateRoute(void *routing, void *strat, int start_leg, in
 		if (result != RT_FOUND)
 			break;
 		if (!first)
-			first = app = rt_app_new(r, src, NULL, 0, 0, 0);
+			first = app = rt_app_new(r, src, NULL, 0, 0, offset);
 		for (e = reached; e >= 0 && n < 4096; e = labels[e].pred)
 			path[n++] = e;
 		while (n-- > 0) {
 			rt_label *lb = &labels[path[n]];
 			app = rt_app_new(r, r->edges[path[n]]->pub.other, app, base_cost + lb->cost,
-				base_meters + lb->meters, base_time + lb->time);
+				base_meters + lb->meters, offset + base_time + lb->time);
 		}
 		if (reached >= 0) {
 			base_cost += labels[reached].cost;
