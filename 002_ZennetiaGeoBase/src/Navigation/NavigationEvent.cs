@@ -113,11 +113,83 @@ namespace Zennetia.GeoBase.Navigation
 		}
 
 		/// <summary>Works out the kind of manoeuvre, its side and its qualifier from the direction.</summary>
+		/// <summary>
+		/// The kind of guidance the direction calls for: its type (turn, bear, sharp turn, exit,
+		/// roundabout...), the side it goes to and whether it comes at the end of the street.
+		/// </summary>
 		void Classify()
 		{
 			if (_classified)
 				return;
-			throw new NotImplementedException("issue 8");
+			_classified = true;
+			_directionType = DirectionType.None;
+			_turnDirection = TurnDirection.None;
+			_directionQualifier = DirectionQualifier.None;
+			var movement = Dir as Movement;
+			if (movement == null)
+				return;
+			if (movement.IsDeparture)
+			{
+				_directionType = DirectionType.Departure;
+				return;
+			}
+			var arrival = movement as ArrivalMovement;
+			if (arrival != null)
+			{
+				_directionType = DirectionType.Destination;
+				_turnDirection = arrival.Direction;
+				return;
+			}
+			var turn = movement as TurnMovement;
+			if (turn != null)
+			{
+				_turnDirection = turn.Direction;
+				var degrees = Math.Abs(turn.MovementDegrees);
+				if (turn.IsUTurn)
+					_directionType = DirectionType.UTurn;
+				else
+					_directionType = degrees < BearDegrees ? DirectionType.Bear : degrees > SharpDegrees ? DirectionType.Sharp : DirectionType.Turn;
+				if (turn.EndOfStreet && turn.IntersectionType == IntersectionType.int_T)
+					_directionQualifier = DirectionQualifier.EndOfStreet;
+				return;
+			}
+			var roundabout = movement as RoundAboutMovement;
+			if (roundabout != null)
+			{
+				_directionType = DirectionType.RbExit;
+				var side = roundabout.TurnDirection;
+				_turnDirection = (side & RoundAboutTurnDirection.Left) != 0 && (side & RoundAboutTurnDirection.Right) == 0 ? TurnDirection.Left
+					: (side & RoundAboutTurnDirection.Right) != 0 && (side & RoundAboutTurnDirection.Left) == 0 ? TurnDirection.Right
+					: TurnDirection.None;
+				return;
+			}
+			var split = movement as SplitMovement;
+			if (split != null)
+			{
+				_directionType = DirectionType.GetInLane;
+				_turnDirection = split.Direction;
+				return;
+			}
+			if (movement is FerryMovement)
+			{
+				_directionType = movement.XmlDirectionId == "gb_leave_ferry" ? DirectionType.DisembarkFerry : DirectionType.TakeFerry;
+				return;
+			}
+			if (movement is FSRampMovement)
+				_directionType = DirectionType.FwExit;
+			else if (movement is SFRampMovement)
+				_directionType = DirectionType.FwEnter;
+			else if (movement is FFRampMovement)
+				_directionType = DirectionType.FwChange;
+			else
+				return;
+			// A ramp leaves to the side its movement turns to.
+			_turnDirection = movement.MovementDegrees < -BearDegrees ? TurnDirection.Left
+				: movement.MovementDegrees > BearDegrees ? TurnDirection.Right : TurnDirection.None;
 		}
+
+		/// <summary>Below this many degrees a movement bears; above SharpDegrees it is sharp.</summary>
+		const double BearDegrees = 45;
+		const double SharpDegrees = 135;
 	}
 }

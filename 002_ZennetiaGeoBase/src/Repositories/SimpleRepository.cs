@@ -236,7 +236,37 @@ namespace Zennetia.GeoBase.Repositories
 		/// <summary>The name as text-to-speech should say it.</summary>
 		internal string GetTTSStreetName(NameInformation name, Country country)
 		{
-			throw new NotImplementedException("issue 8");
+			// The parts the data marks in the name (prefix, type before or after, suffix) are said
+			// in full: each becomes the primary spelling of the substitute set of its kind that
+			// holds it. They are replaced from the last, so the earlier positions stay valid.
+			var info = name.Nameinfo.mno;
+			var parts = new List<KeyValuePair<PosLenPair, NormalizationProfile.SubstituteType>>
+			{
+				new KeyValuePair<PosLenPair, NormalizationProfile.SubstituteType>(info.suffix, NormalizationProfile.SubstituteType.StreetNameSuffix),
+				new KeyValuePair<PosLenPair, NormalizationProfile.SubstituteType>(info.typAft, NormalizationProfile.SubstituteType.StreetTypeAfter),
+				new KeyValuePair<PosLenPair, NormalizationProfile.SubstituteType>(info.typBef, NormalizationProfile.SubstituteType.StreetTypeBefore),
+				new KeyValuePair<PosLenPair, NormalizationProfile.SubstituteType>(info.prefix, NormalizationProfile.SubstituteType.StreetNamePrefix),
+			};
+			parts.Sort((a, b) => b.Key.pos.CompareTo(a.Key.pos));
+			var bytes = new List<byte>(System.Text.Encoding.UTF8.GetBytes(name.FullName));
+			var profile = GetNormalizationProfile(country);
+			foreach (var part in parts)
+			{
+				if (part.Key.len == 0 || part.Key.pos + part.Key.len > bytes.Count)
+					continue;
+				var word = System.Text.Encoding.UTF8.GetString(bytes.GetRange(part.Key.pos, part.Key.len).ToArray());
+				var sets = profile.GetIndexedSubstituteSetsOfTypeAndWordPosition(part.Value, NormalizationProfile.WordPosition.WholeWord)
+					.Find(word, 0, MathUtil.EditDistanceOptions.BonusStartsMatch, MathUtil.IncrementalEditDistanceOptions.Levenshtein, false, false);
+				foreach (var found in sets)
+				{
+					if (found.Result.PrimaryName == null || !string.Equals(found.MatchedKey, word, StringComparison.OrdinalIgnoreCase))
+						continue;
+					bytes.RemoveRange(part.Key.pos, part.Key.len);
+					bytes.InsertRange(part.Key.pos, System.Text.Encoding.UTF8.GetBytes(found.Result.PrimaryName));
+					break;
+				}
+			}
+			return System.Text.Encoding.UTF8.GetString(bytes.ToArray());
 		}
 
 		internal override NormalizationProfile GetNormalizationProfile(Country country)

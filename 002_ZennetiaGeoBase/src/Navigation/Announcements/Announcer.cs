@@ -151,23 +151,57 @@ namespace Zennetia.GeoBase.Navigation.Announcements
 
 		public void SayMovement(NavigationEvent firstEvent, NavigationEvent secondEvent, bool force)
 		{
-			throw new NotImplementedException("issue 8");
+			// One announcement at a time: a new one waits for none, it is dropped unless forced.
+			if (AnnouncementGenerator == null || firstEvent == null || (!force && IsAnnouncementScheduled))
+				return;
+			Play(CreateMovementItem(firstEvent, secondEvent, DefaultMaxDistanceMovement1, DefaultMaxDistanceMovement2));
 		}
 
 		public string GetMovementInstuctions(NavigationEvent firstEvent, NavigationEvent secondEvent,
 			double maxDistanceMovement1 = 300d, double maxDistanceMovement2 = 500d)
 		{
-			throw new NotImplementedException("issue 8");
+			if (AnnouncementGenerator == null || firstEvent == null)
+				return string.Empty;
+			return CreateMovementItem(firstEvent, secondEvent, maxDistanceMovement1, maxDistanceMovement2).Text.ToString();
+		}
+
+		const double DefaultMaxDistanceMovement1 = 300d;
+		const double DefaultMaxDistanceMovement2 = 500d;
+
+		/// <summary>
+		/// The first movement is said with its distance (only the distance when it is further than
+		/// maxDistanceMovement1); the second follows it ("then ...") when it comes within
+		/// maxDistanceMovement2 of the first.
+		/// </summary>
+		PlayItem CreateMovementItem(NavigationEvent firstEvent, NavigationEvent secondEvent,
+			double maxDistanceMovement1, double maxDistanceMovement2)
+		{
+			if (secondEvent != null && secondEvent.GetDistance(DistanceUnit.METERS) <= maxDistanceMovement2
+				&& firstEvent.GetDistance(DistanceUnit.METERS) <= maxDistanceMovement1)
+				return AnnouncementGenerator.CreatePlayItem(firstEvent, true, secondEvent, false, (int)maxDistanceMovement1, Units);
+			return AnnouncementGenerator.CreatePlayItem(firstEvent, true, (int)maxDistanceMovement1, Units);
 		}
 
 		public void SayMovementNote(NavigationEvent navEvent)
 		{
-			throw new NotImplementedException("issue 8");
+			if (AnnouncementGenerator == null || navEvent == null || navEvent.IsNoteAnnounced)
+				return;
+			var instruction = AnnouncementGenerator.CreateInstruction();
+			instruction.Event = navEvent;
+			instruction.units = Units;
+			navEvent.IsNoteAnnounced = true;
+			Play(new PlayItem { Text = instruction.InstructionString });
 		}
 
 		public void SayArrival(NavigationEvent arrivalEvent)
 		{
-			throw new NotImplementedException("issue 8");
+			if (AnnouncementGenerator == null || arrivalEvent == null)
+				return;
+			var instruction = AnnouncementGenerator.CreateInstruction();
+			instruction.Event = arrivalEvent;
+			instruction.units = Units;
+			instruction.type = InstructionType.ReachedDest;
+			Play(new PlayItem { Text = instruction.InstructionString });
 		}
 
 		public void Dispose()
