@@ -5,7 +5,7 @@
  * two ends of its nearest link. Routes, matrices and the intersection data the managed
  * directions code reads come from one search: Dijkstra over (intersection, arriving link)
  * states, so one-way links, turn constraints and U-turn rules hold. Costs are centiseconds of
- * travel time (fastest, pedestrian) or metres (shortest); strategy toggles (tolls, ferries,
+ * travel time (fastest) or metres (shortest, pedestrian); strategy toggles (tolls, ferries,
  * U-turns, driving direction, allowed vehicle types, keep-out zones, custom costs) and the
  * vehicle spec (trucks on "notrucks" links) change them. Layouts of the marshalled structs:
  * README.md.
@@ -810,7 +810,7 @@ static int rt_step(gb_router *r, const rt_strategy *s, const rt_label *labels, i
 		penalty += RT_UNDESIRABLE;
 	*meters = f->length_m;
 	*time_cs = f->length_m / (kph / 3.6) * 100.0 + time_penalty;
-	*cost = (s->kind == RT_SHORTEST ? f->length_m + time_penalty / 100.0 : *time_cs) + penalty;
+	*cost = (s->kind == RT_FASTEST ? *time_cs : f->length_m + time_penalty / 100.0) + penalty;
 	if (s->custom) {
 		rt_route_flag flag, last_flag;
 		rt_cost cum = { 0, 0, 0 }, lc = { (uint32_t)*cost, (uint32_t)*meters, (uint32_t)*time_cs };
@@ -1044,7 +1044,7 @@ static rt_strategy *rt_strategy_new(int kind)
 	s->allow_uturns = 1;
 	s->use_tolls = 1;
 	s->use_ferries = 1;
-	s->enable_constraints = 1;
+	s->enable_constraints = kind != RT_PEDESTRIAN;
 	s->obey_preferred = 1;
 	s->enable_heuristic = 1;
 	s->ignore_direction = kind == RT_PEDESTRIAN;
