@@ -8,27 +8,129 @@ namespace Zennetia.GeoBase
 	// Reverse geocoding, postcodes and street numbers.
 	internal partial class GBMarshalHelper
 	{
+		/// <summary>The address at the point; null when no street is near it.</summary>
 		internal static Address ReverseGeocode(LatLon location)
 		{
-			throw new NotImplementedException("issue 9");
+			var gba = new gb_address();
+			if (GBInterop.GeoBase_ReverseGeoCoder_Rgc(ref gba, location) == 0)
+				return null;
+			try
+			{
+				return gb_addressToAddress(gba);
+			}
+			finally
+			{
+				GBInterop.GeoBase_ReverseGeoCoder_Cleanup(ref gba);
+			}
 		}
 
 		internal static Address ReverseGeocode(double lat, double lon)
 		{
-			throw new NotImplementedException("issue 9");
+			return ReverseGeocode(new LatLon(lat, lon));
 		}
 
 		/// <summary>The address at the point with its link, time zone and intersection; null when there is none.</summary>
 		internal static AddrFullInfo ReverseGeoCodeFull(ReverseGeoCodeArgs args, ZLevelInfo zLevelInfo)
 		{
-			throw new NotImplementedException("issue 9");
+			var gba = new gb_address();
+			var extra = new geocode_extra_info();
+			int found = 0;
+			WithArgsAsInteropArgs(args, interopArgs => found = GBInterop.GeoBase_ReverseGeoCoder_RgcFull(ref gba, ref extra, ref interopArgs));
+			if (found == 0)
+				return null;
+			try
+			{
+				return new AddrFullInfo
+				{
+					gcAddress = gb_addressToAddressEx(gba),
+					gcAddressPlain = gb_addressToAddress(gba),
+					Intersection = zLevelInfo == ZLevelInfo.AddZLevel ? extra.point : extra.point.WithNoZLevel,
+					Location = zLevelInfo == ZLevelInfo.AddZLevel ? extra.node : extra.node.WithNoZLevel,
+					LinkId = gba.offset,
+					LinkNo = extra.link_no,
+					on_segment = extra.on_segment,
+					is_left = extra.left != 0,
+					// The street table carries no time zones.
+					TimeZoneNum = TimeZone.MaxTimeZoneNum,
+				};
+			}
+			finally
+			{
+				GBInterop.GeoBase_ReverseGeoCoder_Cleanup(ref gba);
+			}
+		}
+
+		/// <summary>
+		/// The streets of the repository (0: the current one) whose name holds the words of
+		/// <paramref name="name"/>, the last of them maybe cut short: one address per street of a
+		/// city, at its middle, with its lowest and highest numbers.
+		/// </summary>
+		internal static unsafe GeocodeAddress[] SearchStreets(string name, uint fileNo, Country country, int maxResults)
+		{
+			var parms = new gb_searchStreetParams
+			{
+				name = StringUtil.StringToHGlobalUTF8(name ?? string.Empty),
+				file_no = (int)fileNo,
+				country = (int)country,
+				max_results = maxResults,
+			};
+			try
+			{
+				uint count = GBInterop.searchStreets(ref parms);
+				try
+				{
+					var streets = new GeocodeAddress[count];
+					var records = (Internal.gb_geocode_addr*)parms.results;
+					for (int i = 0; i < count; i++)
+						streets[i] = Internal.GeoCoderIntDesktop.ToAddress(records[i], null);
+					return streets;
+				}
+				finally
+				{
+					GBInterop.searchStreetsCleanup(ref parms);
+				}
+			}
+			finally
+			{
+				GBMarshal.FreeHGlobal(parms.name);
+			}
 		}
 
 		/// <summary>The postcode area a repository numbers fakezip, read once and kept.</summary>
 		internal static FakeZipInfo ReadFakeZipCached(uint fileNo, int fakezip)
 		{
-			throw new NotImplementedException("issue 9");
+			var key = new KeyValuePair<uint, int>(fileNo, fakezip);
+			lock (__fakeZips)
+			{
+				FakeZipInfo known;
+				if (__fakeZips.TryGetValue(key, out known))
+					return known;
+			}
+
+			IntPtr city = IntPtr.Zero;
+			var state = new byte[FakeZipStateBytes];
+			var address = new gb_address();
+			IntPtr postcode = GBInterop.GeoBaseGetCityState((int)fileNo, fakezip, ref city, state, ref address);
+			if (postcode == IntPtr.Zero)
+				throw new Exceptions.InternalGeoCoderException(string.Format("Repository {0} has no postcode area {1}", fileNo, fakezip));
+
+			string stateName = System.Text.Encoding.UTF8.GetString(state, 0, Math.Max(0, Array.IndexOf(state, (byte)0)));
+			var info = new FakeZipInfo
+			{
+				City = StringUtil.UTF8PtrToString(city) ?? string.Empty,
+				Postcode = StringUtil.UTF8PtrToString(postcode),
+				Regions = stateName == string.Empty ? new string[0] : new[] { stateName },
+				Subregions = new string[0],
+			};
+			lock (__fakeZips)
+				__fakeZips[key] = info;
+			return info;
 		}
+
+		/// <summary>The size of the state buffer GeoBaseGetCityState fills.</summary>
+		const int FakeZipStateBytes = 64;
+
+		static readonly Dictionary<KeyValuePair<uint, int>, FakeZipInfo> __fakeZips = new Dictionary<KeyValuePair<uint, int>, FakeZipInfo>();
 
 		/// <summary>Where on the street the number lies, and the number as the data writes it.</summary>
 		internal static StreetNumberLocation GetPointAlongLinkFromNumber(FeatureInfo street, int number, string streetNumberFull,
@@ -69,9 +171,12 @@ namespace Zennetia.GeoBase
 			throw new NotImplementedException("issue 9");
 		}
 
+		/// <summary>Whether the repository's point addresses hold the street number as written.</summary>
 		internal static bool PointAddressIsPossibleStreetNumber(LocalRepository repository, string address)
 		{
-			throw new NotImplementedException("issue 9");
+			using (var allocator = new Geocoding.GeocoderAllocator())
+				return GBInterop.PointAddressBinary_IsPossibleStreetNumber(allocator.Native, repository.Native,
+					System.Text.Encoding.UTF8.GetBytes((address ?? string.Empty) + "\0")) != 0;
 		}
 	}
 }
