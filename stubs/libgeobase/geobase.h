@@ -375,7 +375,8 @@ typedef struct {
 /* GBMarshalHelper.geocode_extra_info. */
 typedef struct {
 	uint32_t link_no;	/* the link of gb_address.offset the point snapped to */
-	int on_segment;		/* 1: on the link, 0: beyond its ends */
+	int on_segment;		/* 1: on the link, 0: beyond its ends. RoutingGetIntersectionInfo gives
+			 * the index of the shape segment instead (VirtualIntersection.PointsTo) */
 	gb_latlon point;	/* the point on the link nearest the location */
 	gb_latlon node;		/* the end of the link nearest that point */
 	int left;		/* 1: the location lies left of the link (from -> to) */
@@ -500,6 +501,12 @@ gb_repos *gb_repos_find(uint32_t id);
 /* Fills out[0..max) with the street tables under r (r itself, or every simple repository
  * nested in a multi, depth first) and returns how many there are (may exceed max). */
 int gb_repos_tables(gb_repos *r, gb_table **out, int max);
+
+/* ------------------------------------------------------------------------------------------
+ * Routing (routing.c): the slot in which a routing strategy (RoutingStrategy.UnmanagedStrategy)
+ * keeps the traffic link-speed override TrafficSetLinkSpeedOverride gives it; NULL for none.
+ * ---------------------------------------------------------------------------------------- */
+void **gb_strategy_link_speed_override(void *strategy);
 
 /* ------------------------------------------------------------------------------------------
  * File streams (GBFS_FILE / GBFSFileHandle*): plain files, in a repository folder or anywhere.
