@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
@@ -93,8 +94,9 @@ namespace Zennetia.GeoBase.Routing
 				_drivingEvent = _lastSeen = new DepartEvent(desc, _directions);
 			}
 
+			var before = _drivingEvent;
 			_state = _state.Consume(desc, ref _drivingEvent, _directions);
-			Emit(desc);
+			Emit(desc, before);
 			_lastDesc = desc;
 			return true;
 		}
@@ -324,10 +326,12 @@ namespace Zennetia.GeoBase.Routing
 		/// Turns the driving events the state machine appended into directions: each movement gets
 		/// the distance and time of the way to it, and the notes of the intersection follow.
 		/// </summary>
-		void Emit(IntersectionDescription desc)
+		void Emit(IntersectionDescription desc, DrivingEvent before)
 		{
+			var events = new List<DrivingEvent> { before };
 			for (var e = _lastSeen == null ? null : _lastSeen.next; e != null; e = e.next)
 			{
+				events.Add(e);
 				_lastSeen = e;
 				var movement = e as MovementEvent;
 				if (movement == null)
@@ -340,12 +344,24 @@ namespace Zennetia.GeoBase.Routing
 				_lastMovement = movement;
 				_lastMovementDesc = at;
 			}
-			foreach (var note in desc.GetNotes())
+			// Notes come with the intersection (waypoints) or with the driving event it extends
+			// (name changes); each becomes a direction after the movement before it.
+			var notes = new List<DrivingNoteEvent>(desc.GetNotes());
+			foreach (var e in events)
 			{
+				if (e != null)
+					notes.AddRange(e.GetNotes().OfType<DrivingNoteEvent>());
+			}
+			foreach (var note in notes)
+			{
+				if (!_emittedNotes.Add(note))
+					continue;
 				note.NoteDistance = _lastMovementDesc == null ? 0 : DistanceBetween(_lastMovementDesc, desc);
-				_directs.Add(note.CreateNote());
+				_directs.Add(note.m_Direction as Note ?? note.CreateNote());
 			}
 		}
+
+		readonly HashSet<DrivingNoteEvent> _emittedNotes = new HashSet<DrivingNoteEvent>();
 
 		/// <summary>The length, in radians, of the links from one description's exit to another's entry.</summary>
 		static double DistanceBetween(IntersectionDescription from, IntersectionDescription to)

@@ -15,6 +15,8 @@ namespace Zennetia.GeoBase.Routing
 		public NameChangeNoteEvent(IntersectionDescription where, Directions directions)
 			: base(where, directions)
 		{
+			// The name the road takes on from here.
+			TargetStreet = where.ExitStreetName;
 		}
 
 		public override NoteType GetNoteType()
