@@ -124,11 +124,16 @@ typedef void (*rt_custom_func)(gb_latlon start, gb_latlon end, float length, con
 typedef int (*rt_keepout_func)(gb_latlon location);
 typedef void (*rt_progress_func)(double complete, const char *doing);
 
+/* A routing profile: a speed per function class (1-6) and speed category (1-8), RoutingProfile's
+ * GetIndex order; 0: the link's own speed. */
 typedef struct {
-	double speeds_kmh[8][5];	/* per speed category and function class; 0: the link's speed */
+	double kmh[6][8];
 	rt_vehicle_spec spec;
 	int has_spec;
 } rt_profile;
+
+/* RoutingProfile's default speeds (mph), for a strategy asked for a profile it was not given. */
+static const double rt_default_mph[8] = { 85, 65, 50, 40, 35, 25, 20, 5 };
 
 typedef struct {
 	int kind;
@@ -146,7 +151,8 @@ typedef struct {
 	void *custom_obj;
 	void *key_predicate;
 	rt_keepout_func keepout;
-	rt_profile *profile;
+	rt_profile *profile;		/* set by the caller; its speeds replace the links' */
+	rt_profile *default_profile;	/* the one FindRoutingUnmanagedProfileWithVehicleSpec makes */
 } rt_strategy;
 
 void **gb_strategy_link_speed_override(void *strategy)
@@ -800,8 +806,11 @@ static int rt_step(gb_router *r, const rt_strategy *s, const rt_label *labels, i
 		}
 	if (s->kind == RT_PEDESTRIAN)
 		kph = 5.0;
-	else if (s->profile && s->profile->speeds_kmh[0][type] > 0)
-		kph = s->profile->speeds_kmh[0][type];
+	else if (s->profile) {
+		int cat = speed_cat_kph((uint32_t)(l->speed_kph + 0.5)) - '1';
+		if (s->profile->kmh[type][cat] > 0)
+			kph = s->profile->kmh[type][cat];
+	}
 	if ((l->flags & GB_LINK_TOLL) && !s->use_tolls)
 		penalty += RT_UNDESIRABLE;
 	if ((l->flags & GB_LINK_FERRY) && !s->use_ferries)
@@ -1086,6 +1095,8 @@ void *_interop_RoutingUnmanagedStrategyForPedestrian(GBError *error, char **mess
 void _interop_RoutingDeleteStrategy(void *strat, GBError *error, char **message)
 {
 	gb_ok(error, message);
+	if (strat)
+		free(((rt_strategy *)strat)->default_profile);
 	free(strat);
 }
 
@@ -1285,26 +1296,27 @@ void _interop_RoutingUnmanagedProfileSetVehicleSpec(void *profile, rt_vehicle_sp
 	}
 }
 
-/* speedsKmh: one speed per function class (1 to 5). */
+/* speedsKmh: 48 speeds, for function classes 1-6 of speed categories 1-8 each. */
 void _interop_RoutingUnmanagedProfileSetSpeedsKmh(void *profile, const double *speeds, GBError *error, char **message)
 {
 	rt_profile *p = profile;
-	int fc;
+	int i;
 	gb_ok(error, message);
 	if (p && speeds)
-		for (fc = 0; fc < 5; fc++)
-			p->speeds_kmh[0][fc] = speeds[fc];
+		for (i = 0; i < 48; i++)
+			p->kmh[i / 8][i % 8] = speeds[i];
 }
 
-void _interop_RoutingProfileSetSpeed(void *profile, uint32_t speed_cat, uint32_t func_class, double speed, GBError *error, char **message)
+/* RoutingProfile.SetSpeed hands the speed in mph. */
+void _interop_RoutingProfileSetSpeed(void *profile, uint32_t speed_cat, uint32_t func_class, double speed_mph, GBError *error, char **message)
 {
 	rt_profile *p = profile;
 	gb_ok(error, message);
-	if (!p || speed_cat > 7 || func_class < 1 || func_class > 5) {
+	if (!p || speed_cat < 1 || speed_cat > 8 || func_class < 1 || func_class > 6) {
 		gb_fail(error, message, GB_InvalidArgument, "no speed category %u, function class %u", speed_cat, func_class);
 		return;
 	}
-	p->speeds_kmh[speed_cat][func_class - 1] = speed;
+	p->kmh[func_class - 1][speed_cat - 1] = speed_mph * 1.609344;
 }
 
 void _interop_RoutingProfileGetSpeedKmh(void *profile, uint32_t speed_cat, uint32_t func_class, double *speed, GBError *error, char **message)
@@ -1312,8 +1324,8 @@ void _interop_RoutingProfileGetSpeedKmh(void *profile, uint32_t speed_cat, uint3
 	rt_profile *p = profile;
 	gb_ok(error, message);
 	*speed = 0;
-	if (p && speed_cat <= 7 && func_class >= 1 && func_class <= 5)
-		*speed = p->speeds_kmh[speed_cat][func_class - 1];
+	if (p && speed_cat >= 1 && speed_cat <= 8 && func_class >= 1 && func_class <= 6)
+		*speed = p->kmh[func_class - 1][speed_cat - 1];
 }
 
 void _interop_RoutingDeleteProfile(void *profile, GBError *error, char **message)
@@ -1338,9 +1350,18 @@ void _interop_RoutingStrategySetProfileWithVehicleSpec(void *strat, int country,
 
 void *_interop_FindRoutingUnmanagedProfileWithVehicleSpec(void *strat, rt_vehicle_spec spec, GBError *error, char **message)
 {
+	int fc, sc;
 	STRAT_R(strat, NULL);
 	(void)spec;
-	return s->profile;
+	if (s->profile)
+		return s->profile;
+	if (!s->default_profile) {
+		s->default_profile = calloc(1, sizeof *s->default_profile);
+		for (fc = 0; fc < 6; fc++)
+			for (sc = 0; sc < 8; sc++)
+				s->default_profile->kmh[fc][sc] = rt_default_mph[sc] * 1.609344;
+	}
+	return s->default_profile;
 }
 
 void *_interop_RoutingUnmanagedBehaviorDijkstra(GBError *error, char **message)
