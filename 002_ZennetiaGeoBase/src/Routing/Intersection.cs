@@ -16,7 +16,7 @@ namespace Zennetia.GeoBase.Routing
 		public class Link
 		{
 			/// <summary>The link id of the links that join a stop to the street (access paths).</summary>
-			public const ulong OffStreetLinkId = 0;
+			public const ulong OffStreetLinkId = 1;
 
 			/// <summary>The street feature the link belongs to.</summary>
 			public FeatureInfo Street;
