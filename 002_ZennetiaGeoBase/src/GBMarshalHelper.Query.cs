@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.RegionalSpeedLimits;
 using Zennetia.GeoBase.Routing;
@@ -8,39 +9,121 @@ namespace Zennetia.GeoBase
 	// Data queries over the map data.
 	internal partial class GBMarshalHelper
 	{
-		internal static Street QueryStreet(FeatureInfo street)
+		/// <summary>Reads one feature of a native query result.</summary>
+		unsafe delegate T FromNativeFeature<T>(NativeFeature* feature);
+
+		/// <summary>A native feature query: its handle (for GeoBaseEndQuery) and its NativeList of NativeFeature*.</summary>
+		delegate void NativeFeatureQuery(out IntPtr handle, out IntPtr results);
+
+		internal static unsafe Street QueryStreet(FeatureInfo street)
 		{
-			throw new NotImplementedException("issue 10");
+			var native = GBInterop.GeoBaseLookupStreet(street);
+			try
+			{
+				return new Street(*native);
+			}
+			finally
+			{
+				GBInterop.GeoBaseFreeStreetResult(new IntPtr(native));
+			}
 		}
 
-		internal static Street[] QueryStreets(Rectangle rect, StreetType type, CancellationToken token)
+		internal static unsafe Street[] QueryStreets(Rectangle rect, StreetType type, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			void* road;
+			int count = GBInterop.GeoBaseQueryStreets(out road, ref rect, (int)type, token.Handle);
+			return ReadStreets(road, count);
 		}
 
-		internal static Street[] QueryStreets(LatLon[] points, StreetType type, CancellationToken token)
+		internal static unsafe Street[] QueryStreets(LatLon[] points, StreetType type, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			void* road;
+			int count;
+			fixed (LatLon* pointsPtr = points)
+				count = GBInterop.GeoBaseQueryStreetsAtPoints(out road, new IntPtr(pointsPtr), points.Length, (int)type, token.Handle);
+			return ReadStreets(road, count);
 		}
 
-		internal static Polygon[] QueryPolygons(BoundingBox bbox, string tableName, double simplificationLevel, CancellationToken token)
+		/// <summary>The streets of a native street query, which is then cleaned up.</summary>
+		static unsafe Street[] ReadStreets(void* road, int count)
 		{
-			throw new NotImplementedException("issue 10");
+			try
+			{
+				var streets = new Street[count];
+				var street = (gb_street*)road;
+				for (int i = 0; i < count; i++)
+				{
+					streets[i] = new Street(*street);
+					street = GBInterop.GeoBaseNextStreet(street);
+				}
+				return streets;
+			}
+			finally
+			{
+				GBInterop.GeoBaseCleanupQueryStreets((gb_street*)road);
+			}
 		}
 
-		internal static Polygon[] FindNearestPolygons(LatLon location, string tableName, double simplificationLevel, CancellationToken token)
+		/// <summary>The points of a native line string.</summary>
+		internal static unsafe LatLon[] ReadPoints(NativeLineString* line)
 		{
-			throw new NotImplementedException("issue 10");
+			var points = new LatLon[line->num_points];
+			for (int i = 0; i < points.Length; i++)
+				points[i] = line->points[i];
+			return points;
 		}
 
-		internal static PointFeature[] QueryPoints(BoundingBox bbox, string tableName, uint population, CancellationToken token)
+		/// <summary>The features of a native feature query, which is then ended.</summary>
+		static unsafe T[] ReadFeatures<T>(NativeFeatureQuery query, FromNativeFeature<T> read)
 		{
-			throw new NotImplementedException("issue 10");
+			IntPtr handle, results;
+			query(out handle, out results);
+			try
+			{
+				var list = (NativeList*)results;
+				var features = new T[list == null ? 0 : list->count];
+				for (int i = 0; i < features.Length; i++)
+					features[i] = read((NativeFeature*)list->items[i]);
+				return features;
+			}
+			finally
+			{
+				GBInterop.GeoBaseEndQuery(handle);
+			}
 		}
 
-		internal static PointFeature[] FindNearestPoints(LatLon location, string tableName, uint minPopulation, double maxDistanceMeters, CancellationToken token)
+		static unsafe Polygon ReadPolygon(NativeFeature* feature) { return new Polygon(feature); }
+
+		static unsafe Line ReadLine(NativeFeature* feature) { return new Line(feature); }
+
+		static unsafe PointFeature ReadPoint(NativeFeature* feature) { return new PointFeature(feature); }
+
+		internal static unsafe Polygon[] QueryPolygons(BoundingBox bbox, string tableName, double simplificationLevel, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			var rect = bbox.Rectangle;
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryPolygons(out handle, out results, tableName, simplificationLevel, ref rect, token.Handle), ReadPolygon);
+		}
+
+		internal static unsafe Polygon[] FindNearestPolygons(LatLon location, string tableName, double simplificationLevel, CancellationToken token)
+		{
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryPolygonsNearest(out handle, out results, tableName, simplificationLevel, location, token.Handle), ReadPolygon);
+		}
+
+		/// <summary>The points of the table in the box with at least population inhabitants.</summary>
+		internal static unsafe PointFeature[] QueryPoints(BoundingBox bbox, string tableName, uint population, CancellationToken token)
+		{
+			var rect = bbox.Rectangle;
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryPoints(out handle, out results, tableName, population, ref rect, token.Handle), ReadPoint);
+		}
+
+		/// <summary>The points of the table nearest first, within maxDistanceMeters (0: any distance).</summary>
+		internal static unsafe PointFeature[] FindNearestPoints(LatLon location, string tableName, uint minPopulation, double maxDistanceMeters, CancellationToken token)
+		{
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryPointsNearest(out handle, out results, tableName, minPopulation, maxDistanceMeters, location, token.Handle), ReadPoint);
 		}
 
 		internal static PointAddress[] QueryPointAddressesDisplay(BoundingBox bbox)
@@ -53,14 +136,17 @@ namespace Zennetia.GeoBase
 			throw new NotImplementedException("issue 10");
 		}
 
-		internal static Line[] QueryLines(BoundingBox bbox, string tableName, double simpMeters, CancellationToken token)
+		internal static unsafe Line[] QueryLines(BoundingBox bbox, string tableName, double simpMeters, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			var rect = bbox.Rectangle;
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryLines(out handle, out results, tableName, simpMeters, ref rect, token.Handle), ReadLine);
 		}
 
-		internal static Line[] FindNearestLines(LatLon location, string tableName, double simpMeters, CancellationToken token)
+		internal static unsafe Line[] FindNearestLines(LatLon location, string tableName, double simpMeters, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryLinesNearest(out handle, out results, tableName, simpMeters, location, token.Handle), ReadLine);
 		}
 
 		internal static Line[] QueryCustomLines(uint[] positions, string tableName, uint repositoryId, double simpMeters, CancellationToken token)
@@ -88,25 +174,56 @@ namespace Zennetia.GeoBase
 			throw new NotImplementedException("issue 10");
 		}
 
+		/// <summary>
+		/// The ramps that end in the box: for each such end, the end and both ends of the ramp.
+		/// </summary>
 		internal static RampEnds[] QueryRampEnds(BoundingBox bbox)
 		{
-			throw new NotImplementedException("issue 10");
+			var rampEnds = new List<RampEnds>();
+			foreach (var street in QueryStreets(bbox.Rectangle, StreetType.ALL, new CancellationToken()))
+			{
+				if (!Street.IsRampFromFlags(street.Flags) || street.Points.Length == 0)
+					continue;
+				var ends = new[] { street.Points[0], street.Points[street.Points.Length - 1] };
+				foreach (var end in ends)
+					if (bbox.Contains(end))
+						rampEnds.Add(new RampEnds(end, ends));
+			}
+			return rampEnds.ToArray();
 		}
 
 		internal static SpeedLimit GetSpeedLimit(LatLon location, double heading, VehicleSpec spec, RegionalSpeedLimitProfile limits, DateTime time)
 		{
-			throw new NotImplementedException("issue 10");
+			double speed;
+			SpeedUnit units;
+			SpeedLimitSource source;
+			GBInterop.GetSpeedLimit(location, heading, spec, limits == null ? IntPtr.Zero : limits.NativeRegionalSpeedLimits,
+				(long)NativeRouting.ConvertRoutingTime(time), out speed, out units, out source);
+			return ToSpeedLimit(speed, units, source);
 		}
 
 		internal static SpeedLimit GetSpeedLimit(FeatureInfo street, uint linkNo, bool forwards, VehicleSpec spec, RegionalSpeedLimitProfile limits, DateTime time)
 		{
-			throw new NotImplementedException("issue 10");
+			double speed;
+			SpeedUnit units;
+			SpeedLimitSource source;
+			GBInterop.GetSpeedLimitFromLink(street, linkNo, forwards ? 1 : 0, spec, limits == null ? IntPtr.Zero : limits.NativeRegionalSpeedLimits,
+				(long)NativeRouting.ConvertRoutingTime(time), out speed, out units, out source);
+			return ToSpeedLimit(speed, units, source);
+		}
+
+		/// <summary>An Invalid source is no limit: the default SpeedLimit.</summary>
+		static SpeedLimit ToSpeedLimit(double speed, SpeedUnit units, SpeedLimitSource source)
+		{
+			if (source == SpeedLimitSource.Invalid)
+				return new SpeedLimit();
+			return new SpeedLimit((int)Math.Round(speed), units, source);
 		}
 
 		/// <summary>The native form of a regional speed limit profile (its JSON).</summary>
 		internal static IntPtr GetRegionalSpeedProfile(string json)
 		{
-			throw new NotImplementedException("issue 10");
+			return GBInterop.GeoBaseParseRegionalSpeedProfile(json);
 		}
 	}
 }

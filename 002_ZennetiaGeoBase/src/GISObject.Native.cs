@@ -6,7 +6,8 @@ using Zennetia.GeoBase.Internal;
 namespace Zennetia.GeoBase
 {
 	// Features handed to the native library (TableQuery): the geometry and the columns in the
-	// layout the GISObject(NativeFeature*) constructor reads.
+	// layout the GISObject(NativeFeature*) constructor reads; and features read back from native
+	// query results (GBMarshalHelper.Query).
 	public abstract partial class GISObject
 	{
 		/// <summary>
@@ -73,6 +74,15 @@ namespace Zennetia.GeoBase
 
 	public partial class PointFeature
 	{
+		/// <summary>A point of a native query result, with its columns; "name" and "population" fill Name and Population.</summary>
+		internal unsafe PointFeature(GBMarshalHelper.NativeFeature* feature) : base(feature)
+		{
+			Geometries = new[] { *(LatLon*)feature->geometry };
+			m_name = this["name"] as string;
+			if (this["population"] != null)
+				Population = Convert.ToInt32(this["population"]);
+		}
+
 		internal override unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
 		{
 			var point = (LatLon*)GBMarshalHelper.Alloc(alloc, sizeof(LatLon));
@@ -83,6 +93,13 @@ namespace Zennetia.GeoBase
 
 	public partial class Line
 	{
+		/// <summary>A line of a native query result, with its columns.</summary>
+		internal unsafe Line(GBMarshalHelper.NativeFeature* feature) : base(feature)
+		{
+			Geometries = new[] { new Geometry.LineString(GBMarshalHelper.ReadPoints((GBMarshalHelper.NativeLineString*)feature->geometry)) };
+			m_name = this["name"] as string;
+		}
+
 		internal override unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
 		{
 			return ToNativeFeature(alloc, Geometries[0].ToNative(alloc));
@@ -91,6 +108,17 @@ namespace Zennetia.GeoBase
 
 	public partial class Polygon
 	{
+		/// <summary>A polygon of a native query result, with its columns; the outer ring comes first.</summary>
+		internal unsafe Polygon(GBMarshalHelper.NativeFeature* feature) : base(feature)
+		{
+			var polygon = (GBMarshalHelper.NativePolygon*)feature->geometry;
+			var rings = new Geometry.LineString[polygon->rings.count];
+			for (int i = 0; i < rings.Length; i++)
+				rings[i] = new Geometry.LineString(GBMarshalHelper.ReadPoints((GBMarshalHelper.NativeLineString*)polygon->rings.items[i]));
+			Geometries = new[] { new Geometry.Polygon(rings) };
+			m_name = this["name"] as string;
+		}
+
 		internal override unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
 		{
 			return ToNativeFeature(alloc, Geometries[0].ToNative(alloc));
@@ -110,6 +138,12 @@ namespace Zennetia.GeoBase
 
 	internal partial class RampEnds
 	{
+		internal RampEnds(LatLon intersection, LatLon[] rampEndLocations)
+		{
+			Intersection = intersection;
+			RampEndLocations = rampEndLocations;
+		}
+
 		/// <summary>
 		/// Ramp ends exist only for export and have no native feature form.
 		/// </summary>

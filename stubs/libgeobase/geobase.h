@@ -152,7 +152,23 @@ typedef struct {
 	char *left_zip, *right_zip;	/* "" when none */
 	char *city, *state;		/* "" when none */
 	int country;		/* index into table->countries */
+	/* From the table's limit and tmc records (0: none). */
+	double limit;		/* posted speed limit, in limit_mph ? mph : km/h */
+	int limit_mph;
+	uint32_t tmc_forward, tmc_backward;	/* packed TMC codes (LinkIdToTMC.PackTMC) */
 } gb_link;
+
+/* A map feature of a named table (a feature record): a point, a line or a polygon (one ring). */
+enum { GB_FEATURE_POINT, GB_FEATURE_LINE, GB_FEATURE_POLYGON };
+typedef struct {
+	uint32_t id;		/* unique among the table's features */
+	char *table;		/* the feature table it belongs to, e.g. "parks" */
+	int kind;		/* GB_FEATURE_* */
+	char *name;
+	long population;	/* points: the number of inhabitants; 0 for none */
+	gb_point *points;	/* the point, the line or the ring (not closed) */
+	int npoints;
+} gb_feature;
 
 typedef struct {
 	char *key, *value;
@@ -174,6 +190,8 @@ typedef struct gb_table {
 	/* id lookups (open addressing), use the functions below */
 	int *node_slots, *link_slots;
 	int nslots;
+	gb_feature *features;	/* feature records, in file order */
+	int nfeatures;
 } gb_table;
 
 /* Loads <folder>/streets.txt. NULL on a fault, with error and message set
@@ -186,6 +204,8 @@ const gb_link *gb_table_link_by_id(const gb_table *t, uint32_t id);
 const gb_node *gb_table_node_by_id(const gb_table *t, uint32_t id);
 /* The value of an info record, or NULL. */
 const char *gb_table_info(const gb_table *t, const char *key);
+/* A TMC code ("+108P04123") packed as LinkIdToTMC.PackTMC packs it; 0 when malformed. */
+uint32_t gb_pack_tmc(const char *code);
 
 /* Adjacency helpers. */
 static inline int gb_link_other_node(const gb_link *l, int node)
@@ -434,7 +454,15 @@ typedef struct gb_repos {
 	struct gb_repos **subs;	/* multi only */
 	int nsubs, capsubs;
 	struct gb_repos *next_live;	/* registry of live repositories */
+	/* Data of another kind of repository (gbdb.c: a transactional repository's database;
+	 * table is NULL then). free_ext, when set, frees it with the repository. */
+	void *ext;
+	void (*free_ext)(struct gb_repos *r);
 } gb_repos;
+
+/* A new simple repository over `path` with no street table (for repositories of another kind,
+ * which set ext). Handed out with no reference; NULL when out of memory. */
+gb_repos *gb_repos_create(const char *path);
 
 void gb_repos_addref(gb_repos *r);
 void gb_repos_release(gb_repos *r);
@@ -446,6 +474,13 @@ gb_repos *gb_repos_find(uint32_t id);
 /* Fills out[0..max) with the street tables under r (r itself, or every simple repository
  * nested in a multi, depth first) and returns how many there are (may exceed max). */
 int gb_repos_tables(gb_repos *r, gb_table **out, int max);
+
+/* ------------------------------------------------------------------------------------------
+ * Traffic (traffic.c): the speed in mph that a Traffic (TrafficCreateUnmanaged) or a traffic
+ * source gives link l of table t at `time` (Unix seconds), travelling from its from-node
+ * (forward) or towards it; -1 when none knows. For routing: the strategy's link speed override.
+ * ---------------------------------------------------------------------------------------- */
+int gb_traffic_link_speed_mph(void *traffic, const gb_table *t, const gb_link *l, int forward, uint64_t time);
 
 /* ------------------------------------------------------------------------------------------
  * File streams (GBFS_FILE / GBFSFileHandle*): plain files, in a repository folder or anywhere.

@@ -57,6 +57,8 @@ void gb_repos_release(gb_repos *r)
 	pthread_mutex_unlock(&repos_lock);
 	for (i = 0; i < r->nsubs; i++)
 		gb_repos_release(r->subs[i]);
+	if (r->free_ext)
+		r->free_ext(r);
 	free(r->subs);
 	gb_table_free(r->table);
 	free(r->path);
@@ -103,6 +105,8 @@ int gb_repos_tables(gb_repos *r, gb_table **out, int max)
 	if (!r)
 		return 0;
 	if (!r->multi) {
+		if (!r->table)
+			return 0;
 		if (max > 0)
 			out[0] = r->table;
 		return 1;
@@ -110,6 +114,11 @@ int gb_repos_tables(gb_repos *r, gb_table **out, int max)
 	for (i = 0; i < r->nsubs; i++)
 		n += gb_repos_tables(r->subs[i], out + (n < max ? n : max), n < max ? max - n : 0);
 	return n;
+}
+
+gb_repos *gb_repos_create(const char *path)
+{
+	return repos_new(0, path);
 }
 
 /* ---- opening folders ---- */
@@ -468,7 +477,7 @@ int _interop_IReposGetDatasetHashCode(gb_repos *r, GBError *error, char **messag
 	if (!check(r, 0, "IReposGetDatasetHashCode", error, message))
 		return 0;
 	if (!r->multi)
-		return (int)r->table->hash;
+		return r->table ? (int)r->table->hash : 0;
 	/* Independent of the order the repositories were added in. */
 	for (i = 0; i < r->nsubs; i++)
 		hash += (uint32_t)_interop_IReposGetDatasetHashCode(r->subs[i], error, message);

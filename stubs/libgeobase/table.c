@@ -386,6 +386,123 @@ static int read_link(parser *p, gb_table *t, char **f, int n, int *cap)
 	return 1;
 }
 
+/* ---- records of other areas: map features (query.c), posted limits (query.c), TMC codes
+ * (traffic.c) ---- */
+
+static const char *const feature_kinds[] = { "point", "line", "polygon" };
+
+/* feature | id | table | kind | name | population | points */
+static int read_feature(parser *p, gb_table *t, char **f, int n, int *cap)
+{
+	char *parts[1024];
+	gb_feature *ft;
+	long id, population = 0;
+	int i, np;
+
+	if (n != 7)
+		return bad(p, "expected 'feature | id | table | point, line or polygon | name | population | points'", NULL);
+	if (!parse_long(f[1], 1, 0xFFFFFFFFL, &id))
+		return bad(p, "bad feature id", f[1]);
+	if (!*f[2])
+		return bad(p, "empty feature table name", NULL);
+	if (*f[5] && !parse_long(f[5], 0, 2000000000L, &population))
+		return bad(p, "bad population", f[5]);
+	np = split(f[6], ';', parts, 1024);
+	if (np > 1024)
+		return bad(p, "too many feature points", NULL);
+	if (!grow((void **)&t->features, cap, t->nfeatures, sizeof(gb_feature)))
+		return 0;
+	ft = &t->features[t->nfeatures];
+	memset(ft, 0, sizeof *ft);
+	ft->kind = -1;
+	for (i = 0; i < 3; i++)
+		if (!strcasecmp(f[3], feature_kinds[i]))
+			ft->kind = i;
+	if (ft->kind < 0)
+		return bad(p, "feature kind must be point, line or polygon, not", f[3]);
+	if (np != 1 && ft->kind == GB_FEATURE_POINT)
+		return bad(p, "a point feature has one point", NULL);
+	if ((np < 2 && ft->kind == GB_FEATURE_LINE) || (np < 3 && ft->kind == GB_FEATURE_POLYGON))
+		return bad(p, "too few points for the feature", NULL);
+	for (i = 0; i < t->nfeatures; i++)
+		if (t->features[i].id == (uint32_t)id && !strcasecmp(t->features[i].table, f[2]))
+			return bad(p, "feature declared twice:", f[1]);
+	/* Counted at once, so that gb_table_free frees what a faulty record allocated. */
+	t->nfeatures++;
+	ft->id = (uint32_t)id;
+	ft->table = strdup(f[2]);
+	ft->name = strdup(f[4]);
+	ft->population = population;
+	ft->points = malloc((size_t)np * sizeof(gb_point));
+	if (!ft->table || !ft->name || !ft->points)
+		return 0;
+	for (i = 0; i < np; i++) {
+		if (!parse_point(parts[i], &ft->points[i]))
+			return bad(p, "feature point must be 'lat,lon'", parts[i]);
+		extend_box(t, ft->points[i]);
+	}
+	ft->npoints = np;
+	return 1;
+}
+
+/* limit | link id | speed | kph or mph */
+static int read_limit(parser *p, gb_table *t, char **f, int n)
+{
+	gb_link *l;
+	long id;
+
+	if (n != 4)
+		return bad(p, "expected 'limit | link id | speed | kph or mph'", NULL);
+	if (!parse_long(f[1], 1, 0xFFFFFFFFL, &id) || !(l = (gb_link *)gb_table_link_by_id(t, (uint32_t)id)))
+		return bad(p, "link not declared above:", f[1]);
+	if (!parse_double(f[2], 1, 1000, &l->limit))
+		return bad(p, "bad speed limit", f[2]);
+	if (strcasecmp(f[3], "kph") && strcasecmp(f[3], "mph"))
+		return bad(p, "speed limit unit must be kph or mph, not", f[3]);
+	l->limit_mph = !strcasecmp(f[3], "mph");
+	return 1;
+}
+
+/* A TMC code as LinkIdToTMC.PackTMC packs it: [+-]table(hex) segment(2) direction(+-PN)
+ * location(5), e.g. "+108P04123"; 0 when malformed. */
+uint32_t gb_pack_tmc(const char *code)
+{
+	uint32_t tmc = 0, table, segment, location, dir;
+	const char *s = code;
+	char dirs[] = "+-PN", *d;
+	int i;
+
+	if (*s == '+') { tmc |= 0x80000000u; s++; }
+	else if (*s == '-') { tmc |= 0x40000000u; s++; }
+	if (strlen(s) != 9 || !isxdigit((unsigned char)s[0]) || !(d = strchr(dirs, toupper((unsigned char)s[3]))) || !*d)
+		return 0;
+	for (i = 1; i < 9; i++)
+		if (i != 3 && !isdigit((unsigned char)s[i]))
+			return 0;
+	table = (uint32_t)strtoul((char[]){ s[0], 0 }, NULL, 16);
+	segment = (uint32_t)(s[1] - '0') * 10 + (uint32_t)(s[2] - '0');
+	dir = (uint32_t)(d - dirs);
+	location = (uint32_t)strtoul(s + 4, NULL, 10);
+	return tmc + (table << 26) + (segment << 19) + (dir << 17) + location;
+}
+
+/* tmc | link id | forward code | backward code (either may be empty) */
+static int read_tmc(parser *p, gb_table *t, char **f, int n)
+{
+	gb_link *l;
+	long id;
+
+	if (n != 4)
+		return bad(p, "expected 'tmc | link id | forward code | backward code'", NULL);
+	if (!parse_long(f[1], 1, 0xFFFFFFFFL, &id) || !(l = (gb_link *)gb_table_link_by_id(t, (uint32_t)id)))
+		return bad(p, "link not declared above:", f[1]);
+	if (*f[2] && !(l->tmc_forward = gb_pack_tmc(f[2])))
+		return bad(p, "bad TMC code", f[2]);
+	if (*f[3] && !(l->tmc_backward = gb_pack_tmc(f[3])))
+		return bad(p, "bad TMC code", f[3]);
+	return 1;
+}
+
 /* Every node's list of touching links. */
 static int build_adjacency(gb_table *t)
 {
@@ -446,6 +563,7 @@ gb_table *gb_table_load(const char *folder, uint32_t file_no, GBError *error, ch
 	gb_table *t;
 	parser p;
 	int ok = 1, seen_header = 0, cap_info = 0, cap_countries = 0, cap_nodes = 0, cap_links = 0;
+	int cap_features = 0;
 
 	gb_ok(error, message);
 	if (asprintf(&path, "%s/%s", folder, GB_STREET_TABLE_FILE) < 0) {
@@ -500,6 +618,12 @@ gb_table *gb_table_load(const char *folder, uint32_t file_no, GBError *error, ch
 			ok = read_node(&p, t, f, n, &cap_nodes);
 		} else if (!strcasecmp(f[0], "link")) {
 			ok = read_link(&p, t, f, n, &cap_links);
+		} else if (!strcasecmp(f[0], "feature")) {
+			ok = read_feature(&p, t, f, n, &cap_features);
+		} else if (!strcasecmp(f[0], "limit")) {
+			ok = read_limit(&p, t, f, n);
+		} else if (!strcasecmp(f[0], "tmc")) {
+			ok = read_tmc(&p, t, f, n);
 		} else {
 			ok = bad(&p, "unknown record", f[0]);
 		}
@@ -544,6 +668,12 @@ void gb_table_free(gb_table *t)
 		free(l->city);
 		free(l->state);
 	}
+	for (i = 0; i < t->nfeatures; i++) {
+		free(t->features[i].table);
+		free(t->features[i].name);
+		free(t->features[i].points);
+	}
+	free(t->features);
 	free(t->info);
 	free(t->countries);
 	free(t->nodes);

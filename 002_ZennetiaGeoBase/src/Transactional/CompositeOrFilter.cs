@@ -14,12 +14,14 @@ namespace Zennetia.GeoBase.Transactional
 
 		internal override string GetWhereClause(string table, DataType dataType)
 		{
-			throw new NotImplementedException("issue 10");
+			if (_filters.Length == 0)
+				return "0";
+			return "(" + string.Join(" OR ", Array.ConvertAll(_filters, filter => "(" + ClauseOf(filter, table, dataType) + ")")) + ")";
 		}
 
 		internal override bool FilterRecord(Record record)
 		{
-			throw new NotImplementedException("issue 10");
+			return Array.Exists(_filters, filter => filter.FilterRecord(record));
 		}
 	}
 }

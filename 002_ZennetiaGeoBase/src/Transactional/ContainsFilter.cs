@@ -1,18 +1,21 @@
-using System;
+using System.Globalization;
 
 namespace Zennetia.GeoBase.Transactional
 {
-	/// <summary>Rows whose text column contains a substring.</summary>
+	/// <summary>Rows whose text column contains a substring, whatever the case and accents.</summary>
 	public class ContainsFilter : ColumnFilter
 	{
 		readonly string _substring;
 		readonly string _escapedSubstring;
 
-		public ContainsFilter(string column, string substring) : this(column, substring, substring)
+		public ContainsFilter(string column, string substring) : this(column, substring, StringUtil.EscapeSqlForGlobbing(substring))
 		{
 		}
 
-		/// <param name="escapedSubstring">The substring with the LIKE wildcards escaped.</param>
+		/// <param name="escapedSubstring">
+		/// The substring in lower case as a GLOB pattern (StringUtil.EscapeSqlForGlobbing): its
+		/// GLOB characters escaped, its quotes doubled for an SQL literal, "?" for any character.
+		/// </param>
 		public ContainsFilter(string column, string substring, string escapedSubstring) : base(column)
 		{
 			_substring = substring;
@@ -21,12 +24,15 @@ namespace Zennetia.GeoBase.Transactional
 
 		internal override string GetWhereClause(string table, DataType dataType)
 		{
-			throw new NotImplementedException("issue 10");
+			// The pattern is bound as a value, so the quotes doubled for a literal are undone.
+			return string.Format("lower({0}) GLOB {1}", ColumnIn(table), Parameter("*" + _escapedSubstring.Replace("''", "'") + "*"));
 		}
 
 		internal override bool FilterRecord(Record record)
 		{
-			throw new NotImplementedException("issue 10");
+			var value = record[Column] as string;
+			return value != null && CultureInfo.InvariantCulture.CompareInfo.IndexOf(value, _substring,
+				CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0;
 		}
 	}
 }

@@ -14,12 +14,27 @@ namespace Zennetia.GeoBase.Transactional
 
 		internal override string GetWhereClause(string table, DataType dataType)
 		{
-			throw new NotImplementedException("issue 10");
+			switch (dataType)
+			{
+				case DataType.LatLon:
+					var point = (LatLon)_value;
+					return string.Format("{0} = {1} AND {2} = {3}", ColumnIn(table, "_x"), Parameter((long)point._x),
+						ColumnIn(table, "_y"), Parameter((long)point._y));
+				case DataType.Polygon:
+					throw new NotSupportedException("Polygon fields can't be compared for equality");
+				default:
+					return string.Format("{0} = {1}", ColumnIn(table), Parameter(_value));
+			}
 		}
 
 		internal override bool FilterRecord(Record record)
 		{
-			throw new NotImplementedException("issue 10");
+			var value = record[Column];
+			if (value == null || _value == null)
+				return value == _value;
+			if (value is LatLon)
+				return value.Equals(_value);
+			return CompareValues(value, _value) == 0;
 		}
 	}
 }

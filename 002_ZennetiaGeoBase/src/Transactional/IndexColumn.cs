@@ -1,5 +1,3 @@
-using System;
-
 namespace Zennetia.GeoBase.Transactional
 {
 	/// <summary>
@@ -15,10 +13,22 @@ namespace Zennetia.GeoBase.Transactional
 		/// <summary>The name of the indexed column.</summary>
 		public string Column { get; private set; }
 
-		/// <summary>The R-tree dimension columns for this column, each after a comma.</summary>
+		/// <summary>
+		/// The R-tree dimension columns for this column, each after a comma: the box of a polygon,
+		/// the two coordinates of a point, or the column itself.
+		/// </summary>
 		internal virtual string GetRTreeFields(DataType dataType)
 		{
-			throw new NotImplementedException("issue 10");
+			var column = Column.ToLower();
+			switch (dataType)
+			{
+				case DataType.Polygon:
+					return string.Format(", {0}_minx, {0}_maxx, {0}_miny, {0}_maxy", column);
+				case DataType.LatLon:
+					return string.Format(", {0}_x, {0}_y", column);
+				default:
+					return ", " + column;
+			}
 		}
 	}
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace Zennetia.GeoBase.Transactional
@@ -15,12 +14,17 @@ namespace Zennetia.GeoBase.Transactional
 
 		internal override string GetWhereClause(string table, DataType dataType)
 		{
-			throw new NotImplementedException("issue 10");
+			// An empty list matches no row.
+			if (_values.Count == 0)
+				return "0";
+			var names = _values.ConvertAll(value => Parameter(value));
+			return string.Format("{0} IN ({1})", ColumnIn(table), string.Join(", ", names));
 		}
 
 		internal override bool FilterRecord(Record record)
 		{
-			throw new NotImplementedException("issue 10");
+			var value = record[Column];
+			return value != null && _values.Exists(listed => CompareValues(value, listed) == 0);
 		}
 	}
 }

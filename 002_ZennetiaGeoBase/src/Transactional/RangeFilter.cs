@@ -1,8 +1,6 @@
-using System;
-
 namespace Zennetia.GeoBase.Transactional
 {
-	/// <summary>Rows whose column lies between a minimum and a maximum.</summary>
+	/// <summary>Rows whose column lies between a minimum and a maximum, both included.</summary>
 	public class RangeFilter : ColumnFilter
 	{
 		readonly object _min;
@@ -16,12 +14,13 @@ namespace Zennetia.GeoBase.Transactional
 
 		internal override string GetWhereClause(string table, DataType dataType)
 		{
-			throw new NotImplementedException("issue 10");
+			return string.Format("{0} >= {1} AND {0} <= {2}", ColumnIn(table), Parameter(_min), Parameter(_max));
 		}
 
 		internal override bool FilterRecord(Record record)
 		{
-			throw new NotImplementedException("issue 10");
+			var value = record[Column];
+			return value != null && CompareValues(value, _min) >= 0 && CompareValues(value, _max) <= 0;
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace Zennetia.GeoBase.Transactional
@@ -27,7 +26,10 @@ namespace Zennetia.GeoBase.Transactional
 		/// <summary>The row id; null until the record is inserted.</summary>
 		public long? Id { get; internal set; }
 
-		/// <summary>The value of a field; field names are matched in lower case.</summary>
+		/// <summary>
+		/// The value of a field; field names are matched in lower case. A value set is checked
+		/// against the field's type and kept in the form the table stores (Table.ValidateValue).
+		/// </summary>
 		public object this[string field]
 		{
 			get
@@ -37,9 +39,9 @@ namespace Zennetia.GeoBase.Transactional
 			}
 			set
 			{
-				if (!_table.Fields.ContainsKey(field.ToLower()))
-					throw new ArgumentException("No such field: " + field);
-				_values[field.ToLower()] = value;
+				var column = field.ToLower();
+				_table.ValidateValue(column, ref value);
+				_values[column] = value;
 			}
 		}
 	}

@@ -457,7 +457,7 @@ namespace Zennetia.GeoBase.Transactional
 				case DataType.Time:
 					return DateTime.MinValue;
 				case DataType.Integer:
-					return 0;
+					return 0L;
 				case DataType.Polygon:
 					return null;
 				case DataType.LatLon:
