@@ -172,8 +172,8 @@ namespace Zennetia.GeoBase.Traffic
             for (int iSource = 0; iSource < sources.Count; iSource++)
             {
                 int closureTrap = iSource;
-                // Exceptions are caught inside the delegate, so EndInvoke in the callback does not
-                // throw and every source still counts down.
+                // Exceptions are caught inside the delegate, so the continuation always runs and
+                // every source still counts down.
                 Action mi = () =>
                 {
                     var source = sources[closureTrap];
@@ -188,9 +188,8 @@ namespace Zennetia.GeoBase.Traffic
                         sources[closureTrap].Logger.LogException(ex, "Exception fetching traffic");
                     }
                 };
-                mi.BeginInvoke(res =>
+                System.Threading.Tasks.Task.Run(mi).ContinueWith(res =>
                     {
-                        mi.EndInvoke(res);
                         // The source's current data is recorded even after a failure, so older
                         // cached data can still be used.
                         sourceData[closureTrap] = sources[closureTrap].Traffic;
@@ -198,7 +197,7 @@ namespace Zennetia.GeoBase.Traffic
                         // The last source to finish releases the waiting thread.
                         if (System.Threading.Interlocked.Decrement(ref remainingSources) == 0)
                             mre.Set();
-                    }, null);
+                    });
             }
 
             if (!mre.WaitOne(timeout, false))
