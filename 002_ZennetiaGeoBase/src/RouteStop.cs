@@ -142,9 +142,9 @@ namespace Zennetia.GeoBase
 		{
 			get
 			{
-				// A stored point of exactly (0, 0) counts as unset and is replaced by a copy of
+				// An unset point (Empty) or one of exactly (0, 0) is replaced by a copy of
 				// Location on first read, so (0, 0) itself can never be kept.
-				if (m_Point.Equals(new LatLon(0, 0)))
+				if (m_Point.Equals(LatLon.Empty) || m_Point.Equals(new LatLon(0, 0)))
 				{
 					m_Point = new LatLon(Location);
 				}
