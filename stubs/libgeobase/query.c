@@ -343,9 +343,7 @@ void _interop_GeoBaseCleanupQueryStreets(gb_street *first, GBError *error, char 
 	street_block_free(first);
 }
 
-/* One street by its FeatureInfo; freed with GeoBaseFreeStreetResult. Weak: another area may
- * define the same. */
-__attribute__((weak))
+/* One street by its FeatureInfo; freed with GeoBaseFreeStreetResult (GBMarshalHelper.QueryStreet). */
 gb_street *_interop_GeoBaseLookupStreet(gb_feature_info fi, GBError *error, char **message)
 {
 	gb_table *t;
@@ -363,7 +361,6 @@ gb_street *_interop_GeoBaseLookupStreet(gb_feature_info fi, GBError *error, char
 	return b ? b->streets : NULL;
 }
 
-__attribute__((weak))
 void _interop_GeoBaseFreeStreetResult(gb_street *s, GBError *error, char **message)
 {
 	gb_ok(error, message);
