@@ -6,7 +6,7 @@
  * directions code reads come from one search: Dijkstra over (intersection, arriving link)
  * states, so one-way links, turn constraints and U-turn rules hold. Costs are centiseconds of
  * travel time (fastest) or metres (shortest, pedestrian); strategy toggles (tolls, ferries,
- * U-turns, driving direction, allowed vehicle types, keep-out zones, custom costs) and the
+ * U-turns, driving direction, allowed vehicle types, keep-out zones, custom costs, traffic) and the
  * vehicle spec (trucks on "notrucks" links) change them. Layouts of the marshalled structs:
  * README.md.
  */
@@ -769,6 +769,7 @@ static int rt_step(gb_router *r, const rt_strategy *s, const rt_label *labels, i
 	const gb_link *l = f->tl;
 	int type = l->street_type, i;
 	double kph = l->speed_kph, penalty = 0, time_penalty = 0;
+	int mph;
 
 	r->info.links_evaluated++;
 	if (f->wrong_way && !s->ignore_direction && s->kind != RT_PEDESTRIAN)
@@ -806,6 +807,10 @@ static int rt_step(gb_router *r, const rt_strategy *s, const rt_label *labels, i
 		}
 	if (s->kind == RT_PEDESTRIAN)
 		kph = 5.0;
+	else if (s->link_speed_override
+		&& (mph = gb_traffic_link_speed_mph(s->link_speed_override, f->table, l, f->forward,
+			(uint64_t)(r->current_time + (pred >= 0 ? labels[pred].time / 100.0 : 0)))) > 0)
+		kph = mph * 1.609344;	/* traffic: the speed when the link is reached */
 	else if (s->profile) {
 		int cat = speed_cat_kph((uint32_t)(l->speed_kph + 0.5)) - '1';
 		if (s->profile->kmh[type][cat] > 0)
@@ -2165,11 +2170,10 @@ void *_interop_ReposGetFullFlags(gb_repos *repos, int flag, GBError *error, char
 }
 
 /* ------------------------------------------------------------------------------------------
- * The traffic link-speed override a strategy carries (TrafficInterop). Weak: the traffic area
- * may hold fuller ones; these keep the override on the strategy (gb_strategy_link_speed_override).
+ * The traffic link-speed override a strategy carries (TrafficInterop): routes take a link's speed
+ * from it (gb_traffic_link_speed_mph, traffic.c) where it knows one.
  * ---------------------------------------------------------------------------------------- */
 
-__attribute__((weak))
 void _interop_TrafficSetLinkSpeedOverride(void *traffic, void *strat, GBError *error, char **message)
 {
 	void **slot = gb_strategy_link_speed_override(strat);
@@ -2178,7 +2182,6 @@ void _interop_TrafficSetLinkSpeedOverride(void *traffic, void *strat, GBError *e
 		*slot = traffic;
 }
 
-__attribute__((weak))
 void *_interop_TrafficGetLinkSpeedOverride(void *strat, GBError *error, char **message)
 {
 	void **slot = gb_strategy_link_speed_override(strat);
@@ -2186,7 +2189,6 @@ void *_interop_TrafficGetLinkSpeedOverride(void *strat, GBError *error, char **m
 	return slot ? *slot : NULL;
 }
 
-__attribute__((weak))
 void _interop_TrafficRemoveLinkSpeedOverride(void *strat, GBError *error, char **message)
 {
 	void **slot = gb_strategy_link_speed_override(strat);
