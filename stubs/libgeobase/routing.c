@@ -2169,6 +2169,50 @@ void *_interop_ReposGetFullFlags(gb_repos *repos, int flag, GBError *error, char
 	return &record;
 }
 
+/* NameInformation (Movement.FullPrimaryTargetStreet): a street name of a table by its id, the
+ * FNV-1a hash of the name (as query.c numbers a street's names). The street table holds no name
+ * parts, so only the base name, the whole name, is known (hasNameInfo 0). */
+__attribute__((weak))
+void *_interop_CreateNameInformation(int file_no, uint32_t name_id, GBError *error, char **message)
+{
+	gb_repos *r = gb_repos_find((uint32_t)file_no);
+	int k, i;
+	gb_ok(error, message);
+	for (k = 0; r && r->table && k < r->table->nlinks; k++)
+		for (i = 0; i < r->table->links[k].nnames; i++) {
+			const char *name = r->table->links[k].names[i];
+			uint32_t h = 2166136261u;
+			const char *c;
+			for (c = name; *c; c++)
+				h = (h ^ (unsigned char)*c) * 16777619u;
+			if (h == name_id) {
+				gb_name_info *info = calloc(1, sizeof *info);
+				info->baseLoc = 0;
+				info->baseLen = (int)strlen(name);
+				return info;
+			}
+		}
+	gb_fail(error, message, GB_InvalidArgument, "no name %u in repository %d", name_id, file_no);
+	return NULL;
+}
+
+__attribute__((weak))
+void _interop_GetMoreNameInformation(void *ni, gb_name_info *info, GBError *error, char **message)
+{
+	gb_ok(error, message);
+	if (ni)
+		*info = *(gb_name_info *)ni;
+	else
+		gb_fail(error, message, GB_InvalidArgument, "no name information");
+}
+
+__attribute__((weak))
+void _interop_DeleteNameInformation(void *ni, GBError *error, char **message)
+{
+	gb_ok(error, message);
+	free(ni);
+}
+
 /* ------------------------------------------------------------------------------------------
  * The traffic link-speed override a strategy carries (TrafficInterop): routes take a link's speed
  * from it (gb_traffic_link_speed_mph, traffic.c) where it knows one.
