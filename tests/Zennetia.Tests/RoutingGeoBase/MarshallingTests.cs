@@ -58,6 +58,16 @@ namespace Zennetia.Tests.RoutingGeoBase
 		{
 			var strategy = new RoutingStrategy(sameSideRouting: Resolvable.Create(true), useTollRoads: Resolvable.Create(false),
 				customRoutingAccessKeys: Resolvable.CreateEnumerable(new[] { "gate7" }));
+			var gbStrategy = new RoutingStrategyMarshaller().ToGeoBase(strategy);
+			Assert.Equal(RoadCrossingBehavior.Forbidden, gbStrategy.RoadCrossingBehavior);
+			Assert.False(gbStrategy.AllowUTurns);
+			Assert.False(gbStrategy.UseTollRoads);
+			Assert.Equal(new[] { "gate7" }, gbStrategy.CustomRoutingAccessKeys.ToArray());
+			var strategyBack = new RoutingStrategyMarshaller().FromGeoBase(gbStrategy);
+			Assert.True(strategyBack.SameSideRouting.ResolvedValue);
+			Assert.False(strategyBack.UseTollRoads.ResolvedValue);
+			Assert.Equal(new[] { "gate7" }, strategyBack.CustomRoutingAccessKeys.ResolvedValue);
+
 			var truck = Truck(new LoadSpec(LoadType.Hazmat3, new Weight(Weight.Unit.Kg, 1200)));
 			var spec = new VehicleMarshaller().ToGeoBase(truck);
 			Assert.Equal(GbVehicleType.TractorSemiTrailer, spec.VehicleType);
