@@ -68,6 +68,14 @@ namespace Android.Content.Res
     public class AssetManager : Java.Lang.Object
     {
     }
+
+    public class Resources : Java.Lang.Object
+    {
+        /// <summary>The system's resources; the host may set its display metrics.</summary>
+        public static Resources System { get; } = new Resources();
+
+        public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
+    }
 }
 
 namespace Android.App

@@ -105,6 +105,96 @@ namespace Android.Graphics
     }
 }
 
+namespace Android.Graphics
+{
+    /// <summary>Pixels in memory, ARGB ints a row at a time; written out as a PNG.</summary>
+    public sealed class Bitmap : Java.Lang.Object
+    {
+        readonly int[] _colors;
+
+        Bitmap(int[] colors, int width, int height)
+        {
+            _colors = colors;
+            Width = width;
+            Height = height;
+        }
+
+        public enum Config
+        {
+            Argb8888,
+        }
+
+        public enum CompressFormat
+        {
+            Png,
+        }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public static Bitmap CreateBitmap(int[] colors, int width, int height, Config config) =>
+            new Bitmap((int[])colors.Clone(), width, height);
+
+        /// <summary>Writes the pixels as an 8-bit RGBA PNG (quality does not apply to PNG).</summary>
+        public bool Compress(CompressFormat format, int quality, System.IO.Stream stream)
+        {
+            var raw = new byte[Height * (Width * 4 + 1)];
+            for (int y = 0, o = 0; y < Height; y++)
+            {
+                raw[o++] = 0;
+                for (int x = 0; x < Width; x++)
+                {
+                    var argb = _colors[y * Width + x];
+                    raw[o++] = (byte)(argb >> 16);
+                    raw[o++] = (byte)(argb >> 8);
+                    raw[o++] = (byte)argb;
+                    raw[o++] = (byte)(argb >> 24);
+                }
+            }
+            var header = new byte[13];
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(header, Width);
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), Height);
+            header[8] = 8;
+            header[9] = 6;
+            var data = new System.IO.MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(data, System.IO.Compression.CompressionLevel.Optimal, true))
+                z.Write(raw, 0, raw.Length);
+            stream.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            WriteChunk(stream, "IHDR", header);
+            WriteChunk(stream, "IDAT", data.ToArray());
+            WriteChunk(stream, "IEND", new byte[0]);
+            return true;
+        }
+
+        static void WriteChunk(System.IO.Stream stream, string type, byte[] data)
+        {
+            var chunk = new byte[data.Length + 4];
+            System.Text.Encoding.ASCII.GetBytes(type, 0, 4, chunk, 0);
+            data.CopyTo(chunk, 4);
+            var length = new byte[4];
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(length, data.Length);
+            stream.Write(length);
+            stream.Write(chunk);
+            var crc = new byte[4];
+            System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(crc, Crc32(chunk));
+            stream.Write(crc);
+        }
+
+        static uint Crc32(byte[] bytes)
+        {
+            var crc = 0xFFFFFFFFu;
+            foreach (var b in bytes)
+            {
+                crc ^= b;
+                for (var k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+            }
+            return ~crc;
+        }
+    }
+}
+
 namespace Android.Graphics.Drawables
 {
     public abstract class Drawable : Java.Lang.Object

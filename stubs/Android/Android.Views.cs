@@ -80,6 +80,8 @@ namespace Android.Views
         public void Invalidate()
         {
         }
+
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
     }
 
     public class ViewGroup : View
@@ -118,6 +120,9 @@ namespace Android.Views
 
         public MotionEventActions Action { get; }
 
+        /// <summary>The action without the pointer index bits.</summary>
+        public MotionEventActions ActionMasked => (MotionEventActions)((int)Action & 0xff);
+
         public int ActionIndex { get; }
 
         public int PointerCount => _ids.Length;
@@ -129,6 +134,88 @@ namespace Android.Views
         public float GetX(int pointerIndex) => _x[pointerIndex];
 
         public float GetY(int pointerIndex) => _y[pointerIndex];
+    }
+}
+
+namespace Android.Views
+{
+    /// <summary>Tells taps, double taps and long presses from the touches it is handed: a touch
+    /// that goes down and up within the tap time on the same spot is a tap, a second tap soon after
+    /// a double tap; a touch held past the long-press time a long press.</summary>
+    public class GestureDetector : Java.Lang.Object
+    {
+        const long TapMilliseconds = 300;
+        const long LongPressMilliseconds = 500;
+        const float Slop = 8;
+
+        readonly IOnGestureListener _listener;
+        MotionEvent _down;
+        long _downTime;
+        long _lastTapTime = long.MinValue;
+
+        public GestureDetector(IOnGestureListener listener)
+        {
+            _listener = listener;
+        }
+
+        public interface IOnGestureListener
+        {
+            void OnLongPress(MotionEvent e);
+        }
+
+        public interface IOnDoubleTapListener
+        {
+            bool OnSingleTapConfirmed(MotionEvent e);
+
+            bool OnDoubleTap(MotionEvent e);
+        }
+
+        public class SimpleOnGestureListener : Java.Lang.Object, IOnGestureListener, IOnDoubleTapListener
+        {
+            public virtual void OnLongPress(MotionEvent e)
+            {
+            }
+
+            public virtual bool OnSingleTapConfirmed(MotionEvent e) => false;
+
+            public virtual bool OnDoubleTap(MotionEvent e) => false;
+        }
+
+        public bool OnTouchEvent(MotionEvent e)
+        {
+            var now = Environment.TickCount64;
+            switch (e.ActionMasked)
+            {
+                case MotionEventActions.Down:
+                    _down = e;
+                    _downTime = now;
+                    return false;
+                case MotionEventActions.Up:
+                    if (_down == null) return false;
+                    var down = _down;
+                    _down = null;
+                    if (Math.Abs(e.GetX(e.ActionIndex) - down.GetX(down.ActionIndex)) > Slop || Math.Abs(e.GetY(e.ActionIndex) - down.GetY(down.ActionIndex)) > Slop)
+                        return false;
+                    if (now - _downTime >= LongPressMilliseconds)
+                    {
+                        _listener.OnLongPress(down);
+                        return true;
+                    }
+                    if (now - _downTime > TapMilliseconds) return false;
+                    var doubleTap = _listener as IOnDoubleTapListener;
+                    if (doubleTap == null) return false;
+                    if (now - _lastTapTime <= TapMilliseconds)
+                    {
+                        _lastTapTime = long.MinValue;
+                        return doubleTap.OnDoubleTap(e);
+                    }
+                    _lastTapTime = now;
+                    return doubleTap.OnSingleTapConfirmed(e);
+                default:
+                    if (e.ActionMasked != MotionEventActions.Move) _down = null;
+                    return false;
+            }
+        }
     }
 }
 
@@ -146,6 +233,12 @@ namespace Android.Views.InputMethods
 
 namespace Android.Util
 {
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        /// <summary>Pixels per device-independent unit (1 on a 160 dpi screen).</summary>
+        public float Density { get; set; } = 1;
+    }
+
     public enum ComplexUnitType
     {
         Px = 0,

@@ -61,6 +61,11 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
+        /// <summary>The older form, for renderers built before the context was handed in.</summary>
+        protected ViewRenderer() : base(global::Android.App.Application.Context)
+        {
+        }
+
         public TNativeView Control { get; private set; }
 
         protected void SetNativeControl(TNativeView control) => Control = control;

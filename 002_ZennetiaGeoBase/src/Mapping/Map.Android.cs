@@ -94,7 +94,7 @@ namespace Zennetia.GeoBase.Mapping
         {
             // Checked before the dispose so errors left by the earlier context are not reported as
             // dispose errors.
-            var glError = GL.GetErrorCode();
+            var glError = GL.GetError();
             if (glError != ErrorCode.NoError) Console.WriteLine("GL error from previous GL context: {0}", glError);
 
             bool isRenderingWorld;
@@ -107,7 +107,7 @@ namespace Zennetia.GeoBase.Mapping
                     World = null;
                 }
             }
-            glError = GL.GetErrorCode();
+            glError = GL.GetError();
             if (glError != ErrorCode.NoError) Console.WriteLine("GL error during World.Dispose(): {0}", glError);
 
             World = new World(StylePath, (int)_width, (int)_height, DisplayDensity);
@@ -177,7 +177,7 @@ namespace Zennetia.GeoBase.Mapping
             return Math.Max(alt1, alt2) * buffer;
         }
 
-        public void GetAltitudeAndCenterFor(BoundingBox boundingBox, Rectangle screenRect, out double altitude,
+        public void GetAltitudeAndCenterFor(BoundingBox boundingBox, Xamarin.Forms.Rectangle screenRect, out double altitude,
                                             out LatLon center, double buffer = 1.2, double rotation = 0)
         {
             altitude = GetAltitudeFor(boundingBox, screenRect.Width, screenRect.Height, buffer);

@@ -1,11 +1,11 @@
 namespace Zennetia.GeoBase.Mapping
 {
     using System;
-    using Android.Content;
-    using Android.Graphics;
-    using Android.Opengl;
-    using Android.Runtime;
-    using Android.Views;
+    using global::Android.Content;
+    using global::Android.Graphics;
+    using global::Android.Opengl;
+    using global::Android.Runtime;
+    using global::Android.Views;
     using global::Android.Util;
     using Javax.Microedition.Khronos.Egl;
     using Javax.Microedition.Khronos.Opengles;

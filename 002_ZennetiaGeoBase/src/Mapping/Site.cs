@@ -13,7 +13,7 @@ namespace Zennetia.GeoBase.Mapping
     {
         private readonly Map _map;
         private OpenGL.Site _native;
-        private BillboardIcon _siteIcon;
+        private OpenGL.BillboardIcon _siteIcon;
         private IconImage _entryGate;
         private readonly bool _isCircle;
         private readonly double _radiusMeters;

@@ -21,13 +21,14 @@ namespace Zennetia.GeoBase.Navigation
 		/// <summary>Environment.TickCount when the fix was taken.</summary>
 		public int TickCount;
 
-		readonly int _index;
+		/// <summary>The fix's number from its source; it rises with every update.</summary>
+		public int PositionNumber;
 
-		/// <summary>A fix numbered by its source; the number rises with every update.</summary>
+		/// <summary>A fix numbered by its source.</summary>
 		public Position(int index)
 			: this()
 		{
-			_index = index;
+			PositionNumber = index;
 		}
 
 		/// <summary>True when the fix has a valid location.</summary>

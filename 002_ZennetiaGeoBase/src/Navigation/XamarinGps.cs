@@ -113,8 +113,8 @@ namespace Zennetia.GeoBase.Navigation
                     units = SpeedUnit.KilometersPerHour,
                     speed = MathUtil.ConvertUnits(e.Position.Speed, SpeedUnit.MetersPerSecond, SpeedUnit.KilometersPerHour),
                     quality = new GpsQuality { NumSats = 1, Mode =  
-                        (e.Position.Accuracy <= ThreeDFixDistance ? GpsFixType.GPS3d :  
-                        (e.Position.Accuracy <= TwoDFixDistance ? GpsFixType.GPS2d : GpsFixType.NoFix)) 
+                        (e.Position.Accuracy <= ThreeDFixDistance ? GpsFixType.FixType3d :  
+                        (e.Position.Accuracy <= TwoDFixDistance ? GpsFixType.FixType2d : GpsFixType.FixNone)) 
                     },
                     PositionNumber = _posnum++
                 };
