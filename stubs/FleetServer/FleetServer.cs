@@ -2,7 +2,8 @@
 // servers can't be had here. It listens on 127.0.0.1 only and answers from its data folder
 // (users.json: drivers, their passwords, regions and settings; vehicles.json; alerts.json) and
 // from what the app sent it (sign-in tokens, feedback, route status). Licence and permission
-// requests are always refused. The map data host is in FleetServer.MapData.cs.
+// requests are always refused. The map data host is in FleetServer.MapData.cs, GeoStream in
+// FleetServer.GeoStream.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -99,6 +100,7 @@ namespace Zennetia.FleetServer
         void Answer(HttpListenerContext context)
         {
             if (ServeMapData(context)) return;
+            if (ServeGeoStream(context)) return;
             var request = context.Request;
             int status;
             JToken body;
