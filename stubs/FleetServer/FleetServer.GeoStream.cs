@@ -3,9 +3,9 @@
 // call protocol: the body is {"_define": {shared values}, "_root": JSONRequest} (method, params,
 // id, datasets; {"_r": n} stands for define n), objects name their class in "_class": [type,
 // assembly], and the answer is a JSONResponse {result, errorInfo, id}. Every call but Test needs
-// a GeoBase auth token (cookie "a=" or the URL's "a="): a TEA block under the server key of
-// data/geostream/geostream.json holding layout 1, a user id of users.json, the client address
-// range and the expiry; anything else is answered 401. The answers come from the street tables
+// an auth token of this server's auth.aspx (cookie "a=" or the URL's "a="): a TEA block under
+// AuthKey holding layout 1, a user id of users.json, the client address range and the expiry;
+// anything else is answered 401. The answers come from the street tables
 // of its data sets (data/geostream/<name>/streets.txt, in the libgeobase stand-in's format):
 // settings, the reverse geocode (the nearest street, the number on that side of it) and a route's
 // time and distance (the quickest way over the streets). Other methods answer an RPC error.
@@ -19,6 +19,7 @@ using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Zennetia.GeoBase.Authentication;
 
 namespace Zennetia.FleetServer
 {
@@ -102,13 +103,13 @@ namespace Zennetia.FleetServer
             return (JObject)Resolve(wire["_root"] ?? wire);
         }
 
-        /// <summary>A GeoBase auth token this server's key opens: layout 1, a known user, not expired,
-        /// issued for the client's address range.</summary>
+        /// <summary>An auth token this server's key opens (see AuthEncoder): layout 1, a known user,
+        /// not expired, issued for the client's address range.</summary>
         bool IsGeoStreamToken(string token, IPAddress client)
         {
             if (!Guid.TryParse(token, out var guid)) return false;
             var block = guid.ToByteArray();
-            TeaDecipher(block, Guid.Parse((string)GeoStreamSettings["serverKey"]).ToByteArray());
+            new TEA(AuthKey).Decrypt(block);
             if (block[0] != 1) return false;
             ulong userId = 0;
             for (int i = 0; i < 6; i++) userId |= (ulong)block[1 + i] << (8 * i);
@@ -119,25 +120,6 @@ namespace Zennetia.FleetServer
             for (int bit = 0; bit < mask; bit++)
                 if (((address[bit / 8] ^ block[8 + bit / 8]) & (0x80 >> (bit % 8))) != 0) return false;
             return true;
-        }
-
-        /// <summary>TEA (Wheeler and Needham) deciphering of each 8-byte block, 32 cycles, words in
-        /// little-endian order, as GeoBase enciphers its tokens.</summary>
-        static void TeaDecipher(byte[] data, byte[] key)
-        {
-            var k = Enumerable.Range(0, 4).Select(i => BitConverter.ToUInt32(key, i * 4)).ToArray();
-            for (int offset = 0; offset < data.Length; offset += 8)
-            {
-                uint v0 = BitConverter.ToUInt32(data, offset), v1 = BitConverter.ToUInt32(data, offset + 4), sum = unchecked(0x9E3779B9 * 32);
-                for (int i = 0; i < 32; i++)
-                {
-                    v1 -= ((v0 << 4) + k[2]) ^ (v0 + sum) ^ ((v0 >> 5) + k[3]);
-                    v0 -= ((v1 << 4) + k[0]) ^ (v1 + sum) ^ ((v1 >> 5) + k[1]);
-                    sum -= 0x9E3779B9;
-                }
-                BitConverter.GetBytes(v0).CopyTo(data, offset);
-                BitConverter.GetBytes(v1).CopyTo(data, offset + 4);
-            }
         }
 
         static JObject Of(string type, JObject members)

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Authentication;
@@ -25,16 +24,13 @@ namespace Zennetia.Tests.GeoBase
 	/// </summary>
 	public class GeoStreamTests : IDisposable
 	{
-		const ulong AnnId = 1001;
 		readonly FleetServer.FleetServer _server;
-		readonly Guid _serverKey;
 
 		public GeoStreamTests()
 		{
 			var data = new DirectoryInfo(AppContext.BaseDirectory);
 			while (!File.Exists(Path.Combine(data.FullName, "Zennetia.sln"))) data = data.Parent;
 			var folder = Path.Combine(data.FullName, "stubs", "FleetServer", "data");
-			_serverKey = Guid.Parse((string)JObject.Parse(File.ReadAllText(Path.Combine(folder, "geostream", "geostream.json")))["serverKey"]);
 			_server = new FleetServer.FleetServer(folder, FreePort());
 			_server.Start();
 		}
@@ -50,8 +46,9 @@ namespace Zennetia.Tests.GeoBase
 			return port;
 		}
 
-		string Token(DateTime expiry) =>
-			Authenticator.GenerateAuthToken(_serverKey, AnnId, null, IPAddress.Loopback, 32, expiry).ToString();
+		/// <summary>A driver's token from the server's auth.aspx.</summary>
+		string Token() =>
+			Authenticator.GetAuthToken(_server.Url, "ann.driver", "truck123", IPAddress.Loopback, 32, TimeSpan.FromHours(1)).ToString();
 
 		/// <summary>What the token constructor of GeoStreamRepository builds after its licence check.</summary>
 		static ServerSet Servers(string token, Action invalidToken, params string[] urls)
@@ -75,7 +72,7 @@ namespace Zennetia.Tests.GeoBase
 		[Fact]
 		public void G17_SettingsAreFetchedFromTheFirstServerThatAnswers()
 		{
-			var token = Token(DateTime.UtcNow.AddHours(1));
+			var token = Token();
 			Assert.Throws<InvalidLicenseException>(() =>
 				new GeoStreamRepository(token, GeoStreamRepository.AuthenticationMode.Cookie, r => { }, _server.Url));
 
@@ -102,7 +99,7 @@ namespace Zennetia.Tests.GeoBase
 		[Fact]
 		public void G17_ARemoteReverseGeocodeIsAnsweredFromTheServersStreets()
 		{
-			var servers = Servers(Token(DateTime.UtcNow.AddHours(1)), null, _server.Url);
+			var servers = Servers(Token(), null, _server.Url);
 			// Half way along Main St's first block, on its north side: the left of 101-199 going east.
 			var address = (Address)Call(servers, "Geocoder.ashx", "ReverseGeoCode", new LatLon(40.0001, -104.9987));
 			Assert.Equal("Main St", address.PrimaryName);
@@ -119,7 +116,7 @@ namespace Zennetia.Tests.GeoBase
 		[Fact]
 		public void AnErrorOfTheRemoteMethodIsThrownAsAGeoStreamRpcException()
 		{
-			var servers = Servers(Token(DateTime.UtcNow.AddHours(1)), null, _server.Url);
+			var servers = Servers(Token(), null, _server.Url);
 			var e = Assert.Throws<GeoStreamRPCException>(() => Call(servers, "Route.ashx", "GetDirectionsStateless", "not a route"));
 			var server = Assert.IsType<ServerException>(e.InnerException);
 			Assert.Contains("GetDirectionsStateless", server.Message);
@@ -130,10 +127,12 @@ namespace Zennetia.Tests.GeoBase
 		{
 			ServerSet servers = null;
 			var refusals = 0;
-			servers = Servers(Token(DateTime.UtcNow.AddMinutes(-1)), () =>
+			// A token of another server (another key) is refused.
+			var foreign = Authenticator.GenerateAuthToken(Guid.NewGuid(), 1001, null, IPAddress.Loopback, 32, DateTime.UtcNow.AddHours(1));
+			servers = Servers(foreign.ToString(), () =>
 			{
 				refusals++;
-				servers.AuthToken = Token(DateTime.UtcNow.AddHours(1));
+				servers.AuthToken = Token();
 			}, _server.Url);
 			Assert.Equal("Zennetia test streets", Call(servers, "Settings.ashx", "GetCopyrightString"));
 			Assert.Equal(1, refusals);
