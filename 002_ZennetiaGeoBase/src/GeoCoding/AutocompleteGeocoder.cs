@@ -12,7 +12,7 @@ namespace Zennetia.GeoBase.Geocoding
 
 	//__________________________________________________________________________________
 	/// <summary>Geocoder used to search for address results when given a partial address query.</summary>
-	public class AutocompleteGeocoder
+	public partial class AutocompleteGeocoder
 	{
 		static RequestContext _session = new RequestContext();
 		static readonly TimeSpan MaxTimeout = TimeSpan.FromHours(1);
@@ -582,6 +582,8 @@ namespace Zennetia.GeoBase.Geocoding
 				// gets ceil(6/2) = 3.
 				int limit = (int)Math.Ceiling((args.ResultsLimit - suggestions.Count) / (double)(countries.Count - i));
 				var countryStatus = ProcessDisallowedAndNonStandardCases(repo, tokenizedQuery, country, args.LocationHint, suggestions, limit);
+				if (countryStatus == SearchResult.Searching && !repo.HasLocationTries(country))
+					countryStatus = FindStreetTableResults(repo, args, tokenizedQuery, country, suggestions, limit);
 				if (countryStatus == SearchResult.Searching)
 					filteredCountries.Add(country);
 				else
