@@ -114,6 +114,21 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void G17_ARemoteRoutesTimeAndDistanceAreAnsweredOverTheServersStreets()
+		{
+			var servers = Servers(Token(), null, _server.Url);
+			// From 1st Ave and Main St to Pine St and 3rd Ave: every way on the grid is 888 m, the
+			// quickest along Main St (40 km/h) and up 3rd Ave (50 km/h), 72 s.
+			// The stops are left for the server to place (checking them here is the licensed geocoder).
+			var route = new RemoteRoute { DisableValidationOnAddStop = true };
+			route.Start = new RouteStop(new LatLon(40.0, -105.0));
+			route.End = new RouteStop(new LatLon(40.004, -104.9948));
+			var answer = (JSONRoute.TimeAndDistance)Call(servers, "Route.ashx", "GetTimeAndDistanceStateless", route, (int)DistanceUnit.METERS, new LinkCost());
+			Assert.InRange(answer.distance, 885, 890);
+			Assert.InRange(answer.time.TotalSeconds, 71, 73);
+		}
+
+		[Fact]
 		public void AnErrorOfTheRemoteMethodIsThrownAsAGeoStreamRpcException()
 		{
 			var servers = Servers(Token(), null, _server.Url);
