@@ -144,7 +144,7 @@ typedef struct {
 	int enhance_shortest, enable_heuristic, always_expand, discard_bad_aps;
 	float extra_ratio;
 	double peripheral_radius_km, astar_mps;
-	uint32_t allowed_types[6];	/* per function class 1..5; 0: every type */
+	uint32_t allowed_types[7];	/* per function class 1..6 (the street types are 1..5); 0: every type */
 	void *link_edits;
 	void *link_speed_override;	/* the traffic override (TrafficSetLinkSpeedOverride) */
 	rt_custom_func custom;
@@ -1234,8 +1234,8 @@ void _interop_RoutingStrategyGetDiscardBadAPs(void *strat, int *value, GBError *
 void _interop_RoutingStrategySetAllowedVehicleTypes(void *strat, uint32_t func_class, uint32_t types, GBError *error, char **message)
 {
 	STRAT(strat);
-	if (func_class < 1 || func_class > 5) {
-		gb_fail(error, message, GB_InvalidArgument, "function class %u is not 1 to 5", func_class);
+	if (func_class < 1 || func_class > 6) {
+		gb_fail(error, message, GB_InvalidArgument, "function class %u is not 1 to 6", func_class);
 		return;
 	}
 	s->allowed_types[func_class] = types;
@@ -1244,8 +1244,8 @@ void _interop_RoutingStrategySetAllowedVehicleTypes(void *strat, uint32_t func_c
 void _interop_RoutingStrategyGetAllowedVehicleTypes(void *strat, uint32_t func_class, uint32_t *types, GBError *error, char **message)
 {
 	STRAT(strat);
-	if (func_class < 1 || func_class > 5) {
-		gb_fail(error, message, GB_InvalidArgument, "function class %u is not 1 to 5", func_class);
+	if (func_class < 1 || func_class > 6) {
+		gb_fail(error, message, GB_InvalidArgument, "function class %u is not 1 to 6", func_class);
 		return;
 	}
 	*types = s->allowed_types[func_class];
