@@ -8,7 +8,8 @@
 // anything else is answered 401. The answers come from the street tables
 // of its data sets (data/geostream/<name>/streets.txt, in the libgeobase stand-in's format):
 // settings, the reverse geocode (the nearest street, the number on that side of it) and a route's
-// time and distance (the quickest way over the streets). Other methods answer an RPC error.
+// time and distance (the quickest way over the streets); FleetServer.GeoStream.Query.cs answers
+// the methods whose answers are GeoBase's own objects. Other methods answer an RPC error.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,7 +53,7 @@ namespace Zennetia.FleetServer
             try
             {
                 JObject call;
-                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) call = ResolveDefines(JToken.Parse(reader.ReadToEnd()));
+                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) call = ResolveDefines(ParseJson(reader.ReadToEnd()));
                 var token = request.Cookies["a"]?.Value ?? request.QueryString["a"];
                 if ((string)call["method"] != "Test" && !IsGeoStreamToken(token, request.RemoteEndPoint.Address))
                     status = 401;
@@ -68,7 +69,7 @@ namespace Zennetia.FleetServer
             response.StatusCode = status;
             if (body != null)
             {
-                var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+                var bytes = Encoding.UTF8.GetBytes(WriteJson(JoinDocuments(body)));
                 if ((request.Headers["Accept-Encoding"] ?? "").Contains("gzip"))
                 {
                     var zipped = new MemoryStream();
@@ -184,6 +185,7 @@ namespace Zennetia.FleetServer
                 case "geocoder/ReverseGeoCode": return ReverseGeoCode(tables, Point(args[0]));
                 case "route/GetTimeAndDistanceStateless": return TimeAndDistance(tables, (JObject)args[0], (int)args[1]);
             }
+            if (TryGeoBase(target.ToLowerInvariant(), method, args, names[0], out var answer)) return answer;
             throw new MissingMethodException($"GeoStream has no {method} in {target}.ashx.");
         }
 

@@ -1,3 +1,4 @@
+using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
 
 namespace Zennetia.GeoBase.Routing
@@ -6,6 +7,7 @@ namespace Zennetia.GeoBase.Routing
 	/// A distance given in radians, read in the main unit of a unit system: kilometres for
 	/// Metric, miles for the imperial systems and metres when the system is unknown.
 	/// </summary>
+	[JSONSerializable]
 	public struct DistanceValue
 	{
 		public DistanceValue(double radians, UnitSystem units)
@@ -15,8 +17,10 @@ namespace Zennetia.GeoBase.Routing
 			Value = MathUtil.DistToUnits(radians, FindPrimaryDistanceUnit(units));
 		}
 
+		[Serialize]
 		public double Value { get; private set; }
 
+		[Serialize]
 		public UnitSystem Units { get; private set; }
 
 		public static DistanceUnit FindPrimaryDistanceUnit(UnitSystem units)

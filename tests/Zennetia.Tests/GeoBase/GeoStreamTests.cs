@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -11,7 +12,9 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.GeoStream.Authentication;
 using Zennetia.GeoBase.GeoStream.Server;
+using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
 
@@ -129,12 +132,62 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void G17_RemoteDataQueriesAreAnsweredFromTheServersStreets()
+		{
+			var servers = Servers(Token(), null, _server.Url);
+			// What RemoteDataQuery sends for DataQuery.QueryStreets, Street.Links and DataQuery.QuerySpeedLimit.
+			var box = new BoundingBox(new LatLon(40.0020, -104.9974));
+			box.Inflate(0.0002);
+			var streets = ((object[])Call(servers, "DataQuery.ashx", "QueryStreets", box, StreetType.ALL)).Cast<Street>().ToArray();
+			Assert.Equal(new[] { "2nd Ave", "Oak St" }, streets.Select(s => s.Name[0]).Distinct().OrderBy(n => n));
+			var oak = streets.First(s => s.Name[0] == "Oak St");
+			Assert.NotEmpty(((object[])Call(servers, "DataQuery.ashx", "QueryStreetLinks", oak.Points)).Cast<StreetLink>());
+
+			var limit = (SpeedLimit)Call(servers, "DataQuery.ashx", "QuerySpeedLimit", new LatLon(40.00002, -104.9987), double.MaxValue, new VehicleSpec(), "2024-05-01T12:00:00Z");
+			Assert.Equal((30, SpeedUnit.MilesPerHour, SpeedLimitSource.Posted), (limit.Speed.Value, limit.Speed.Units, limit.Source));
+		}
+
+		[Fact]
+		public void G17_ARemoteForwardGeocodeAndItsSuggestionsComeFromTheServersStreets()
+		{
+			var servers = Servers(Token(), null, _server.Url);
+			var args = new OneLineGeoCodeArgs { OneLineAddress = "150 Main St, Testville, CO", Country = Country.USA, MaxResults = 5 };
+			var found = (GeocodeAddress)((object[])Call(servers, "Geocoder.ashx", "GeoCode", args))[0];
+			Assert.Equal(("Main St", 150, "80301"), (found.Street, found.Number, found.PostalCode));
+			Assert.Equal(-104.9987, found.Intersection.Lon, 4);
+
+			var typed = new AutocompleteGeocoderArgs("Mai", Country.USA, LatLon.Empty, TimeSpan.Zero);
+			var result = (AutocompleteGeocoderResult)Call(servers, "autocompletegeocoder.ashx", "Geocode", typed);
+			var main = Assert.Single(result.Suggestions);
+			Assert.Equal(("Main St", "80301"), (main.Name, main.PostCode));
+		}
+
+		[Fact]
+		public void G17_RemoteDirectionsNameTheStreetsAndTurnsOfTheServersRoute()
+		{
+			var servers = Servers(Token(), null, _server.Url);
+			var route = new RemoteRoute { DisableValidationOnAddStop = true };
+			route.Start = new RouteStop(new LatLon(40.0001, -104.9985)) { Description = "Depot" };
+			route.End = new RouteStop(new LatLon(40.0041, -104.9985)) { Description = "Customer" };
+			// What RemoteRoute.GetDirections sends: the route and the units.
+			var directions = (Directions)Call(servers, "Route.ashx", "GetDirectionsStateless", route, (UnitSystem?)UnitSystem.Metric);
+			Assert.Equal(new[]
+			{
+				"Depart from Depot heading east on Main St",
+				"Turn left onto 2nd Ave",
+				"At the end of 2nd Ave, turn left onto Pine St",
+				"Arrive at Customer"
+			}, directions.Cast<Direction>().Select(d => d.Instructions).ToArray());
+			Assert.Equal(UnitSystem.Metric, directions.Units);
+		}
+
+		[Fact]
 		public void AnErrorOfTheRemoteMethodIsThrownAsAGeoStreamRpcException()
 		{
 			var servers = Servers(Token(), null, _server.Url);
-			var e = Assert.Throws<GeoStreamRPCException>(() => Call(servers, "Route.ashx", "GetDirectionsStateless", "not a route"));
+			var e = Assert.Throws<GeoStreamRPCException>(() => Call(servers, "Route.ashx", "GetPathStateless", "not a route"));
 			var server = Assert.IsType<ServerException>(e.InnerException);
-			Assert.Contains("GetDirectionsStateless", server.Message);
+			Assert.Contains("GetPathStateless", server.Message);
 		}
 
 		[Fact]
