@@ -136,19 +136,45 @@ namespace Zennetia.GeoBase
 		internal static StreetNumberLocation GetPointAlongLinkFromNumber(FeatureInfo street, int number, string streetNumberFull,
 			out string matchedStreetNumber, out int linkIndex)
 		{
-			throw new NotImplementedException("issue 9");
+			const int matchBufferLength = 64;
+			var location = new StreetNumberLocation();
+			linkIndex = -1;
+			IntPtr matched = GBMarshal.AllocHGlobal(matchBufferLength);
+			try
+			{
+				System.Runtime.InteropServices.Marshal.WriteByte(matched, 0);
+				GeoCoderInterop.internalManagedGetPointFromNum(street, number, streetNumberFull ?? string.Empty, matched, matchBufferLength,
+					ref location.Display, ref location.Intersection, ref linkIndex);
+				matchedStreetNumber = location.Display.IsValid ? StringUtil.UTF8PtrToString(matched) : null;
+			}
+			finally
+			{
+				GBMarshal.FreeHGlobal(matched);
+			}
+			return location;
 		}
 
 		/// <summary>The points of a street, with its flags.</summary>
 		internal static LatLon[] QueryStreetPoints(FeatureInfo street, out int streetFlags, out bool isRoundabout)
 		{
-			throw new NotImplementedException("issue 9");
+			Street found = QueryStreet(street);
+			streetFlags = found.Flags;
+			isRoundabout = (found.Flags & 0x80) != 0;
+			return found.Points;
 		}
 
 		/// <summary>The end points of a street's links.</summary>
-		internal static LatLon[] QueryLinkEnds(FeatureInfo street)
+		internal static unsafe LatLon[] QueryLinkEnds(FeatureInfo street)
 		{
-			throw new NotImplementedException("issue 9");
+			NativeLineString* ends = GBInterop.GeoBaseLookupLinkEnds(street);
+			try
+			{
+				return ReadPoints(ends);
+			}
+			finally
+			{
+				GBInterop.GeoBaseFreeLinkEndsResult(new IntPtr(ends));
+			}
 		}
 
 		internal static BinaryHeader GetPointAddressBinaryHeader()

@@ -46,19 +46,72 @@ namespace Zennetia.GeoBase
 		/// <summary>The regions with one name joined into one region each.</summary>
 		internal static RegionData[] Combine(RegionData[] regions, Func<bool> searchNeighbouringRegions)
 		{
-			throw new NotImplementedException("issue 9");
+			var combined = new List<RegionData>();
+			var byName = new Dictionary<string, RegionData>();
+			foreach (var region in regions)
+			{
+				RegionData joined;
+				if (!byName.TryGetValue(region.Name, out joined))
+				{
+					byName[region.Name] = joined = new RegionData(region._element, searchNeighbouringRegions);
+					combined.Add(joined);
+				}
+				foreach (var elements in region.regionsRepresented)
+					foreach (var element in elements.Value)
+						joined.Add(element);
+			}
+			return combined.ToArray();
 		}
 
-		/// <summary>The region and the regions it lies in, by level.</summary>
+		/// <summary>Adds an element carrying the region, once.</summary>
+		void Add(RegionElement element)
+		{
+			List<RegionElement> elements;
+			if (!regionsRepresented.TryGetValue(element.Owner, out elements))
+				regionsRepresented[element.Owner] = elements = new List<RegionElement>();
+			if (!elements.Contains(element))
+				elements.Add(element);
+		}
+
+		/// <summary>The regions the region lies in and the region, from the top level down.</summary>
 		internal RegionData[] GetWholeSet()
 		{
-			throw new NotImplementedException("issue 9");
+			var set = new List<RegionData>();
+			for (var region = this; region != null; region = region.Parent())
+				set.Insert(0, region);
+			return set.ToArray();
+		}
+
+		/// <summary>The region the elements lie in, or null at the top.</summary>
+		RegionData Parent()
+		{
+			RegionData parent = null;
+			foreach (var elements in regionsRepresented.Values)
+				foreach (var element in elements)
+				{
+					var up = element.Parent;
+					if (up == null)
+						continue;
+					if (parent == null)
+						parent = new RegionData(up, _searchNeighbouringRegions);
+					else
+						parent.Add(up);
+				}
+			return parent;
 		}
 
 		/// <summary>The streets of the region the name matches, added to streets.</summary>
 		internal SearchResult GetStreets(string streetName, int limit, RequestContext.Token token, List<DDGCStreetData> streets)
 		{
-			throw new NotImplementedException("issue 9");
+			var result = SearchResult.SearchCompleted;
+			foreach (var elements in regionsRepresented)
+			{
+				var found = elements.Key.ExtractStreetsFromRID(streetName, limit, token, streets, elements.Value, null, false, null,
+					_searchNeighbouringRegions());
+				if (found != SearchResult.SearchCompleted)
+					result = found;
+			}
+			return result;
 		}
 
 		/// <summary>By name, in ordinal order.</summary>

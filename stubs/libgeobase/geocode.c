@@ -1140,3 +1140,70 @@ const char *_interop_GeoBaseGetCityState(int file_no, int fakezip, const char **
 	}
 	return NULL;
 }
+
+/* ---- a street's number and link ends (the autocomplete and drill-down street data) ---- */
+
+static const gb_link *street_link(gb_feature_info fi, GBError *error, char **message)
+{
+	gb_repos *r = gb_repos_find(fi.file);
+	const gb_link *l = r && r->table ? gb_table_link_by_id(r->table, fi.offset) : NULL;
+
+	if (!l)
+		gb_fail(error, message, GB_InvalidArgument, "no street %u in repository %u", fi.offset, fi.file);
+	return l;
+}
+
+/* Where house number `number` lies on the street (a link): *result 8 m beside it on the side
+ * whose range holds it, *intersection on it, *linkIndex its link (0), the number as text in
+ * matched. Left untouched when neither side holds it. */
+void _interop_internalManagedGetPointFromNum(gb_feature_info fi, int number, const char *full, char *matched,
+	int matchLen, gb_latlon *result, gb_latlon *intersection, int *linkIndex, GBError *error, char **message)
+{
+	const gb_link *l;
+	int left;
+	gb_range g;
+	gb_point on, beside;
+
+	gb_ok(error, message);
+	(void)full;
+	if (!(l = street_link(fi, error, message)))
+		return;
+	left = range_holds(l->left, number);
+	if (!left && !range_holds(l->right, number))
+		return;
+	g = left ? l->left : l->right;
+	point_along(l, (g.last != g.first ? (double)(number - g.first) / (g.last - g.first) : 0.5) * link_length(l),
+		left ? DISPLAY_OFFSET_M : -DISPLAY_OFFSET_M, &on, &beside);
+	*result = gb_latlon_from_point(beside);
+	*intersection = gb_latlon_from_point(on);
+	*linkIndex = 0;
+	if (matched && matchLen > 0)
+		snprintf(matched, (size_t)matchLen, "%d", number);
+}
+
+/* The ends of the street's links: its one link's from- and to-node. */
+gb_native_line_string *_interop_GeoBaseLookupLinkEnds(gb_feature_info fi, GBError *error, char **message)
+{
+	const gb_link *l;
+	gb_native_line_string *ends;
+
+	gb_ok(error, message);
+	if (!(l = street_link(fi, error, message)))
+		return NULL;
+	ends = malloc(sizeof *ends + 2 * sizeof(gb_latlon));
+	if (!ends) {
+		gb_fail(error, message, GB_OutOfMemory, "out of memory");
+		return NULL;
+	}
+	ends->points = (gb_latlon *)(ends + 1);
+	ends->points[0] = gb_latlon_from_point(l->shape[0]);
+	ends->points[1] = gb_latlon_from_point(l->shape[l->nshape - 1]);
+	ends->num_points = 2;
+	return ends;
+}
+
+void _interop_GeoBaseFreeLinkEndsResult(gb_native_line_string *ends, GBError *error, char **message)
+{
+	gb_ok(error, message);
+	free(ends);
+}
