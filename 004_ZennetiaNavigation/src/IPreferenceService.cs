@@ -109,6 +109,8 @@ namespace Zennetia.Navigation
         double VehicleWeight { get; set; }
         int ResumeDestinationId { get; }
         string ResumeDestinationJobId { get; }
+        void SaveDestination(int navSiteId, string jobId = "");
+        void ClearDestination();
         bool EnableRouteStatusReporting { get; set; }
         bool ShouldUseAlternateNavMonUrl { get; set; }
         string AlternateNavMonAuthToken { get; set; }

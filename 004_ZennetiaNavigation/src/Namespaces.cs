@@ -39,3 +39,26 @@ namespace Zennetia.GeoBase.Serialization { }
 namespace Zennetia.Navigation.Util.Compatibility { }
 namespace Zennetia.Navigation.Ui.Views { }
 namespace ZennetiaRoadDataStreamingService.MapDataManager { }
+// Imported by the map, guidance and search files; types join them as their classes come.
+namespace Zennetia.Navigation.Common { }
+namespace Zennetia.Navigation.PointToPointRoad { }
+namespace Zennetia.Navigation.Controls.Views { }
+namespace Zennetia.Navigation.Styles { }
+namespace Zennetia.Navigation.Gen { }
+namespace Zennetia.Navigation.Manager { }
+namespace Zennetia.Navigation.Colors.Palettes { }
+namespace Zennetia.Navigation.Mapping.Event { }
+namespace Zennetia.GeoBase.Event { }
+namespace Zennetia.GeoBase.InternalAPI.Searching { }
+namespace Zennetia.Navigation.Event.Diagnostics { }
+namespace Zennetia.Navigation.Helpers.Mixpanel { }
+namespace Zennetia.Navigation.Moles { }
+namespace Zennetia.Navigation.Parsing { }
+namespace Zennetia.Navigation.Localisation { }
+namespace Zennetia.Navigation.AppEvents { }
+namespace Zennetia.Navigation.Comms.Http { }
+namespace Zennetia.Navigation.Extensions { }
+namespace Zennetia.Navigation.Extensions.Log { }
+// A utility library the SVG code imports; nothing of it is used there.
+namespace Mirabex.Util { }
+namespace Zennetia.Navigation.NavigationDisplay { }

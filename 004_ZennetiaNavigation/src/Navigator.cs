@@ -74,7 +74,7 @@ namespace Zennetia.Navigation {
             get { return _arrivalMetres; }
             set {
                 _arrivalMetres = value;
-                _arrivalRadians = MathUtil.UnitsToRadians(_arrivalMetres, DistanceUnit.Meters);
+                _arrivalRadians = MathUtil.UnitsToRadians(_arrivalMetres, DistanceUnit.METERS);
             }
         }
 
@@ -344,7 +344,7 @@ namespace Zennetia.Navigation {
                     if (_gps != null)
                     {
                         // set the initial position before subscribing to update events, if it is usable at the moment.
-                        if (isGoodPosition && position.location.IsValid && position.units != SpeedUnit.Undefined)
+                        if (isGoodPosition && position.location.IsValid && position.units != SpeedUnit.Unknown)
                         {
                             _location = position.location;
                             _heading = position.heading;
@@ -496,8 +496,8 @@ namespace Zennetia.Navigation {
         public void SetDeviationThreshold(DistanceUnit unit, double unalignedAmount, double alignedAmount)
         {
             _vehicleRoutePointConfiguration = new VehicleRoutePointConfiguration(
-                    MathUtil.ConvertUnits(unalignedAmount, unit, DistanceUnit.Meters), 
-                    MathUtil.ConvertUnits(alignedAmount, unit, DistanceUnit.Meters));
+                    MathUtil.ConvertUnits(unalignedAmount, unit, DistanceUnit.METERS), 
+                    MathUtil.ConvertUnits(alignedAmount, unit, DistanceUnit.METERS));
             _vehiclePositionConfiguration = new VehiclePositionConfiguration(_vehicleRoutePointConfiguration.UnalignedDeviationMeters);
             _vehiclePosition = new VehiclePosition(_vehiclePosition.Position, _vehiclePositionConfiguration);
         }
@@ -659,7 +659,7 @@ namespace Zennetia.Navigation {
             _secondsRemaining = 0;
             _currentNavEvent = null;
             _nextNavEvent = null;
-            var notificationMap = new HashSet<NotificationDelegate>();
+            var notificationMap = new System.Collections.Generic.HashSet<NotificationDelegate>();
             foreach (var n in _notifications)
             {
                 if (!notificationMap.Contains(n.Handler) && n.ShouldRaiseMapFollow(_vehiclePosition.Position, _location))
@@ -672,7 +672,7 @@ namespace Zennetia.Navigation {
 
         public double GetTotalDistanceRemaining(DistanceUnit unit)
         {
-            return MathUtil.ConvertUnits(_radiansRemaining, DistanceUnit.RadiansLatitude, unit);
+            return MathUtil.ConvertUnits(_radiansRemaining, DistanceUnit.RADIANS, unit);
         }
 
         /// <summary>
@@ -843,7 +843,7 @@ namespace Zennetia.Navigation {
             }
             if (result != null)
             {
-                result.Distance = MathUtil.ConvertUnits(navDirection.Distance.Value, DistanceUnit.Meters, DistanceUnit.RadiansLatitude);
+                result.Distance = MathUtil.ConvertUnits(navDirection.Distance.Value, DistanceUnit.METERS, DistanceUnit.RADIANS);
                 result.Time = navDirection.Time;
             }
             return result;
@@ -900,7 +900,7 @@ namespace Zennetia.Navigation {
             LatLon lastPoint = _points[0];
             for (var i = 0; i < _points.Length; i++)
             {
-                distance += lastPoint.DistanceTo(_points[i], DistanceUnit.Meters);
+                distance += lastPoint.DistanceTo(_points[i], DistanceUnit.METERS);
                 _pointToPointTimeAndDistanceInfomation.Add(new Pair<double, double>(_pointToPointTimes[i], distance));
                 lastPoint = _points[i];
             }
@@ -971,7 +971,7 @@ namespace Zennetia.Navigation {
                     _timeDetectedInArrivalYard = DateTime.MaxValue;
                 }
                 
-                var distanceToDestination = vehiclePosition.Position.location.DistanceTo(_destination.Location, DistanceUnit.Meters);
+                var distanceToDestination = vehiclePosition.Position.location.DistanceTo(_destination.Location, DistanceUnit.METERS);
                 // Inside the destination yard and within three times the arrival distance (60 m at
                 // the default), reroute checks are skipped so driving around the yard does not
                 // trigger new routes. Outside that radius the yard does not stop them.
@@ -1067,7 +1067,7 @@ namespace Zennetia.Navigation {
                 {
                     var position = vehiclePosition.Position;
                     isVeryFarToPreviousVehiclePosition = position.location.DistanceTo(previousVehiclePosition.Position.location,
-                        DistanceUnit.Meters) > _arrivalMetres * 2;
+                        DistanceUnit.METERS) > _arrivalMetres * 2;
                 }
                 // Perform DB I/O on a background thread to free main UI thread
                 Task.Factory.StartNew(() =>
@@ -1210,7 +1210,7 @@ namespace Zennetia.Navigation {
         private DateTime _timeDetectedInArrivalYard = DateTime.MaxValue;
         private int _countSampledDetectedInArrivalYard;
         private double _arrivalMetres = 20;
-        private double _arrivalRadians = MathUtil.UnitsToRadians(20, DistanceUnit.Meters);
+        private double _arrivalRadians = MathUtil.UnitsToRadians(20, DistanceUnit.METERS);
         private NavigationStop _departure = new NavigationStop();
         private List<Pair<double, double>> _pointToPointTimeAndDistanceInfomation = new List<Pair<double, double>>();
 
@@ -1228,7 +1228,7 @@ namespace Zennetia.Navigation {
             if (_radiansRemaining <= _arrivalRadians ||
                 (isInsideYard 
                  &&((DateTime.UtcNow - _timeDetectedInArrivalYard).TotalSeconds >= 30
-                        ||_vehiclePosition.Position.location.QuickDistanceTo(_destination.Location, DistanceUnit.Meters) <= distanceThresh)))
+                        ||_vehiclePosition.Position.location.QuickDistanceTo(_destination.Location, DistanceUnit.METERS) <= distanceThresh)))
             {
                 var destination = Destination.RouteStop;
                 Zennetia.Navigation.Logging.Logger.Debug("Arrived");
@@ -1292,7 +1292,7 @@ namespace Zennetia.Navigation {
             var position = Position;
             if (position.speed > 0)
             {
-                double distanceToPoint = position.location.DistanceTo(_points[pointIndex], DistanceUnit.Meters);
+                double distanceToPoint = position.location.DistanceTo(_points[pointIndex], DistanceUnit.METERS);
                 double arrivalToPoint = distanceToPoint / MathUtil.ConvertUnits(position.speed, position.units, SpeedUnit.MilesPerHour);
                 if (arrivalToPoint < arrivalSeconds)
                 {
@@ -1311,7 +1311,7 @@ namespace Zennetia.Navigation {
         {
             return MathUtil.UnitsToRadians(
                 (long) _pointToPointTimeAndDistanceInfomation[pointTimeAndDistanceIndex].second - _distanceFromStart,
-                DistanceUnit.Meters);
+                DistanceUnit.METERS);
         }
 
         /// <summary>
@@ -1325,8 +1325,8 @@ namespace Zennetia.Navigation {
         {
             var lastPoint = _points[lastPointToPointDistanceAndTimeIndex];
             var nextPoint = _points[lastPointToPointDistanceAndTimeIndex + 1];
-            var distanceToLastPoint = location.DistanceTo(lastPoint, DistanceUnit.Meters);
-            var distanceToNextPoint = location.DistanceTo(nextPoint, DistanceUnit.Meters);
+            var distanceToLastPoint = location.DistanceTo(lastPoint, DistanceUnit.METERS);
+            var distanceToNextPoint = location.DistanceTo(nextPoint, DistanceUnit.METERS);
             if (distanceToLastPoint + distanceToNextPoint >= double.Epsilon)
             {
                 return distanceToLastPoint /(distanceToLastPoint + distanceToNextPoint);
@@ -1381,7 +1381,7 @@ namespace Zennetia.Navigation {
             {
                 //calculate the distance between the current location and previous reroute location
                 var previousLocation = lastOORVehiclePosition.Position;
-                double distanceSinceLastReroute = previousLocation.location.DistanceTo(VehiclePosition.Position.location, DistanceUnit.Meters);
+                double distanceSinceLastReroute = previousLocation.location.DistanceTo(VehiclePosition.Position.location, DistanceUnit.METERS);
                 isNearToPreviousRerouteLocation = distanceSinceLastReroute < DeviationGraceDistance;
 
             }
@@ -1435,7 +1435,7 @@ namespace Zennetia.Navigation {
             {
                 return;
             }
-            var notificationMap = new HashSet<NotificationDelegate>();
+            var notificationMap = new System.Collections.Generic.HashSet<NotificationDelegate>();
             foreach(var n in _notifications)
             {
                 if (!notificationMap.Contains(n.Handler) 
@@ -1709,7 +1709,7 @@ namespace Zennetia.Navigation {
                 var lastHighway = "";
                 for (var i = 0; i < directions.Count; i++)
                 {
-                    Direction dir = directions[i];
+                    Direction dir = (Direction)directions[i];
                     Country curCountry = country;
                     var movement = dir as Movement;
                     if (movement != null)
@@ -1733,7 +1733,7 @@ namespace Zennetia.Navigation {
                             continue;
                         }
 
-                        nextDirection = directions[j];
+                        nextDirection = (Direction)directions[j];
                         break;
                     }
 
@@ -1743,7 +1743,7 @@ namespace Zennetia.Navigation {
                     {
                         var nameChangeMovement = nextDirection as Movement;
                         if (nameChangeMovement != null
-                            && (nameChangeMovement.MovementType & MovementType.Continue) != 0)
+                            && (nameChangeMovement.MovementType & (MovementType.Left | MovementType.Right | MovementType.UTurn)) == 0)
                         {
                             continue;
                         }
@@ -1757,7 +1757,7 @@ namespace Zennetia.Navigation {
                         // Looks for a turn between the previous step's point and this one. When
                         // its side matches the movement's own left/right bit, the movement is
                         // moved to that point. Otherwise a separate turn step is inserted there.
-                        if (movementA != null && (movementA.MovementType & MovementType.NameChange) != MovementType.NameChange)
+                        if (movementA != null && !(dir is NameChangeNote))
                         {
                             if (DirectionsUtil.FindMissingTurnPoint(routePoints, lastPointIndex, indexOfDirectionPoint, out var indexMissingTurnPoint)
                                 && indexMissingTurnPoint > 0 && indexMissingTurnPoint != lastPointIndex)
@@ -1854,7 +1854,7 @@ namespace Zennetia.Navigation {
                             var subPoints = routePoints.ToImmutableList().GetRange(lastPointIndex, indexOfDirectionPoint - lastPointIndex + 1).ToArray();
                             var turnType = DirectionsUtil.GetTurnTypeStingAtPoint(routePoints, indexOfDirectionPoint);
                             var rslinks = new List<NavRouteSectionLink>();
-                            directionInstructions = $"{_messagesBundle.GetString("TTSAnnouncements", "gb_merge_onto")} Eastern Ave";
+                            directionInstructions = $"{_messagesBundle.GetString("TTSAnnouncements", "gb_merge_onto", null)} Eastern Ave";
                             var navDirectionInserted = new NavDirection(curCountry, directionInstructions, dir.HeadingString,
                                 directionInstructions, CalculateDistance(subPoints), dir.Duration, dir
                         .Time,
@@ -1876,7 +1876,7 @@ namespace Zennetia.Navigation {
                         if (Points[indexOfDirectionPoint] == new LatLon("25.7732098265415, -80.3868295482892"))
                         {
                             if (dir is Movement movement1 && (movement1.MovementType & MovementType.Right) == MovementType.Right
-                                && (movement1.MovementType & MovementType.Ramp) == MovementType.Ramp)
+                                && movement1 is RampMovement)
                             {
                                 var insertedLastPointIndex = indexOfDirectionPoint;
                                 var targetPoint = new LatLon("25.761490,-80.386390");
@@ -1889,7 +1889,7 @@ namespace Zennetia.Navigation {
                                 }
                                 if (insertedLastPointIndex < this.Points.Count())
                                 {
-                                    string directionInstructions = $"{_messagesBundle.GetString("TTSAnnouncements", "gb_merge_onto")} US-41 W / SW 8th St";
+                                    string directionInstructions = $"{_messagesBundle.GetString("TTSAnnouncements", "gb_merge_onto", null)} US-41 W / SW 8th St";
                                     lastPointIndex = indexOfDirectionPoint;
                                     indexOfDirectionPoint = insertedLastPointIndex;
                                     var subPoints = routePoints.ToImmutableList().GetRange(lastPointIndex, indexOfDirectionPoint - lastPointIndex + 1).ToArray();
@@ -1912,7 +1912,7 @@ namespace Zennetia.Navigation {
                 _directionSteps = updatedSteps;
                 // Directions here is the new route, because the setter assigns _directions before
                 // calling this.
-                _navDirections = new NavDirections(Directions.Remote, _directionSteps.Select(x => x.NavDirection).ToList(), routePoints, totalDistanceRadians, DistanceUnit.RadiansLatitude, totalTime);
+                _navDirections = new NavDirections(Directions.Remote, _directionSteps.Select(x => x.NavDirection).ToList(), routePoints, totalDistanceRadians, DistanceUnit.RADIANS, totalTime);
             }
             else
             {
@@ -2033,8 +2033,8 @@ namespace Zennetia.Navigation {
             if (distance.Value >= ThresholdMetersLongRouteSegment
                 && !direction.IsArrival && !string.IsNullOrWhiteSpace(currentStreet))
             {
-                var newTts = _messagesBundle.GetString("Directions", "gb_continue_on");
-                var prefixTtsThen = _messagesBundle.GetString("Directions", "gb_then");
+                var newTts = _messagesBundle.GetString("Directions", "gb_continue_on", null);
+                var prefixTtsThen = _messagesBundle.GetString("Directions", "gb_then", null);
                 newTts = $"{newTts} {RetrieveAbbrStreetName(currentStreet)}";
                 var position = directionInstructions.IndexOf(",");
                 string playText1;
@@ -2174,7 +2174,7 @@ namespace Zennetia.Navigation {
                 {
                     NavRouteSectionLink navrouteSectionLnk = null;
 
-                    uint rSPointIndex = direction.Dir.DrivingEventRouteSectionLinks[rsLinkIndex].PointIndex;
+                    uint rSPointIndex = (uint)direction.Dir.DrivingEventRouteSectionLinks[rsLinkIndex].PointIndex;
 
                     if (rsLinkIndex < (direction?.Dir?.DrivingEventRouteSectionLinks.Length - 1))
                     {
@@ -2204,7 +2204,7 @@ namespace Zennetia.Navigation {
             double rad = 0;
             for (int i = 0; i < points.Length - 1; i++)
             {
-                rad += points[i].DistanceTo(points[i + 1], DistanceUnit.RadiansLatitude);
+                rad += points[i].DistanceTo(points[i + 1], DistanceUnit.RADIANS);
             }
             return new DistanceValue(rad, UnitSystem.Metric);
         }
@@ -2216,7 +2216,7 @@ namespace Zennetia.Navigation {
             {
                 for (int i = Math.Max(0, startPoint); i < Math.Min(endPoint, points.Length - 1); ++i)
                 {
-                    result += points[i].DistanceTo(points[i + 1], DistanceUnit.Meters);
+                    result += points[i].DistanceTo(points[i + 1], DistanceUnit.METERS);
                 }
             }
             return result;
@@ -2241,7 +2241,7 @@ namespace Zennetia.Navigation {
                        && endPointIndex < _pointToPointTimeAndDistanceInfomation.Count)
             {
                 distance = _pointToPointTimeAndDistanceInfomation[endPointIndex].second - _pointToPointTimeAndDistanceInfomation[startPointIndex].second;
-                distance = MathUtil.ConvertUnits(distance, DistanceUnit.Meters, DistanceUnit.RadiansLatitude);
+                distance = MathUtil.ConvertUnits(distance, DistanceUnit.METERS, DistanceUnit.RADIANS);
             }
 
             return distance;
@@ -2283,7 +2283,7 @@ namespace Zennetia.Navigation {
 
         protected string GetTurnType(Movement movement)
         {
-            if((movement.MovementType & MovementType.EnterFreeway) != 0)
+            if((movement.MovementType & MovementType.JoinFreeway) != 0)
             {
                 return GetTurnTypeJoinFreeway(movement);
             }
@@ -2329,7 +2329,7 @@ namespace Zennetia.Navigation {
                 DirectionType type = navEvent.DirectionType;
                 if (!navEvent.Dir.IsDeparture
                     && type != DirectionType.Departure
-                    && type != DirectionType.Arrival)
+                    && type != DirectionType.Destination)
                 {
                     try
                     {

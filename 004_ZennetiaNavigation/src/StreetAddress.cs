@@ -34,7 +34,7 @@ namespace Zennetia.Navigation
 		public bool NeedsUpdate(VehiclePosition vehiclePosition)
 		{
 			return (vehiclePosition.Position.time - this.UpdateTime > _minRgcInterval) &&
-				   (vehiclePosition.Position.location.QuickDistanceTo(this.Location, DistanceUnit.Meters) > _minRgcDisplacementMeters);
+				   (vehiclePosition.Position.location.QuickDistanceTo(this.Location, DistanceUnit.METERS) > _minRgcDisplacementMeters);
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Zennetia.Navigation
 				// MaxDistance is given in feet, so the 500 m limit becomes about 1640 ft.
 				ReverseGeoCodeArgs rgcArgs = new ReverseGeoCodeArgs(loc)
 				{
-					MaxDistance = MathUtil.ConvertUnits(_maxStreetDistanceMeters, DistanceUnit.Meters, DistanceUnit.Feet),
+					MaxDistance = MathUtil.ConvertUnits(_maxStreetDistanceMeters, DistanceUnit.METERS, DistanceUnit.FEET),
 					CrossStreetDist = 0.0,
 					UseRoadWidth = true,
 					Global = false

@@ -39,7 +39,7 @@ namespace Zennetia.Navigation
 			for (int routeIndex = 1; routeIndex < _directionsPoints.Length; ++routeIndex)
 			{
 				double projection = 0;
-				double quickDist = MathUtil.QuickDistanceFromPointToLine(position.Position.location, _directionsPoints[routeIndex - 1], _directionsPoints[routeIndex], DistanceUnit.Meters, out projection);
+				double quickDist = MathUtil.QuickDistanceFromPointToLine(position.Position.location, _directionsPoints[routeIndex - 1], _directionsPoints[routeIndex], DistanceUnit.METERS, out projection);
 				double quickHeadingDist = Math.Abs(position.Position.heading - MathUtil.GetHeading(_directionsPoints[routeIndex - 1], _directionsPoints[routeIndex])) / 10.0;
 
 				// This is not an actual distance -- we will use this temporarily to determine the nearest route point.
@@ -91,7 +91,7 @@ namespace Zennetia.Navigation
 		private VehicleRoutePoint GetCandidate(VehiclePosition vehiclePosition, VehicleRoutePointConfiguration config, int previousPointIndex)
 		{
 			var pos = vehiclePosition.Position;
-			return new VehicleRoutePoint(pos.location.DistanceTo(_directionsPoints[previousPointIndex + 1], DistanceUnit.Meters), vehiclePosition.Position.location, 0, 0, 0, new LatLon[0], config) { LastPointIndex = previousPointIndex };
+			return new VehicleRoutePoint(pos.location.DistanceTo(_directionsPoints[previousPointIndex + 1], DistanceUnit.METERS), vehiclePosition.Position.location, 0, 0, 0, new LatLon[0], config) { LastPointIndex = previousPointIndex };
 		}
 
 		/// <summary>

@@ -30,7 +30,7 @@ namespace Zennetia.Navigation
 		public bool IsOffRoad(GeoCodeFull nearestRoad)
 		{
 			return nearestRoad == null ||
-				   (nearestRoad.Intersection.DistanceTo(this.Position.location, DistanceUnit.Meters) > _offRoadThresholdMeters);
+				   (nearestRoad.Intersection.DistanceTo(this.Position.location, DistanceUnit.METERS) > _offRoadThresholdMeters);
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace Zennetia.Navigation
 			int vehicleRouteSegment;
 			// vehicleRouteSegment is the index of the nearest segment in routeLine. It selects
 			// that segment's start and end points below.
-			this.DistanceFromVehicle = MathUtil.DistToUnits(MathUtil.Distance(routeLine, out vehicleRouteSegment, vehiclePosition.Position.location), DistanceUnit.Meters);
+			this.DistanceFromVehicle = MathUtil.DistToUnits(MathUtil.Distance(routeLine, out vehicleRouteSegment, vehiclePosition.Position.location), DistanceUnit.METERS);
 			this.RouteSegment = vehicleRouteSegment;
 
 			var start = routeLine[this.RouteSegment];

@@ -7,6 +7,16 @@ namespace Zennetia.Navigation.Comms
     /// </summary>
     public abstract class JsonDataType
     {
+        protected JsonDataType()
+        {
+        }
+
+        /// <summary>Filled from the JSON given.</summary>
+        protected JsonDataType(string json)
+        {
+            InitFromJson(json);
+        }
+
         /// <summary>Sets the members named in the JSON object; the others keep their values.</summary>
         protected void InitFromJson(string json)
         {

@@ -48,7 +48,7 @@ namespace Zennetia.Navigation.CustomerLocationSearch
                 {
                     try
                     {
-                        site = SiteUtility.FromJson(response.Json);
+                        site = Zennetia.Sites.Core.Serialization.SiteSerializer.FromJson(response.Json);
                     }
                    catch (Exception e)
                     {

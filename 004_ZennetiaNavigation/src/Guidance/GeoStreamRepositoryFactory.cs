@@ -3,7 +3,6 @@ using Zennetia.GeoBase.Repositories;
 using Zennetia.Navigation.Event;
 using Zennetia.Navigation.Logging;
 using Zennetia.Navigation.Util;
-using UnitsNet.Extensions.NumberToTimeSpan;
 
 namespace Zennetia.Navigation.Guidance
 {
@@ -12,7 +11,7 @@ namespace Zennetia.Navigation.Guidance
         /// <summary>
         /// Upper bound for building a repository; exceeding it fails the creation attempt.
         /// </summary>
-        private static readonly TimeSpan Timeout = 5.s();
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
 
         private readonly IEventBus _eventBus;
         private readonly ISynchronousTimeout _timeoutHelper;
@@ -38,9 +37,9 @@ namespace Zennetia.Navigation.Guidance
             var urls = new[] { proxy.Url };
             var repository = new GeoStreamRepository(
                 authToken: token,
-                authMode: GeoStreamRepository.AuthenticationMode.Header,
-                invalidTokenHandler: r => invalidTokenCallback(r.AuthToken),
-                urls: urls);
+                authMode: GeoStreamRepository.AuthenticationMode.Cookie,
+                invalidTokenCallback: r => invalidTokenCallback(r.AuthToken),
+                servers: urls);
             return repository;
         }
     }

@@ -8,7 +8,6 @@ using Zennetia.Navigation.Logging;
 using Zennetia.Navigation.Logging.Extensions;
 using Zennetia.Navigation.Types;
 using Zennetia.Navigation.Util;
-using UnitsNet.Extensions.NumberToTimeSpan;
 
 namespace Zennetia.Navigation.Guidance
 {
@@ -193,10 +192,10 @@ namespace Zennetia.Navigation.Guidance
                 else if (_timeoutCalculator.CanRequestTokenUpdate())
                 {
                     Logger.Log("Sending request to update driver settings.");
-                    var fetchSettings = new FetchDriverSettings(DriverSettingFetchType.Default);
+                    var fetchSettings = new Zennetia.Navigation.Event.FetchDriverSettings.FetchDriverSettings(DriverSettingFetchType.Default);
                     // The request times out after 10 seconds; HandleRequestTimeout matches it by
                     // request id.
-                    var requestInfo = _eventBus.Request(fetchSettings, 10.s(), this);
+                    var requestInfo = _eventBus.Request(fetchSettings, TimeSpan.FromSeconds(10), this);
                     _state = _state.InvalidateToken(requestInfo);
                 }
                 else
@@ -209,7 +208,7 @@ namespace Zennetia.Navigation.Guidance
             }
         }
 
-        private static readonly TimeSpan GeostreamRepositoryCreationTimeout = 15.s();
+        private static readonly TimeSpan GeostreamRepositoryCreationTimeout = TimeSpan.FromSeconds(15);
 
         private Option<object> CreateNewRepository(string authToken, string url)
         {
@@ -268,7 +267,7 @@ namespace Zennetia.Navigation.Guidance
         }
 
         [Zennetia.Navigation.Event.Handle]
-        public void WhenFetchDriverSettings(FetchDriverSettings.FetchDriverSettingsResponse e)
+        public void WhenFetchDriverSettings(Zennetia.Navigation.Event.FetchDriverSettings.FetchDriverSettingsResponse e)
         {
             lock (_lockObject)
             {
@@ -292,7 +291,7 @@ namespace Zennetia.Navigation.Guidance
                     }
                     else if (e.Error != null)
                     {
-                        e.Error.LogWarning("[GeoStreamRepositoryProxy] - Failed settings fetch.");
+                        Zennetia.Navigation.Logging.Extensions.LoggingExtensions.LogWarning(e.Error, "[GeoStreamRepositoryProxy] - Failed settings fetch.");
                         // A failed fetch is handled like a timeout, so the token stays invalid and
                         // a later Unwrap can ask again once the cooldown allows.
                         _state = _state.TokenRefreshTimedOut();
@@ -331,7 +330,7 @@ namespace Zennetia.Navigation.Guidance
         }
 
         [Zennetia.Navigation.Event.Handle]
-        public void WhenLoginCompleted(LoginComplete loginComplete)
+        public void WhenLoginCompleted(AuthServices.LoginResult loginComplete)
         {
             // Runs without taking the lock here; the work in RecreateRepository takes it itself.
             RecreateRepositoryIfApplicable();

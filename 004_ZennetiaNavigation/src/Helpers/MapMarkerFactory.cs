@@ -6,6 +6,8 @@ using Zennetia.Navigation.Guidance;
 using Zennetia.Navigation.Mapping;
 using Zennetia.Navigation.Views;
 using Zennetia.Sites.Core.Models;
+using IMap = Zennetia.Navigation.Mapping.IMap;
+using GBMap = Zennetia.GeoBase.IMap;
 
 namespace Zennetia.Navigation.Helpers
 {
@@ -40,7 +42,7 @@ namespace Zennetia.Navigation.Helpers
                 return new[] { TexturesFolder + "/poi_circle.png", iconImageName };
             }
 
-            if (navSite.CustomMarkerType != CustomMarkerType.None)
+            if (navSite.CustomMarkerType != CustomMarkerTypes.None)
             {
                 iconImageName = TexturesFolder + "/" + CustomMarkerUtil.GetMarkerIconName(navSite.CustomMarkerType);
                 //do not need background texture for these sites
@@ -83,7 +85,7 @@ namespace Zennetia.Navigation.Helpers
         {
             var iconImageName = string.Empty;
 
-            if (navSite.CustomMarkerType != CustomMarkerType.None)
+            if (navSite.CustomMarkerType != CustomMarkerTypes.None)
             {
                 iconImageName = TexturesFolder + "/" + CustomMarkerUtil.GetMarkerIconName(navSite.CustomMarkerType);
                 return iconImageName;
@@ -102,7 +104,7 @@ namespace Zennetia.Navigation.Helpers
 
         private static bool IsMarkerSite(NavSite navSite)
         {
-            return navSite.CustomMarkerType != CustomMarkerType.None;
+            return navSite.CustomMarkerType != CustomMarkerTypes.None;
         }
 
         /// <summary>
@@ -130,7 +132,7 @@ namespace Zennetia.Navigation.Helpers
                 texture = iconImageNames[iconImageNames.Length - 1];
             }
 
-            if (navSite.ShapeType != null && (navSite.ShapeType == YardShape.Parallelogram || navSite.ShapeType == YardShape.Polygon))
+            if (navSite.ShapeType != null && (navSite.ShapeType == YardShape.Polygon))
             {
                 if (navSite.Yard != null && navSite.Yard.Any())
                 {
@@ -166,7 +168,7 @@ namespace Zennetia.Navigation.Helpers
                                                 gates,
                                                 approachPoints,
                                                 departurePoints,
-                                                MathUtil.ConvertUnits((double)navSite.RadiusMeters, DistanceUnit.Meters, DistanceUnit.Miles),
+                                                MathUtil.ConvertUnits((double)navSite.RadiusMeters, DistanceUnit.METERS, DistanceUnit.MILES),
                                                 isDestination);
                 }
             }

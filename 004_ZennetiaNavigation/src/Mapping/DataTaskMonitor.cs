@@ -8,7 +8,7 @@ namespace Zennetia.Navigation.Mapping
     /// <summary>
     /// Watches map tile data tasks, posts their request status and logs telemetry.
     /// </summary>
-    public class DataTaskMonitor : IDataTaskMonitor, IDisposable
+    public class DataTaskMonitor : IDataTaskMonitor, IMapResourceMonitor, IDisposable
     {
         private readonly IEventBus _eventBus;
         private bool _isDisposed;
@@ -66,7 +66,7 @@ namespace Zennetia.Navigation.Mapping
                     else
                     {
                         // Mapbox SDK sometimes re-binds downloaded resources, current download gets cancelled.
-                        var downloadStatus = dataTask.Error.ToLower().Contains("cancelled") ? MapTileDownloadStatus.Cancelled : MapTileDownloadStatus.RetryAfterFailure;
+                        var downloadStatus = dataTask.Error.ToLower().Contains("cancelled") ? MapTileDownloadStatus.Cancelled : MapTileDownloadStatus.Failed;
                         MapTileTelemetry.OnDownloadMapTileCompleted(dataTask.Id, downloadStatus, 0);
                     }
                 }

@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Mapping;
+using Rectangle = Xamarin.Forms.Rectangle;
 
 namespace Zennetia.Navigation.Mapping
 {

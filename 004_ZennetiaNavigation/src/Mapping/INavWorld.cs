@@ -4,6 +4,7 @@ using Zennetia.GeoBase;
 using Zennetia.Navigation.Mapping.Annotations;
 using Xamarin.Forms;
 using LanguageExt;
+using Rectangle = Xamarin.Forms.Rectangle;
 
 namespace Zennetia.Navigation.Mapping
 {

@@ -7,6 +7,7 @@ namespace Zennetia.Navigation.Mapping
         /// </summary>
         Fast,
         Moderate,
+        Medium,
         Slow,
         VerySlow
     }

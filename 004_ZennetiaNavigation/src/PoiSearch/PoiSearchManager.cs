@@ -28,7 +28,7 @@ namespace Zennetia.Navigation.PoiSearch
         private const int CountSearchSources = 2;
         private const double DefaultPOISearchRadiusMiles = 30d;
         private const int DefaultPOISearchCountLimit = 15;
-        private const DistanceUnit DefaultPOISearchDistanctUnit = DistanceUnit.Miles;
+        private const DistanceUnit DefaultPOISearchDistanctUnit = DistanceUnit.MILES;
 
         private readonly IEventBus _eventBus;
         private object _lockRequests = new object();

@@ -193,7 +193,7 @@ namespace Zennetia.Navigation.RouteReporting
             // Only the newest position in the batch is compared, against the last published one,
             // with a 10 m threshold. Moving 6 m drops the whole batch, and the next batch is again
             // measured from the old reference point.
-            if (positions.Last().Location.DistanceTo(_lastReportedPosition, DistanceUnit.Meters) < _movingThreshold.Meters)
+            if (positions.Last().Location.DistanceTo(_lastReportedPosition, DistanceUnit.METERS) < _movingThreshold.Meters)
             {
                 Logger.Log("Vehicle hasn't moved. Ignoring this batch.");
                 return;

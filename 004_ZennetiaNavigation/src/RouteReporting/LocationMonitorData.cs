@@ -49,7 +49,7 @@ namespace Zennetia.Navigation.RouteReporting
         private uint ConvertSpeedToKmh(double rawValue, SpeedUnit inputUnit)
         {
             // The converted speed is truncated, so 59.9 km/h is reported as 59.
-            return (uint)MathUtil.ConvertUnits(rawValue, inputUnit, SpeedUnit.KilometresPerHour);
+            return (uint)MathUtil.ConvertUnits(rawValue, inputUnit, SpeedUnit.KilometersPerHour);
         }
     }
 }

@@ -1,3 +1,5 @@
+using RoutingSettings = Zennetia.Navigation.Settings.RouteSettingsData;
+
 namespace Zennetia.Navigation.Routing
 {
     public interface IRoutingSettingsService

@@ -1,5 +1,7 @@
 using Zennetia.GeoBase.Routing;
 
+using RoutingSettings = Zennetia.Navigation.Settings.RouteSettingsData;
+
 namespace Zennetia.Navigation.Routing
 {
     public interface IRoutingStrategyInfoFactory

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Zennetia.GeoBase.Routing;
 
+using RoutingSettings = Zennetia.Navigation.Settings.RouteSettingsData;
+
 namespace Zennetia.Navigation.Routing
 {
     public interface ITrafficConfiguration

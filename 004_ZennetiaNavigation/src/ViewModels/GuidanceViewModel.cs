@@ -19,12 +19,13 @@ using Zennetia.Navigation.Mapping;
 using Zennetia.Navigation.RouteReporting.NavMon;
 using Zennetia.Navigation.Settings;
 using Zennetia.Navigation.Util;
-using Zennetia.Navigation.ViewModels.Util;
+using Zennetia.Navigation.Util;
 using UnitsNet;
 using Xamarin.Forms;
 using static LanguageExt.Prelude;
+using LanguageExt.UnsafeValueAccess;
 using DistanceUnit = Zennetia.GeoBase.DistanceUnit;
-using Point = Zennetia.GeoBase.Point;
+using Point = Xamarin.Forms.Point;
 using SpeedUnit = Zennetia.GeoBase.SpeedUnit;
 
 namespace Zennetia.Navigation.ViewModels
@@ -211,8 +212,8 @@ namespace Zennetia.Navigation.ViewModels
             // The stored preference is an int cast back to GuidanceViewType and defaults to
             // MapView.
             var preferredGuidanceView =
-                (GuidanceViewType) Preferences.Get(Preferences.Guidance.PreferredGuidanceView, (int) GuidanceViewType.MapView); 
-            _isSilent = _preferenceService.Get(Preferences.Audio.IsMuted, false);
+                (GuidanceViewType) Preferences.Get(Preferences.PreferredGuidanceView, (int) GuidanceViewType.MapView); 
+            _isSilent = _preferenceService.Get<bool>(Preferences.IsMuted);
             _inSafetyGuidance = preferredGuidanceView == GuidanceViewType.SafetyView;
             this._translator = translator;
             _trafficManager = trafficManager;
@@ -236,10 +237,10 @@ namespace Zennetia.Navigation.ViewModels
             RepeatArrivalNotesCommand = new Command(RepeatArrivalNotes);
             // Enhanced turn alerts are created only when this setting is on. Any registration for
             // that type is removed from the bus first.
-            if (_preferenceService.Get("com.zennetia.navglobal.settings.EnhancedTurnNotifs", false))
+            if (_preferenceService.Get<bool>("com.zennetia.navglobal.settings.EnhancedTurnNotifs"))
             {
                 _eventBus.Unregister(typeof(EnhancedTurnNotificationAlerts));
-                _enhancedTurnNotificationAlerts = new EnhancedTurnNotificationAlerts(this, _eventBus, _preferenceService).Some();
+                _enhancedTurnNotificationAlerts = Some(new EnhancedTurnNotificationAlerts(this, _eventBus, _preferenceService));
             }
         }
 
@@ -378,7 +379,7 @@ namespace Zennetia.Navigation.ViewModels
                 }
                 else
                 { 
-                    var remainingDistanceCurrentMovement = CurrentEvent.GetRemainingDistance(DistanceUnit.Meters);
+                    var remainingDistanceCurrentMovement = CurrentEvent.GetRemainingDistance(DistanceUnit.METERS);
                     // A segment counts as long when its remaining distance is at least the
                     // preference threshold in meters. The flag is cleared first on every update,
                     // so an empty current movement leaves it false.
@@ -395,7 +396,7 @@ namespace Zennetia.Navigation.ViewModels
                         }
                     });
                     CurrentTurnIconName = GetTurnIconName(CurrentEvent, true);
-                    CurrentDistance = CurrentEvent.GetRemainingDistance(DistanceUnit.Kilometers);
+                    CurrentDistance = CurrentEvent.GetRemainingDistance(DistanceUnit.KILOMETERS);
                     CurrentStreet = MovementName(CurrentEvent, isLongRouteSegment);
                     // A departure gets the heading text appended after its street name.
                     CurrentStreet = ParseStreet(CurrentStreet,
@@ -414,7 +415,7 @@ namespace Zennetia.Navigation.ViewModels
                 else
                 {
                     NextTurnIconName = GetTurnIconName(NextEvent, true);
-                    NextDistance = NextEvent.GetRemainingDistance(DistanceUnit.Kilometers);
+                    NextDistance = NextEvent.GetRemainingDistance(DistanceUnit.KILOMETERS);
                     NextStreet = MovementName(NextEvent, false);
                     NextStreet = ParseStreet(NextStreet,
                         RoadNameFormatter.GetHighwayName(events.NextMovementEvent.Direction),
@@ -443,7 +444,7 @@ namespace Zennetia.Navigation.ViewModels
                     _trafficManager?.RouteSegmentChanged(
                         CurrentStreet,
                         NextStreet, 
-                        CurrentEvent.GetRemainingDistance(DistanceUnit.Meters),
+                        CurrentEvent.GetRemainingDistance(DistanceUnit.METERS),
                         CurrentEvent.RemainingTime
                     );
                 }
@@ -516,9 +517,9 @@ namespace Zennetia.Navigation.ViewModels
                     _solicitedSurveyManager?.OnRouteGenerated();
                     // Only the first address name is passed. The total distance is divided by 100
                     // before being passed to traffic.
-                    _trafficManager?.OnRouteGenerated(route.StartAddressGeocodeFull.Value.Address.Names[0],
-                        route.Destination.Value.Address, route.TotalDistance / 100, route.TotalTime,
-                        route.Diections.Value.Count);
+                    _trafficManager?.OnRouteGenerated(route.StartAddressGeocodeFull.ValueUnsafe().Address.Names[0],
+                        route.Destination.ValueUnsafe().Address, route.TotalDistance / 100, route.TotalTime,
+                        route.Diections.ValueUnsafe().Count);
                 }
             }, LogSeverity.Warning);
         }
@@ -588,14 +589,14 @@ namespace Zennetia.Navigation.ViewModels
                 CurrentDistance = status.CurrentDistanceRadians;
                 NextDistance = status.NextDistanceRadians;
                 GPSUpdate(new Orientation(status.VehicleStatus.Location, status.VehicleStatus.Heading));
-                var distanceRemainingInMeter = MathUtil.DistToUnits(DistanceRemaining, DistanceUnit.Meters);
+                var distanceRemainingInMeter = MathUtil.DistToUnits(DistanceRemaining, DistanceUnit.METERS);
                 
                 // On a long segment the street was first shown with the long-segment name; once
                 // the distance left drops to or below the threshold it switches back to the normal
                 // movement name.
                 if (_isInLongRouteSegement)
                 {
-                    var currentRadians = MathUtil.DistToUnits(CurrentDistance, DistanceUnit.Meters);
+                    var currentRadians = MathUtil.DistToUnits(CurrentDistance, DistanceUnit.METERS);
                     if (currentRadians <= _preferenceService.LongRouteSegementThresholdInMeters)
                     {
                         CurrentStreet = MovementName(CurrentEvent, false);
@@ -646,22 +647,22 @@ namespace Zennetia.Navigation.ViewModels
                         DetectApproachingManeuver(CurrentEvent, NextEvent);
                         
                         // A speed limit with unit None is sent as 0 rather than converted.
-                        double currentSpeedInMilesPerHour = status.VehicleStatus.SpeedLimitUnit == SpeedUnit.None ? 0 : 
-                            MathUtil.ConvertUnits(status.VehicleStatus.SpeedLimit, status.VehicleStatus.SpeedLimitUnit, SpeedUnit.Miles);
-                        double currentVehicleSpeedInMilePerHour = MathUtil.ConvertUnits(status.VehicleStatus.VehicleSpeed, status.VehicleStatus.VehicleSpeedUnit, SpeedUnit.Miles);
+                        double currentSpeedInMilesPerHour = status.VehicleStatus.SpeedLimitUnit == SpeedUnit.Unknown ? 0 : 
+                            MathUtil.ConvertUnits(status.VehicleStatus.SpeedLimit, status.VehicleStatus.SpeedLimitUnit, SpeedUnit.MilesPerHour);
+                        double currentVehicleSpeedInMilePerHour = MathUtil.ConvertUnits(status.VehicleStatus.VehicleSpeed, status.VehicleStatus.VehicleSpeedUnit, SpeedUnit.MilesPerHour);
                         
                         DistanceRemaining = status.EtaDistanceRadians;
                         CurrentDistance = status.CurrentDistanceRadians;
                         // DistanceRemaining and CurrentDistance are converted here as kilometers,
                         // while the satellite and long-segment checks above read the same values
                         // through MathUtil.DistToUnits.
-                        double distanceRemainingToDestinationInMeter = MathUtil.ConvertUnits(DistanceRemaining, DistanceUnit.Kilometers, DistanceUnit.Meters);
-                        double distanceRemainingToCurrentRoadInMeter = MathUtil.ConvertUnits(CurrentDistance, DistanceUnit.Kilometers, DistanceUnit.Meters);
+                        double distanceRemainingToDestinationInMeter = MathUtil.ConvertUnits(DistanceRemaining, DistanceUnit.KILOMETERS, DistanceUnit.METERS);
+                        double distanceRemainingToCurrentRoadInMeter = MathUtil.ConvertUnits(CurrentDistance, DistanceUnit.KILOMETERS, DistanceUnit.METERS);
                         double currentEventDistance = CurrentEvent.Direction.Distance.Value;
                         
                         _trafficManager?.UpdateStatus(currentSpeedInMilesPerHour, currentVehicleSpeedInMilePerHour, 
                             distanceRemainingToDestinationInMeter, status.EtaTime, currentEventDistance, 
-                            CurrentEvent.GetRemainingDistance(DistanceUnit.Meters), CurrentEvent.RemainingTime);
+                            CurrentEvent.GetRemainingDistance(DistanceUnit.METERS), CurrentEvent.RemainingTime);
                     }
                 }
             }, LogSeverity.Warning);
@@ -765,8 +766,8 @@ namespace Zennetia.Navigation.ViewModels
         {
             get { return _isSilent; }
             set {
-                SetProperty(ref _isSilent, value, Preferences.Audio.IsMuted, () => {
-                    _preferenceService.Set(Preferences.Audio.IsMuted, value);
+                SetProperty(ref _isSilent, value, Preferences.IsMuted, () => {
+                    _preferenceService.Set(Preferences.IsMuted, value);
                 }); }
         }
 
@@ -781,7 +782,7 @@ namespace Zennetia.Navigation.ViewModels
             {
                 _inSafetyGuidance = value;
 
-                Preferences.Set(Preferences.Guidance.PreferredGuidanceView, _inSafetyGuidance?(int)GuidanceViewType.SafetyView:(int)GuidanceViewType.MapView);
+                Preferences.Set(Preferences.PreferredGuidanceView, _inSafetyGuidance?(int)GuidanceViewType.SafetyView:(int)GuidanceViewType.MapView);
             }
         }
 
@@ -1054,7 +1055,7 @@ namespace Zennetia.Navigation.ViewModels
         {
             if (currentMovementEvent != null && nextMovementEvent != null)
             {
-                var isCloseToManeuver = currentMovementEvent.GetRemainingDistance(DistanceUnit.Meters) < 400;
+                var isCloseToManeuver = currentMovementEvent.GetRemainingDistance(DistanceUnit.METERS) < 400;
                 if (_closeToManeuver != isCloseToManeuver)
                 {
                     // The first change after a new route clears the new-route flag, so the branch

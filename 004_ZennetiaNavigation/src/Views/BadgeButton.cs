@@ -85,6 +85,9 @@ namespace Zennetia.Navigation.Views
 
         public bool HasShadow { get; set; }
 
+        /// <summary>The glyph sits on a filled circle of the background colour.</summary>
+        public bool HasCircleBackground { get; set; }
+
         /// <summary>Where the icon turns about, as fractions of the button (0.5: centre).</summary>
         public double IconAnchorX { get; set; } = 0.5;
 

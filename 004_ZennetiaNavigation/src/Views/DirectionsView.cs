@@ -50,7 +50,7 @@ namespace Zennetia.Navigation.Views
 
             _then = BuildLabel();
 
-            _then.Text = Platform.Translate("word/upper/then");
+            _then.Text = Zennetia.Navigation.Platform.Translate("word/upper/then");
 
             _then.SetBinding(Label.TextColorProperty, "CurrentPalette.NavigationBarForeground");
             _then.SetBinding(IsVisibleProperty, "HasNextManeuver");

@@ -57,13 +57,13 @@ namespace Zennetia.Navigation.Views {
 
         private string GetOrientationFile() {
             if(!_hasRotateImages)
-                return System.IO.Path.Combine(Platform.AuxillaryDataPath, "overlay", _imgSource);
+                return System.IO.Path.Combine(Zennetia.Navigation.Platform.AuxillaryDataPath, "overlay", _imgSource);
 
             // Portrait reads <data path>/overlay/portrait/<name>; any other orientation reads the
             // landscape folder.
             return UIHelper.IsPortrait
-                 ? System.IO.Path.Combine(Platform.AuxillaryDataPath, "overlay/portrait", _imgSource)
-                 : System.IO.Path.Combine(Platform.AuxillaryDataPath, "overlay/landscape", _imgSource);
+                 ? System.IO.Path.Combine(Zennetia.Navigation.Platform.AuxillaryDataPath, "overlay/portrait", _imgSource)
+                 : System.IO.Path.Combine(Zennetia.Navigation.Platform.AuxillaryDataPath, "overlay/landscape", _imgSource);
         }
     }
 }

@@ -15,6 +15,7 @@ using Zennetia.Navigation.Util;
 using Xamarin.Forms;
 using Point = Xamarin.Forms.Point;
 using Zennetia.Navigation.Extensions;
+using Rectangle = Xamarin.Forms.Rectangle;
 
 namespace Zennetia.Navigation.Views
 {
@@ -312,7 +313,7 @@ namespace Zennetia.Navigation.Views
                 
         private void InitializeUI()
         {
-            var font = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.MediumLarge, bold: true);
+            var font = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.MediumLarge);
             // Follow vehicle icon.
             var palette = ColorPalette.CurrentPalette;
             _followVehicle = new BadgeButton(BadgeButton.Vehicle, palette.NavigationBarForeground,
@@ -347,11 +348,11 @@ namespace Zennetia.Navigation.Views
             };
 
             _buttonMapControlOption = new BadgeButton(
-                glyph: BadgeButton.MapSetting,
-                fontColour: null,
-                circleColour: Color.White.MultiplyAlpha(0.8),
-                width: double.MaxValue,
-                height: double.MaxValue)
+                BadgeButton.MapSetting,
+                null,
+                Color.White.MultiplyAlpha(0.8),
+                double.MaxValue,
+                double.MaxValue)
             {
                 Opacity = 0.8,
                 AutomationId = "Map.ButtonSettings",

@@ -18,6 +18,9 @@ using Zennetia.Navigation.Mapping.Annotations;
 using Zennetia.Navigation.Mapping.Event;
 using Zennetia.Navigation.Util;
 using Xamarin.Forms;
+using IMap = Zennetia.Navigation.Mapping.IMap;
+using LanguageExt.UnsafeValueAccess;
+using Rectangle = Xamarin.Forms.Rectangle;
 
 namespace Zennetia.Navigation.Views
 {
@@ -797,7 +800,7 @@ namespace Zennetia.Navigation.Views
                 LatLon northLatLon = PointToLatLon(new Point(mapCenterX, mapCenterY + 10));
                 // Metres per screen pixel, measured over a 10-pixel vertical offset from the
                 // centre; every arrow length below is a multiple of it.
-                double pixelSize = mapCenterLatLon.DistanceTo(northLatLon, DistanceUnit.Meters) / 10.0;
+                double pixelSize = mapCenterLatLon.DistanceTo(northLatLon, DistanceUnit.METERS) / 10.0;
 
                 // Stored even if the point is not found on the route, so later zoom changes try
                 // again with the same location.
@@ -844,7 +847,7 @@ namespace Zennetia.Navigation.Views
                         indexForReversedSearching--;
                         var start = rootPath[indexForReversedSearching];
                         var end = rootPath[indexForReversedSearching + 1];
-                        var l = start.DistanceTo(end, DistanceUnit.Meters);
+                        var l = start.DistanceTo(end, DistanceUnit.METERS);
                         var rest = lengthOfReversedSearching + l - lengthRequestedReversedSearching;
                         if (Math.Abs(rest) < 0.1)
                         {
@@ -855,7 +858,7 @@ namespace Zennetia.Navigation.Views
                             var heading = MapUtil.NormalizeBearing(MathUtil.GetHeading(start, rootPath[indexForReversedSearching + 1]));
                             // Moving a negative distance along the segment's heading steps back
                             // from its end point by the length still needed.
-                            start = MathUtil.MoveAhead(rootPath[indexForReversedSearching + 1], heading, -(lengthRequestedReversedSearching - lengthOfReversedSearching), DistanceUnit.Meters);
+                            start = MathUtil.MoveAhead(rootPath[indexForReversedSearching + 1], heading, -(lengthRequestedReversedSearching - lengthOfReversedSearching), DistanceUnit.METERS);
                             reverSearchDone = true;
                         }
                         else
@@ -889,13 +892,13 @@ namespace Zennetia.Navigation.Views
                         var end = rootPath[searchStartIndex + 1];
 
                         var currentHeading = MapUtil.NormalizeBearing(MathUtil.GetHeading(start, end));
-                        var length = start.DistanceTo(end, DistanceUnit.Meters);
+                        var length = start.DistanceTo(end, DistanceUnit.METERS);
 
                         if (Math.Abs(currentHeading - previousBearing) < 10)
                         {
                             if (lengthOfSearching + length >= wantedCurvedLineLength)
                             {
-                                end = MathUtil.MoveAhead(start, currentHeading, wantedCurvedLineLength - lengthOfSearching, DistanceUnit.Meters);
+                                end = MathUtil.MoveAhead(start, currentHeading, wantedCurvedLineLength - lengthOfSearching, DistanceUnit.METERS);
                                 previousBearing = currentHeading;
                                 arrowEndPoint = end;
                                 curvedLineLatLons.Add(end);
@@ -912,7 +915,7 @@ namespace Zennetia.Navigation.Views
                             }
                             else if (length >= minCurvedLineLength)
                             {
-                                end = MathUtil.MoveAhead(start, currentHeading, minCurvedLineLength, DistanceUnit.Meters);
+                                end = MathUtil.MoveAhead(start, currentHeading, minCurvedLineLength, DistanceUnit.METERS);
                                 previousBearing = currentHeading;
                                 arrowEndPoint = end;
                                 curvedLineLatLons.Add(end);
@@ -936,10 +939,10 @@ namespace Zennetia.Navigation.Views
                     var lengthBetweeenArrowTipAndHead = 20 * pixelSize;
 
                     // left side of arrow tip
-                    var start2 = MathUtil.MoveAhead(arrowEndPoint, previousBearing + 32, -lengthBetweeenArrowTipAndHead, DistanceUnit.Meters);
+                    var start2 = MathUtil.MoveAhead(arrowEndPoint, previousBearing + 32, -lengthBetweeenArrowTipAndHead, DistanceUnit.METERS);
 
                     // right side of arrow tip
-                    var end2 = MathUtil.MoveAhead(arrowEndPoint, previousBearing - 32, -lengthBetweeenArrowTipAndHead, DistanceUnit.Meters);
+                    var end2 = MathUtil.MoveAhead(arrowEndPoint, previousBearing - 32, -lengthBetweeenArrowTipAndHead, DistanceUnit.METERS);
 
                     // head center
                     var center = new LatLon((start2.Lat + end2.Lat) / 2, (start2.Lon + end2.Lon) / 2);
@@ -1029,7 +1032,7 @@ namespace Zennetia.Navigation.Views
             var mapDelegate = _mapDelegate;
             // World.Value is used directly, not through IfSome, so the null check below covers a
             // missing world.
-            var world = World.Value;
+            var world = World.ValueUnsafe();
 
             if (mapDelegate is null || world is null || mapDelegate.Route is null)
             {
@@ -1230,7 +1233,7 @@ namespace Zennetia.Navigation.Views
                 var alt = mapDelegate.TargetAltitude;
                 // The delegate may adjust location, altitude, tilt and heading in place through
                 // the ref parameters; the adjusted values are what get published below.
-                Delegate.Update(ref loc, ref alt, ref tilt, ref heading, Width, Height);
+                Delegate.Update(ref loc, ref alt, ref tilt, ref heading, Width, Height, null);
                 VehicleLocation = mapDelegate.VehicleLocation;
                 Tilt = ConvertRadiansToDegree(tilt);
                 // When the centre is locked, Center and Heading keep their last values, but the

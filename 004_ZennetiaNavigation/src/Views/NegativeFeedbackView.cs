@@ -7,6 +7,7 @@ using Zennetia.Navigation.Helpers;
 using Zennetia.Navigation.Helpers.Mixpanel;
 using Zennetia.Navigation.ViewModels;
 using Zennetia.Navigation.Converters;
+using Zennetia.Navigation.Colors;
 
 namespace Zennetia.Navigation.Views
 {
@@ -86,7 +87,7 @@ namespace Zennetia.Navigation.Views
 			cancelButton.SetBinding(Button.CommandProperty, "CancelFeedbackCommand");
 			cancelButton.AutomationId = "RouteFeedback.ButtonCancelNegativeFeedback";
 			// This binds the whole panel's visibility, not the cancel button's.
-			SetBinding(VisualElement.IsVisibleProperty, $"{nameof(NegativeRouteFeedbackViewModel.NegativeRouteFeedbackIsVisible)}");
+			this.SetBinding(VisualElement.IsVisibleProperty, $"{nameof(NegativeRouteFeedbackViewModel.NegativeRouteFeedbackIsVisible)}");
 
 			var badRouteOption = new CheckBox()
 			{

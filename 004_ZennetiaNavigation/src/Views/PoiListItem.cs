@@ -62,8 +62,8 @@ namespace Zennetia.Navigation.Views
 
             // InputTransparent lets taps on the badge fall through to the row's tap recognizer, so
             // the badge never takes the tap itself.
-            var button = new BadgeButton(badgeIconImage: BadgeButton.TurnRight, badgeIconColor: null, badgeBackground: null,
-                                         size: actionButtonSize, eta: double.MaxValue)
+            var button = new BadgeButton(BadgeButton.TurnRight, null, null,
+                                         actionButtonSize, double.MaxValue)
             {
                 BackgroundColor = Color.Green,
                 TextColor = Color.White,
@@ -115,7 +115,7 @@ namespace Zennetia.Navigation.Views
 
             // Straight distance from the location given at construction. The row does not update
             // if the user moves.
-            var distanceInMeters = _currentLocation.QuickDistanceTo(_navPoi.Location, Zennetia.GeoBase.DistanceUnit.Meter);
+            var distanceInMeters = _currentLocation.QuickDistanceTo(_navPoi.Location, Zennetia.GeoBase.DistanceUnit.METERS);
             var distanceToPoiText = distanceFormatter.Format(_preferenceService, distanceInMeters);
 
             // Title reads "{name} - {distance}", with the distance formatted by the user's unit
@@ -128,7 +128,7 @@ namespace Zennetia.Navigation.Views
                 VerticalOptions = LayoutOptions.Start,
                 Text = POILabelString,
                 Style = StyleHelper.GetStyle(StyleHelper.FontStyle.SemiBoldStyle, StyleHelper.UIElementType.Label),
-                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow, boldText: true),
+                FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow),
                 LineBreakMode = LineBreakMode.WordWrap,
                 MaxLines = 3
             };
@@ -151,7 +151,7 @@ namespace Zennetia.Navigation.Views
                     AutomationId = "PoiDetailView.Address",
                     Text = POIAddress,
                     LineBreakMode = LineBreakMode.WordWrap,
-                    FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.SmallMedium, boldText: true),
+                    FontSize = UISizeManager.GetFontSize(UISizeManager.FontSizeIds.SmallMedium),
                     VerticalTextAlignment = Xamarin.Forms.TextAlignment.Center,
                     VerticalOptions = LayoutOptions.Center
                 };
@@ -188,7 +188,7 @@ namespace Zennetia.Navigation.Views
             {
                 image = PoiUIHelper.PoiTypeToImageMap[poi.NavSiteSuggestion.NavSite.PoiTypes[0]];
             }
-            else if (poi.NavSiteSuggestion.NavSite.CustomMarkerType != CustomMarkerSearch.CustomMarkerType.Unknown)
+            else if (poi.NavSiteSuggestion.NavSite.CustomMarkerType != CustomMarkerSearch.CustomMarkerTypes.None)
             {
                 image = CustomMarkerSearch.CustomMarkerUtil.MarkerCategoryMap[poi.NavSiteSuggestion.NavSite.CustomMarkerType].ImageName;
             }

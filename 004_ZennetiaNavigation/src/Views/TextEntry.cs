@@ -40,6 +40,9 @@ namespace Zennetia.Navigation.Views
 
         public bool ForceNoSuggestions { get; set; }
 
+        /// <summary>The keyboard offers plain ASCII only.</summary>
+        public bool AsciiOnly { get; set; }
+
         public ActionButton Action { get; set; } = ActionButton.Done;
 
         /// <summary>The keyboard's action key was pressed: the entry is completed.</summary>

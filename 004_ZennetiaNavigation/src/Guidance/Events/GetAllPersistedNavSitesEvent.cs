@@ -1,0 +1,7 @@
+namespace Zennetia.Navigation.Guidance.Events
+{
+    /// <summary>Asks the place store for all the places it keeps.</summary>
+    public class GetAllPersistedNavSitesEvent
+    {
+    }
+}
