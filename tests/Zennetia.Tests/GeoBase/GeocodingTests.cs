@@ -1,0 +1,209 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+using Zennetia.GeoBase;
+using Zennetia.GeoBase.Exceptions;
+using Zennetia.GeoBase.Geocoding;
+using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.Repositories;
+
+namespace Zennetia.Tests.GeoBase
+{
+	/// <summary>
+	/// Geocoding over the test town (tests/data/streets). The licence checks in front of the
+	/// geocoder refuse, so each test starts with the work that follows them.
+	/// </summary>
+	public class GeocodingTests : IDisposable
+	{
+		readonly SimpleRepository _streets;
+		readonly WithRepository _current;
+
+		public GeocodingTests()
+		{
+			_streets = new SimpleRepository(Path.Combine(FindDataFolder(), "streets"));
+			_current = new WithRepository(_streets);
+		}
+
+		public void Dispose()
+		{
+			_current.Dispose();
+			_streets.Dispose();
+		}
+
+		static string FindDataFolder()
+		{
+			for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+			{
+				var data = Path.Combine(dir.FullName, "tests", "data");
+				if (Directory.Exists(Path.Combine(data, "streets")))
+					return data;
+			}
+			throw new DirectoryNotFoundException("tests/data");
+		}
+
+		/// <summary>ReverseGeoCodeArgs with the defaults its public constructor sets after its licence check.</summary>
+		static ReverseGeoCodeArgs ReverseArgs(double lat, double lon)
+		{
+			return new ReverseGeoCodeArgs
+			{
+				Location = new LatLon(lat, lon),
+				Speed = -1,
+				MaxDistance = 1,
+				Global = true,
+				Mode = ReverseGeoCodeMode.RealLinksOnly,
+				FallbackMode = ReverseGeoCodeMode.AllLinks,
+				CrossStreetDist = GeoCoder.CrossStreetDist,
+				Heading = double.MaxValue,
+				AlignSearchLimit = 30,
+			};
+		}
+
+		static GeocodeAddress[] GeocodeOneLine(string address)
+		{
+			var geocoder = LocalGeoCoder.Instance;
+			return geocoder.GeocodeWithGivenCoder(address, Country.USA, 5, geocoder.GetSearchFiles(Country.USA), null,
+				GeoCoderIntDesktop.SearchDatabase, new RequestContext().StartRequest());
+		}
+
+		static GeocodeAddress[] GeocodeStructured(StructuredGeoCodeArgs args)
+		{
+			GeocodeAddress[] results;
+			string failed;
+			LocalGeoCoder.Instance.GetInternalCoder(args, new RequestContext().StartRequest())(out results, out failed);
+			return results;
+		}
+
+		[Fact]
+		public void G2_OneLineAndStructuredAddressesGeocodeToTheirStreetAndPoint()
+		{
+			var found = GeocodeOneLine("150 Main Street, Testville, CO 80301")[0];
+			Assert.Equal("Main St", found.Street);
+			Assert.Equal(150, found.Number);
+			Assert.Equal(("Testville", "CO", "80301"), (found.City, found.Region, found.PostalCode));
+			Assert.Equal(GeoCodeMatch.MATCH_STREET, found.MatchType);
+			Assert.Equal(1f, found.Confidence);
+			Assert.Equal("150 Main St, Testville, CO 80301", found.FormattedAddress);
+			// Half way along the link, on its right (south) side, where the even numbers are.
+			Assert.Equal(-104.9987, found.Intersection.Lon, 4);
+			Assert.Equal(40.0, found.Intersection.Lat, 5);
+			Assert.True(found.Location.Lat < 40.0);
+
+			found = GeocodeStructured(new StructuredGeoCodeArgs { Address = "1011 1st Ave", City = "Testville", Region = "Colorado", Country = Country.USA, MaxResults = 5 })[0];
+			Assert.Equal(("1st Ave", 1011, "CO"), (found.Street, found.Number, found.Region));
+			Assert.Equal(-105.0, found.Intersection.Lon, 5);
+			Assert.True(found.Location.Lon < -105.0);
+			// Everything asked for matches; the postcode the query left out counts half.
+			Assert.Equal(1f, found.ConfidenceIgnoringAbsentParts);
+			Assert.Equal(0.95f, found.Confidence, 3);
+		}
+
+		[Fact]
+		public void AnAddressThatIsNotThereHasNoMatchAndAWrongNumberOnlyTheStreet()
+		{
+			Assert.Empty(GeocodeOneLine("99 Nowhere Rd, Testville, CO"));
+
+			var street = GeocodeOneLine("5000 Pine St, Testville")[0];
+			Assert.Equal(("Pine St", -1, 100, 299), (street.Street, street.Number, street.MinNumber, street.MaxNumber));
+			Assert.True(street.Confidence < 1f);
+
+			var city = GeocodeOneLine("Testville")[0];
+			Assert.Equal(GeoCodeMatch.MATCH_CITY, city.MatchType);
+			Assert.NotNull(city.BoundingBox);
+		}
+
+		[Fact]
+		public void ALatLonTextGeocodesToTheAddressAtThePoint()
+		{
+			var found = Assert.Single(LocalGeoCoder.Instance.CheckIfAddressIsALatLon("39.99995, -104.99935"));
+			Assert.Equal(("Main St", 124, "Testville"), (found.Street, found.Number, found.City));
+			Assert.Equal(new LatLon(39.99995, -104.99935), found.Location);
+			Assert.Null(LocalGeoCoder.Instance.CheckIfAddressIsALatLon("95, -104.99935"));
+		}
+
+		[Fact]
+		public void AnAddressTooLongIsRefused()
+		{
+			var args = new StructuredGeoCodeArgs { Address = new string('a', 70000), Country = Country.USA };
+			Assert.Throws<AddressIsTooLongException>(() => GeocodeStructured(args));
+		}
+
+		static LocationSearchResult Search(string query)
+		{
+			return new LocationSearch(new LocationSearchArgs { Query = query, ResultsLimit = 5 }).Search();
+		}
+
+		[Fact]
+		public void G4_TypingPartOfAStreetNameSuggestsIt()
+		{
+			var result = Search("Mai");
+			Assert.Equal(SearchResult.SearchCompleted, result.Status);
+			Assert.Empty(result.Errors);
+			var main = Assert.Single(result.Suggestions);
+			Assert.Equal(LocationSearch.ResultType.Street, main.ResultType);
+			Assert.Equal("Main St", main.StreetName);
+			Assert.Equal("Main St, Testville, CO 80301", main.DisplayText);
+			Assert.Equal(40.0, main.Location.Lat, 4);
+
+			// A number the street has, and the city after a comma.
+			var pine = Assert.Single(Search("150 pine s, testv").Suggestions);
+			Assert.Equal(("Pine St", 150), (pine.StreetName, pine.StreetNumber));
+
+			Assert.Equal(new[] { "1st Ave", "2nd Ave", "3rd Ave" }, Search("Ave").Suggestions.Select(x => x.StreetName).OrderBy(x => x));
+		}
+
+		[Fact]
+		public void ASearchForNoStreetSuggestsNothing()
+		{
+			var nothing = Search("Elm");
+			Assert.Empty(nothing.Errors);
+			Assert.Empty(nothing.Suggestions);
+			Assert.Equal(SearchResult.SearchCompleted, nothing.Status);
+			Assert.Equal(SearchResult.TooGeneric, Search("M").Status);
+			Assert.Empty(Search("Main, Springfield").Suggestions);
+		}
+
+		[Fact]
+		public void APostcodesFakeZipNamesItsArea()
+		{
+			using (var postcoder = new Postcoder((int)_streets.Id, Country.USA))
+			{
+				var fakeZip = Assert.Single(postcoder.GetFakeZipsInPrefix("80302"));
+				var area = GBMarshalHelper.ReadFakeZipCached(_streets.Id, fakeZip);
+				Assert.Equal(("80302", "Testville", "CO"), (area.Postcode, area.City, area.Regions[0]));
+				Assert.Empty(postcoder.GetFakeZipsInPrefix("99999"));
+			}
+			Assert.Throws<InternalGeoCoderException>(() => GBMarshalHelper.ReadFakeZipCached(_streets.Id, 99));
+		}
+
+		[Fact]
+		public void G3_APointReverseGeocodesToItsStreetNumberSideAndCity()
+		{
+			// A quarter of the way along Main St (101-199 left, 100-198 right, eastbound), 5 m south.
+			var found = GBMarshalHelper.ReverseGeoCodeFull(ReverseArgs(39.99995, -104.99935), GBMarshalHelper.ZLevelInfo.NoZLevel);
+
+			Assert.Equal("Main St", found.gcAddressPlain.Names[0]);
+			Assert.Equal(124, found.gcAddressPlain.Number);
+			Assert.False(found.is_left);
+			Assert.Equal("Testville", found.gcAddressPlain.City);
+			Assert.Equal("CO", found.gcAddressPlain.Region);
+			Assert.Equal("80301", found.gcAddressPlain.PostalCode);
+			Assert.Equal(Country.USA, found.gcAddressPlain.Country);
+			Assert.Equal(101u, found.LinkId.offset);
+			Assert.Equal(40.0, found.Intersection.Lat, 5);
+			Assert.Equal(new LatLon(40.0, -105.0), found.Location);
+		}
+
+		[Fact]
+		public void APointFartherThanMaxDistanceFromAnyStreetHasNoAddress()
+		{
+			var args = ReverseArgs(40.0030, -105.0200);
+			args.Global = false;
+			args.MaxDistance = 1640;
+
+			Assert.Null(GBMarshalHelper.ReverseGeoCodeFull(args, GBMarshalHelper.ZLevelInfo.NoZLevel));
+			args.Global = true;
+			Assert.Equal("1st Ave", GBMarshalHelper.ReverseGeoCodeFull(args, GBMarshalHelper.ZLevelInfo.NoZLevel).gcAddressPlain.Names[0]);
+		}
+	}
+}
