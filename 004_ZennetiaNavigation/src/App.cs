@@ -97,6 +97,7 @@ namespace Zennetia.Navigation
 
             RegisterPages();
             StartBackOffice();
+            RegisterNavigation();
 
             var databasePath = Path.Combine(platform.ResourcePath(), DatabaseMigrator.DatabaseFileName);
             var migration = Task.Run(() => new DatabaseMigrator(() => new SQLiteLowLevelDatabase(databasePath)).Migrate());

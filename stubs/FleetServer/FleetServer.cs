@@ -99,7 +99,7 @@ namespace Zennetia.FleetServer
 
         void Answer(HttpListenerContext context)
         {
-            if (ServeMapData(context) || ServeAuth(context) || ServeGeoStream(context)) return;
+            if (ServeMapData(context) || ServeAuth(context) || ServeGeoStream(context) || ServeNavigation(context)) return;
             var request = context.Request;
             int status;
             JToken body;
@@ -157,6 +157,7 @@ namespace Zennetia.FleetServer
             if (method == "GET" && path == "v1/feedback")
                 return (200, new JArray(Feedback.Where(f => (string)f["username"] == username)));
             if (parts[0] == "navmon") return NavMon(method, parts, text);
+            if (path == "execute") return Execute(method, query) ?? (404, Error($"No {method} {path} here."));
             return (404, Error($"No {method} {path} here."));
         }
 
@@ -218,7 +219,7 @@ namespace Zennetia.FleetServer
                 lock (_lock) _routes.Add(JToken.Parse(text));
                 return (200, new JObject { ["accepted"] = true });
             }
-            return (404, Error($"No {method} navmon/{path} here."));
+            return NavMonSearch(method, path, text) ?? (404, Error($"No {method} navmon/{path} here."));
         }
 
         JToken User(string username) =>

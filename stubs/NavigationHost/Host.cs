@@ -24,6 +24,11 @@ namespace Zennetia.NavigationHost
 
         public App App { get; private set; }
 
+        /// <summary>The phone's speech and sounds: what the app said and played.</summary>
+        public HostSpeech Speech { get; } = new HostSpeech();
+
+        string _storage;
+
         /// <summary>Starts the app on the calling thread, which becomes its UI thread.</summary>
         public static Host Start(string storageFolder, LatLon location)
         {
@@ -33,6 +38,9 @@ namespace Zennetia.NavigationHost
             ExpressionSearch.Default = new HostExpressionSearch();
             DependencyService.Register<ISystemResourcesProvider, HostResourcesProvider>();
             host.Platform = new ConsolePlatform(storageFolder, location);
+            host._storage = storageFolder;
+            TinyIoC.TinyIoCContainer.Current.Register<Zennetia.Navigation.Announcer.INavAnnouncer>(host.Speech);
+            TinyIoC.TinyIoCContainer.Current.Register<Zennetia.Navigation.Media.IAudio>(host.Speech);
             Acr.UserDialogs.UserDialogs.Shown += (title, message, buttons) => host.Dialog = (title, message, buttons);
             Android.App.Application.Context = new HostContext(host.Platform, host.MainThread);
             Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
@@ -41,6 +49,7 @@ namespace Zennetia.NavigationHost
             var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(30);
             do host.MainThread.RunUntilIdle(Quiet);
             while (host.App.MainPage is MigrationPage && DateTime.UtcNow < deadline);
+            HostMapRenderer.Attach(host.VisiblePage, storageFolder);
             return host;
         }
 
@@ -83,6 +92,7 @@ namespace Zennetia.NavigationHost
                 default: error = "commands: tap TEXT | type FIELD=VALUE | menu | back | quit"; break;
             }
             MainThread.RunUntilIdle(Quiet);
+            HostMapRenderer.Attach(VisiblePage, _storage);
             return error;
         }
 

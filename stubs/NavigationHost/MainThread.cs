@@ -38,10 +38,14 @@ namespace Zennetia.NavigationHost
 
         public void Invoke(Action action) => _queue.Add(action);
 
-        /// <summary>Runs queued work until none arrives for the quiet period.</summary>
+        /// <summary>
+        /// Runs queued work until none arrives for the quiet period; a shown map redraws every
+        /// 300 ms, so it stops after ten quiet periods at most.
+        /// </summary>
         public void RunUntilIdle(TimeSpan quiet)
         {
-            while (_queue.TryTake(out var action, quiet)) action();
+            var deadline = DateTime.UtcNow + quiet * 10;
+            while (DateTime.UtcNow < deadline && _queue.TryTake(out var action, quiet)) action();
         }
     }
 }

@@ -8,7 +8,8 @@
 // Options: --storage DIR (or ZENNETIA_STORAGE; default ./navigation-data): the app's private
 // folder (database, preferences, log); --location LAT,LON (or ZENNETIA_LOCATION): where the
 // vehicle stands; --server URL (or ZENNETIA_SERVER): the back office the app signs in at (its
-// TdeServer setting), e.g. http://127.0.0.1:5080 for stubs/FleetServer.
+// TdeServer setting), e.g. http://127.0.0.1:5080 for stubs/FleetServer; --gps-trace FILE: the
+// vehicle drives a trace of NMEA sentences (the location settings' file GPS).
 using System;
 using System.IO;
 using System.Threading;
@@ -26,12 +27,14 @@ namespace Zennetia.NavigationHost
             string storage = Environment.GetEnvironmentVariable("ZENNETIA_STORAGE") ?? Path.Combine(Directory.GetCurrentDirectory(), "navigation-data");
             string location = Environment.GetEnvironmentVariable("ZENNETIA_LOCATION");
             string server = Environment.GetEnvironmentVariable("ZENNETIA_SERVER");
+            string gpsTrace = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--started-by") startedBy = args[i + 1];
                 if (args[i] == "--storage") storage = args[i + 1];
                 else if (args[i] == "--location") location = args[i + 1];
                 else if (args[i] == "--server") server = args[i + 1];
+                else if (args[i] == "--gps-trace") gpsTrace = Path.GetFullPath(args[i + 1]);
             }
             var position = LatLon.Empty;
             if (!string.IsNullOrEmpty(location))
@@ -46,6 +49,13 @@ namespace Zennetia.NavigationHost
                 Directory.CreateDirectory(storage);
                 Zennetia.Navigation.Preferences.Initialize(Path.GetFullPath(storage));
                 Zennetia.Navigation.Preferences.Set(Zennetia.Navigation.Preferences.TdeServer, server);
+            }
+            if (gpsTrace != null)
+            {
+                Directory.CreateDirectory(storage);
+                Zennetia.Navigation.Preferences.Initialize(Path.GetFullPath(storage));
+                Zennetia.Navigation.Preferences.Set(Zennetia.Navigation.Preferences.GpsFeeder, Zennetia.Navigation.Core.Gps.GpsFeederType.FileGps);
+                Zennetia.Navigation.Preferences.Set(Zennetia.Navigation.Preferences.GpsFeedFilename, gpsTrace);
             }
             var host = Host.Start(Path.GetFullPath(storage), position);
             if (startedBy != null) host.StartedBy(startedBy);

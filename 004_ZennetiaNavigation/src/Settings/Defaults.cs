@@ -125,7 +125,7 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.DirectionTravel, DirectionTravelType.TravelUp},
             {DefaultsKeys.DisplayCurrentAddress, true},
             {DefaultsKeys.DisplayNameMode, DisplayNameMode.PrimaryName},
-            {DefaultsKeys.GeoStreamTilesUrl, "https://nav.gs.fleetnav.example/tiles"},
+            {DefaultsKeys.GeoStreamTilesUrl, "http://127.0.0.1:5080/geostream"},
             {DefaultsKeys.GeoStreamServerInfo, string.Empty},
 
             {DefaultsKeys.PathServiceUrl, "https://pathservice-prod.fleetnav.example"},
@@ -265,7 +265,7 @@ namespace Zennetia.Navigation.Settings
             {DefaultsKeys.LiveTrafficForceDisable, true},
             {DefaultsKeys.LiveTrafficAppId, String.Empty},
             {DefaultsKeys.LiveTrafficAppCode, String.Empty},
-            {DefaultsKeys.LiveTrafficBaseUrl, @"https://traffic.api.here.com"},
+            {DefaultsKeys.LiveTrafficBaseUrl, @"http://127.0.0.1:5080/traffic/flow.xml"},
 
             {DefaultsKeys.MixpanelToken, Constants.Constants.GetMixPanelToken()},
             {DefaultsKeys.MixpanelUrl, "http://api.mixpanel.com/"},
