@@ -120,7 +120,8 @@ namespace Zennetia.GeoBase
 				City = StringUtil.UTF8PtrToString(city) ?? string.Empty,
 				Postcode = StringUtil.UTF8PtrToString(postcode),
 				Regions = stateName == string.Empty ? new string[0] : new[] { stateName },
-				Subregions = new string[0],
+				// The city is the fake zip's one subregion, below its state (StreetData.Subregions then Regions).
+				Subregions = city == IntPtr.Zero ? new string[0] : new[] { StringUtil.UTF8PtrToString(city) },
 			};
 			lock (__fakeZips)
 				__fakeZips[key] = info;

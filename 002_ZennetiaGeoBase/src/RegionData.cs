@@ -31,16 +31,16 @@ namespace Zennetia.GeoBase
 			get { return _element.Displayname; }
 		}
 
-		/// <summary>The level of the region in its data, 0 the smallest.</summary>
+		/// <summary>The level as the drill-down geocoder's callers count it, 0 the largest.</summary>
 		public int Level
 		{
-			get { return _element.Level; }
+			get { return _element.UserVisibleLevel; }
 		}
 
-		/// <summary>The level as the user sees it, 0 the largest.</summary>
+		/// <summary>The level of the region in its data, 0 the smallest (DrillDownGeoCoder flips it).</summary>
 		public int UserVisibleLevel
 		{
-			get { return _element.UserVisibleLevel; }
+			get { return _element.Level; }
 		}
 
 		/// <summary>The regions with one name joined into one region each.</summary>

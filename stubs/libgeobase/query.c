@@ -150,11 +150,6 @@ static uint32_t fnv(const char *s)
 	return h;
 }
 
-static uint32_t zip_number(const char *zip)
-{
-	return (uint32_t)strtoul(zip, NULL, 10);
-}
-
 /* Fills s with link l of table t; its delta-encoded points go to pts (2 int32 a point). */
 static void fill_street(gb_street *s, const gb_table *t, const gb_link *l, int32_t *pts)
 {
@@ -166,8 +161,8 @@ static void fill_street(gb_street *s, const gb_table *t, const gb_link *l, int32
 	s->offset.file = t->file_no;
 	s->flags = gb_link_street_flags(l);
 	s->num_links = 1;
-	s->leftzip = zip_number(l->left_zip);
-	s->rightzip = zip_number(l->right_zip);
+	s->leftzip = gb_table_fakezip(t, l->left_zip);
+	s->rightzip = gb_table_fakezip(t, l->right_zip);
 	for (i = 0; i < l->nnames && i < 8; i++) {
 		s->names[i].id = l->names[i];
 		s->nameid[i] = fnv(l->names[i]);

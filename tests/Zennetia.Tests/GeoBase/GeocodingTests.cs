@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Exceptions;
@@ -192,6 +194,39 @@ namespace Zennetia.Tests.GeoBase
 			Assert.Equal(101u, found.LinkId.offset);
 			Assert.Equal(40.0, found.Intersection.Lat, 5);
 			Assert.Equal(new LatLon(40.0, -105.0), found.Location);
+		}
+
+		/// <summary>What the DrillDownGeoCoder constructor builds after its licence check.</summary>
+		static DrillDownGeoCoder DrillDown(Country country)
+		{
+			var ddgc = (DrillDownGeoCoder)RuntimeHelpers.GetUninitializedObject(typeof(DrillDownGeoCoder));
+			GC.SuppressFinalize(ddgc);
+			var geocoders = ((LocalRepository)Repository.CurrentThreadRepository).GetDrillDownGeoCoders(country);
+			foreach (var (field, value) in new (string, object)[] { ("Geocoders", geocoders.ToList()),
+				("_regionSearcher", new SearchThread<RegionData>(ddgc, null)), ("_streetSearcher", new SearchThread<DDGCStreetData>(ddgc, null)) })
+				typeof(DrillDownGeoCoder).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ddgc, value);
+			ddgc.MixSuburbsAndCities = ddgc.SearchNeighbouringRegions = true;
+			ddgc.Reset();
+			return ddgc;
+		}
+
+		[Fact]
+		public void G2_DrillDownFromStateToCityToStreetToANumbersPlace()
+		{
+			var ddgc = DrillDown(Country.USA);
+			var state = Assert.Single(ddgc.GetRegions(0).Results);
+			Assert.Equal("CO", state.Name);
+			ddgc.SetRegion(state);
+			Assert.Equal(1, ddgc.GetLargestUnsetLevel());
+			ddgc.SetRegion(Assert.Single(ddgc.GetRegions(1, "test").Results));
+			Assert.Equal(new[] { "CO", "Testville" }, ddgc.ListSetRegions().Select(region => region.Name));
+
+			var main = Assert.Single(ddgc.GetStreets("main").Results);
+			Assert.Equal("Main St", main.Names[0]);
+			var place = main.Offsets.Select(offset => main.LocationForStreetNumberAtOffset(new FeatureInfo { file = main.FileNo, offset = offset }, 150, null))
+				.Single(found => found.Display.IsValid);
+			Assert.Equal(-104.9987, place.Intersection.Lon, 4);
+			Assert.True(place.Display.Lat < 40.0);
 		}
 
 		[Fact]
