@@ -5,6 +5,7 @@ using TinyIoC;
 using Zennetia.Navigation.AppRequests;
 using Zennetia.Navigation.Data;
 using Zennetia.Navigation.DataDownloader;
+using Zennetia.Navigation.Helpers;
 using Zennetia.Navigation.Logging;
 using Zennetia.Navigation.Pages;
 using Zennetia.Navigation.SQLitePersistence;
@@ -46,6 +47,8 @@ namespace Zennetia.Navigation
                 new RegionListViewModel(_mainThreadInvoker, _dataManager, config => new UserDialog(config).Show(), _platform, _eventBus),
                 _dataManager, _mainThreadInvoker, _platform, MapDataManifestUrl(),
                 _preferences.IsFleetLevelDataManifestEnabled ? _preferences.CustomerId : string.Empty);
+            // The menu and the missing-data prompt open it as "phrase/map_data" while no regions are known.
+            PageBuilders["phrase/map_data"] = PageBuilders[MapDataPageKey];
 
             container.Register(new AppRequestManager());
             _eventBus.Register(new SimpleFileDownloader(_eventBus));
@@ -85,6 +88,9 @@ namespace Zennetia.Navigation
             _dataManager.InitializeDataRepository();
             _dataManager.ResumeDownloadsInProgress(_dataStatusPersistence);
             if (_roadEditsPoll != null) return;
+            // No map data for the position: the driver is offered the map data page.
+            new MissingMapDataChecker(_dataManager, _translator, _navigationManager, _mainThreadInvoker,
+                TinyIoCContainer.Current.Resolve<Guidance.IReverseGeoCoder>(), _eventBus).CheckForMissingMapData(LanguageExt.Option<Guidance.NavSite>.None);
             _roadEditsStalenessMonitor = new RoadEditsStalenessMonitor(_eventBus, _dataManager);
             _roadEditsStalenessMonitor.Start();
             var interval = TimeSpan.FromSeconds(_preferences.Get<int>(Preferences.RoadEditManifestPollIntervalSeconds));

@@ -77,6 +77,7 @@ namespace Zennetia.NavigationHost
         public string Execute(string command)
         {
             string error = null;
+            Appear();
             command = command.Trim();
             var verb = command.Split(' ')[0].ToLowerInvariant();
             var argument = command.Length > verb.Length ? command.Substring(verb.Length).Trim() : string.Empty;
@@ -92,8 +93,23 @@ namespace Zennetia.NavigationHost
                 default: error = "commands: tap TEXT | type FIELD=VALUE | menu | back | quit"; break;
             }
             MainThread.RunUntilIdle(Quiet);
+            Appear();
             HostMapRenderer.Attach(VisiblePage, _storage);
             return error;
+        }
+
+        Page _appeared;
+
+        /// <summary>As on the phone, the page that comes on screen appears and the one it replaces disappears.</summary>
+        void Appear()
+        {
+            var page = VisiblePage;
+            if (page == _appeared) return;
+            // A modal page (the region choice over the login) leaves the page under it as it is.
+            if (!App.MainPage.Navigation.ModalStack.Contains(page)) (_appeared as IPageController)?.SendDisappearing();
+            _appeared = page;
+            (page as IPageController)?.SendAppearing();
+            MainThread.RunUntilIdle(Quiet);
         }
 
         string Tap(string text)

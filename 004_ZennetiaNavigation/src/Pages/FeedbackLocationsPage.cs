@@ -17,6 +17,7 @@ using Zennetia.Navigation.Moles;
 using Zennetia.Navigation.Parsing;
 using Zennetia.Navigation.Views;
 using Zennetia.Navigation.Settings.Experiments;
+using FeedbackLocation = Zennetia.Navigation.Feedback.FeedbackModel;
 
 namespace Zennetia.Navigation.Pages
 {

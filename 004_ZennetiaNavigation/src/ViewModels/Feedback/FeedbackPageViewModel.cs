@@ -35,7 +35,11 @@ namespace Zennetia.Navigation.ViewModels.Feedback
             _persistence = persistence;
             _sendOperation = sendOperation;
             DisplayGeneralFeedbackPageCommand = new Command(DisplayGeneralFeedbackPage);
-            DisplayMarkedLocationsFeedbackPageCommand = new Command(() => Logger.Log("The marked places list needs the map, which is not in this build."));
+            DisplayMarkedLocationsFeedbackPageCommand = new Command(() => App.PushPage(new FeedbackLocationsPage
+            {
+                BindingContext = new FeedbackLocationsPageViewModel(_eventBus, Translator, _invoker, _persistence, _sendOperation,
+                    TinyIoC.TinyIoCContainer.Current.Resolve<Guidance.IReverseGeoCoder>())
+            }));
             SendLogsCommand = new Command(SendLogs);
             DisplayUserSurveyCommand = new Command(() => Logger.Log("The satisfaction survey is not supported here."));
         }

@@ -4,13 +4,32 @@ using System.Linq;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Xunit;
+using System.Threading.Tasks;
+using LanguageExt;
+using TinyIoC;
 using Zennetia.GeoBase;
+using Zennetia.GeoBase.Geocoding;
 using Zennetia.Navigation;
+using Zennetia.Navigation.Data;
+using Zennetia.Navigation.Event;
+using Zennetia.Navigation.Guidance;
+using Zennetia.Navigation.Helpers;
+using Zennetia.Navigation.Locale;
 using Zennetia.Navigation.Settings;
+using Zennetia.Navigation.Util;
 using Zennetia.NavigationHost;
 
 namespace Zennetia.Tests.Navigation.Data
 {
+    /// <summary>The app's reverse geocoding begins behind GeoBase's licence check (which refuses in the app).</summary>
+    class UncheckedReverseGeoCoder : Zennetia.Navigation.Guidance.IReverseGeoCoder
+    {
+        public Address ReverseGeoCode(LatLon location) => GBMarshalHelper.ReverseGeocode(location);
+        public GeoCodeFull ReverseGeoCodeFull(ReverseGeoCodeArgs args) => throw new NotSupportedException();
+        public Task<Option<Address[]>> BulkReverseGeoCodeAsync(LatLon[] locations) => throw new NotSupportedException();
+        public Task<Option<GeoCodeFull[]>> BulkReverseGeoCodeFullAsync(ReverseGeoCodeArgs[] args) => throw new NotSupportedException();
+    }
+
     [Collection("NavigationApp")]
     public class MapDataTests
     {
@@ -75,6 +94,24 @@ namespace Zennetia.Tests.Navigation.Data
             host.Execute("tap Download");
             WaitFor(host, () => host.Screen().Contains("Refused: damaged file"));
             Assert.False(File.Exists(Path.Combine(storage, "mapdata", "au_streets_24Q1.gbfs")));
+        }
+    
+        [Fact]
+        public void N9_WithNoMapDataInstalled_ThePromptOffersTheMapDataPage()
+        {
+            var storage = Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(storage);
+            Preferences.Initialize(storage);
+            Preferences.Set(Keys.LoginToken, "token");
+            var host = Host.Start(storage, new LatLon(51.48, 0));
+            T Get<T>() where T : class => TinyIoCContainer.Current.Resolve<T>();
+            // As the app starts it when the main page opens, with the reverse geocoding behind its licence check.
+            host.MainThread.Invoke(() => new MissingMapDataChecker(Get<IDataManager>(), Get<ITranslator>(), App.NavigationManager, Get<IInvoker>(),
+                new UncheckedReverseGeoCoder(), Get<IEventBus>()).CheckForMissingMapData(Option<NavSite>.None));
+            WaitFor(host, () => host.Dialog != null);
+            Assert.Contains("No map data is installed.", host.Screen());
+            Assert.Null(host.Execute("tap Get map data"));
+            WaitFor(host, () => host.VisiblePage is Zennetia.Navigation.Pages.MapDataListPage);
         }
     }
 }

@@ -8,6 +8,7 @@ using Zennetia.Navigation;
 using Zennetia.Navigation.Event;
 using Zennetia.Navigation.Locale;
 using Zennetia.Navigation.Settings;
+using Zennetia.Navigation.TDE;
 using Zennetia.Navigation.Types;
 using Zennetia.Navigation.Util;
 using Zennetia.Navigation.VehicleSettings.Event;
@@ -20,7 +21,6 @@ namespace Zennetia.Tests.Navigation.Settings
     [Collection("NavigationApp")]
     public class SettingsTests
     {
-        static T Get<T>() where T : class => TinyIoCContainer.Current.Resolve<T>();
 
         static Host Start(string storage, Action<string> before = null)
         {
@@ -31,22 +31,14 @@ namespace Zennetia.Tests.Navigation.Settings
             return Host.Start(storage, LatLon.Empty);
         }
 
-        /// <summary>Taps a section row of the settings page: its panel opens on a page of its own.</summary>
-        static void Open(Host host, string titleKey, Func<SettingsViewModel, SettingsPanel> panel)
+        /// <summary>Opens the settings page from the menu and taps a section row: its panel opens on a page of its own.</summary>
+        static void Open(Host host, string section)
         {
-            host.MainThread.Invoke(() =>
-            {
-                var settings = new SettingsViewModel(Get<IEventBus>(), Get<IPreferenceService>(), Get<ITranslator>());
-                new SettingSection("settings.png", titleKey, settings, () => panel(settings), titleKey, Get<ITranslator>()).OnClick();
-            });
-            host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(100));
+            Assert.Null(host.Execute("menu"));
+            Assert.Null(host.Execute("tap Settings"));
+            Assert.Null(host.Execute("tap " + section));
+            Assert.Equal(section, host.VisiblePage.Title);
         }
-
-        static SettingsPanel Route(SettingsViewModel s) =>
-            new RouteSettings(s, Get<IPreferenceService>(), Get<IPlatform>(), Get<IEventBus>(), Get<IInvoker>());
-
-        static SettingsPanel Vehicle(SettingsViewModel s) =>
-            new Zennetia.Navigation.Settings.VehicleSettings(Get<IPreferenceService>(), Get<ITranslator>(), s, Get<IPlatform>(), Get<IEventBus>(), Get<IInvoker>());
 
         static string NewStorage() => Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
 
@@ -55,14 +47,14 @@ namespace Zennetia.Tests.Navigation.Settings
         {
             var storage = NewStorage();
             var host = Start(storage);
-            Open(host, "/pages/navbar/zennetia_route", Route);
+            Open(host, "Route");
             Assert.Equal("Route", host.VisiblePage.Title);
             Assert.Contains("Avoid U-turns [on]", host.Screen());
             Assert.Null(host.Execute("tap Avoid U-turns"));
             Assert.Null(host.Execute("tap <"));
             Assert.True(new MainPreferenceService().WasRoutingSettingsModified);
 
-            Open(host, "/pages/pack/vehicle", Vehicle);
+            Open(host, "Vehicle");
             Assert.Null(host.Execute("tap Dimension units"));
             Assert.Null(host.Execute("tap m"));
             Assert.Contains("[x] m", host.Screen());
@@ -75,16 +67,16 @@ namespace Zennetia.Tests.Navigation.Settings
             Assert.False(preferences.RouteAvoidUTurns);
             Assert.Equal(DimensionUnits.m, preferences.DimensionUnits);
             Assert.Equal(4.2, preferences.VehicleHeight);
-            Open(host, "/pages/pack/vehicle", Vehicle);
+            Open(host, "Vehicle");
             Assert.Contains("Height: <4.2>", host.Screen());
         }
 
         [Fact]
         public void ANumberOutOfItsRangeIsRefused_TheSettingKeepsItsValue()
         {
-            var host = Start(NewStorage());
+            var host = Start(NewStorage(), _ => DriverTags.StoreTags(new[] { DriverTags.DeveloperTag }));
             var preferences = new MainPreferenceService();
-            Open(host, "/pages/pack/vehicle", Vehicle);
+            Open(host, "Vehicle");
             // Feet and inches: 13' 6" by default; the inches part holds 0 to 11.
             Assert.Contains("Settings.VehicleSettings.VehicleHeightUnit: <6>", host.Screen());
             Assert.Null(host.Execute("type Settings.VehicleSettings.VehicleHeightUnit=12"));
@@ -100,20 +92,36 @@ namespace Zennetia.Tests.Navigation.Settings
             Assert.Null(host.Execute("type Weight=44092"));
             Assert.Equal(20000, preferences.VehicleWeight, 0);
 
-            Open(host, "settings/menu/alerts", s => new AlertSettings(s));
+            Open(host, "Alerts");
             Assert.Null(host.Execute("type Settings.AlertSettings.PollingInterval=99999999999"));
             Assert.Equal(24 * 60 * 60, preferences.AlertServerPollingInterval);
+        }
+
+        [Fact]
+        public void N4_TheDeveloperSectionsShowOnlyForADeveloper()
+        {
+            var host = Start(NewStorage());
+            Assert.Null(host.Execute("menu"));
+            Assert.Null(host.Execute("tap Settings"));
+            Assert.Contains("[Vehicle]", host.Screen());
+            Assert.DoesNotContain("[Developer]", host.Screen());
+            Assert.DoesNotContain("[Alerts]", host.Screen());
+
+            // The back office tags the driver a developer.
+            DriverTags.StoreTags(new[] { DriverTags.DeveloperTag });
+            Open(host, "Developer");
+            Assert.Contains("[Road Edits]", host.Screen());
         }
 
         [Fact]
         public void SettingsTheFleetLocksCantBeChanged()
         {
             var host = Start(NewStorage(), _ => new MainPreferenceService().AllowDriverChangeRoutingSettings = false);
-            Open(host, "/pages/navbar/zennetia_route", Route);
+            Open(host, "Route");
             Assert.Contains("Your fleet administrator has locked these settings.", host.Screen());
             Assert.Equal("'Avoid U-turns' is disabled", host.Execute("tap Avoid U-turns"));
             Assert.Null(host.Execute("tap <"));
-            Open(host, "/pages/pack/vehicle", Vehicle);
+            Open(host, "Vehicle");
             Assert.Equal("'Weight' is disabled", host.Execute("type Weight=1"));
             Assert.True(new MainPreferenceService().RouteAvoidUTurns);
         }
@@ -123,7 +131,7 @@ namespace Zennetia.Tests.Navigation.Settings
         {
             var host = Start(NewStorage());
             var preferences = new MainPreferenceService();
-            Open(host, "/pages/pack/vehicle", Vehicle);
+            Open(host, "Vehicle");
             Assert.Null(host.Execute("tap Load"));
             Assert.Contains("None [on]", host.Screen());
             Assert.Null(host.Execute("tap Hazmat_1"));
