@@ -159,7 +159,7 @@ namespace Zennetia.Navigation
                 _mapResourceCache, _platform, _mainThreadInvoker);
         }
 
-        /// <summary>The installed map data, as one repository (none when no map data is installed).</summary>
+        /// <summary>The installed map data, as one repository (none when no map data is installed); the queries' default.</summary>
         LocalRepository MapDataRepository()
         {
             foreach (var folder in _dataManager.GetRootDataDirectories().Where(Directory.Exists))
@@ -167,7 +167,7 @@ namespace Zennetia.Navigation
                 try
                 {
                     var repository = new MultiRepository(folder);
-                    if (repository.Count > 0) return repository;
+                    if (repository.Count > 0) return (LocalRepository)(Repository.Default = repository);
                 }
                 catch (Exception e)
                 {

@@ -552,11 +552,17 @@ namespace Zennetia.Navigation {
             return false;
         }
 
+        /// <summary>Makes the onboard calculator over the installed map data.</summary>
+        internal static Func<LocalRepository, IRouteCalculator> LocalRouteCalculatorFactory = repo => new LocalRouteCalculator(repo);
+
         private IRouteCalculator CreateLocalRouteCalculator(LocalRepository gsRepo, MessagesBundle messagesBundle, VehicleSpec vehicleSpec)
         {
             if (HasLocalData(gsRepo))
             {
-                return new LocalRouteCalculator(gsRepo) { MessagesBundle = messagesBundle, VehicleSpec = vehicleSpec };
+                var calculator = LocalRouteCalculatorFactory(gsRepo);
+                calculator.MessagesBundle = messagesBundle;
+                calculator.VehicleSpec = vehicleSpec;
+                return calculator;
             }
 
             return null;

@@ -396,7 +396,7 @@ namespace Zennetia.Navigation.ViewModels
                         }
                     });
                     CurrentTurnIconName = GetTurnIconName(CurrentEvent, true);
-                    CurrentDistance = CurrentEvent.GetRemainingDistance(DistanceUnit.KILOMETERS);
+                    CurrentDistance = CurrentEvent.RemainingDistanceInRadians;
                     CurrentStreet = MovementName(CurrentEvent, isLongRouteSegment);
                     // A departure gets the heading text appended after its street name.
                     CurrentStreet = ParseStreet(CurrentStreet,
@@ -415,7 +415,7 @@ namespace Zennetia.Navigation.ViewModels
                 else
                 {
                     NextTurnIconName = GetTurnIconName(NextEvent, true);
-                    NextDistance = NextEvent.GetRemainingDistance(DistanceUnit.KILOMETERS);
+                    NextDistance = NextEvent.RemainingDistanceInRadians;
                     NextStreet = MovementName(NextEvent, false);
                     NextStreet = ParseStreet(NextStreet,
                         RoadNameFormatter.GetHighwayName(events.NextMovementEvent.Direction),
@@ -653,11 +653,8 @@ namespace Zennetia.Navigation.ViewModels
                         
                         DistanceRemaining = status.EtaDistanceRadians;
                         CurrentDistance = status.CurrentDistanceRadians;
-                        // DistanceRemaining and CurrentDistance are converted here as kilometers,
-                        // while the satellite and long-segment checks above read the same values
-                        // through MathUtil.DistToUnits.
-                        double distanceRemainingToDestinationInMeter = MathUtil.ConvertUnits(DistanceRemaining, DistanceUnit.KILOMETERS, DistanceUnit.METERS);
-                        double distanceRemainingToCurrentRoadInMeter = MathUtil.ConvertUnits(CurrentDistance, DistanceUnit.KILOMETERS, DistanceUnit.METERS);
+                        double distanceRemainingToDestinationInMeter = MathUtil.DistToUnits(DistanceRemaining, DistanceUnit.METERS);
+                        double distanceRemainingToCurrentRoadInMeter = MathUtil.DistToUnits(CurrentDistance, DistanceUnit.METERS);
                         double currentEventDistance = CurrentEvent.Direction.Distance.Value;
                         
                         _trafficManager?.UpdateStatus(currentSpeedInMilesPerHour, currentVehicleSpeedInMilePerHour, 
