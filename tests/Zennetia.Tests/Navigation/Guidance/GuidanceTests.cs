@@ -27,7 +27,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 	public class GuidanceTests
 	{
 		/// <summary>An RMC sentence a fix, heading and speed (knots) as given.</summary>
-		static string Trace(params (double Lat, double Lon, double Knots, double Heading)[] fixes) =>
+		internal static string Trace(params (double Lat, double Lon, double Knots, double Heading)[] fixes) =>
 			string.Join("\n", fixes.Select((f, i) => string.Format(CultureInfo.InvariantCulture,
 				"$GPRMC,1200{0:00},A,{1},N,{2},W,{3:0.0},{4:0.0},131226,,", i,
 				Ddmm(f.Lat, 2), Ddmm(-f.Lon, 3), f.Knots, f.Heading))) + "\n";
@@ -38,25 +38,37 @@ namespace Zennetia.Tests.Navigation.Guidance
 			return whole.ToString(new string('0', width), CultureInfo.InvariantCulture) + ((degrees - whole) * 60).ToString("00.0000", CultureInfo.InvariantCulture);
 		}
 
-		static (Host, NmeaFeedGps) StartDriving(string trace, Action<MainPreferenceService> settings = null)
+		/// <summary>The storage folder with Testville as map data and the trace as the GPS the location settings ask for.</summary>
+		internal static void PrepareStorage(string storage, string trace)
 		{
-			var storage = Path.Combine(Path.GetTempPath(), "nav-guidance-" + Guid.NewGuid().ToString("N"));
 			var mapData = Path.Combine(storage, "mapdata");
 			Directory.CreateDirectory(mapData);
 			foreach (var file in Directory.GetFiles(Path.Combine(UncheckedRoute.DataFolder, "streets")))
 				File.Copy(file, Path.Combine(mapData, Path.GetFileName(file)));
 			File.WriteAllText(Path.Combine(storage, "trace.nmea"), trace);
 			Preferences.Initialize(storage);
-			Preferences.Set(Keys.LoginToken, "token");
-			var preferences = new MainPreferenceService { GpsFeeder = GpsFeederType.FileGps, GpsFeedFilename = "trace.nmea" };
-			settings?.Invoke(preferences);
-			var host = Host.Start(storage, LatLon.Empty);
-			var gps = (NmeaFeedGps)App.NavigationManager.Gps;
-			gps.PowerDown();
-			return (host, gps);
+			new MainPreferenceService { GpsFeeder = GpsFeederType.FileGps, GpsFeedFilename = "trace.nmea" };
 		}
 
-		static void WaitFor(Host host, Func<bool> condition, string what)
+		/// <summary>The trace's GPS, which replays one fix for each Step.</summary>
+		internal static NmeaFeedGps StepByStep()
+		{
+			var gps = (NmeaFeedGps)App.NavigationManager.Gps;
+			gps.PowerDown();
+			return gps;
+		}
+
+		static (Host, NmeaFeedGps) StartDriving(string trace, Action<MainPreferenceService> settings = null)
+		{
+			var storage = Path.Combine(Path.GetTempPath(), "nav-guidance-" + Guid.NewGuid().ToString("N"));
+			PrepareStorage(storage, trace);
+			Preferences.Set(Keys.LoginToken, "token");
+			settings?.Invoke(new MainPreferenceService());
+			var host = Host.Start(storage, LatLon.Empty);
+			return (host, StepByStep());
+		}
+
+		internal static void WaitFor(Host host, Func<bool> condition, string what)
 		{
 			var deadline = DateTime.UtcNow.AddSeconds(15);
 			while (!condition())
@@ -70,7 +82,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 		static readonly LatLon OnPineSt = new LatLon(40.0041, -104.9960);
 
 		/// <summary>East on Main St, north up 2nd Ave (the route turns at 3rd Ave), east on Pine St to the destination.</summary>
-		static readonly (double, double, double, double)[] MainTo2ndToPine =
+		internal static readonly (double, double, double, double)[] MainTo2ndToPine =
 		{
 			(40.0001, -104.9995, 0, 90), (40.0001, -104.9995, 0, 90), (40.0001, -104.9990, 20, 90), (40.0001, -104.9985, 20, 90),
 			(40.0001, -104.9980, 20, 90), (40.0001, -104.9975, 20, 90), (40.0006, -104.9975, 20, 0), (40.0012, -104.9975, 20, 0),
@@ -79,7 +91,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 		};
 
 		/// <summary>Routes go on behind GeoBase's routing licence check while the action runs.</summary>
-		static void BehindTheRoutingCheck(Action action)
+		internal static void BehindTheRoutingCheck(Action action)
 		{
 			Navigator.LocalRouteCalculatorFactory = repository => new UncheckedRouteCalculator(repository);
 			try
@@ -96,9 +108,9 @@ namespace Zennetia.Tests.Navigation.Guidance
 		/// Goes to Pine St, and once the route is had (or refused) replays the trace's further
 		/// fixes: the screen and navigation state after each.
 		/// </summary>
-		static List<(string Screen, NavigatorStateAutomata.State State)> Drive(Host host, NmeaFeedGps gps, int fixes = int.MaxValue)
+		internal static List<(string Screen, NavigatorStateAutomata.State State)> Drive(Host host, NmeaFeedGps gps, int fixes = int.MaxValue, string job = null)
 		{
-			host.MainThread.Invoke(() => App.NavigationManager.QueueSetDestination(Optional<INavSite>(new NavSite(OnPineSt, "Pine St")), None));
+			host.MainThread.Invoke(() => App.NavigationManager.QueueSetDestination(Optional<INavSite>(new NavSite(OnPineSt, "Pine St") { JobId = job }), None));
 			gps.Step();
 			WaitFor(host, () => App.NavigationManager.State != NavigatorStateAutomata.State.Calculating
 				&& App.NavigationManager.State != NavigatorStateAutomata.State.Stopped, "the route");
