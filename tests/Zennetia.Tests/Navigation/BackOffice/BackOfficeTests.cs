@@ -64,7 +64,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
             return Host.Start(_storage, LatLon.Empty);
         }
 
-        static void WaitFor(Host host, Func<bool> condition, string what)
+        internal static void WaitFor(Host host, Func<bool> condition, string what)
         {
             var deadline = DateTime.UtcNow.AddSeconds(15);
             while (!condition())

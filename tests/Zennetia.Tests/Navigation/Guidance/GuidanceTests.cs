@@ -13,6 +13,7 @@ using Zennetia.Navigation.Guidance;
 using Zennetia.Navigation.Settings;
 using Zennetia.Navigation.Types;
 using Zennetia.NavigationHost;
+using Zennetia.Tests.Navigation.BackOffice;
 using Zennetia.Tests.GeoBase;
 using static LanguageExt.Prelude;
 
@@ -38,7 +39,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 			return whole.ToString(new string('0', width), CultureInfo.InvariantCulture) + ((degrees - whole) * 60).ToString("00.0000", CultureInfo.InvariantCulture);
 		}
 
-		/// <summary>The storage folder with Testville as map data and the trace as the GPS the location settings ask for.</summary>
+		/// <summary>The storage folder with Testville as map data and the trace beside it.</summary>
 		internal static void PrepareStorage(string storage, string trace)
 		{
 			var mapData = Path.Combine(storage, "mapdata");
@@ -46,11 +47,15 @@ namespace Zennetia.Tests.Navigation.Guidance
 			foreach (var file in Directory.GetFiles(Path.Combine(UncheckedRoute.DataFolder, "streets")))
 				File.Copy(file, Path.Combine(mapData, Path.GetFileName(file)));
 			File.WriteAllText(Path.Combine(storage, "trace.nmea"), trace);
-			Preferences.Initialize(storage);
-			new MainPreferenceService { GpsFeeder = GpsFeederType.FileGps, GpsFeedFilename = "trace.nmea" };
 		}
 
-		/// <summary>The trace's GPS, which replays one fix for each Step.</summary>
+		/// <summary>The location settings ask for the trace as the GPS.</summary>
+		internal static void UseTrace() => new MainPreferenceService { GpsFeedFilename = "trace.nmea", GpsFeeder = GpsFeederType.FileGps };
+
+		/// <summary>
+		/// The trace's GPS, which replays one fix for each Step. The replay that started with the app
+		/// has taken the first fix or two: the traces here begin standing.
+		/// </summary>
 		internal static NmeaFeedGps StepByStep()
 		{
 			var gps = (NmeaFeedGps)App.NavigationManager.Gps;
@@ -62,20 +67,12 @@ namespace Zennetia.Tests.Navigation.Guidance
 		{
 			var storage = Path.Combine(Path.GetTempPath(), "nav-guidance-" + Guid.NewGuid().ToString("N"));
 			PrepareStorage(storage, trace);
+			Preferences.Initialize(storage);
+			UseTrace();
 			Preferences.Set(Keys.LoginToken, "token");
 			settings?.Invoke(new MainPreferenceService());
 			var host = Host.Start(storage, LatLon.Empty);
 			return (host, StepByStep());
-		}
-
-		internal static void WaitFor(Host host, Func<bool> condition, string what)
-		{
-			var deadline = DateTime.UtcNow.AddSeconds(15);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for " + what + "\n" + host.Screen());
-				host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(50));
-			}
 		}
 
 		// Testville: Main St east along 40.0000, 2nd Ave north at -104.9974, Pine St along 40.0040.
@@ -84,10 +81,11 @@ namespace Zennetia.Tests.Navigation.Guidance
 		/// <summary>East on Main St, north up 2nd Ave (the route turns at 3rd Ave), east on Pine St to the destination.</summary>
 		internal static readonly (double, double, double, double)[] MainTo2ndToPine =
 		{
-			(40.0001, -104.9995, 0, 90), (40.0001, -104.9995, 0, 90), (40.0001, -104.9990, 20, 90), (40.0001, -104.9985, 20, 90),
-			(40.0001, -104.9980, 20, 90), (40.0001, -104.9975, 20, 90), (40.0006, -104.9975, 20, 0), (40.0012, -104.9975, 20, 0),
-			(40.0018, -104.9975, 20, 0), (40.0024, -104.9975, 20, 0), (40.0030, -104.9975, 20, 0), (40.0036, -104.9975, 20, 0),
-			(40.0041, -104.9973, 20, 90), (40.0041, -104.9968, 20, 90), (40.0041, -104.9963, 20, 90), (40.0041, -104.9960, 0, 90),
+			(40.0001, -104.9995, 0, 90), (40.0001, -104.9995, 0, 90), (40.0001, -104.9995, 0, 90), (40.0001, -104.9990, 20, 90),
+			(40.0001, -104.9985, 20, 90), (40.0001, -104.9980, 20, 90), (40.0001, -104.9975, 20, 90), (40.0006, -104.9975, 20, 0),
+			(40.0012, -104.9975, 20, 0), (40.0018, -104.9975, 20, 0), (40.0024, -104.9975, 20, 0), (40.0030, -104.9975, 20, 0),
+			(40.0036, -104.9975, 20, 0), (40.0041, -104.9973, 20, 90), (40.0041, -104.9968, 20, 90), (40.0041, -104.9963, 20, 90),
+			(40.0041, -104.9960, 0, 90),
 		};
 
 		/// <summary>Routes go on behind GeoBase's routing licence check while the action runs.</summary>
@@ -106,17 +104,18 @@ namespace Zennetia.Tests.Navigation.Guidance
 
 		/// <summary>
 		/// Goes to Pine St, and once the route is had (or refused) replays the trace's further
-		/// fixes: the screen and navigation state after each.
+		/// fixes from the first that moves: the screen and navigation state after each.
 		/// </summary>
 		internal static List<(string Screen, NavigatorStateAutomata.State State)> Drive(Host host, NmeaFeedGps gps, int fixes = int.MaxValue, string job = null)
 		{
 			host.MainThread.Invoke(() => App.NavigationManager.QueueSetDestination(Optional<INavSite>(new NavSite(OnPineSt, "Pine St") { JobId = job }), None));
 			gps.Step();
-			WaitFor(host, () => App.NavigationManager.State != NavigatorStateAutomata.State.Calculating
+			BackOfficeTests.WaitFor(host, () => App.NavigationManager.State != NavigatorStateAutomata.State.Calculating
 				&& App.NavigationManager.State != NavigatorStateAutomata.State.Stopped, "the route");
 			var seen = new List<(string, NavigatorStateAutomata.State)>();
 			while (seen.Count < fixes - 1 && gps.Step())
 			{
+				if (seen.Count == 0 && gps.Position.speed == 0) continue;
 				host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(300));
 				seen.Add((host.Screen(), App.NavigationManager.State));
 			}
@@ -154,7 +153,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 			BehindTheRoutingCheck(() =>
 			{
 				// Main St's limit is 30 mph; the trace drives it at 40 knots (46 mph).
-				var (host, gps) = StartDriving(Trace((40.0001, -104.9995, 0, 90), (40.0001, -104.9995, 0, 90), (40.0001, -104.9990, 40, 90),
+				var (host, gps) = StartDriving(Trace((40.0001, -104.9995, 0, 90), (40.0001, -104.9995, 0, 90), (40.0001, -104.9995, 0, 90), (40.0001, -104.9990, 40, 90),
 					(40.0001, -104.9983, 40, 90), (40.0001, -104.9976, 40, 90)), preferences =>
 				{
 					preferences.MotionLockLevel = MotionLockLevel.Full;

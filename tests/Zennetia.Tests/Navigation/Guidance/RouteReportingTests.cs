@@ -19,6 +19,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
 				WaitFor(host, () => preferences.RouteStatusEtaUpdateInterval == 20, "the driver's settings");
 				preferences.EnableRouteStatusReporting = true;
 				preferences.RouteStatusPositionsUpdateInterval = 1;
+				GuidanceTests.UseTrace();
 
 				GuidanceTests.Drive(host, GuidanceTests.StepByStep(), job: "JOB-9");
 				WaitFor(host, () => _server.Positions("JOB-9").Count > 0, "the positions at NavMon");
