@@ -176,14 +176,18 @@ namespace Zennetia.FleetServer
         }
 
         /// <summary>The driver, his settings and the account's navigation licence, as three bodies.</summary>
-        static JToken Driver(JToken user)
+        JToken Driver(JToken user)
         {
             var driver = new JObject();
+            // The back office names the map's GeoStream and the live traffic feed: this server.
+            var settings = (JObject)(user["settings"]?.DeepClone() ?? new JObject());
+            settings["navGeostreamTilesUrl"] ??= $"{Url}/geostream";
+            settings["hereApiBaseUrl"] ??= $"{Url}/traffic/flow.xml";
             foreach (var name in new[] { "id", "username", "firstname", "surname", "nickname", "emailAddress", "customerId", "unitId", "tags" })
                 if (user[name] != null) driver[name] = user[name];
             return new JArray(
                 new JObject { ["body"] = driver },
-                new JObject { ["body"] = user["settings"] ?? new JObject() },
+                new JObject { ["body"] = settings },
                 new JObject { ["body"] = new JObject { ["navType"] = user["navType"] ?? "GlobalEdition", ["homeNav"] = user["homeNav"] ?? true } });
         }
 

@@ -93,10 +93,11 @@ namespace Zennetia.Navigation.Mapping
         public void OnPreferenceChanged(PreferenceChanged e)
         {
             // Only this key re-points the server. _mapTileServerInfo, used by
-            // IsMapResourceRequest, keeps the old ServerUrl until the next info update arrives.
+            // IsMapResourceRequest, keeps the old ServerUrl until the new server's info arrives.
             if (e.Key == "com.zennetia.navglobal.settings.GeoStreamTilesUrl")
             {
                 _mapTileServer.SetServerUrl(_preferenceService.GeoStreamTileUrl);
+                RefreshServerInfoInvoker(RefreshServerInfo);
             }
         }
 

@@ -105,7 +105,7 @@ namespace Zennetia.Navigation.Routing
             {
                 try
                 {
-                    sources.AddRange(await provider.GetTrafficSources());
+                    sources.AddRange(await provider.GetTrafficSources().ConfigureAwait(false));
                 }
                 catch (Exception e)
                 {

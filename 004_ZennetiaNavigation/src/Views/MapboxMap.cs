@@ -217,6 +217,12 @@ namespace Zennetia.Navigation.Views
         }
 
         [Handle]
+        public void Handle(EvtMapServerInfoRefreshed evt)
+        {
+            UpdateMapStyle();
+        }
+
+        [Handle]
         public void Handle(EvtUpdateMap evt)
         {
             Update();
