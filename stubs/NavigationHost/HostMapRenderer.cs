@@ -2,8 +2,8 @@
 // view can't be had). It draws nothing. It keeps the camera the map view asks for (centre, zoom,
 // heading, tilt) and the annotations it adds, loads the style the view names and the tiles
 // around the camera from the tile server (through the app's resource manager, as the renderer
-// asks the app to rewrite its geostream:// addresses), and keeps them in the offline cache
-// database the app reads (tiles and resources tables).
+// asks the app to rewrite its geostream:// addresses), hands each download to the app as a data
+// task, and keeps them in the offline cache database the app reads (tiles and resources tables).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -254,11 +254,47 @@ namespace Zennetia.NavigationHost
             }
         }
 
-        static byte[] Download(string url)
+        /// <summary>Each download is handed to the app as a data task, whose monitor reports the request's status.</summary>
+        byte[] Download(string url)
         {
-            var response = Http.GetAsync(url).Result;
-            response.EnsureSuccessStatusCode();
-            return response.Content.ReadAsByteArrayAsync().Result;
+            var task = new DataTask { Url = url };
+            try
+            {
+                var response = Http.GetAsync(url).Result;
+                task.ResponseCode = (int)response.StatusCode;
+                var data = response.Content.ReadAsByteArrayAsync().Result;
+                task.DataSize = data.Length;
+                response.EnsureSuccessStatusCode();
+                return data;
+            }
+            catch (Exception e) when (task.ResponseCode == 0)
+            {
+                task.Error = e.InnerException?.Message ?? e.Message;
+                throw;
+            }
+            finally
+            {
+                task.IsCompleted = true;
+                _view.EventBus.Post(task);
+            }
+        }
+
+        /// <summary>A download as the renderer reports it: an HTTP answer of any status, or the error that stopped it.</summary>
+        class DataTask : IDataTask
+        {
+            public Guid Id { get; } = Guid.NewGuid();
+
+            public string Url { get; set; }
+
+            public bool IsCompleted { get; set; }
+
+            public DateTime StartTime { get; } = DateTime.UtcNow;
+
+            public string Error { get; set; }
+
+            public int ResponseCode { get; set; }
+
+            public long DataSize { get; set; }
         }
 
         void CreateCache()
