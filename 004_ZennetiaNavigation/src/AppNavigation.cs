@@ -131,7 +131,7 @@ namespace Zennetia.Navigation
             container.Register<INavigationManager>(_navigationManager);
 
             // Searches: the map data, NavMon (suggestions, POIs, markers), customer locations.
-            var searcher = new LocationSearcher(new LocationSearchFactory());
+            var searcher = new LocationSearcher(new LocationSearchFactory(MapDataRepository));
             container.Register<ILocationSearcher>(searcher);
             _eventBus.Register(new MapDataSubSearchSource(_eventBus, searcher));
             _eventBus.Register(new NavMonSubSearchSource(_eventBus, () => _commsLayer.NavMon));

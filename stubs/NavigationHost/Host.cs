@@ -143,7 +143,7 @@ namespace Zennetia.NavigationHost
                 var taps = parent.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                 if (taps.Count > 0)
                 {
-                    foreach (var tap in taps) tap.Command?.Execute(tap.CommandParameter);
+                    foreach (var tap in taps) tap.SendTapped(parent);
                     return null;
                 }
             }

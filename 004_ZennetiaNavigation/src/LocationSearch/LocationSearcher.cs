@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Geocoding;
+using Zennetia.GeoBase.Repositories;
 using Zennetia.Navigation.Guidance;
 using Zennetia.Navigation.Logging;
 using static Zennetia.GeoBase.Geocoding.LocationSearch;
@@ -12,21 +13,39 @@ using SitesAddress = Zennetia.Sites.Core.Models.Address;
 
 namespace Zennetia.Navigation.LocationSearch
 {
-    /// <summary>GeoBase's location search, one per set of arguments.</summary>
+    /// <summary>
+    /// GeoBase's location search, one per set of arguments, over the map data installed (opened
+    /// for each search, none when there is none).
+    /// </summary>
     public class LocationSearchFactory : ILocationSearchFactory
     {
-        public ILocationSearch CreateSearch(LocationSearchArgs args) => new GeoBaseLocationSearch(new Zennetia.GeoBase.Geocoding.LocationSearch(args));
+        readonly Func<Repository> _mapData;
+
+        public LocationSearchFactory(Func<Repository> mapData)
+        {
+            _mapData = mapData;
+        }
+
+        public ILocationSearch CreateSearch(LocationSearchArgs args) => new GeoBaseLocationSearch(new Zennetia.GeoBase.Geocoding.LocationSearch(args), _mapData);
 
         class GeoBaseLocationSearch : ILocationSearch
         {
             readonly Zennetia.GeoBase.Geocoding.LocationSearch _search;
+            readonly Func<Repository> _mapData;
 
-            public GeoBaseLocationSearch(Zennetia.GeoBase.Geocoding.LocationSearch search)
+            public GeoBaseLocationSearch(Zennetia.GeoBase.Geocoding.LocationSearch search, Func<Repository> mapData)
             {
                 _search = search;
+                _mapData = mapData;
             }
 
-            public LocationSearchResult Search() => _search.Search();
+            public LocationSearchResult Search()
+            {
+                var repository = _mapData();
+                using (repository)
+                using (new WithRepository(repository))
+                    return _search.Search();
+            }
 
             public void Cancel() => _search.Cancel();
         }

@@ -81,8 +81,16 @@ namespace Zennetia.Navigation.Pages
             _resume = Button("phrase/resume_navigation", "MapPage.Resume", Resume);
             _resume.IsVisible = map.WasNavigating && map.Destination.IsSome;
 
-            var mapLayer = new Grid { Children = { mapView, mapWidgets } };
             mapWidgets.MapOverlay = new AbsoluteLayout();
+            var mapLayer = new Grid { Children = { mapView, mapWidgets, mapWidgets.MapOverlay } };
+            mapWidgets.SetMapControlStatusFactory(() => new MapControlStatus
+            {
+                ShouldEnablePoiSearch = true,
+                IsSearchingPois = search.SearchMethod == SearchMethod.SearchByPoiType,
+                ShouldEnableCustomMarkerSearch = true,
+                IsSearchingMarkers = search.SearchMethod == SearchMethod.SearchAllMarkerCategories,
+            });
+            mapWidgets.OnMapControlBoxStatusChanged += shown => { if (shown && !mapWidgets.MapOverlay.Children.Contains(mapWidgets.MapControlBox)) mapWidgets.MapOverlay.Children.Add(mapWidgets.MapControlBox); };
             var top = new StackLayout
             {
                 Children =
@@ -112,7 +120,7 @@ namespace Zennetia.Navigation.Pages
             _results.Children.Clear();
             var results = _search.Results.ToList();
             if (results.Count == 0) return;
-            var list = new PoiListView(results, _navigationManager.VehicleStatus.Location, _preferences, _translator);
+            var list = new PoiListView(results, _search.VehicleLocation, _preferences, _translator);
             list.OnPoiSelected += _search.Select;
             list.OnClose += _search.Clear;
             _results.Children.Add(list);

@@ -83,6 +83,9 @@ namespace Zennetia.Navigation.ViewModels
 
         public SearchMethod SearchMethod { get; private set; }
 
+        /// <summary>Where the vehicle is, the place the results are near.</summary>
+        public LatLon VehicleLocation => _vehicleLocation();
+
         string _searchTerm = string.Empty;
 
         /// <summary>What the driver typed in the search row.</summary>
@@ -112,7 +115,7 @@ namespace Zennetia.Navigation.ViewModels
             {
                 var found = _customLocationSearcher.Search(query.Trim());
                 if (found.Error != null) Logger.Log($"\"{query}\" is not a customer location: {found.Error.Message}");
-                return found.Site == null ? Enumerable.Empty<NavSite>() : new[] { new NavSite(found.Site) { DestinationSelectionSourceType = "CustomerLocation", JobId = null } };
+                return found.Site == null ? Enumerable.Empty<NavSite>() : new[] { new NavSite(found.Site) { SiteName = found.Site.Name, DestinationSelectionSourceType = "CustomerLocation", JobId = null } };
             }), "customer locations");
         }
 

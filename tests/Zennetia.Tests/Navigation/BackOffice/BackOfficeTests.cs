@@ -39,14 +39,14 @@ namespace Zennetia.Tests.Navigation.BackOffice
 
         public void Dispose() => _server.Dispose();
 
-        static string DataFolder()
+        internal static string DataFolder()
         {
             var folder = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(folder.FullName, "Zennetia.sln"))) folder = folder.Parent;
             return Path.Combine(folder.FullName, "stubs", "FleetServer", "data");
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -64,7 +64,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
             return Host.Start(_storage, LatLon.Empty);
         }
 
-        static void WaitFor(Host host, Func<bool> condition, string what)
+        internal static void WaitFor(Host host, Func<bool> condition, string what)
         {
             var deadline = DateTime.UtcNow.AddSeconds(15);
             while (!condition())
