@@ -49,6 +49,7 @@ namespace Zennetia.Navigation.Pages
             this.BindText(App.DefaultPageKey);
 
             var searchRow = new SearchRow(() => { }, () => { }, () => { }, search.Search) { BindingContext = search };
+            searchRow.Search.Placeholder = translator.Translate(searchRow.Search.Placeholder);
             var searchButton = Button("phrase/search", "MapPage.Search", search.Search);
             motionManager.MotionLockChanged += locked => Device.BeginInvokeOnMainThread(() => searchRow.IsEnabled = searchButton.IsEnabled = !locked);
             _searchError.SetBinding(Label.TextProperty, nameof(LocationSearchViewModel.ErrorMessage));

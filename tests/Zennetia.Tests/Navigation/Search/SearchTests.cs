@@ -52,7 +52,7 @@ namespace Zennetia.Tests.Navigation.Search
 
         string Search(string text)
         {
-            Assert.Null(_host.Execute("type LocationSearchView.EditSearchText=" + text));
+            Assert.Null(_host.Execute("type Where to?=" + text));
             Assert.Null(_host.Execute("tap Search"));
             return Listed();
         }
