@@ -42,11 +42,13 @@ namespace Zennetia.Tests.Navigation.Search
 
         /// <summary>
         /// The app stays registered for preference changes after its test (Preferences' event is
-        /// static), so its vehicle leaves Testville, not to judge night mode for later apps.
+        /// static), so its vehicle leaves Testville, not to judge night mode for later apps; the
+        /// navigation to the place picked stops.
         /// </summary>
         public void Dispose()
         {
             _host.Platform.Location = LatLon.Empty;
+            App.NavigationManager.QueueStop();
             _server.Dispose();
         }
 
