@@ -49,6 +49,7 @@ namespace Zennetia.Navigation.Pages
             this.BindText(App.DefaultPageKey);
 
             var searchRow = new SearchRow(() => { }, () => { }, () => { }, search.Search) { BindingContext = search };
+            searchRow.Search.Placeholder = translator.Translate(searchRow.Search.Placeholder);
             var searchButton = Button("phrase/search", "MapPage.Search", search.Search);
             motionManager.MotionLockChanged += locked => Device.BeginInvokeOnMainThread(() => searchRow.IsEnabled = searchButton.IsEnabled = !locked);
             _searchError.SetBinding(Label.TextProperty, nameof(LocationSearchViewModel.ErrorMessage));
@@ -81,8 +82,16 @@ namespace Zennetia.Navigation.Pages
             _resume = Button("phrase/resume_navigation", "MapPage.Resume", Resume);
             _resume.IsVisible = map.WasNavigating && map.Destination.IsSome;
 
-            var mapLayer = new Grid { Children = { mapView, mapWidgets } };
             mapWidgets.MapOverlay = new AbsoluteLayout();
+            var mapLayer = new Grid { Children = { mapView, mapWidgets, mapWidgets.MapOverlay } };
+            mapWidgets.SetMapControlStatusFactory(() => new MapControlStatus
+            {
+                ShouldEnablePoiSearch = true,
+                IsSearchingPois = search.SearchMethod == SearchMethod.SearchByPoiType,
+                ShouldEnableCustomMarkerSearch = true,
+                IsSearchingMarkers = search.SearchMethod == SearchMethod.SearchAllMarkerCategories,
+            });
+            mapWidgets.OnMapControlBoxStatusChanged += shown => { if (shown && !mapWidgets.MapOverlay.Children.Contains(mapWidgets.MapControlBox)) mapWidgets.MapOverlay.Children.Add(mapWidgets.MapControlBox); };
             var top = new StackLayout
             {
                 Children =
@@ -112,7 +121,7 @@ namespace Zennetia.Navigation.Pages
             _results.Children.Clear();
             var results = _search.Results.ToList();
             if (results.Count == 0) return;
-            var list = new PoiListView(results, _navigationManager.VehicleStatus.Location, _preferences, _translator);
+            var list = new PoiListView(results, _search.VehicleLocation, _preferences, _translator);
             list.OnPoiSelected += _search.Select;
             list.OnClose += _search.Clear;
             _results.Children.Add(list);
