@@ -14,8 +14,8 @@ using SitesAddress = Zennetia.Sites.Core.Models.Address;
 namespace Zennetia.Navigation.LocationSearch
 {
     /// <summary>
-    /// GeoBase's location search, one per set of arguments, over the map data installed (opened
-    /// for each search, none when there is none).
+    /// GeoBase's location search, one per set of arguments, over the map data installed (as it is
+    /// when the search starts).
     /// </summary>
     public class LocationSearchFactory : ILocationSearchFactory
     {
@@ -41,9 +41,7 @@ namespace Zennetia.Navigation.LocationSearch
 
             public LocationSearchResult Search()
             {
-                var repository = _mapData();
-                using (repository)
-                using (new WithRepository(repository))
+                using (new WithRepository(_mapData()))
                     return _search.Search();
             }
 

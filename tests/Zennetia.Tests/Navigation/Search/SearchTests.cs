@@ -43,12 +43,13 @@ namespace Zennetia.Tests.Navigation.Search
         /// <summary>
         /// The app stays registered for preference changes after its test (Preferences' event is
         /// static), so its vehicle leaves Testville, not to judge night mode for later apps; the
-        /// navigation to the place picked stops.
+        /// navigation to the place picked stops, and its map data is no longer GeoBase's default.
         /// </summary>
         public void Dispose()
         {
             _host.Platform.Location = LatLon.Empty;
             App.NavigationManager.QueueStop();
+            Zennetia.GeoBase.Repositories.Repository.Default = null;
             _server.Dispose();
         }
 
