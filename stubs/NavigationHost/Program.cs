@@ -36,6 +36,9 @@ namespace Zennetia.NavigationHost
                 else if (args[i] == "--server") server = args[i + 1];
                 else if (args[i] == "--gps-trace") gpsTrace = Path.GetFullPath(args[i + 1]);
             }
+            // As on the phone, the app runs in its install folder, where GeoBase finds its langs/.
+            storage = Path.GetFullPath(storage);
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             var position = LatLon.Empty;
             if (!string.IsNullOrEmpty(location))
             {

@@ -106,6 +106,7 @@ namespace Zennetia.Tests.Navigation.Data
             var host = Host.Start(storage, new LatLon(51.48, 0));
             T Get<T>() where T : class => TinyIoCContainer.Current.Resolve<T>();
             WaitFor(host, () => App.NavigationManager.Gps.Position.HasFix);
+            Zennetia.GeoBase.Repositories.Repository.Default = null; // as in a fresh process: no map data was ever opened
             // As the app starts it when the main page opens, with the reverse geocoding behind its licence check.
             host.MainThread.Invoke(() => new MissingMapDataChecker(Get<IDataManager>(), Get<ITranslator>(), App.NavigationManager, Get<IInvoker>(),
                 new UncheckedReverseGeoCoder(), Get<IEventBus>()).CheckForMissingMapData(Option<NavSite>.None));
