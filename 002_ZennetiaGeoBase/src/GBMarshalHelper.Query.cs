@@ -80,11 +80,7 @@ namespace Zennetia.GeoBase
 			query(out handle, out results);
 			try
 			{
-				var list = (NativeList*)results;
-				var features = new T[list == null ? 0 : list->count];
-				for (int i = 0; i < features.Length; i++)
-					features[i] = read((NativeFeature*)list->items[i]);
-				return features;
+				return ReadList((NativeList*)results, read);
 			}
 			finally
 			{
@@ -92,11 +88,24 @@ namespace Zennetia.GeoBase
 			}
 		}
 
+		/// <summary>The features of a NativeList of NativeFeature*.</summary>
+		static unsafe T[] ReadList<T>(NativeList* list, FromNativeFeature<T> read)
+		{
+			var features = new T[list == null ? 0 : list->count];
+			for (int i = 0; i < features.Length; i++)
+				features[i] = read((NativeFeature*)list->items[i]);
+			return features;
+		}
+
 		static unsafe Polygon ReadPolygon(NativeFeature* feature) { return new Polygon(feature); }
 
 		static unsafe Line ReadLine(NativeFeature* feature) { return new Line(feature); }
 
 		static unsafe PointFeature ReadPoint(NativeFeature* feature) { return new PointFeature(feature); }
+
+		static unsafe PointAddress ReadPointAddress(NativeFeature* feature) { return new PointAddress(feature); }
+
+		static unsafe LabelFeature ReadLabel(NativeFeature* feature) { return new LabelFeature(feature); }
 
 		internal static unsafe Polygon[] QueryPolygons(BoundingBox bbox, string tableName, double simplificationLevel, CancellationToken token)
 		{
@@ -126,14 +135,19 @@ namespace Zennetia.GeoBase
 				GBInterop.GeoBaseQueryPointsNearest(out handle, out results, tableName, minPopulation, maxDistanceMeters, location, token.Handle), ReadPoint);
 		}
 
-		internal static PointAddress[] QueryPointAddressesDisplay(BoundingBox bbox)
+		/// <summary>The point addresses whose display location lies in the box.</summary>
+		internal static unsafe PointAddress[] QueryPointAddressesDisplay(BoundingBox bbox)
 		{
-			throw new NotImplementedException("issue 10");
+			var rect = bbox.Rectangle;
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryPointAddressesDisplay(out handle, out results, ref rect), ReadPointAddress);
 		}
 
-		internal static PointAddress[] GetLinkPointAddresses(ulong linkId, Country country)
+		/// <summary>The point addresses of the link, where it lies in the country (Unknown: any).</summary>
+		internal static unsafe PointAddress[] GetLinkPointAddresses(ulong linkId, Country country)
 		{
-			throw new NotImplementedException("issue 10");
+			using (var allocator = new Geocoding.GeocoderAllocator())
+				return ReadList((NativeList*)GBInterop.GetPointAddressListInterop(allocator.Native, linkId, (int)country), ReadPointAddress);
 		}
 
 		internal static unsafe Line[] QueryLines(BoundingBox bbox, string tableName, double simpMeters, CancellationToken token)
@@ -149,29 +163,46 @@ namespace Zennetia.GeoBase
 				GBInterop.GeoBaseQueryLinesNearest(out handle, out results, tableName, simpMeters, location, token.Handle), ReadLine);
 		}
 
-		internal static Line[] QueryCustomLines(uint[] positions, string tableName, uint repositoryId, double simpMeters, CancellationToken token)
+		/// <summary>The features of a custom table of the repository at the positions its index gave.</summary>
+		internal static unsafe Line[] QueryCustomLines(uint[] positions, string tableName, uint repositoryId, double simpMeters, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryCustomLinesOffsets(out handle, out results, tableName, simpMeters, repositoryId, positions, positions.Length, token.Handle), ReadLine);
 		}
 
-		internal static PointFeature[] QueryCustomPoints(uint[] positions, string tableName, uint repositoryId, CancellationToken token)
+		internal static unsafe PointFeature[] QueryCustomPoints(uint[] positions, string tableName, uint repositoryId, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryCustomPointsOffsets(out handle, out results, tableName, repositoryId, positions, positions.Length, token.Handle), ReadPoint);
 		}
 
-		internal static Polygon[] QueryCustomPolygons(uint[] positions, string tableName, uint repositoryId, double simpMeters, CancellationToken token)
+		internal static unsafe Polygon[] QueryCustomPolygons(uint[] positions, string tableName, uint repositoryId, double simpMeters, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryCustomPolygonsOffsets(out handle, out results, tableName, simpMeters, repositoryId, positions, positions.Length, token.Handle), ReadPolygon);
 		}
 
+		/// <summary>The constraints of the map data that start at the point.</summary>
 		internal static ConstraintLinks[] QueryConstraintsAtPoint(LatLon point)
 		{
-			throw new NotImplementedException("issue 10");
+			IntPtr handle, results;
+			GBInterop.GeoBaseQueryConstraintsAtPoint(out handle, out results, point);
+			try
+			{
+				return NativeRouting.MarshalConstraints(results).ToArray();
+			}
+			finally
+			{
+				GBInterop.GeoBaseEndQuery(handle);
+			}
 		}
 
-		internal static LabelFeature[] QueryLabelFeatures(BoundingBox bbox, string tableName, double simpMeters, CancellationToken token)
+		/// <summary>The labels of the table that meet the box.</summary>
+		internal static unsafe LabelFeature[] QueryLabelFeatures(BoundingBox bbox, string tableName, double simpMeters, CancellationToken token)
 		{
-			throw new NotImplementedException("issue 10");
+			var rect = bbox.Rectangle;
+			return ReadFeatures((out IntPtr handle, out IntPtr results) =>
+				GBInterop.GeoBaseQueryLabels(out handle, out results, tableName, simpMeters, ref rect, token.Handle), ReadLabel);
 		}
 
 		/// <summary>

@@ -127,6 +127,23 @@ namespace Zennetia.GeoBase
 
 	public partial class PointAddress
 	{
+		public PointAddress()
+		{
+		}
+
+		/// <summary>
+		/// A point address of a native query result: its geometry is two LatLon, the point on the
+		/// street and then the display location; its columns "number", "link" and "right" (the side).
+		/// </summary>
+		internal unsafe PointAddress(GBMarshalHelper.NativeFeature* feature) : base(feature)
+		{
+			var points = (LatLon*)feature->geometry;
+			geometries = new[] { points[0], points[1] };
+			address = this["number"] as string;
+			linkId = arrivalLinkId = Convert.ToUInt64(this["link"]);
+			isRightSide = isArrivalRightSide = (bool)this["right"];
+		}
+
 		/// <summary>
 		/// Point addresses come from the map data and have no native feature form.
 		/// </summary>

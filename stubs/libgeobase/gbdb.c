@@ -15,6 +15,7 @@
  */
 #define _GNU_SOURCE
 #include <sqlite3.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include "geobase.h"
@@ -523,6 +524,8 @@ static gb_repos *tx_open(const char *filename, int flags, GBError *error, char *
 	gb_repos *r;
 	gb_tx *tx;
 	sqlite3 *db = NULL;
+	char *in_repos = NULL;
+	const char *bang;
 	int rc;
 
 	gb_ok(error, message);
@@ -530,7 +533,12 @@ static gb_repos *tx_open(const char *filename, int flags, GBError *error, char *
 		gb_fail(error, message, GB_InvalidFileName, "GBTx: no file name");
 		return NULL;
 	}
-	rc = db_open(filename, &db, flags, NULL);
+	bang = strrchr(filename, '!');
+	/* "<repository>!<file>" names a file of a repository: here, a file in its folder. */
+	if (bang && asprintf(&in_repos, "%.*s/%s", (int)(bang - filename), filename, bang + 1) < 0)
+		in_repos = NULL;
+	rc = db_open(in_repos ? in_repos : filename, &db, flags, NULL);
+	free(in_repos);
 	if (rc != SQLITE_OK) {
 		gb_fail(error, message, rc == SQLITE_CANTOPEN ? GB_CouldNotOpenFile : GB_CorruptData,
 			"%s: %s", filename, db ? sqlite3_errmsg(db) : sqlite3_errstr(rc));

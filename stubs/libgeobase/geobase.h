@@ -192,7 +192,37 @@ typedef struct gb_table {
 	int nslots;
 	gb_feature *features;	/* feature records, in file order */
 	int nfeatures;
+	struct gb_point_address *point_addresses;	/* point_address records (custom.c) */
+	int npoint_addresses;
+	struct gb_constraint *constraints;	/* constraint records (custom.c) */
+	int nconstraints;
 } gb_table;
+
+/* A house at its own place along a link (a point_address record). */
+typedef struct gb_point_address {
+	uint32_t link;		/* the link's id */
+	char *number;		/* the house number as written */
+	gb_point pos;		/* the house: where it is displayed */
+	gb_point on_street;	/* the point of the link nearest it */
+	int right;		/* 1: it lies right of the link (from -> to) */
+} gb_point_address;
+
+/* A constraint of the map data (a constraint record): from a link on along the links that follow,
+ * under the condition blocks (ConstraintBlockType, value). */
+typedef struct gb_constraint {
+	uint32_t from;
+	uint32_t *links;
+	int nlinks;
+	gb_point start, end;	/* where from meets the first link (no links: from's from-node) and the far end */
+	uint32_t mph;		/* 0: closed */
+	struct { uint8_t type; int32_t value; } *conditions;
+	int nconditions;
+} gb_constraint;
+
+/* The records custom.c reads for the table loader: 1 read, 0 a fault (why and what tell it; why
+ * NULL: out of memory), -1 a record kind it doesn't hold. gb_table_free_more frees what they keep. */
+int gb_table_read_more(gb_table *t, char **f, int n, const char **why, const char **what);
+void gb_table_free_more(gb_table *t);
 
 /* Loads <folder>/streets.txt. NULL on a fault, with error and message set
  * (GB_NoSuchRepository: no table in the folder; GB_CorruptData: "line N: ..."). */
@@ -494,6 +524,13 @@ uint32_t gb_table_fakezip(const gb_table *t, const char *zip);
  * is deleted. gb_alloc gives zeroed bytes, NULL when out of memory. */
 typedef struct gb_allocator gb_allocator;
 void *gb_alloc(gb_allocator *a, size_t size);
+
+/* A query handle as the feature queries (query.c) make it, which GeoBaseEndQuery frees: memory
+ * it owns (zeroed), and a map feature as those queries give it (columns "name", "population"). */
+void *gb_query_new(void);
+void *gb_query_alloc(void *q, size_t size);
+gb_native_feature *gb_query_feature(void *q, const gb_table *t, const gb_feature *f);
+void gb_query_free(void *q);
 
 /* ------------------------------------------------------------------------------------------
  * Repositories (IRepository* on the managed side): a simple repository is one folder with its

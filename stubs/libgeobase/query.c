@@ -496,6 +496,11 @@ static gb_native_feature *native_feature(query_handle *q, const gb_table *t, con
 	return nf;
 }
 
+void *gb_query_new(void) { return calloc(1, sizeof(query_handle)); }
+void *gb_query_alloc(void *q, size_t size) { return qalloc(q, size); }
+gb_native_feature *gb_query_feature(void *q, const gb_table *t, const gb_feature *f) { return native_feature(q, t, f); }
+void gb_query_free(void *q) { query_free(q); }
+
 typedef struct {
 	const gb_table *table;
 	const gb_feature *feature;

@@ -593,7 +593,8 @@ gb_table *gb_table_load(const char *folder, uint32_t file_no, GBError *error, ch
 
 	for (line = text; ok && line; line = next) {
 		char *f[MAX_FIELDS], *s;
-		int n;
+		const char *why, *what;
+		int n, more;
 
 		p.line++;
 		next = strchr(line, '\n');
@@ -624,6 +625,8 @@ gb_table *gb_table_load(const char *folder, uint32_t file_no, GBError *error, ch
 			ok = read_limit(&p, t, f, n);
 		} else if (!strcasecmp(f[0], "tmc")) {
 			ok = read_tmc(&p, t, f, n);
+		} else if ((more = gb_table_read_more(t, f, n, &why, &what)) >= 0) {
+			ok = more ? 1 : why ? bad(&p, why, what) : 0;
 		} else {
 			ok = bad(&p, "unknown record", f[0]);
 		}
@@ -674,6 +677,7 @@ void gb_table_free(gb_table *t)
 		free(t->features[i].points);
 	}
 	free(t->features);
+	gb_table_free_more(t);
 	free(t->info);
 	free(t->countries);
 	free(t->nodes);

@@ -32,17 +32,35 @@ namespace Zennetia.GeoBase.Internal
 	}
 
 	/// <summary>
-	/// A time constraint from one date to another, between two times of day.
+	/// A time constraint from one date to another, between two times of day. The start and the end
+	/// each take a 4-byte block: the year after 2000 in bits 24-30, then DayOfMonthOfYearConstraint's
+	/// layout (day bits 16-21, month bits 8-15, time bits 0-7). ExcludeDate is bit 31 of the start
+	/// block only.
 	/// </summary>
 	[Unobfuscated]
 	public struct DateRangeConstraint
 	{
+		private const int __firstYear = 2000;
+		private static readonly BitSection __excludeDateSection = new Bit(31);
+		private static readonly BitSection __yearSection = new BitSection(24, 7);
+		private static readonly BitSection __daySection = new BitSection(16, 6);
+		private static readonly BitSection __monthSection = new BitSection(8, 8);
+		private static readonly BitSection __timeSection = new BitSection(0, 8);
+
 		public bool ExcludeDate;
 		public int StartYear, StartMonth, StartDay, StartTime, EndYear, EndMonth, EndDay, EndTime;
 
 		public DateRangeConstraint(int startBlockValue, int endBlockValue)
 		{
-			throw new NotImplementedException("issue 8");
+			ExcludeDate = BitUtil.GetBoolSection(startBlockValue, __excludeDateSection);
+			StartYear = __firstYear + BitUtil.GetSection(startBlockValue, __yearSection);
+			StartMonth = BitUtil.GetSection(startBlockValue, __monthSection);
+			StartDay = BitUtil.GetSection(startBlockValue, __daySection);
+			StartTime = BitUtil.GetSection(startBlockValue, __timeSection);
+			EndYear = __firstYear + BitUtil.GetSection(endBlockValue, __yearSection);
+			EndMonth = BitUtil.GetSection(endBlockValue, __monthSection);
+			EndDay = BitUtil.GetSection(endBlockValue, __daySection);
+			EndTime = BitUtil.GetSection(endBlockValue, __timeSection);
 		}
 	}
 }

@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 
 namespace Zennetia.GeoBase.Repositories
 {
@@ -11,14 +11,20 @@ namespace Zennetia.GeoBase.Repositories
 		public CustomIndex(string type)
 		{
 			Type = type;
+			Normalizers = new List<QueryNormalizer>();
 		}
 
 		public string Type { get; private set; }
 
+		/// <summary>The replacements that turn a query key into a stored key, in order.</summary>
+		internal List<QueryNormalizer> Normalizers { get; private set; }
+
 		/// <summary>A query key in the form the index stores its keys.</summary>
 		public string Normalize(string key)
 		{
-			throw new NotImplementedException("issue 10");
+			foreach (var normalizer in Normalizers)
+				key = normalizer.Replace(key);
+			return key;
 		}
 	}
 }

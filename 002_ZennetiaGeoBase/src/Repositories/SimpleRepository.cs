@@ -215,10 +215,48 @@ namespace Zennetia.GeoBase.Repositories
 			get { return InfoValue("vendor"); }
 		}
 
-		/// <summary>The custom data tables the repository carries, by lower-case name.</summary>
+		Dictionary<string, CustomTable> _customTables;
+
+		/// <summary>
+		/// The custom data tables the repository carries, by lower-case name: the custom records of
+		/// the street table, with the indices of its custom_index records (by lower-case name) and
+		/// their custom_normalize records.
+		/// </summary>
 		public Dictionary<string, CustomTable> CustomTables
 		{
-			get { throw new NotImplementedException("issue 10"); }
+			get
+			{
+				lock (padlock)
+				{
+					if (_customTables == null)
+						_customTables = ReadCustomTables();
+				}
+				return _customTables;
+			}
+		}
+
+		Dictionary<string, CustomTable> ReadCustomTables()
+		{
+			var tables = new Dictionary<string, CustomTable>();
+			using (var reader = new StreamReader(GetFileStream(StreetTableFilename)))
+			{
+				string line;
+				while ((line = reader.ReadLine()) != null)
+				{
+					string[] fields = Array.ConvertAll(line.Split('|'), field => field.Trim());
+					string kind = fields[0].ToLowerInvariant();
+					CustomTable table;
+					CustomIndex index;
+					if (kind == "custom" && fields.Length == 3)
+						tables[fields[1].ToLowerInvariant()] = new CustomTable(fields[1], fields[2]);
+					else if (kind == "custom_index" && fields.Length == 4 && tables.TryGetValue(fields[1].ToLowerInvariant(), out table))
+						table.Indices[fields[2].ToLowerInvariant()] = new CustomIndex(fields[3]);
+					else if (kind == "custom_normalize" && fields.Length == 5 && tables.TryGetValue(fields[1].ToLowerInvariant(), out table)
+						&& table.Indices.TryGetValue(fields[2].ToLowerInvariant(), out index))
+						index.Normalizers.Add(new QueryNormalizer { Match = fields[3], ReplaceWith = fields[4] });
+				}
+			}
+			return tables;
 		}
 
 		/// <summary>

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Concurrency;
@@ -8,6 +10,7 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.InternalAPI.Routing.AccessPath;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
+using Zennetia.GeoBase.Transactional;
 
 namespace Zennetia.Tests.GeoBase
 {
@@ -80,6 +83,69 @@ namespace Zennetia.Tests.GeoBase
 				Assert.Equal(("Testville", 12000, oakAnd2nd), (town.Name, town.Population, town.Point));
 				Assert.Empty(GBMarshalHelper.FindNearestPoints(inThePark, "cities", 20000, 0, token));
 				Assert.Equal("Clear Creek", Assert.Single(GBMarshalHelper.FindNearestLines(inThePark, "rivers", 0, token)).Name);
+			}
+		}
+
+		[Fact]
+		public void PointAddressesConstraintsAndLabelsOfTheMapData()
+		{
+			using (var repo = new SimpleRepository(Streets))
+			using (new WithRepository(repo))
+			{
+				var onMain = GBMarshalHelper.GetLinkPointAddresses(101, Country.USA);
+				Assert.Equal(new[] { "151 left", "150 right" }, onMain.Select(house => house.AddressNumber + (house.IsRightSide ? " right" : " left")));
+				Assert.Equal((40.0, -104.9987), (Math.Round(onMain[0].StreetLocation.Lat, 5), Math.Round(onMain[0].StreetLocation.Lon, 5)));
+				Assert.Empty(GBMarshalHelper.GetLinkPointAddresses(101, Country.Canada));
+				var onPine = Assert.Single(GBMarshalHelper.QueryPointAddressesDisplay(Around(new LatLon(40.0041, -104.999), 0.0002)));
+				Assert.Equal(("121", 105UL), (onPine.AddressNumber, onPine.LinkId));
+
+				var turn = Assert.Single(GBMarshalHelper.QueryConstraintsAtPoint(new LatLon(40.0, -104.9974)));
+				Assert.Equal("Start Link Id: 101, ->109, Speed: 0mph, Conditions: {VehicleType: TractorSemiTrailer}", turn.ToString());
+				var works = Assert.Single(GBMarshalHelper.QueryConstraintsAtPoint(new LatLon(40.004, -105.0)));
+				Assert.Equal((105UL, 0, new LatLon(40.004, -104.9974)), (works.fromLinkId, works.links.Length, works.endLocation));
+				Assert.EndsWith("{DateRange: " + new DateTime(2024, 6, 1).ToShortDateString() + " - " + new DateTime(2024, 8, 31).ToShortDateString() + " 08:00-18:00}", works.ToString());
+
+				var label = Assert.Single(GBMarshalHelper.QueryLabelFeatures(Around(new LatLon(40.003, -104.996), 0.0005), "rivers", 0, new CancellationToken()));
+				Assert.Equal(("Clear Creek", 3), (label.Name, label.Points.Length));
+			}
+		}
+
+		[Fact]
+		public void AnIndexOfACustomTableFindsItsFeatures()
+		{
+			var folder = Path.Combine(Path.GetTempPath(), "zennetia-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				File.Copy(Path.Combine(Streets, "streets.txt"), Path.Combine(folder, "streets.txt"));
+				using (var index = new TransactionalRepository(Path.Combine(folder, "depots.byname.user.idx"), true, FileAccess.ReadWrite))
+				{
+					index.BeginTransaction();
+					var byName = index.CreateTable("byname");
+					byName.AddField("key", DataType.String);
+					byName.AddField("position", DataType.Integer);
+					byName.CreateIndex("byname", new IndexColumn("key"));
+					foreach (var (key, position) in new[] { ("NorthYard", 1), ("MainDepot", 2) })
+					{
+						var record = byName.CreateRecord();
+						record["key"] = key;
+						record["position"] = position;
+						byName.Insert(record);
+					}
+					index.EndTransaction();
+				}
+				using (var repo = new SimpleRepository(folder))
+				using (new WithRepository(repo))
+				{
+					var withIndex = Assert.Single(LocalDataQuery.FindAllIndex("byname", repo));
+					var queryTableIndex = typeof(LocalDataQuery).GetMethod("QueryTableIndex", BindingFlags.NonPublic | BindingFlags.Static);
+					var found = (List<GISObject>)queryTableIndex.Invoke(null, new object[] { "depots", "byname", QueryType.EQUALS, "Main Depot", 0.0, withIndex, new CancellationToken() });
+					Assert.Equal(("Main Depot", new LatLon(40.0002, -104.999)), (((PointFeature)Assert.Single(found)).Name, ((PointFeature)found[0]).Point));
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
 			}
 		}
 
