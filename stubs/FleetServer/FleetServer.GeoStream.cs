@@ -326,11 +326,14 @@ namespace Zennetia.FleetServer
                 public int First, Last;
             }
 
-            /// <summary>Where a point is nearest a link: how far off, how far along it, on which side.</summary>
+            /// <summary>Where a point is nearest a link: how far off, how far along it, on which side,
+            /// the point itself and the shape's segment it lies on (from Shape[Segment - 1]).</summary>
             public struct Position
             {
                 public double Metres, Along;
                 public bool Left;
+                public Point At;
+                public int Segment;
             }
 
             public class Link
@@ -356,7 +359,7 @@ namespace Zennetia.FleetServer
                         double t = segment == 0 ? 0 : Math.Max(0, Math.Min(1, -(ax * dx + ay * dy) / (segment * segment)));
                         double ox = ax + t * dx, oy = ay + t * dy, off = Math.Sqrt(ox * ox + oy * oy);
                         if (off < best.Metres)
-                            best = new Position { Metres = off, Along = along + t * segment, Left = dx * -ay - dy * -ax > 0 };
+                            best = new Position { Metres = off, Along = along + t * segment, Left = dx * -ay - dy * -ax > 0, At = new Point(p.Lat + oy / m, p.Lon + ox / k), Segment = i };
                         along += segment;
                     }
                     best.Along *= along == 0 ? 0 : Length / along;
@@ -364,6 +367,21 @@ namespace Zennetia.FleetServer
                 }
 
                 public double Seconds(double metres) => metres / (Kph / 3.6);
+
+                /// <summary>The position at the link's To node, or at its From node.</summary>
+                public Position End(bool to) => to ? new Position { Along = Length, At = Shape[Shape.Count - 1], Segment = Shape.Count - 1 } : new Position { At = Shape[0], Segment = 1 };
+
+                /// <summary>The shape from one position on the link to another, either way along it.</summary>
+                public List<Point> Between(Position from, Position to)
+                {
+                    var points = new List<Point> { from.At };
+                    if (from.Along <= to.Along)
+                        for (int i = from.Segment; i < to.Segment; i++) points.Add(Shape[i]);
+                    else
+                        for (int i = from.Segment - 1; i >= to.Segment; i--) points.Add(Shape[i]);
+                    points.Add(to.At);
+                    return points;
+                }
             }
 
             public string Info(string key) => Infos.TryGetValue(key, out var value) ? value : "";
@@ -419,37 +437,51 @@ namespace Zennetia.FleetServer
             }
 
             /// <summary>The quickest way from one point to another, each taken onto its nearest link
-            /// (one-way links only forwards); null when there is none.</summary>
-            public (double Metres, double Seconds)? Quickest(Point from, Point to)
+            /// (one-way links only forwards), with the points along it; null when there is none.</summary>
+            public (double Metres, double Seconds, List<Point> Points)? Quickest(Point from, Point to)
             {
                 if (Links.Count == 0) return null;
                 Link Near(Point p) => Links.OrderBy(l => l.Nearest(p).Metres).First();
                 Link a = Near(from), b = Near(to);
-                double sa = a.Nearest(from).Along, sb = b.Nearest(to).Along;
-                (double Metres, double Seconds)? best = null;
-                void Offer(double metres, double seconds)
+                Position pa = a.Nearest(from), pb = b.Nearest(to);
+                double sa = pa.Along, sb = pb.Along;
+                (double Metres, double Seconds, List<Point> Points)? best = null;
+                void Offer(double metres, double seconds, Func<List<Point>> points)
                 {
-                    if (best == null || seconds < best.Value.Seconds) best = (metres, seconds);
+                    if (best == null || seconds < best.Value.Seconds) best = (metres, seconds, points());
                 }
-                if (a == b && (sb >= sa || !a.OneWay)) Offer(Math.Abs(sb - sa), a.Seconds(Math.Abs(sb - sa)));
-                // Dijkstra from the ends of a the start may reach, to the ends of b that reach the goal.
-                var done = new Dictionary<uint, (double Metres, double Seconds)>();
-                var queue = new PriorityQueue<(uint Node, double Metres, double Seconds), double>();
-                queue.Enqueue((a.To, a.Length - sa, a.Seconds(a.Length - sa)), a.Seconds(a.Length - sa));
-                if (!a.OneWay) queue.Enqueue((a.From, sa, a.Seconds(sa)), a.Seconds(sa));
+                if (a == b && (sb >= sa || !a.OneWay)) Offer(Math.Abs(sb - sa), a.Seconds(Math.Abs(sb - sa)), () => a.Between(pa, pb));
+                // Dijkstra from the ends of a the start may reach, to the ends of b that reach the goal;
+                // each node keeps the link it was reached by (a: from the start).
+                var done = new Dictionary<uint, (double Metres, double Seconds, Link By)>();
+                var queue = new PriorityQueue<(uint Node, double Metres, double Seconds, Link By), double>();
+                queue.Enqueue((a.To, a.Length - sa, a.Seconds(a.Length - sa), a), a.Seconds(a.Length - sa));
+                if (!a.OneWay) queue.Enqueue((a.From, sa, a.Seconds(sa), a), a.Seconds(sa));
                 while (queue.TryDequeue(out var at, out _))
                 {
                     if (done.ContainsKey(at.Node)) continue;
-                    done[at.Node] = (at.Metres, at.Seconds);
+                    done[at.Node] = (at.Metres, at.Seconds, at.By);
                     foreach (var link in _linksAt[at.Node])
                     {
                         if (link.OneWay && link.From != at.Node) continue;
                         var next = link.From == at.Node ? link.To : link.From;
-                        if (!done.ContainsKey(next)) queue.Enqueue((next, at.Metres + link.Length, at.Seconds + link.Seconds(link.Length)), at.Seconds + link.Seconds(link.Length));
+                        if (!done.ContainsKey(next)) queue.Enqueue((next, at.Metres + link.Length, at.Seconds + link.Seconds(link.Length), link), at.Seconds + link.Seconds(link.Length));
                     }
                 }
-                if (done.TryGetValue(b.From, out var viaFrom)) Offer(viaFrom.Metres + sb, viaFrom.Seconds + b.Seconds(sb));
-                if (!b.OneWay && done.TryGetValue(b.To, out var viaTo)) Offer(viaTo.Metres + b.Length - sb, viaTo.Seconds + b.Seconds(b.Length - sb));
+                // The points from the start to the node b is entered at, then along b to the goal.
+                List<Point> Way(uint node)
+                {
+                    var way = b.Between(b.End(node == b.To), pb);
+                    for (var n = node; ; )
+                    {
+                        var by = done[n].By;
+                        way.InsertRange(0, by == a ? a.Between(pa, a.End(n == a.To)) : by.Between(by.End(n != by.To), by.End(n == by.To)));
+                        if (by == a) return way;
+                        n = by.From == n ? by.To : by.From;
+                    }
+                }
+                if (done.TryGetValue(b.From, out var viaFrom)) Offer(viaFrom.Metres + sb, viaFrom.Seconds + b.Seconds(sb), () => Way(b.From));
+                if (!b.OneWay && done.TryGetValue(b.To, out var viaTo)) Offer(viaTo.Metres + b.Length - sb, viaTo.Seconds + b.Seconds(b.Length - sb), () => Way(b.To));
                 return best;
             }
         }

@@ -3,7 +3,8 @@
 // (users.json: drivers, their passwords, regions and settings; vehicles.json; alerts.json) and
 // from what the app sent it (sign-in tokens, feedback, route status). Licence and permission
 // requests are always refused. The map data host is in FleetServer.MapData.cs, auth.aspx in
-// FleetServer.Auth.cs, GeoStream in FleetServer.GeoStream.cs.
+// FleetServer.Auth.cs, GeoStream in FleetServer.GeoStream.cs, the Navigo route service in
+// FleetServer.Navigo.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -127,6 +128,7 @@ namespace Zennetia.FleetServer
             if (parts[0] == "licence" || parts[0] == "license" || path.StartsWith("v1/permissions"))
                 return (403, Error("No licence or permission is granted here."));
             if (method == "POST" && path == "v1/login") return Login(JObject.Parse(text), query["region"]);
+            if (method == "POST" && path == "navigo") return Navigo(JObject.Parse(text));
             if (method == "GET" && path == "v1/users/discovery") return (200, new JObject { ["locations"] = User(query["username"])?["regions"] ?? new JArray() });
 
             var user = UserOfToken(authorization);

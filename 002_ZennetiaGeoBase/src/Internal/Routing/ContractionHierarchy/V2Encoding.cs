@@ -42,7 +42,7 @@ namespace Zennetia.GeoBase.Internal.Routing.ContractionHierarchy
 			return requestJSONObject;
 		}
 
-		private static JSONArray EncodeStops(RouteStop[] stops)
+		internal static JSONArray EncodeStops(RouteStop[] stops)
 		{
 			JSONArray stopsJSONArray = new JSONArray();
 
