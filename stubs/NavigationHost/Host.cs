@@ -98,6 +98,14 @@ namespace Zennetia.NavigationHost
             return error;
         }
 
+        /// <summary>Runs the app's queued work while the driver types nothing.</summary>
+        public void Idle()
+        {
+            MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(1));
+            Appear();
+            HostMapRenderer.Attach(VisiblePage, _storage);
+        }
+
         Page _appeared;
 
         /// <summary>As on the phone, the page that comes on screen appears and the one it replaces disappears.</summary>
@@ -136,6 +144,14 @@ namespace Zennetia.NavigationHost
                         tap.Command?.Execute(tap.CommandParameter);
                     return null;
                 }
+            }
+            foreach (var list in ScreenPrinter.Views(VisiblePage).OfType<ListView>())
+            {
+                var rows = ScreenPrinter.Rows(list).ToList();
+                var index = rows.FindIndex(row => ScreenPrinter.RowTexts(row).Append(ScreenPrinter.RowText(row)).Any(t => Same(t, text)));
+                if (index < 0) continue;
+                list.NotifyRowTapped(index, rows[index]);
+                return null;
             }
             var label = ScreenPrinter.Views(VisiblePage).OfType<Label>().FirstOrDefault(l => Same(l.Text, text));
             return label == null ? $"no button '{text}'" : TapRow(label, text);

@@ -7,12 +7,14 @@
 //   menu              open the main menu        back   go back        quit   stop
 // Options: --storage DIR (or ZENNETIA_STORAGE; default ./navigation-data): the app's private
 // folder (database, preferences, log); --location LAT,LON (or ZENNETIA_LOCATION): where the
-// vehicle stands; --server URL (or ZENNETIA_SERVER): the back office the app signs in at (its
-// TdeServer setting), e.g. http://127.0.0.1:5080 for stubs/FleetServer; --gps-trace FILE: the
-// vehicle drives a trace of NMEA sentences (the location settings' file GPS).
+// vehicle stands; --server URL (or ZENNETIA_SERVER): the back office the app signs in at and
+// takes its map data from (its TdeServer and DataManifestServer settings), e.g.
+// http://127.0.0.1:5080 for stubs/FleetServer; --gps-trace FILE: the vehicle drives a trace of
+// NMEA sentences (the location settings' file GPS).
 using System;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Zennetia.GeoBase;
 
 namespace Zennetia.NavigationHost
@@ -31,7 +33,7 @@ namespace Zennetia.NavigationHost
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--started-by") startedBy = args[i + 1];
-                if (args[i] == "--storage") storage = args[i + 1];
+                else if (args[i] == "--storage") storage = args[i + 1];
                 else if (args[i] == "--location") location = args[i + 1];
                 else if (args[i] == "--server") server = args[i + 1];
                 else if (args[i] == "--gps-trace") gpsTrace = Path.GetFullPath(args[i + 1]);
@@ -52,6 +54,8 @@ namespace Zennetia.NavigationHost
                 Directory.CreateDirectory(storage);
                 Zennetia.Navigation.Preferences.Initialize(Path.GetFullPath(storage));
                 Zennetia.Navigation.Preferences.Set(Zennetia.Navigation.Preferences.TdeServer, server);
+                // The fleet server stand-in is also the map data host.
+                Zennetia.Navigation.Preferences.Set(Zennetia.Navigation.Preferences.DataManifestServer, server);
             }
             if (gpsTrace != null)
             {
@@ -72,15 +76,26 @@ namespace Zennetia.NavigationHost
                 if (error != null) Console.WriteLine("! " + error);
                 Console.Write(host.Screen());
             }
+            // As the phone ends the app's process, the app's own threads end with it.
+            Environment.Exit(0);
             return 0;
         }
 
-        /// <summary>Reads the next command while the UI thread keeps running queued work.</summary>
+        /// <summary>
+        /// Reads the next command while the UI thread keeps running queued work; the screen is
+        /// printed again when it changes. (Console.In reads synchronously, also through
+        /// ReadLineAsync, so the line is read on another thread.)
+        /// </summary>
         static string ReadLine(Host host)
         {
             Console.Write("> ");
-            var read = Console.In.ReadLineAsync();
-            while (!read.Wait(50)) host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(1));
+            var read = Task.Run(() => Console.In.ReadLine());
+            var screen = host.Screen();
+            while (!read.Wait(50))
+            {
+                host.Idle();
+                if (host.Screen() is var now && now != screen) Console.Write(Environment.NewLine + (screen = now) + "> ");
+            }
             return read.Result;
         }
     }

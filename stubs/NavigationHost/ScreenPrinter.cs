@@ -1,6 +1,7 @@
 // Part of the console stand-in for the phone (see Program.cs): the screen as text. It prints the
 // page on top (title, then labels, entries, buttons and list rows in layout order; hidden views
-// are left out) and finds the views that typed commands tap or type into.
+// are left out; a list row shows the texts of its cell on one line) and finds the views that
+// typed commands tap or type into.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,14 +61,14 @@ namespace Zennetia.NavigationHost
                     text.AppendLine($"{entry.Placeholder ?? entry.AutomationId}: <{value}>{(entry.IsEnabled ? "" : " (disabled)")}");
                     return;
                 case Label label:
-                    if (!string.IsNullOrWhiteSpace(label.Text)) text.AppendLine(label.Text);
+                    var shown = label.FormattedText?.ToString().TrimEnd() ?? label.Text;
+                    if (!string.IsNullOrWhiteSpace(shown)) text.AppendLine(shown);
                     return;
                 case WebView web:
                     foreach (var line in WebText(web)) text.AppendLine(line);
                     return;
                 case ListView list:
-                    if (list.ItemsSource != null)
-                        foreach (var row in list.ItemsSource) text.AppendLine($"- {row}");
+                    foreach (var row in Rows(list)) text.AppendLine($"- {RowText(row)}");
                     return;
             }
             foreach (var child in Children(element)) Walk(child, text);
@@ -88,6 +89,31 @@ namespace Zennetia.NavigationHost
             var body = System.Text.RegularExpressions.Regex.Replace(html, "(?s)<head>.*?</head>|<[^>]+>", "\n");
             return body.Split('\n').Select(l => System.Net.WebUtility.HtmlDecode(l).Trim()).Where(l => l.Length > 0);
         }
+
+        /// <summary>The cells of a list's rows: its item template (or a text cell) over each item.</summary>
+        public static IEnumerable<Cell> Rows(ListView list)
+        {
+            var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            for (var i = 0; i < rows.Count; i++) yield return rows[i];
+        }
+
+        /// <summary>The texts a row's cell shows, in layout order.</summary>
+        public static IEnumerable<string> RowTexts(Cell cell)
+        {
+            switch (cell)
+            {
+                case TextCell textCell:
+                    return new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrWhiteSpace(t));
+                case ViewCell viewCell:
+                    var text = new StringBuilder();
+                    Walk(viewCell.View, text);
+                    return text.ToString().Split(System.Environment.NewLine).Where(t => t.Length > 0);
+            }
+            return Enumerable.Empty<string>();
+        }
+
+        /// <summary>A row as printed: the texts of its cell on one line.</summary>
+        public static string RowText(Cell cell) => string.Join(" | ", RowTexts(cell));
 
         static IEnumerable<Element> Children(Element element) =>
             ((IElementController)element).LogicalChildren.ToList();

@@ -1,10 +1,8 @@
 using System.Linq;
-using Xamarin.Forms;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.Navigation.Feedback;
 using Zennetia.Navigation.Pages;
-using Zennetia.NavigationHost;
 
 namespace Zennetia.Tests.Navigation.BackOffice
 {
@@ -19,11 +17,11 @@ namespace Zennetia.Tests.Navigation.BackOffice
             Open(host, "/pages/feedback/feedback");
             Assert.Null(host.Execute("tap 1 Marked locations"));
             WaitFor(host, () => host.VisiblePage is FeedbackLocationsPage, "the marked locations");
-            var list = ScreenPrinter.Views(host.VisiblePage).OfType<ListView>().Single();
-            Assert.Single(list.ItemsSource.Cast<object>());
-            host.MainThread.Invoke(() => list.NotifyRowTapped(0, null));
+            // The row shows what its cell shows: when the place was marked, then its address.
+            Assert.Contains($"- {FeedbackPersistence.ForApp().LoadAll().Single().LocalTimeCollected:f} | No address", host.Screen());
+            Assert.Null(host.Execute("tap No address"));
             WaitFor(host, () => host.VisiblePage is EditFeedbackPage, "the marked location");
-            Assert.Contains(ScreenPrinter.Views(host.VisiblePage).OfType<Label>(), l => l.FormattedText?.ToString().StartsWith("No address") == true);
+            Assert.Contains("No address", host.Screen());
 
             Assert.Null(host.Execute("tap Send"));
             WaitFor(host, () => _server.Feedback.Any(f => (string)f["comment"] == "Closed gate"), "the location at the server");
