@@ -1,17 +1,22 @@
 // Part of the fleet server stand-in (see FleetServer.GeoStream.cs): the GeoStream methods whose
-// answers are GeoBase's own objects. GeoBase's local code computes them in this process over the
-// data set's street table (a SimpleRepository over data/geostream/<name>, on the libgeobase
-// stand-in): DataQuery.ashx (the streets in a box or at points, a street's links, the speed limit
-// at a point), Geocoder.ashx's forward geocode, autocompletegeocoder.ashx's suggestions and
-// Route.ashx's directions. The licence checks in front of that code refuse, and nothing here
-// passes them: each call begins with the work that follows its check, as the tests do. The
-// arguments are read and the answers written with GeoBase's JSON formatter, so they are the
-// objects the clients rebuild; an answer is a formatter document ({"_define", "_root"}) that
-// JoinDocuments merges into the response.
+// answers are GeoBase's own objects, computed in this process over the data set's street table (a
+// SimpleRepository over data/geostream/<name>, on the libgeobase stand-in): DataQuery.ashx (the
+// streets in a box or at points, a street's links, the speed limit at a point), Geocoder.ashx's
+// forward geocode, autocompletegeocoder.ashx's suggestions and Route.ashx's directions. The server
+// calls GeoBase's public entry points. The street queries, the forward geocode and the directions
+// begin with GeoBase's licence checks (data queries, geocoding, routing), which nothing grants, so
+// they are refused: the InvalidLicenseException goes back as the call's errorInfo, which
+// RemoteDataQuery, RemoteGeoCoder and RemoteRoute (JSONCall) raise as a GeoStreamRPCException.
+// Anyone with a driver's token could otherwise have GeoBase's licensed work from this server.
+// The speed limit and the suggestions, which GeoBase does not check, are answered. Only the tests
+// hand the server the work behind the checks (Work). The arguments are read and the answers
+// written with GeoBase's JSON formatter, so they are the objects the clients rebuild; an answer is
+// a formatter document ({"_define", "_root"}) that JoinDocuments merges into the response.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -21,13 +26,19 @@ using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
-using CancellationToken = Zennetia.GeoBase.Concurrency.CancellationToken;
+
+// The tests hand the server the work behind GeoBase's licence checks (Work).
+[assembly: InternalsVisibleTo("Zennetia.Tests")]
 
 namespace Zennetia.FleetServer
 {
     public partial class FleetServer
     {
         static readonly Dictionary<string, SimpleRepository> Repositories = new Dictionary<string, SimpleRepository>();
+
+        /// <summary>GeoBase's work behind the answers it computes: its public entry points, whose
+        /// licence checks refuse. Only a test sets the work behind the checks.</summary>
+        internal GeoBaseWork Work { get; set; } = new GeoBaseWork();
 
         /// <summary>The answer of a method GeoBase computes; false when the method is not one of them.</summary>
         bool TryGeoBase(string target, string method, JArray args, string dataSet, out JToken answer)
@@ -38,14 +49,11 @@ namespace Zennetia.FleetServer
                 case "dataquery/QueryStreets":
                     var type = Arg<StreetType>(args[1]);
                     var where = FromWire(args[0]);
-                    // A box is widened as LocalDataQuery widens it.
-                    work = () => where is BoundingBox box
-                        ? GBMarshalHelper.QueryStreets(Widened(box.Rectangle), type, new CancellationToken())
-                        : GBMarshalHelper.QueryStreets((LatLon[])where, type, new CancellationToken());
+                    work = () => where is BoundingBox box ? Work.QueryStreets(box, type) : Work.QueryStreets((LatLon[])where, type);
                     break;
                 case "dataquery/QueryStreetLinks":
                     var points = (LatLon[])FromWire(args[0]);
-                    work = () => StreetAt(points)?.Links ?? new StreetLink[0];
+                    work = () => Work.QueryStreetLinks(points);
                     break;
                 case "dataquery/QuerySpeedLimit":
                     var location = (LatLon)FromWire(args[0]);
@@ -54,18 +62,21 @@ namespace Zennetia.FleetServer
                     work = () => DataQuery.QuerySpeedLimit(location, (double)args[1], spec, time);
                     break;
                 case "geocoder/GeoCode" when args.Count == 1:
-                    var geoCodeArgs = FromWire(args[0]);
-                    work = () => GeoCode(geoCodeArgs);
+                    var geoCodeArgs = (GeoCodeArgs)FromWire(args[0]);
+                    work = () => Work.GeoCode(geoCodeArgs);
                     break;
                 case "autocompletegeocoder/Geocode" when args.Count == 1:
                     var search = (AutocompleteGeocoderBaseArgs)FromWire(args[0]);
                     work = () => AutocompleteGeocoder.Geocode(search);
                     break;
                 case "route/GetDirectionsStateless":
-                    var route = ServerRoute.Of((JObject)args[0]);
+                    RouteStop Stop(JToken stop) => stop == null || stop.Type == JTokenType.Null ? null : (RouteStop)FromWire(stop);
+                    var start = Stop(args[0]["Start"]);
+                    var stops = (args[0]["Stops"] as JArray ?? new JArray()).Select(Stop).ToArray();
+                    var end = Stop(args[0]["End"]);
                     var units = args[1].Type == JTokenType.Null ? Settings.Units : Arg<UnitSystem>(args[1]);
                     var culture = args.Count > 2 ? (string)args[2] : null;
-                    work = () => route.GetDirections(units, culture);
+                    work = () => Work.GetDirections(start, stops, end, units, culture);
                     break;
                 default:
                     answer = null;
@@ -84,36 +95,6 @@ namespace Zennetia.FleetServer
             var folder = Path.GetFullPath(Path.Combine(GeoStreamFolder, dataSet));
             lock (Repositories)
                 return Repositories.TryGetValue(folder, out var repository) ? repository : Repositories[folder] = new SimpleRepository(folder);
-        }
-
-        static Rectangle Widened(Rectangle rect)
-        {
-            rect.x1 -= 16;
-            rect.x2 += 16;
-            return rect;
-        }
-
-        /// <summary>The street that runs through these points (a street's Points, as a client holds them).</summary>
-        static Street StreetAt(LatLon[] points)
-        {
-            return GBMarshalHelper.QueryStreets(points, StreetType.ALL, new CancellationToken())
-                .FirstOrDefault(street => street.Points.SequenceEqual(points));
-        }
-
-        /// <summary>A one-line or structured geocode: what LocalGeoCoder's internal coder does after its licence check.</summary>
-        static GeocodeAddress[] GeoCode(object args)
-        {
-            var coder = LocalGeoCoder.Instance;
-            var token = new RequestContext().StartRequest();
-            if (args is StructuredGeoCodeArgs structured)
-            {
-                coder.GetInternalCoder(structured, token)(out var found, out _);
-                return found;
-            }
-            var oneLine = (OneLineGeoCodeArgs)args;
-            var address = (oneLine.OneLineAddress ?? "").Trim();
-            return coder.CheckIfAddressIsALatLon(address)
-                ?? coder.GeocodeWithGivenCoder(address, oneLine.Country, oneLine.MaxResults, coder.GetSearchFiles(oneLine.Country), null, GeoCoderIntDesktop.SearchDatabase, token);
         }
 
         static T Arg<T>(JToken token) where T : struct, Enum =>
@@ -186,22 +167,32 @@ namespace Zennetia.FleetServer
             return defines.Count == 0 ? body : new JObject { ["_define"] = defines, ["_root"] = body };
         }
 
-        /// <summary>A local route over the request's stops. RemoteRoute leaves each stop's check (a
-        /// reverse geocode behind the geocoder's licence check) to the server; this one skips it.</summary>
-        class ServerRoute : LocalRoute
+        /// <summary>The GeoBase calls behind the methods GeoBase computes, over the current
+        /// thread's repository: its public entry points, each behind its licence check.</summary>
+        internal class GeoBaseWork
         {
-            public static ServerRoute Of(JObject route)
-            {
-                RouteStop Stop(JToken stop) => stop == null || stop.Type == JTokenType.Null ? null : (RouteStop)FromWire(stop);
-                var result = new ServerRoute { DisableValidationOnAddStop = true };
-                result.Start = Stop(route["Start"]);
-                result.AddStops((route["Stops"] as JArray ?? new JArray()).Select(Stop).ToArray());
-                result.End = Stop(route["End"]);
-                return result;
-            }
+            public virtual Street[] QueryStreets(BoundingBox box, StreetType type) => DataQuery.QueryStreets(box, type);
 
-            protected override void ValidateStop(RouteStop stop, RouteStop prev, RouteStop next)
+            /// <summary>The streets with a point at one of the points.</summary>
+            public virtual Street[] QueryStreets(LatLon[] points, StreetType type) =>
+                DataQuery.QueryStreets(new BoundingBox(points), type).Where(street => street.Points.Intersect(points).Any()).ToArray();
+
+            /// <summary>The links of the street that runs through these points (a street's Points, as a client holds them).</summary>
+            public StreetLink[] QueryStreetLinks(LatLon[] points) =>
+                QueryStreets(points, StreetType.ALL).FirstOrDefault(street => street.Points.SequenceEqual(points))?.Links ?? new StreetLink[0];
+
+            /// <summary>A one-line or structured geocode.</summary>
+            public virtual GeocodeAddress[] GeoCode(GeoCodeArgs args) =>
+                args is StructuredGeoCodeArgs structured ? LocalGeoCoder.GeoCode(structured) : LocalGeoCoder.GeoCode((OneLineGeoCodeArgs)args);
+
+            /// <summary>The directions of a route over the stops (each one checked by Route as it is added).</summary>
+            public virtual Directions GetDirections(RouteStop start, RouteStop[] stops, RouteStop end, UnitSystem units, string culture)
             {
+                var route = new Route();
+                route.Start = start;
+                route.AddStops(stops);
+                route.End = end;
+                return route.GetDirections(units, culture);
             }
         }
     }

@@ -9,7 +9,8 @@
 // of its data sets (data/geostream/<name>/streets.txt, in the libgeobase stand-in's format):
 // settings, the reverse geocode (the nearest street, the number on that side of it) and a route's
 // time and distance (the quickest way over the streets); FleetServer.GeoStream.Query.cs answers
-// the methods whose answers are GeoBase's own objects. Other methods answer an RPC error.
+// the methods whose answers are GeoBase's own objects (GeoBase's licence checks refuse most of
+// them). Other methods answer an RPC error.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

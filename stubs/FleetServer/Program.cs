@@ -16,8 +16,10 @@ namespace Zennetia.FleetServer
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
-                else if (args[i] == "--data") data = args[i + 1];
+                else if (args[i] == "--data") data = Path.GetFullPath(args[i + 1]);
             }
+            // As the navigation host does, the server runs in its output folder, where GeoBase finds its langs/.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             using (var server = new FleetServer(data, port))
             {
                 server.Start();

@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Authentication;
+using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.GeoStream.Authentication;
@@ -21,9 +22,50 @@ using Zennetia.GeoBase.Routing;
 namespace Zennetia.Tests.GeoBase
 {
 	/// <summary>
+	/// The fleet server's GeoBase work behind the licence checks its GeoStream methods begin with:
+	/// what LocalDataQuery, LocalGeoCoder and Route do after their checks.
+	/// </summary>
+	class UncheckedGeoBaseWork : FleetServer.FleetServer.GeoBaseWork
+	{
+		public override Street[] QueryStreets(BoundingBox box, StreetType type)
+		{
+			// LocalDataQuery widens the box's x range by 16 on each side.
+			var rect = box.Rectangle;
+			rect.x1 -= 16;
+			rect.x2 += 16;
+			return GBMarshalHelper.QueryStreets(rect, type, new CancellationToken());
+		}
+
+		public override Street[] QueryStreets(LatLon[] points, StreetType type) =>
+			GBMarshalHelper.QueryStreets(points, type, new CancellationToken());
+
+		/// <summary>What LocalGeoCoder's internal coder does after its check.</summary>
+		public override GeocodeAddress[] GeoCode(GeoCodeArgs args)
+		{
+			var coder = LocalGeoCoder.Instance;
+			var token = new RequestContext().StartRequest();
+			if (args is StructuredGeoCodeArgs structured)
+			{
+				coder.GetInternalCoder(structured, token)(out var found, out _);
+				return found;
+			}
+			var oneLine = (OneLineGeoCodeArgs)args;
+			var address = (oneLine.OneLineAddress ?? "").Trim();
+			return coder.CheckIfAddressIsALatLon(address)
+				?? coder.GeocodeWithGivenCoder(address, oneLine.Country, oneLine.MaxResults, coder.GetSearchFiles(oneLine.Country), null, GeoCoderIntDesktop.SearchDatabase, token);
+		}
+
+		/// <summary>A local route over the stops. RemoteRoute leaves each stop's check (a reverse
+		/// geocode behind the geocoder's licence check) to the server; this one skips it.</summary>
+		public override Directions GetDirections(RouteStop start, RouteStop[] stops, RouteStop end, UnitSystem units, string culture) =>
+			new UncheckedRoute(new[] { start }.Concat(stops).Append(end).ToArray()).GetDirections(units, culture);
+	}
+
+	/// <summary>
 	/// GeoStream calls against the fleet server stand-in. A GeoStreamRepository (and JSONCall.Invoke)
 	/// first checks the GeoStream client licence, which nothing grants, so the calls begin behind it:
-	/// the server set the repository would build, and the call JSONCall.Invoke makes.
+	/// the server set the repository would build, and the call JSONCall.Invoke makes. The server's
+	/// GeoBase work begins behind GeoBase's licence checks where a test hands it UncheckedGeoBaseWork.
 	/// </summary>
 	public class GeoStreamTests : IDisposable
 	{
@@ -134,6 +176,7 @@ namespace Zennetia.Tests.GeoBase
 		[Fact]
 		public void G17_RemoteDataQueriesAreAnsweredFromTheServersStreets()
 		{
+			_server.Work = new UncheckedGeoBaseWork();
 			var servers = Servers(Token(), null, _server.Url);
 			// What RemoteDataQuery sends for DataQuery.QueryStreets, Street.Links and DataQuery.QuerySpeedLimit.
 			var box = new BoundingBox(new LatLon(40.0020, -104.9974));
@@ -150,6 +193,7 @@ namespace Zennetia.Tests.GeoBase
 		[Fact]
 		public void G17_ARemoteForwardGeocodeAndItsSuggestionsComeFromTheServersStreets()
 		{
+			_server.Work = new UncheckedGeoBaseWork();
 			var servers = Servers(Token(), null, _server.Url);
 			var args = new OneLineGeoCodeArgs { OneLineAddress = "150 Main St, Testville, CO", Country = Country.USA, MaxResults = 5 };
 			var found = (GeocodeAddress)((object[])Call(servers, "Geocoder.ashx", "GeoCode", args))[0];
@@ -165,6 +209,7 @@ namespace Zennetia.Tests.GeoBase
 		[Fact]
 		public void G17_RemoteDirectionsNameTheStreetsAndTurnsOfTheServersRoute()
 		{
+			_server.Work = new UncheckedGeoBaseWork();
 			var servers = Servers(Token(), null, _server.Url);
 			var route = new RemoteRoute { DisableValidationOnAddStop = true };
 			route.Start = new RouteStop(new LatLon(40.0001, -104.9985)) { Description = "Depot" };
@@ -188,6 +233,11 @@ namespace Zennetia.Tests.GeoBase
 			var e = Assert.Throws<GeoStreamRPCException>(() => Call(servers, "Route.ashx", "GetPathStateless", "not a route"));
 			var server = Assert.IsType<ServerException>(e.InnerException);
 			Assert.Contains("GetPathStateless", server.Message);
+
+			// The server's own GeoBase work: the public entry points, whose licence checks refuse.
+			var args = new OneLineGeoCodeArgs { OneLineAddress = "150 Main St, Testville, CO", Country = Country.USA };
+			e = Assert.Throws<GeoStreamRPCException>(() => Call(servers, "Geocoder.ashx", "GeoCode", args));
+			Assert.Equal("The GeoBase licence does not grant geocoding.", Assert.IsType<ServerException>(e.InnerException).Message);
 		}
 
 		[Fact]
