@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using Zennetia.GeoBase.PointAddressData;
 using Zennetia.GeoBase.Repositories;
 
@@ -178,24 +179,101 @@ namespace Zennetia.GeoBase
 			}
 		}
 
+		/// <summary>The header of the point-address data, as pointaddr.c lays it out.</summary>
+		[StructLayout(LayoutKind.Sequential)]
+		struct PointAddressHeader
+		{
+			public byte versionMajor;
+			public byte versionMinor;
+			public byte flags;
+			public uint linkIdTrieOffset;
+			public uint addressTriesOffset;
+		}
+
+		/// <summary>A link's record in the point-address data, as pointaddr.c lays it out.</summary>
+		[StructLayout(LayoutKind.Sequential)]
+		struct PointAddressLinkRecord
+		{
+			public ulong linkId;
+			public uint addressTrieOffset;
+			public uint leftAddressMin;
+			public uint leftAddressMax;
+			public uint rightAddressMin;
+			public uint rightAddressMax;
+			public byte parity;
+		}
+
+		/// <summary>The header of the current repository's point-address data; null when it has no point address.</summary>
 		internal static BinaryHeader GetPointAddressBinaryHeader()
 		{
-			throw new NotImplementedException("issue 9");
+			using (var allocator = new Geocoding.GeocoderAllocator())
+			{
+				IntPtr native = GBInterop.PointAddressBinary_GetHeader(allocator.Native);
+				if (native == IntPtr.Zero)
+					return null;
+				var header = Marshal.PtrToStructure<PointAddressHeader>(native);
+				return new BinaryHeader
+				{
+					VersionMajor = header.versionMajor,
+					VersionMinor = header.versionMinor,
+					IsOver2Gb = (header.flags & (byte)PointAddressFileFlags.SizeUnder2Gb) == 0,
+					LinkIdTrieOffset = header.linkIdTrieOffset,
+					AddressTriesOffset = header.addressTriesOffset,
+				};
+			}
 		}
 
+		/// <summary>The point addresses of a link: its numbers on each side and its address trie; null when it has none.</summary>
 		internal static LinkRecord GetPointAddressBinaryLinkRecord(ulong linkId)
 		{
-			throw new NotImplementedException("issue 9");
+			using (var allocator = new Geocoding.GeocoderAllocator())
+			{
+				IntPtr native = GBInterop.PointAddressBinary_GetLinkRecord(allocator.Native, linkId);
+				if (native == IntPtr.Zero)
+					return null;
+				var record = Marshal.PtrToStructure<PointAddressLinkRecord>(native);
+				return new LinkRecord
+				{
+					linkId = record.linkId,
+					addressTrieOffset = record.addressTrieOffset,
+					leftAddressMin = record.leftAddressMin,
+					leftAddressMax = record.leftAddressMax,
+					rightAddressMin = record.rightAddressMin,
+					rightAddressMax = record.rightAddressMax,
+					parity = (Parity)record.parity,
+				};
+			}
 		}
 
-		internal static List<ulong> GetPointAddressBinaryLinkIds(uint startOffset, int pageSize, out uint nextPageOffset)
+		/// <summary>Up to pageSize ids of the links with point addresses from startOffset on; nextPageOffset is 0 after the last page.</summary>
+		internal static unsafe List<ulong> GetPointAddressBinaryLinkIds(uint startOffset, int pageSize, out uint nextPageOffset)
 		{
-			throw new NotImplementedException("issue 9");
+			using (var allocator = new Geocoding.GeocoderAllocator())
+			{
+				int count;
+				var ids = (ulong*)GBInterop.PointAddressBinary_GetLinkIds(allocator.Native, startOffset, pageSize, out count, out nextPageOffset);
+				var linkIds = new List<ulong>(count);
+				for (int i = 0; i < count; i++)
+					linkIds.Add(ids[i]);
+				return linkIds;
+			}
 		}
 
-		internal static void GetPointAddressBinaryAddressTrieLevel(uint startOffset, out ulong[] linkIds, out PointAddressBinaryAddressTrieChild[] children)
+		/// <summary>The address trie node at startOffset: the links whose number ends there, and its children.</summary>
+		internal static unsafe void GetPointAddressBinaryAddressTrieLevel(uint startOffset, out ulong[] linkIds, out PointAddressBinaryAddressTrieChild[] children)
 		{
-			throw new NotImplementedException("issue 9");
+			using (var allocator = new Geocoding.GeocoderAllocator())
+			{
+				int valueCount, childCount;
+				IntPtr values, nativeChildren;
+				GBInterop.PointAddressBinary_GetAddressTrieLevel(allocator.Native, startOffset, out valueCount, out childCount, out values, out nativeChildren);
+				linkIds = new ulong[valueCount];
+				for (int i = 0; i < valueCount; i++)
+					linkIds[i] = ((ulong*)values)[i];
+				children = new PointAddressBinaryAddressTrieChild[childCount];
+				for (int i = 0; i < childCount; i++)
+					children[i] = ((PointAddressBinaryAddressTrieChild*)nativeChildren)[i];
+			}
 		}
 
 		/// <summary>Whether the repository's point addresses hold the street number as written.</summary>

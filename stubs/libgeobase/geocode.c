@@ -1079,19 +1079,6 @@ void _interop_PostcodeReaderGetFakezipsFromPrefix(gb_postcode_reader *reader, co
 	*count = n;
 }
 
-/* ---- point addresses ---- */
-
-/* Whether the repository's point addresses hold the street number as written. A street table
- * has address ranges only, no point addresses, so none does. */
-int _interop_PointAddressBinary_IsPossibleStreetNumber(gb_allocator *alloc, gb_repos *repos, const char *streetNumber,
-	GBError *error, char **message)
-{
-	gb_ok(error, message);
-	if (!repos || !streetNumber)
-		return gb_fail(error, message, GB_InvalidArgument, "PointAddressBinary_IsPossibleStreetNumber: no repository or number");
-	return 0;
-}
-
 /* The postcode area numbered `fakezip` (gb_table_fakezip): its postcode (the return value, NULL
  * when the table has no such area), the city of the first link side that has it (*cityname),
  * the state (NUL-ended in `state`, at least 64 bytes) and, when addr is given, the area as a

@@ -5,5 +5,12 @@ namespace Zennetia.GeoBase.Internal
 	/// </summary>
 	public class ConfidenceDetails
 	{
+		internal ConfidenceDetails(Pair<ConfidencePart, int>[] scores)
+		{
+			Scores = scores;
+		}
+
+		/// <summary>Each part and its score.</summary>
+		public Pair<ConfidencePart, int>[] Scores { get; private set; }
 	}
 }

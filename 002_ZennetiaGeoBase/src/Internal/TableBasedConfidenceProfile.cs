@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using Zennetia.GeoBase.Exceptions;
 
 namespace Zennetia.GeoBase.Internal
 {
@@ -9,18 +12,59 @@ namespace Zennetia.GeoBase.Internal
 	/// </summary>
 	internal class TableBasedConfidenceProfile : IConfidenceProfile
 	{
-		readonly string _table;
+		readonly Dictionary<string, string> _rules = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
+		/// <summary>
+		/// One rule a line, "rule | value": a number for ConsiderThreshold and GoodScore, else the
+		/// scores as "part score" pairs split by commas ("name 40, city 15"). Blank lines and lines
+		/// that start with # are skipped.
+		/// </summary>
 		public TableBasedConfidenceProfile(Stream profile)
 		{
 			using (var reader = new StreamReader(profile))
-				_table = reader.ReadToEnd();
+			{
+				string line;
+				while ((line = reader.ReadLine()) != null)
+				{
+					line = line.Trim();
+					if (line.Length == 0 || line.StartsWith("#"))
+						continue;
+					int bar = line.IndexOf('|');
+					if (bar < 0)
+						throw new DataProblemException("confidence profile: expected 'rule | value', not '" + line + "'");
+					_rules[line.Substring(0, bar).Trim()] = line.Substring(bar + 1).Trim();
+				}
+			}
 		}
 
-		/// <summary>The scores the table gives for the named rule.</summary>
+		/// <summary>The scores the table gives for the named rule; a rule it does not list gives no scores.</summary>
 		T Lookup<T>(string rule)
 		{
-			throw new NotImplementedException("issue 9");
+			string value;
+			bool listed = _rules.TryGetValue(rule, out value);
+			try
+			{
+				if (typeof(T) == typeof(double) || typeof(T) == typeof(int))
+				{
+					if (!listed)
+						throw new DataProblemException("confidence profile: no rule " + rule);
+					return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+				}
+				var scores = new List<Pair<ConfidencePart, int>>();
+				foreach (string pair in listed ? value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : new string[0])
+				{
+					string[] partScore = pair.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					if (partScore.Length != 2)
+						throw new FormatException("expected 'part score', not '" + pair.Trim() + "'");
+					scores.Add(new Pair<ConfidencePart, int>((ConfidencePart)Enum.Parse(typeof(ConfidencePart), partScore[0]),
+						int.Parse(partScore[1], CultureInfo.InvariantCulture)));
+				}
+				return (T)(typeof(T) == typeof(ConfidenceDetails) ? (object)new ConfidenceDetails(scores.ToArray()) : scores.ToArray());
+			}
+			catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+			{
+				throw new DataProblemException("confidence profile: rule " + rule + ": " + e.Message);
+			}
 		}
 
 		public ConfidenceDetails PerfectConfidence { get { return Lookup<ConfidenceDetails>("PerfectConfidence"); } }

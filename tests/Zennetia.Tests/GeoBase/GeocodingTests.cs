@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Exceptions;
+using Zennetia.GeoBase.GeoCoding;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.PointAddressData;
 using Zennetia.GeoBase.Repositories;
 
 namespace Zennetia.Tests.GeoBase
@@ -154,6 +158,43 @@ namespace Zennetia.Tests.GeoBase
 			Assert.Equal(new[] { "1st Ave", "2nd Ave", "3rd Ave" }, Search("Ave").Suggestions.Select(x => x.StreetName).OrderBy(x => x));
 		}
 
+		/// <summary>The links whose point address is the number, down the address trie from offset.</summary>
+		static ulong[] PointAddressLinks(uint offset, string number)
+		{
+			ulong[] ids;
+			PointAddressBinaryAddressTrieChild[] children;
+			foreach (byte label in Encoding.UTF8.GetBytes(number + "\0"))
+			{
+				BinaryPointAddressData.GetAddressTrieLevel(offset, out ids, out children);
+				int child = Array.FindIndex(children, c => c.label == label);
+				if (child < 0)
+					return new ulong[0];
+				offset = children[child].offset;
+			}
+			BinaryPointAddressData.GetAddressTrieLevel(offset, out ids, out children);
+			return ids;
+		}
+
+		[Fact]
+		public void G4_APointAddressMakesItsNumberAHouseNumberAndItsDataIsWalked()
+		{
+			// "A250" is no plain house number: Main St's point address makes it one.
+			Assert.Equal("Main St", Assert.Single(Search("A250 Main").Suggestions).StreetName);
+
+			var header = BinaryPointAddressData.GetHeader();
+			uint next;
+			Assert.Equal(new ulong[] { 101 }, BinaryPointAddressData.GetLinkIds(header.LinkIdTrieOffset, 1, out next));
+			Assert.Equal(new ulong[] { 105, 102 }, BinaryPointAddressData.GetLinkIds(next, 5, out next));
+			Assert.Equal(0u, next);
+			var main = BinaryPointAddressData.GetLinkRecord(101);
+			Assert.Equal((151u, 151u, 150u, 150u, Parity.Mixed),
+				(main.leftAddressMin, main.leftAddressMax, main.rightAddressMin, main.rightAddressMax, main.parity));
+			Assert.Null(BinaryPointAddressData.GetLinkRecord(103));
+			Assert.Equal(new ulong[] { 102 }, PointAddressLinks(header.AddressTriesOffset, "a250"));
+			Assert.Equal(new ulong[] { 105 }, PointAddressLinks(header.AddressTriesOffset, "121"));
+			Assert.Empty(PointAddressLinks(main.addressTrieOffset, "121"));
+		}
+
 		[Fact]
 		public void ASearchForNoStreetSuggestsNothing()
 		{
@@ -194,6 +235,45 @@ namespace Zennetia.Tests.GeoBase
 			Assert.Equal(101u, found.LinkId.offset);
 			Assert.Equal(40.0, found.Intersection.Lat, 5);
 			Assert.Equal(new LatLon(40.0, -105.0), found.Location);
+		}
+
+		[Fact]
+		public void G3_ABatchOfPointsReverseGeocodesPointByPoint()
+		{
+			var points = new[] { new LatLon(39.99995, -104.99935), new LatLon(40.0030, -105.0200), new LatLon(40.0041, -104.9961) };
+			Assert.Throws<InvalidLicenseException>(() => new ReverseGeoCoder().BatchReverseGeocode(points, Country.USA));
+
+			// What follows the licence check.
+			var found = Array.ConvertAll(points, GBMarshalHelper.ReverseGeocode);
+			var batch = ReverseGeoCoder.ToGeocodeAddresses(points, found, Country.USA);
+			Assert.Equal(new[] { ("Main St", 124), ("1st Ave", 1151), ("Pine St", 249) }, batch.Select(a => (a.Street, a.Number)));
+			Assert.Equal(points, batch.Select(a => a.Location));
+			Assert.All(ReverseGeoCoder.ToGeocodeAddresses(points, found, Country.Canada), a => Assert.Equal((-1, Country.Unknown), (a.Number, a.Country)));
+		}
+
+		[Fact]
+		public void AnHmmParsingLabelsTheAddressByItsLexiconAndTheProfileScoresItsParts()
+		{
+			var lexicon = new MemoryStream();
+			var writer = new ExBinaryWriter(lexicon);
+			writer.Write(LexiconTokenizer.c_MagicHeader);
+			writer.Write(2u); writer.Write("typ_aft"); writer.Write("state");
+			writer.Write(0u);
+			writer.Write(2u); writer.Write("co"); writer.Write(1u); writer.Write("st"); writer.Write(0u);
+			lexicon.Position = 0;
+			var infos = new List<ParsingInfo>();
+			var parsing = Assert.Single(new AddressParser(lexicon, Stream.Null).Parse("150 Main St, Testville, CO 80301", infos));
+			Assert.Equal(new Dictionary<string, string> { ["num"] = "150", ["basename"] = "main", ["typ_aft"] = "st",
+				["city"] = "testville", ["state"] = "co", ["postcode"] = "80301" }, parsing.Result);
+			Assert.Single(infos);
+
+			var profile = ConfidenceProfile.GetProfile(Country.Unknown);
+			Assert.Equal(100, profile.PerfectConfidence.Scores.Sum(part => part.second));
+			Assert.Equal(new Pair<ConfidencePart, int>(ConfidencePart.name, 40), Assert.Single(profile.NameMatch()));
+			Assert.Empty(profile.CityFails());
+			var wrong = new TableBasedConfidenceProfile(new MemoryStream(Encoding.UTF8.GetBytes("NameMatch | name forty")));
+			Assert.Throws<DataProblemException>(() => wrong.NameMatch());
+			Assert.Throws<DataProblemException>(() => wrong.GoodScore);
 		}
 
 		/// <summary>What the DrillDownGeoCoder constructor builds after its licence check.</summary>
