@@ -63,7 +63,8 @@ namespace Zennetia.GeoBase.Geocoding
 						RegionMatches = new RegionMatchInformation(),
 						PrimaryQueryMatchErrors = new List<MatchError>(),
 					};
-					// A typed number the street has is kept with the suggestion.
+					// A typed number the street has is kept with the suggestion, placed where the
+					// street's geocode in its city places it.
 					if (number != null)
 					{
 						int typed;
@@ -71,6 +72,23 @@ namespace Zennetia.GeoBase.Geocoding
 						{
 							suggestion.StreetNumber = typed;
 							suggestion.StreetNumberFull = number.StreetNumberInfo.StreetNumber;
+							var query = new Internal.gb_geocode_addr { number = typed, country = (int)country, street = StringUtil.StringToHGlobalUTF8(street.Street),
+								city = StringUtil.StringToHGlobalUTF8(street.City), state = StringUtil.StringToHGlobalUTF8(street.Region) };
+							try
+							{
+								using (var allocator = new GeocoderAllocator())
+									foreach (var placed in Internal.GeoCoderIntDesktop.SearchDatabase(SEARCH_TYPE.CITY, allocator, new[] { (int)simple.Id, -1 }, query, null))
+										if (placed.number == typed)
+										{
+											suggestion.Location = placed.LatLon;
+											suggestion.Intersection = LatLon.FromXY(placed.intersect_lon, placed.intersect_lat);
+											break;
+										}
+							}
+							finally
+							{
+								query.Cleanup();
+							}
 						}
 					}
 					found.Add(suggestion);

@@ -147,9 +147,12 @@ namespace Zennetia.Tests.GeoBase
 			Assert.Equal("Main St, Testville, CO 80301", main.DisplayText);
 			Assert.Equal(40.0, main.Location.Lat, 4);
 
-			// A number the street has, and the city after a comma.
-			var pine = Assert.Single(Search("150 pine s, testv").Suggestions);
-			Assert.Equal(("Pine St", 150), (pine.StreetName, pine.StreetNumber));
+			// A number the street has, and the city after a comma: placed at the number (half way
+			// along Pine St's second link, on its south side), not at the street's middle.
+			var pine = Assert.Single(Search("250 pine s, testv").Suggestions);
+			Assert.Equal(("Pine St", 250), (pine.StreetName, pine.StreetNumber));
+			Assert.Equal(-104.9961, pine.Location.Lon, 4);
+			Assert.True(pine.Location.Lat < 40.004);
 
 			Assert.Equal(new[] { "1st Ave", "2nd Ave", "3rd Ave" }, Search("Ave").Suggestions.Select(x => x.StreetName).OrderBy(x => x));
 		}
