@@ -1,6 +1,7 @@
 /*
  * libgeobase stand-in: GBFS file streams (GBFS_*), read-only, over plain files. A GBFS path is a
- * file path; repository files are <repository folder>/<name> (ReposGetFileReader).
+ * file path; repository files are <repository folder>/<name> (ReposGetFileReader). A .gbfs file
+ * (downloaded map data) is a tar archive of a repository's files: <name>.gbfs/<file>.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -13,6 +14,52 @@
 struct gb_file {
 	FILE *fp;
 };
+
+int gb_is_gbfs(const char *path)
+{
+	struct stat st;
+	size_t n = strlen(path);
+
+	return n > 5 && !strcmp(path + n - 5, ".gbfs") && !stat(path, &st) && S_ISREG(st.st_mode);
+}
+
+/* Tar headers are 512-byte blocks: the name at 0 ("./" before it with tar -C DIR .), the size in
+ * octal at 124, the type at 156 ('0' or NUL: a file); the content follows, padded to 512. */
+FILE *gb_gbfs_fopen(const char *path)
+{
+	char *archive = strdup(path), *name = archive ? strrchr(archive, '/') : NULL;
+	char h[512], size[13] = "", buf[4096];
+	FILE *tar = NULL, *out = NULL;
+	size_t k;
+	long n;
+
+	if (!name || (*name = '\0', !gb_is_gbfs(archive))) {
+		free(archive);
+		return fopen(path, "rb");
+	}
+	tar = fopen(archive, "rb");
+	while (!out && tar && fread(h, 1, 512, tar) == 512 && h[0]) {
+		memcpy(size, h + 124, 12);
+		n = strtol(size, NULL, 8);
+		if (n < 0)
+			break;
+		h[99] = '\0';
+		if ((h[156] == '0' || !h[156]) && !strcmp(strncmp(h, "./", 2) ? h : h + 2, name + 1)
+			&& (out = tmpfile())) {
+			for (; n > 0 && (k = fread(buf, 1, n < 4096 ? (size_t)n : 4096, tar)) > 0; n -= (long)k)
+				fwrite(buf, 1, k, out);
+			rewind(out);
+		} else if (fseek(tar, (n + 511) / 512 * 512, SEEK_CUR)) {
+			break;
+		}
+	}
+	if (tar)
+		fclose(tar);
+	free(archive);
+	if (!out)
+		errno = ENOENT;
+	return out;
+}
 
 gb_file *gb_file_open(const char *path, GBError *error, char **message)
 {
@@ -33,7 +80,7 @@ gb_file *gb_file_open(const char *path, GBError *error, char **message)
 		gb_fail(error, message, GB_OutOfMemory, "GBFS: out of memory");
 		return NULL;
 	}
-	f->fp = fopen(path, "rb");
+	f->fp = gb_gbfs_fopen(path);
 	if (!f->fp) {
 		gb_fail(error, message, gb_errno_error(errno), "GBFS: cannot open %s: %s", path, strerror(errno));
 		free(f);
@@ -111,7 +158,11 @@ uint32_t _interop_GBFS_Tell(gb_file *file, GBError *error, char **message)
 uint32_t _interop_GBFS_FileExists(const char *filename, GBError *error, char **message)
 {
 	struct stat st;
+	FILE *fp = filename ? gb_gbfs_fopen(filename) : NULL;
+	int yes = fp && (stat(filename, &st) || S_ISREG(st.st_mode));
 
 	gb_ok(error, message);
-	return filename && !stat(filename, &st) && S_ISREG(st.st_mode);
+	if (fp)
+		fclose(fp);
+	return yes;
 }

@@ -19,6 +19,7 @@
 #include <math.h>
 #include <stddef.h>
 #include <stdint.h>
+#include <stdio.h>
 
 /* ------------------------------------------------------------------------------------------
  * Errors: the same numbers as Zennetia.GeoBase.Internal.GBError.
@@ -504,7 +505,7 @@ typedef struct gb_repos {
 	int multi;		/* 0: simple, 1: multi */
 	int refs;
 	uint32_t id;		/* ReposGetId; for a simple repository also table->file_no */
-	char *path;		/* the folder */
+	char *path;		/* the folder, or the .gbfs file */
 	gb_table *table;	/* simple only */
 	struct gb_repos **subs;	/* multi only */
 	int nsubs, capsubs;
@@ -544,10 +545,16 @@ int gb_traffic_link_speed_mph(void *traffic, const gb_table *t, const gb_link *l
 void **gb_strategy_link_speed_override(void *strategy);
 
 /* ------------------------------------------------------------------------------------------
- * File streams (GBFS_FILE / GBFSFileHandle*): plain files, in a repository folder or anywhere.
+ * File streams (GBFS_FILE / GBFSFileHandle*): plain files, in a repository folder or anywhere,
+ * and the files of a .gbfs file.
  * ---------------------------------------------------------------------------------------- */
 typedef struct gb_file gb_file;
 gb_file *gb_file_open(const char *path, GBError *error, char **message);
 void gb_file_close(gb_file *f);
+/* A .gbfs file (a regular file so named) is a GBFS: a tar archive of a repository's files.
+ * gb_gbfs_fopen opens a path for reading: <name>.gbfs/<file> is that file of the archive (a
+ * copy), any other path the plain file. NULL, with errno set, when there is none. */
+int gb_is_gbfs(const char *path);
+FILE *gb_gbfs_fopen(const char *path);
 
 #endif

@@ -1,6 +1,7 @@
 /*
  * libgeobase stand-in: repositories (RepositoryInterop: MRepos*, IRepos*, Repos*).
- * A simple repository is a folder holding a street table; a multi repository holds others.
+ * A simple repository is a folder holding a street table, or a .gbfs file holding one (gbfs.c);
+ * a multi repository holds others.
  */
 #define _GNU_SOURCE
 #include <dirent.h>
@@ -134,7 +135,7 @@ static gb_repos *open_simple(const char *folder, GBError *error, char **message)
 	gb_repos *r;
 
 	gb_ok(error, message);
-	if (!is_dir(folder)) {
+	if (!is_dir(folder) && !gb_is_gbfs(folder)) {
 		gb_fail(error, message, GB_PathNotFound, "repository folder not found: %s", folder);
 		return NULL;
 	}
@@ -175,13 +176,15 @@ static int by_name(const struct dirent **a, const struct dirent **b)
 static int holds_table(const char *folder)
 {
 	char *table;
-	int yes;
+	FILE *fp;
 
 	if (asprintf(&table, "%s/" GB_STREET_TABLE_FILE, folder) < 0)
 		return 0;
-	yes = !access(table, F_OK);
+	fp = gb_gbfs_fopen(table);
 	free(table);
-	return yes;
+	if (fp)
+		fclose(fp);
+	return fp != NULL;
 }
 
 /* Adds the simple repository of `folder` to m; 0 on a fault, with error and message set. */
@@ -199,7 +202,8 @@ static int add_folder(gb_repos *m, const char *folder, GBError *error, char **me
 	return 1;
 }
 
-/* The folder itself when it holds a street table, then each sub-folder that holds one, by name. */
+/* The folder itself when it holds a street table, then each sub-folder and .gbfs file that holds
+ * one, by name. */
 static gb_repos *load_folder(const char *folder, GBError *error, char **message)
 {
 	struct dirent **names;
@@ -226,7 +230,7 @@ static gb_repos *load_folder(const char *folder, GBError *error, char **message)
 			if (asprintf(&path, "%s/%s", folder, names[i]->d_name) < 0)
 				ok = 0;
 			else {
-				if (is_dir(path) && holds_table(path))
+				if ((is_dir(path) || gb_is_gbfs(path)) && holds_table(path))
 					ok = add_folder(m, path, error, message);
 				free(path);
 			}
@@ -268,8 +272,8 @@ gb_repos *_interop_MReposConstruct(GBError *error, char **message)
 	return m;
 }
 
-/* One repository from one folder; nbRetry more tries, retryInterval ms apart, while the folder
- * or its table can't be found (a share that is not mounted yet). */
+/* One repository from one folder or .gbfs file; nbRetry more tries, retryInterval ms apart,
+ * while the folder or its table can't be found (a share that is not mounted yet). */
 gb_repos *_interop_ReposGetRepositoryDesktop(const char **filenames, int nbFilenames,
 	unsigned nbRetry, unsigned retryInterval, GBError *error, char **message)
 {
@@ -489,13 +493,17 @@ static gb_repos *holder(gb_repos *r, const char *filename)
 {
 	gb_repos *found = NULL;
 	char *path;
+	FILE *fp;
 	int i;
 
 	if (!r->multi) {
 		if (asprintf(&path, "%s/%s", r->path, filename) < 0)
 			return NULL;
-		if (!access(path, F_OK) && !is_dir(path))
+		fp = gb_gbfs_fopen(path);
+		if (fp && !is_dir(path))
 			found = r;
+		if (fp)
+			fclose(fp);
 		free(path);
 		return found;
 	}

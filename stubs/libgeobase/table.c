@@ -528,7 +528,7 @@ static int build_adjacency(gb_table *t)
 
 static char *read_file(const char *folder, const char *path, size_t *len, GBError *error, char **message)
 {
-	FILE *fp = fopen(path, "rb");
+	FILE *fp = gb_gbfs_fopen(path);	/* also the table in a .gbfs file */
 	char *buf = NULL;
 	long size;
 

@@ -14,10 +14,13 @@ using Zennetia.Navigation.Data;
 using Zennetia.Navigation.Event;
 using Zennetia.Navigation.Guidance;
 using Zennetia.Navigation.Helpers;
+using Zennetia.Navigation.LocationSearch;
 using Zennetia.Navigation.Locale;
 using Zennetia.Navigation.Settings;
 using Zennetia.Navigation.Util;
 using Zennetia.NavigationHost;
+using Zennetia.Tests.Navigation.BackOffice;
+using Zennetia.Tests.Navigation.Guidance;
 
 namespace Zennetia.Tests.Navigation.Data
 {
@@ -59,15 +62,16 @@ namespace Zennetia.Tests.Navigation.Data
         }
 
         [Fact]
-        public void N9_MapDataPageListsTheRegions_ARegionIsDownloadedCheckedAndInstalled_ADamagedFileIsRefused()
+        public void N9_MapDataPageListsTheRegions_ARegionIsDownloadedCheckedInstalledSearchedAndRoutedOver_ADamagedFileIsRefused()
         {
             using var server = new FileServer();
-            var streets = Bytes(200_000, 1);
+            // The region file the fleet server stand-in holds: Testville (tests/data/streets) as a GBFS.
+            var streets = File.ReadAllBytes(Path.Combine(BackOfficeTests.DataFolder(), "mapdata", "navge-data", "test_streets_24Q1.gbfs"));
             var damaged = Bytes(50_000, 2);
-            server.Files["navge-data/nz_streets_24Q1.gbfs"] = streets;
+            server.Files["navge-data/test_streets_24Q1.gbfs"] = streets;
             server.Files["navge-data/au_streets_24Q1.gbfs"] = damaged;
             server.Files["navge-manifests/QuailWorld"] = System.Text.Encoding.UTF8.GetBytes(Manifest("202401150000",
-                ("New Zealand", "nz_streets_24Q1.gbfs", streets, Sha1(streets)),
+                ("Testville", "test_streets_24Q1.gbfs", streets, Sha1(streets)),
                 ("Australia", "au_streets_24Q1.gbfs", damaged, Sha1(Bytes(50_000, 3)))));
 
             var storage = Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
@@ -75,19 +79,34 @@ namespace Zennetia.Tests.Navigation.Data
             Preferences.Initialize(storage);
             Preferences.Set(Keys.LoginToken, "token");
             Preferences.Set(Keys.DataManifestServer, server.Url);
-            var host = Host.Start(storage, LatLon.Empty);
+            var host = Host.Start(storage, new LatLon(40.0001, -104.9995));
 
             host.Execute("menu");
             host.Execute("tap Map data");
             WaitFor(host, () => host.Screen().Contains("Australia"));
-            Assert.Contains("New Zealand", host.Screen());
+            Assert.Contains("Testville", host.Screen());
 
-            Assert.Null(host.Execute("tap New Zealand"));
+            Assert.Null(host.Execute("tap Testville"));
             Assert.Contains("To download", host.Screen());
             Assert.Null(host.Execute("tap Download"));
-            var installed = Path.Combine(storage, "mapdata", "nz_streets_24Q1.gbfs");
+            var installed = Path.Combine(storage, "mapdata", "test_streets_24Q1.gbfs");
             WaitFor(host, () => File.Exists(installed) && host.Screen().Contains("On this device"));
             Assert.Equal(streets, File.ReadAllBytes(installed));
+
+            // The region installed is the map data the app searches, and routes over (behind the routing licence check).
+            var pine = TinyIoCContainer.Current.Resolve<ILocationSearcher>()
+                .SearchAsync("250 Pine St", new LatLon(40.0001, -104.9995), new PoiType[0], TimeSpan.FromSeconds(10), 5).Result.First();
+            Assert.Equal(-104.9961, pine.Position.Lon, 4);
+            WaitFor(host, () => App.NavigationManager.Gps.Position.HasFix);
+            GuidanceTests.BehindTheRoutingCheck(() =>
+            {
+                host.MainThread.Invoke(() => App.NavigationManager.QueueSetDestination(Prelude.Optional<INavSite>(new NavSite(pine.Position, "Pine St")), Prelude.None));
+                WaitFor(host, () => App.NavigationManager.State == NavigatorStateAutomata.State.OnCourse);
+            });
+            Assert.StartsWith("Main St,3rd Ave [CO-7],Pine St", App.NavigationManager.Route.Diections.Map(d => string.Join(",", d.Values.Select(s => s.Road))).IfNone(""));
+            App.NavigationManager.QueueStop();
+            host.Platform.Location = LatLon.Empty;
+            Zennetia.GeoBase.Repositories.Repository.Default = null; // the next app starts from no map data
 
             host.Execute("back");
             host.Execute("tap Australia");
