@@ -116,8 +116,8 @@ namespace Zennetia.Navigation
 
         public static IColorScheme CurrentPalette => ColorPalette.CurrentPalette;
 
-        /// <summary>Hours of service are shown when a HOS source is switched on.</summary>
-        public static bool ShouldShowHos => _app != null && (_app._preferences.IsDummyHosEnabled || _app._preferences.IsDummyBelbemexHosEnabled);
+        /// <summary>Hours of service are shown when a HOS source is there: the device's HOS service, or a simulation switched on.</summary>
+        public static bool ShouldShowHos => _app != null && (_app._hosListener != null || _app._preferences.IsDummyHosEnabled || _app._preferences.IsDummyBelbemexHosEnabled);
 
         /// <summary>The Usabilla feedback SDK is not part of this build.</summary>
         public static bool IsUsabillaSupported() => false;
@@ -219,11 +219,8 @@ namespace Zennetia.Navigation
             else _app.MainPage.Navigation.PushModalAsync(page);
         }
 
-        public static void PopPage()
-        {
-            if (_app._navigation != null && _app._navigation.Navigation.NavigationStack.Count > 1) _app._navigation.PopAsync();
-            else if (_app.MainPage.Navigation.ModalStack.Count > 0) _app.MainPage.Navigation.PopModalAsync();
-        }
+        /// <summary>A page's own back arrow goes back as the phone's back key does.</summary>
+        public static void PopPage() => NavigateBack();
 
         /// <summary>
         /// Back: the previous page of the stack, or from another menu page the default page.

@@ -184,7 +184,7 @@ namespace Zennetia.Navigation
                 new ImageSourceFactory(), new RouteDetailsViewModel(), _navigationManager, _eventBus,
                 TinyIoCContainer.Current.TryResolve(out INavAnnouncer announcer) ? announcer : null, new ColorSchemeService(),
                 new ReactiveConcurrencyProvider(), _preferences, new Lazy<IRouteFeedback>(() => new RouteFeedback(_commsLayer.NavMon)),
-                () => null, _platform, _translator, _trafficManager, null);
+                () => new Feedback.FeedbackModelFactory(_preferences), _platform, _translator, _trafficManager, null);
             guidance.GPSUpdate += orientation => mapDelegate.SetVehicle(orientation.Location, orientation.Heading);
             var map = new MapboxMap(_mapResourceManager, mapDelegate, _mainThreadInvoker, new ColorSchemeService(), _eventBus, _preferences);
             var widgets = new MapWidgets(mapDelegate, _mainThreadInvoker, _eventBus, _translator);

@@ -10,7 +10,8 @@ namespace Zennetia.Navigation.Comms
     /// <summary>
     /// The app's connection to its servers: the back office (TDE) and NavMon, reached at the
     /// addresses the preferences hold. Starts requests, and sends the requests posted on the event
-    /// bus (ISendToServer), posting each one's answer back as its reply.
+    /// bus (ISendToServer), posting each one's answer back as its reply, or a RequestFailed that
+    /// ends the request at once when the answer failed.
     /// </summary>
     public class CommsLayer : ICommsLayer
     {
@@ -93,6 +94,7 @@ namespace Zennetia.Navigation.Comms
                 if (response.Error != null || response.IsCancelled)
                 {
                     Logger.Log($"{request.GetType().Name} was not answered: {response.Error?.Message ?? "cancelled"}");
+                    _eventBus.Post(new RequestFailed(request, response.Error ?? new OperationCanceledException()));
                     return;
                 }
                 object reply;
@@ -103,6 +105,7 @@ namespace Zennetia.Navigation.Comms
                 catch (Exception e)
                 {
                     Logger.LogException(e, LogSeverity.Warning, $"The answer to {request.GetType().Name} could not be read.");
+                    _eventBus.Post(new RequestFailed(request, e));
                     return;
                 }
                 if (reply != null) _eventBus.Post(reply);

@@ -36,4 +36,18 @@ namespace Zennetia.Navigation.Event
 
         public bool EndOfStream => true;
     }
+
+    /// <summary>
+    /// Posted when the server's reply to a request failed: the request ends at once with its error,
+    /// as it would at its timeout.
+    /// </summary>
+    public class RequestFailed : RequestTimeout
+    {
+        public RequestFailed(EventBusRequest request, Exception error) : base(request)
+        {
+            Error = error;
+        }
+
+        public Exception Error { get; }
+    }
 }

@@ -7,7 +7,7 @@ namespace Zennetia.Navigation.Feedback
 {
     /// <summary>
     /// One piece of the driver's feedback: what it is about, his words, the place he marked and
-    /// its address, when he gave it, and the log lines sent with it.
+    /// its address, the job of the route, when he gave it, and the log lines sent with it.
     /// </summary>
     public class FeedbackModel : IIdentifiable<int>
     {
@@ -46,6 +46,10 @@ namespace Zennetia.Navigation.Feedback
 
         [JsonProperty("collected")]
         public DateTime LocalTimeCollected { get; set; } = DateTime.Now;
+
+        /// <summary>The job of the route the feedback is about.</summary>
+        [JsonProperty("jobId", NullValueHandling = NullValueHandling.Ignore)]
+        public string JobId { get; set; }
 
         [JsonProperty("logs", NullValueHandling = NullValueHandling.Ignore)]
         public string Logs { get; set; }

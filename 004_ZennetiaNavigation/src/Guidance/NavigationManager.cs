@@ -119,6 +119,8 @@ namespace Zennetia.Navigation.Guidance
                 _session = session;
                 IsNavigating = true;
                 RouteStartTime = DateTime.UtcNow;
+                // A destination without a job goes as the developer's fake job, when one is set.
+                if (string.IsNullOrEmpty(site.JobId) && !string.IsNullOrEmpty(_preferences.FakeJobId)) site.JobId = _preferences.FakeJobId;
                 _preferences.SaveDestination((int)site.Id, site.JobId ?? string.Empty);
                 if (!string.IsNullOrEmpty(site.JobId)) _routeStatusMonitor?.Start(site.JobId);
                 var state = session.Navigate(new RouteArgs

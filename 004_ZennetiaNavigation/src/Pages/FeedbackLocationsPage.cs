@@ -51,7 +51,7 @@ namespace Zennetia.Navigation.Pages
 
         public FeedbackLocationsPage()
         {
-            Title = "word/locations";
+            this.BindText("word/locations");
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
             UpdateColors(ColorPalette.CurrentPalette);
@@ -155,7 +155,7 @@ namespace Zennetia.Navigation.Pages
             base.OnAppearing();
 
             Title = string.Empty;
-            Title = "word/locations";
+            this.BindText("word/locations");
 
             // The view model is only available once the binding context is set, so it is read here
             // rather than in the constructor; the cell template also relies on it for automation

@@ -16,8 +16,8 @@ namespace Zennetia.Navigation.Pages
     /// The app's main page: the destination search (and its results) above the map, and while a
     /// route is driven the guidance: the route message, the next steps, the time and distance to
     /// go, the road the vehicle is on, the speed alert, hours of service; the driver can stop, keep
-    /// the destination as a favourite, and close the arrival. A destination from before a restart
-    /// is offered to resume.
+    /// the destination as a favourite, say how the route was (once, on arrival: a bad route opens
+    /// the reasons) and close the arrival. A destination from before a restart is offered to resume.
     /// </summary>
     public class MapPage : ContentPage
     {
@@ -34,6 +34,9 @@ namespace Zennetia.Navigation.Pages
         readonly Button _resume;
         readonly Button _favourite;
         readonly Button _done;
+        readonly Button _goodRoute;
+        readonly Button _badRoute;
+        readonly ContentView _routeFeedback = new ContentView();
 
         public MapPage(LocationSearchViewModel search, GuidanceViewModel guidance, MapViewModel map, INavigationManager navigationManager,
             INavSitePersistence places, IPreferenceService preferences, ITranslator translator, View mapView, MapWidgets mapWidgets,
@@ -71,7 +74,14 @@ namespace Zennetia.Navigation.Pages
             var stop = Button("phrase/stop_navigation", "MapPage.Stop", () => navigationManager.QueueStop());
             _favourite = Button("phrase/add_favourite", "MapPage.Favourite", MakeDestinationFavourite);
             _done = Button("phrase/finish_arrival", "MapPage.Done", navigationManager.FinalizeArrival);
-            _guidancePanel = new StackLayout { IsVisible = false, Children = { message, directions, duration, road, new StackLayout { Orientation = StackOrientation.Horizontal, Children = { stop, _favourite, _done } } } };
+            _goodRoute = Button("feedback/route/good", "MapPage.GoodRoute", () => guidance.CreatePositiveRouteFeedbackViewModel(CloseRouteFeedback).SendFeedbackCommand.Execute(null));
+            _badRoute = Button("feedback/route/bad", "MapPage.BadRoute", () =>
+            {
+                _routeFeedback.Content = new NegativeFeedbackView(guidance.CreateNegativeRouteFeedbackViewModel(CloseRouteFeedback), editor => { });
+                UpdateGuidance();
+            });
+            _guidancePanel = new StackLayout { IsVisible = false, Children = { message, directions, duration, road, _routeFeedback,
+                new StackLayout { Orientation = StackOrientation.Horizontal, Children = { stop, _favourite, _goodRoute, _badRoute, _done } } } };
             guidance.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(GuidanceViewModel.State) || e.PropertyName == GuidanceViewModel.RoutePropertyName
@@ -134,6 +144,16 @@ namespace Zennetia.Navigation.Pages
             if (navigating) _resume.IsVisible = false;
             _favourite.IsVisible = _navigationManager.Destination.Match(d => !d.IsFavourite, () => false);
             _done.IsVisible = _navigationManager.State == NavigatorStateAutomata.State.Arrived;
+            if (!_done.IsVisible) _guidance.IsFeedbackSentFromGuidanceView = false;
+            _goodRoute.IsVisible = _badRoute.IsVisible = _done.IsVisible && !_guidance.IsFeedbackSentFromGuidanceView && _routeFeedback.Content == null;
+        }
+
+        /// <summary>The driver's word on the route is given (or the reasons cancelled): it is not asked again for this arrival.</summary>
+        void CloseRouteFeedback()
+        {
+            _guidance.IsFeedbackSentFromGuidanceView = true;
+            _routeFeedback.Content = null;
+            UpdateGuidance();
         }
 
         /// <summary>The destination driven to is kept among the favourites.</summary>

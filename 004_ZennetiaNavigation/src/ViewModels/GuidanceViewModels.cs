@@ -6,6 +6,8 @@ using Zennetia.Navigation.Event;
 using Zennetia.Navigation.Feedback;
 using Zennetia.Navigation.Guidance;
 using Zennetia.Navigation.RouteReporting.NavMon;
+using Zennetia.Navigation.Types;
+using Zennetia.Navigation.Ui.Event;
 
 namespace Zennetia.Navigation.ViewModels
 {
@@ -35,13 +37,16 @@ namespace Zennetia.Navigation.ViewModels
     }
 
     /// <summary>
-    /// The driver's word on the route just driven, sent to NavMon (through the route feedback's
-    /// pending list) for the route's job.
+    /// The driver's word on the route just driven, for the route's job: handed to NavMon's route
+    /// feedback (its pending list), and sent to the back office as feedback of the route type, kept
+    /// on the device while the server can't take it (as general feedback is).
     /// </summary>
     public abstract class RouteFeedbackViewModel : BaseViewModel
     {
         readonly Action _close;
         readonly Lazy<IRouteFeedback> _routeFeedback;
+        readonly IFeedbackModelFactory _feedbackModelFactory;
+        readonly IEventBus _eventBus;
         readonly INavigationManager _navigationManager;
 
         protected RouteFeedbackViewModel(GuidanceViewModel guidance, Action close, Lazy<IRouteFeedback> routeFeedback,
@@ -50,6 +55,8 @@ namespace Zennetia.Navigation.ViewModels
         {
             _close = close;
             _routeFeedback = routeFeedback;
+            _feedbackModelFactory = feedbackModelFactory;
+            _eventBus = eventBus;
             _navigationManager = navigationManager;
             SendFeedbackCommand = new Command(Send);
             CancelFeedbackCommand = new Command(() => _close());
@@ -61,11 +68,21 @@ namespace Zennetia.Navigation.ViewModels
 
         protected abstract RouteFeedbackData Feedback();
 
+        protected abstract FeedbackSubtype Subtype { get; }
+
         protected string JobId => _navigationManager.Destination.Match(d => d.JobId, () => null);
 
         void Send()
         {
-            _routeFeedback.Value.AddToPendingList(Feedback());
+            var data = Feedback();
+            _routeFeedback.Value.AddToPendingList(data);
+            var feedback = _feedbackModelFactory.CreateGeneralFeedback(new RouteInfo { JobId = data.JobId });
+            feedback.Type = FeedbackType.Route;
+            feedback.Subtype = Subtype;
+            feedback.Comment = data.Comment ?? string.Empty;
+            new SendFeedbackOperation().SendFeedback(feedback).ContinueWith(task => _eventBus.Post(task.Exception == null
+                ? new ShowToast("feedback/general/sent", toastType: ToastType.success)
+                : new ShowToast("feedback/general/error", toastType: ToastType.error)));
             _close();
         }
     }
@@ -80,6 +97,8 @@ namespace Zennetia.Navigation.ViewModels
         }
 
         protected override RouteFeedbackData Feedback() => new RouteFeedbackData { JobId = JobId, IsPositive = true };
+
+        protected override FeedbackSubtype Subtype => FeedbackSubtype.PositiveFeedback;
     }
 
     public class NegativeRouteFeedbackViewModel : RouteFeedbackViewModel
@@ -128,5 +147,8 @@ namespace Zennetia.Navigation.ViewModels
             var comment = string.Join(": ", new[] { reasons, RouteFeedbackMessage }.Where(s => !string.IsNullOrWhiteSpace(s)));
             return new RouteFeedbackData { JobId = JobId, IsPositive = false, Comment = comment };
         }
+
+        protected override FeedbackSubtype Subtype => BadRoute && BadDestination ? FeedbackSubtype.BadRouteAndIncorrectDestination
+            : BadRoute ? FeedbackSubtype.BadRoute : BadDestination ? FeedbackSubtype.IncorrectDestination : FeedbackSubtype.NegativeFeedback;
     }
 }

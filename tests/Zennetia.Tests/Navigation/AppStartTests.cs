@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xamarin.Forms;
 using Xunit;
@@ -43,16 +44,18 @@ namespace Zennetia.Tests.Navigation
         }
 
         [Fact]
-        public void N3_EachMenuEntryOpensItsPageAndBackReturns()
+        public void N3_EachMenuEntryOpensItsPage_BackOrThePagesArrowReturns()
         {
             var host = StartLoggedIn(NewStorage(), LatLon.Empty);
+            var withArrow = new[] { "Feedback", "Alerts", "Settings", "Help" };
             foreach (var title in new[] { "Favourites", "Recent places", "Map data", "Feedback", "Alerts", "Settings", "Help" })
+            foreach (var back in withArrow.Contains(title) ? new[] { "back", "tap <" } : new[] { "back" })
             {
                 Assert.Null(host.Execute("menu"));
                 Assert.Contains($"[{title}]", host.Screen());
                 Assert.Null(host.Execute("tap " + title));
                 Assert.Equal(title, host.VisiblePage.Title);
-                Assert.Null(host.Execute("back"));
+                Assert.Null(host.Execute(back));
                 Assert.Equal("Map", host.VisiblePage.Title);
             }
         }

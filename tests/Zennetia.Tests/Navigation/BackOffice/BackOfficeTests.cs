@@ -123,7 +123,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N2_AUserOfSeveralRegionsChoosesOneOnTheRegionPage()
+        public void N2_AUserOfSeveralRegionsChoosesOneOnTheRegionPage_N10_HisUnitWithoutAVehicleEndsTheSettingsFetchAtOnce()
         {
             var host = StartApp();
             SignIn(host, "bo.driver", "road456");
@@ -131,6 +131,10 @@ namespace Zennetia.Tests.Navigation.BackOffice
             Assert.Contains("[United States]", host.Screen());
             Assert.Null(host.Execute("tap Europe"));
             WaitFor(host, () => host.App.MainPage is FlyoutPage, "the main page");
+            // The server knows no vehicle T-200: its failed reply, not the 20 s timeout, lets his settings through.
+            var started = DateTime.UtcNow;
+            WaitFor(host, () => new MainPreferenceService().DriverFirstName == "Bo", "the driver's settings");
+            Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 0, 5);
         }
 
         [Fact]

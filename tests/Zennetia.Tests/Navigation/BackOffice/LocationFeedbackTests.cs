@@ -19,6 +19,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
             Open(host, "/pages/feedback/feedback");
             Assert.Null(host.Execute("tap 1 Marked locations"));
             WaitFor(host, () => host.VisiblePage is FeedbackLocationsPage, "the marked locations");
+            Assert.Equal("Marked locations", host.VisiblePage.Title);
             var list = ScreenPrinter.Views(host.VisiblePage).OfType<ListView>().Single();
             Assert.Single(list.ItemsSource.Cast<object>());
             host.MainThread.Invoke(() => list.NotifyRowTapped(0, null));

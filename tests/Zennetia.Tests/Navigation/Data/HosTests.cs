@@ -16,7 +16,7 @@ namespace Zennetia.Tests.Navigation.Data
         static string[] Shown() => ((StackLayout)((ContentView)App.HosView).Content).Children.OfType<Label>().Select(l => l.Text).ToArray();
 
         [Fact]
-        public void N11_HoursFromTheDevicesHosServiceShowOnTheHosView()
+        public void N11_HoursFromTheDevicesHosServiceShowOnTheMapPage()
         {
             var storage = Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(storage);
@@ -27,10 +27,12 @@ namespace Zennetia.Tests.Navigation.Data
             File.WriteAllText(Path.Combine(storage, "apps.txt"), "com.allera.ignition");
             var host = Host.Start(storage, LatLon.Empty);
             Assert.Equal(new[] { "On duty, time to violation", "05:12" }, Shown());
+            Assert.Contains("On duty, time to violation\n05:12", host.Screen());
 
             // Without the service there are no hours to show.
             host = AppIntegrationTests.StartLoggedIn();
             Assert.Equal(new[] { "Hours of service unavailable", "" }, Shown());
+            Assert.DoesNotContain("Hours of service", host.Screen());
         }
     }
 }

@@ -106,9 +106,9 @@ namespace Zennetia.Tests.Navigation.Guidance
 		/// Goes to Pine St, and once the route is had (or refused) replays the trace's further
 		/// fixes from the first that moves: the screen and navigation state after each.
 		/// </summary>
-		internal static List<(string Screen, NavigatorStateAutomata.State State)> Drive(Host host, NmeaFeedGps gps, int fixes = int.MaxValue, string job = null)
+		internal static List<(string Screen, NavigatorStateAutomata.State State)> Drive(Host host, NmeaFeedGps gps, int fixes = int.MaxValue)
 		{
-			host.MainThread.Invoke(() => App.NavigationManager.QueueSetDestination(Optional<INavSite>(new NavSite(OnPineSt, "Pine St") { JobId = job }), None));
+			host.MainThread.Invoke(() => App.NavigationManager.QueueSetDestination(Optional<INavSite>(new NavSite(OnPineSt, "Pine St")), None));
 			gps.Step();
 			BackOfficeTests.WaitFor(host, () => App.NavigationManager.State != NavigatorStateAutomata.State.Calculating
 				&& App.NavigationManager.State != NavigatorStateAutomata.State.Stopped, "the route");

@@ -69,6 +69,12 @@ namespace Zennetia.Tests.Navigation.Settings
             Assert.Equal(4.2, preferences.VehicleHeight);
             Open(host, "Vehicle");
             Assert.Contains("Height: <4.2>", host.Screen());
+
+            // Each language of the selector is named.
+            Open(host, "General");
+            Assert.Null(host.Execute("tap Language"));
+            Assert.Contains("Deutsch", host.Screen());
+            Assert.DoesNotContain("type/language/", host.Screen());
         }
 
         [Fact]
