@@ -17,6 +17,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
             Open(host, "/pages/feedback/feedback");
             Assert.Null(host.Execute("tap 1 Marked locations"));
             WaitFor(host, () => host.VisiblePage is FeedbackLocationsPage, "the marked locations");
+            Assert.Equal("Marked locations", host.VisiblePage.Title);
             // The row shows what its cell shows: when the place was marked, then its address.
             Assert.Contains($"- {FeedbackPersistence.ForApp().LoadAll().Single().LocalTimeCollected:f} | No address", host.Screen());
             Assert.Null(host.Execute("tap No address"));
