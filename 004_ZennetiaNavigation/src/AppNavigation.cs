@@ -115,7 +115,7 @@ namespace Zennetia.Navigation
                 return navigator;
             }
             NavSessionFactory sessions = (id, vehicleStatus, silentMode) => new NavSession(id, vehicleStatus, silentMode, CreateNavigator, _eventBus,
-                Announcer(), new StreetAnalyzer(reverseGeoCoder, location => DataQuery.QuerySpeedLimit(location, vehicleSpecSource.GetVehicleSpec())),
+                Announcer(), new StreetAnalyzer(container.Resolve<IReverseGeoCoder>(), location => DataQuery.QuerySpeedLimit(location, vehicleSpecSource.GetVehicleSpec())),
                 new NotificationCoordinator(_preferences), _preferences);
 
             var navMonClient = container.Resolve<NavMon.INavMonClient>();
@@ -186,7 +186,19 @@ namespace Zennetia.Navigation
                 new ReactiveConcurrencyProvider(), _preferences, new Lazy<IRouteFeedback>(() => new RouteFeedback(_commsLayer.NavMon)),
                 () => null, _platform, _translator, _trafficManager, null);
             guidance.GPSUpdate += orientation => mapDelegate.SetVehicle(orientation.Location, orientation.Heading);
+            // Without a route drawn, the camera follows the vehicle where the location service has it.
+            void FollowGps(IGps gps)
+            {
+                if (gps != null) gps.Update += (sender, e) => _mainThreadInvoker.Run(() =>
+                {
+                    if (mapDelegate.RoutePath.Count == 0) mapDelegate.SetVehicle(_locationService.Location, _locationService.LastValidHeading);
+                });
+            }
+            FollowGps(_locationService.Gps);
+            _locationService.GpsSourceChanged += FollowGps;
             var map = new MapboxMap(_mapResourceManager, mapDelegate, _mainThreadInvoker, new ColorSchemeService(), _eventBus, _preferences);
+            map.IsNightMode = ColorPalette.CurrentMode == NightMode.Night;
+            ColorPalette.PaletteChanged += palette => map.IsNightMode = ColorPalette.CurrentMode == NightMode.Night;
             var widgets = new MapWidgets(mapDelegate, _mainThreadInvoker, _eventBus, _translator);
             return new MapPage(_locationSearch, guidance, new MapViewModel(() => _navSites, _preferences), _navigationManager, _navSites,
                 _preferences, _translator, map, widgets, _motionManager);

@@ -943,15 +943,25 @@ namespace Zennetia.Navigation {
                     {
                         Directions = null;
 
-                        var routeCalculator = CreateRouteCalculator(_localRepo, OnboardStrategy, 
-                            _gsRepo, OffboardStrategy, _vehicleSpec, _messagesBundle);
+                        FailoverRouteCalculator routeCalculator = null;
+                        Exception refusal = null;
+                        try
+                        {
+                            routeCalculator = CreateRouteCalculator(_localRepo, OnboardStrategy, 
+                                _gsRepo, OffboardStrategy, _vehicleSpec, _messagesBundle);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A calculator that refuses the vehicle (its licence) fails the calculation.
+                            refusal = ex;
+                        }
                         RouteCalculator = routeCalculator;
 
                         var startLocation = GetStartLocation();
                         // The destination is read after GetStartLocation, so a reset made there
                         // (already at destination) is seen.
                         var destination = _destination;
-                        _taskRouteCalculation = StartRouteCalculation(routeCalculator, startLocation, destination);
+                        _taskRouteCalculation = StartRouteCalculation(routeCalculator, startLocation, destination, refusal);
                     }
                     return false;
                 }
@@ -1003,9 +1013,9 @@ namespace Zennetia.Navigation {
         /// The calculation runs on the thread pool. The continuation applies the result under the
         /// lock and drops it if CancelRouteCalculation ran in the meantime.
         /// </summary>
-        private Task StartRouteCalculation(FailoverRouteCalculator routeCalculator, NavigationStop startLocation, NavigationStop destination)
+        private Task StartRouteCalculation(FailoverRouteCalculator routeCalculator, NavigationStop startLocation, NavigationStop destination, Exception refusal)
         {
-            return Task<Directions>.Factory.StartNew(() => PerformRouteCalc(routeCalculator, startLocation, destination)).ContinueWith(task =>
+            return Task<Directions>.Factory.StartNew(() => PerformRouteCalc(routeCalculator, startLocation, destination, refusal)).ContinueWith(task =>
             {
                 try
                 {
@@ -1568,9 +1578,10 @@ namespace Zennetia.Navigation {
         /// <summary>
         /// Runs on a background thread, so RouteCalculating and RouteFailed handlers are raised off
         /// the caller's thread. On failure the destination is cleared and null is returned. A null
-        /// calculator also gives null, which the continuation treats as no route.
+        /// calculator also gives null, which the continuation treats as no route. A refusal met
+        /// while making the calculator is such a failure.
         /// </summary>
-        private Directions PerformRouteCalc(FailoverRouteCalculator routeCalculator, NavigationStop startLocation, NavigationStop destination)
+        private Directions PerformRouteCalc(FailoverRouteCalculator routeCalculator, NavigationStop startLocation, NavigationStop destination, Exception refusal)
         {
             if (destination == null || destination.RouteStop == null)
             {
@@ -1581,6 +1592,7 @@ namespace Zennetia.Navigation {
             try
             {
                 Directions dirs = null;
+                if (refusal != null) throw refusal;
                 if (routeCalculator != null)
                 {
                     routeCalculator.PathServiceConnection = PathServiceConnection;

@@ -11,6 +11,8 @@ namespace Zennetia.Navigation.Guidance
 
         GeoCodeFull ReverseGeoCodeFull(ReverseGeoCodeArgs args);
 
+        GeoCodeFull ReverseGeoCodeFull(LatLon location);
+
         /// <summary>
         /// Bulk calls are async and return Option, so handle None as well as the array.
         /// </summary>

@@ -106,6 +106,8 @@ namespace Zennetia.Navigation.Guidance
             navigator.AddNotification(new TurnAnnouncementNotification((sender, e) => AnnounceCurrentInstruction(), _notificationCoordinator));
             navigator.AddNotification(new NoteNotification((sender, e) => AnnounceNote(e)));
             lock (_lock) _navigator = navigator;
+            // The road the vehicle starts on is known before the route is (its start address).
+            UpdateNavStatus();
 
             navigator.Destination = new NavigationStop(routeArgs.Destination.ToGeoBaseRouteStop(), routeArgs.Destination);
             var position = Gps?.Position ?? new Position();

@@ -13,6 +13,8 @@ namespace Zennetia.Navigation.Guidance
 
         public GeoCodeFull ReverseGeoCodeFull(ReverseGeoCodeArgs args) => GeoCoder.ReverseGeoCodeFull(args);
 
+        public GeoCodeFull ReverseGeoCodeFull(LatLon location) => GeoCoder.ReverseGeoCodeFull(location);
+
         public Task<Option<Address[]>> BulkReverseGeoCodeAsync(LatLon[] locations) =>
             Task.Run(() => Optional(locations.Select(ReverseGeoCode).ToArray()));
 

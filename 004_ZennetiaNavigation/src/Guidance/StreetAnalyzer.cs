@@ -32,7 +32,7 @@ namespace Zennetia.Navigation.Guidance
         public void Analyze(LatLon location)
         {
             if (_paused || !location.IsValid) return;
-            NearestRoad = Lookup(() => _reverseGeoCoder.ReverseGeoCodeFull(new ReverseGeoCodeArgs(location)), "road", location);
+            NearestRoad = Lookup(() => _reverseGeoCoder.ReverseGeoCodeFull(location), "road", location);
             SpeedLimit = Lookup(() => _querySpeedLimit(location), "speed limit", location);
         }
 

@@ -80,6 +80,8 @@ namespace Zennetia.Tests.Navigation
             host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(200));
             var expected = calculator.IsDaytime(where, DateTime.Now) ? NightMode.Day : NightMode.Night;
             Assert.Equal(expected, ColorPalette.CurrentMode);
+            host.MainThread.Invoke(() => preferences.NightMode = NightMode.Day); // the palette is global: the tests after see day
+            host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(200));
         }
 
         [Fact]

@@ -26,6 +26,17 @@ namespace Zennetia.Tests.Navigation.Data
     {
         public Address ReverseGeoCode(LatLon location) => GBMarshalHelper.ReverseGeocode(location);
         public GeoCodeFull ReverseGeoCodeFull(ReverseGeoCodeArgs args) => throw new NotSupportedException();
+
+        /// <summary>The nearest road, as GeoBase's local geocoder finds it behind its check.</summary>
+        public GeoCodeFull ReverseGeoCodeFull(LatLon location)
+        {
+            var found = GBMarshalHelper.ReverseGeoCodeFull(new ReverseGeoCodeArgs
+            {
+                Location = location, Speed = -1, MaxDistance = 1, Global = true, Mode = ReverseGeoCodeMode.RealLinksOnly,
+                FallbackMode = ReverseGeoCodeMode.AllLinks, CrossStreetDist = GeoCoder.CrossStreetDist, Heading = double.MaxValue, AlignSearchLimit = 30,
+            }, GBMarshalHelper.ZLevelInfo.NoZLevel);
+            return found == null ? null : new GeoCodeFull { Address = found.gcAddressPlain, Intersection = found.Intersection, Location = found.Location };
+        }
         public Task<Option<Address[]>> BulkReverseGeoCodeAsync(LatLon[] locations) => throw new NotSupportedException();
         public Task<Option<GeoCodeFull[]>> BulkReverseGeoCodeFullAsync(ReverseGeoCodeArgs[] args) => throw new NotSupportedException();
     }

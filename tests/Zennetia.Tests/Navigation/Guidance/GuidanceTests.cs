@@ -7,9 +7,11 @@ using System.Text.RegularExpressions;
 using LanguageExt;
 using Xunit;
 using Zennetia.GeoBase;
+using Zennetia.GeoBase.Routing;
 using Zennetia.Navigation;
 using Zennetia.Navigation.Core.Gps;
 using Zennetia.Navigation.Guidance;
+using Zennetia.Navigation.Mapping;
 using Zennetia.Navigation.Settings;
 using Zennetia.Navigation.Types;
 using Zennetia.NavigationHost;
@@ -123,16 +125,23 @@ namespace Zennetia.Tests.Navigation.Guidance
 		}
 
 		[Fact]
-		public void N6_ARouteFromTheTraceGivesDirectionsAndTheTimeToGo_ReroutesOffCourse_AndArrives()
+		public void N6_ARouteFromTheTraceGivesDirectionsTheTimeToGoAndTheCurrentRoad_TrafficOnTheRoute_ReroutesOffCourse_AndArrives()
 		{
 			BehindTheRoutingCheck(() =>
 			{
 				var (host, gps) = StartDriving(Trace(MainTo2ndToPine));
+				// The road at the vehicle (and the route's start address) behind the reverse-geocoding check.
+				TinyIoC.TinyIoCContainer.Current.Register<Zennetia.Navigation.Guidance.IReverseGeoCoder>(new Data.UncheckedReverseGeoCoder());
 				var seen = Drive(host, gps);
 
 				Assert.Contains("Depart from Main St heading east", seen[0].Screen);
 				Assert.Contains("THEN\nThe road becomes 3rd Ave", seen[0].Screen);
 				Assert.Contains("1/2 mi\n1 min", seen[1].Screen);
+				Assert.Contains("\nMain St\n", seen[1].Screen);
+				// The route from the start address switches the map's live traffic layer on.
+				var traffic = TinyIoC.TinyIoCContainer.Current.Resolve<ITrafficManager>();
+				Assert.Contains("route Main St -> ", traffic.GetEventsString());
+				BackOfficeTests.WaitFor(host, () => traffic.GetEventsString().Contains("traffic on"), "the traffic layer");
 				// The distance to the next step reads in feet or parts of a mile on a half-mile route.
 				Assert.DoesNotContain(seen, s => Regex.IsMatch(s.Screen, @"^\d+ mi$", RegexOptions.Multiline));
 				var offCourse = seen.FindIndex(s => s.State == NavigatorStateAutomata.State.OffCourse);
@@ -171,12 +180,18 @@ namespace Zennetia.Tests.Navigation.Guidance
 		}
 
 		[Fact]
-		public void N6_TheRoutingLicenceIsRefused_AndTheAppSaysTheRouteFailed()
+		public void N6_TheRoutingLicenceIsRefused_AsIsATrucksVehicle_AndTheAppSaysTheRouteFailed()
 		{
 			var (host, gps) = StartDriving(Trace(MainTo2ndToPine));
 			Drive(host, gps, fixes: 1);
 			Assert.Equal(NavigatorStateAutomata.State.Failed, App.NavigationManager.State);
 			Assert.Contains("The route could not be calculated. The GeoBase licence does not grant routing.", host.Screen());
+
+			// A truck driver: the calculator refuses the vehicle, and the page says so alike.
+			(host, gps) = StartDriving(Trace(MainTo2ndToPine), preferences => preferences.VehicleType = VehicleType.StandardDouble);
+			Drive(host, gps, fixes: 1);
+			Assert.Equal(NavigatorStateAutomata.State.Failed, App.NavigationManager.State);
+			Assert.Contains("The route could not be calculated. The GeoBase licence does not grant truck attributes.", host.Screen());
 		}
 	}
 }

@@ -42,11 +42,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 				// The departure names the street it starts on, which directions would reverse-geocode
 				// (a licensed feature): the geocoder's work behind that check.
 				if (string.IsNullOrEmpty(start.Description))
-					start.Description = GBMarshalHelper.ReverseGeoCodeFull(new ReverseGeoCodeArgs
-					{
-						Location = start.Location, Speed = -1, MaxDistance = 1, Global = true, Mode = ReverseGeoCodeMode.RealLinksOnly,
-						FallbackMode = ReverseGeoCodeMode.AllLinks, CrossStreetDist = GeoCoder.CrossStreetDist, Heading = double.MaxValue, AlignSearchLimit = 30,
-					}, GBMarshalHelper.ZLevelInfo.NoZLevel)?.gcAddressPlain.Names[0];
+					start.Description = new Data.UncheckedReverseGeoCoder().ReverseGeoCodeFull(start.Location)?.Address.Names[0];
 				using (var route = new UncheckedRoute(start, dest) { Strategy = strategy })
 				{
 					Directions = route.GetDirections(cancellationToken);

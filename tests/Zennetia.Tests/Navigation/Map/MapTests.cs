@@ -5,6 +5,7 @@ using Zennetia.GeoBase;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Traffic;
 using Zennetia.Navigation;
+using Zennetia.Navigation.Core.Gps;
 using Zennetia.Navigation.Guidance;
 using Zennetia.Navigation.Mapping;
 using Zennetia.Navigation.Routing;
@@ -60,19 +61,21 @@ namespace Zennetia.Tests.Navigation.BackOffice
                 traffic.Dispose();
             }
 
-            // On a route, the smart traffic manager switches the map's traffic layer on: the style asks for the server's supplement.
+            // On a route, the smart traffic manager switches the map's traffic layer on: the style asks for the server's supplement
+            // (of the night style when Testville's night came on above).
             var map = ScreenPrinter.Views(host.VisiblePage).OfType<MapboxMap>().Single();
             host.MainThread.Invoke(() => TinyIoCContainer.Current.Resolve<ITrafficManager>().OnRouteGenerated("Main St", "Oak St", 900, System.TimeSpan.FromMinutes(2), 3));
-            WaitFor(host, () => map.StyleUrl.Contains("traffic=traffic-day"), "the traffic layer");
+            WaitFor(host, () => map.StyleUrl.Contains("traffic=traffic-" + (map.IsNightMode ? "night" : "day")), "the traffic layer");
         }
 
         [Fact]
-        public void N16_TheMapTakesItsStyleAndTilesFromTheGeoStreamTheBackOfficeNames_IntoItsTileCache()
+        public void N16_TheMapFollowsTheVehicle_TakesItsStyleAndTilesFromTheGeoStreamTheBackOfficeNames_IntoItsTileCache_AtNightTheNightStyle()
         {
             var host = SignedIn();
             var map = ScreenPrinter.Views(host.VisiblePage).OfType<MapboxMap>().Single();
             var renderer = (HostMapRenderer)map.World.MatchUnsafe(w => w, () => null);
-            host.MainThread.Invoke(() => ((InteractiveMapDelegate)map.Delegate).PanTo(Testville));
+            // The vehicle stands at Testville (the location of route planning): no route, no pan.
+            host.MainThread.Invoke(() => TinyIoCContainer.Current.Resolve<ILocationService>().SetupSimulatedLocation("40.0, -105.0"));
             WaitFor(host, () => renderer.TileTemplates.Count > 0 && renderer.GetCenter().IsValid, "the style and the camera");
             var cache = TinyIoCContainer.Current.Resolve<IMapResourceCache>();
             var zoom = (int)System.Math.Round(renderer.ZoomLevel);
@@ -82,6 +85,13 @@ namespace Zennetia.Tests.Navigation.BackOffice
             WaitFor(host, () => cache.IsMapTileCached($"geostream://tile.aspx?a=t&t=xyz/{zoom}/{x}/{y}.mvt"), "the tile under the vehicle");
             Assert.False(cache.IsMapTileCached($"geostream://tile.aspx?a=t&t=xyz/{zoom}/{x + 5}/{y}.mvt"));
             Assert.True(cache.GetDataSize() > 0);
+
+            // Night mode comes on: the map asks for the night style, and back.
+            var preferences = new MainPreferenceService();
+            host.MainThread.Invoke(() => preferences.NightMode = NightMode.Night);
+            WaitFor(host, () => map.StyleUrl.Contains("styles/navigation-night.json") && cache.IsMapResourceCached(map.StyleUrl), "the night style");
+            host.MainThread.Invoke(() => preferences.NightMode = NightMode.Day);
+            WaitFor(host, () => map.StyleUrl.Contains("styles/navigation.json"), "the day style");
         }
     }
 }
