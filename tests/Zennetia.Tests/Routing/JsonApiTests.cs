@@ -123,6 +123,14 @@ namespace Zennetia.Tests.Routing
         }
 
         [Fact]
+        public void V1VehicleKeepsItsKingpinToLastAxle()
+        {
+            var truck = new Vehicle(Resolvable.Create(VehicleType.StandardSingleTruck), kingpinToLastAxle: Resolvable.Create(M(12.5)));
+
+            Assert.Equal(M(12.5), RoundTrip<IVehicle>(APIVersion.v1_0, truck).KingpinToLastAxle.ResolvedValue);
+        }
+
+        [Fact]
         public void V01TypeFieldNamesThePayloadType()
         {
             var json = JObject.Parse(GetInstance(APIVersion.v0_1).JsonConverter.Serialise(new Response("r", new Path(Segments(), Start))));

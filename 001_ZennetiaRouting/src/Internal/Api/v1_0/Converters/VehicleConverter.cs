@@ -197,6 +197,12 @@ namespace Zennetia.Routing.Internal.Api.v1_0.Converters
                     serializer.Serialize(writer, Distance.Zero);
                 }
 
+                if (value.KingpinToLastAxle.IsResolved)
+                {
+                    writer.WritePropertyName(KingpinToLastAxleJsonName);
+                    serializer.Serialize(writer, value.KingpinToLastAxle.ResolvedValue);
+                }
+
                 writer.WritePropertyName(AxlesJsonName);
                 if (value.NumberOfAxles.IsResolved)
                 {
