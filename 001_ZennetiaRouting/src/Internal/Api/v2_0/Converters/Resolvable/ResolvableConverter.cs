@@ -75,7 +75,7 @@ namespace Zennetia.Routing.Internal.Api.v2_0.Converters.Resolvable
 				var enumerable = objectValue as IEnumerable;
 
 				// A string is enumerable too, but must be written as a single value rather than as an array of characters
-				if (objectValue.GetType() != typeof(string) && enumerable != null)
+				if (enumerable != null && objectValue.GetType() != typeof(string))
 				{
 					writer.WriteStartArray();
 					foreach (var value1 in enumerable)
