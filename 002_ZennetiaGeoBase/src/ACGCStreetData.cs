@@ -232,7 +232,7 @@ namespace Zennetia.GeoBase
 					// fakezips are equally good, or none are better, all postcodes are used.
 					if (bestFakeZips.Count > 0 && bestFakeZips.Count != FakeZips.Count)
 					{
-						uint[] bestMatchesFakeZip = RegionMatches.FakezipsMatched.IntersectionWith(FakeZips).ToArray();
+						uint[] bestMatchesFakeZip = bestFakeZips.IntersectionWith(FakeZips).ToArray();
 						Set<string> postcodes = new Set<string>(ArrayUtils.ConvertAll(
 							bestMatchesFakeZip, fakezip => Zennetia.GeoBase.GBMarshalHelper.ReadFakeZipCached(FileNo, (int)fakezip).Postcode));
 
