@@ -547,7 +547,7 @@ namespace Zennetia.GeoBase
 		    var headingOnPrimaryOnRd = false;
 		    // An entry 0 whose name already holds "[" is a merged primary-with-highways name, so
 		    // the loop skips it.
-		    if (infos[0].Name.Contains("["))
+		    if (infos[0].Name != null && infos[0].Name.Contains("["))
 				headingOnPrimaryOnRd = true;
 			// Two passes over the list: standard names first, then highway names, all under one
 			// bracket, e.g. "[Oak Ave/I-5]".
