@@ -37,9 +37,9 @@ namespace Zennetia.GeoBase
 		{
 			get
 			{
-				// Reads m_addr's postcode only after some value has been assigned here; until then
-				// the result is null, even when m_addr is set.
-				if (m_addr != null && _postalcode != null)
+				// Reads m_addr's postcode until some value has been assigned here; after that the
+				// assigned value is returned.
+				if (m_addr != null && _postalcode == null)
 				{
 					return m_addr.PostalCode;
 				}
