@@ -271,8 +271,8 @@ namespace Zennetia.GeoBase.Addresses
 
         /// <summary>
         /// Matches the longest run of characters along the sorted alias list, case-insensitively. A
-        /// match needs the whole alias followed by one of aliasSeparators; reaching the end of the
-        /// query never counts as a match.
+        /// match needs the whole alias followed by one of aliasSeparators or by the end of the
+        /// query.
         /// </summary>
         private bool TryParseUnitTypeAlias(ParseState parseState, out string matchedAlias, char[] aliasSeparators)
         {
@@ -315,6 +315,12 @@ namespace Zennetia.GeoBase.Addresses
 
                     parseState.Advance();
                     needle++;
+                }
+
+                if (needle == possibleAlias.Length)
+                {
+                    matchedAlias = possibleAlias;
+                    return true;
                 }
             }
             return false;
