@@ -127,12 +127,14 @@ namespace Zennetia.GeoBase {
             OnFoundResults(newResult);
             // The cache is cleared after the provisional result is sent, so it collects only what
             // the new search returns or what survives the filter.
-            _cachedResults.Clear();
+            lock (_cachedResults)
+                _cachedResults.Clear();
 
             // A Success status from filtering ends the call here, with no native search started.
             if (newResult.Status != SearchResult.Searching) {
                 _lastQuery = query;
-                _cachedResults.AddRange(newResult.Results);
+                lock (_cachedResults)
+                    _cachedResults.AddRange(newResult.Results);
                 return;
             }
 
