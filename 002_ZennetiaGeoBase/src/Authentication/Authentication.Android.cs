@@ -174,7 +174,7 @@ namespace Zennetia.GeoBase.Authentication
 			uriBuilder.Append("&mask=");
 			uriBuilder.Append(mask.ToString());
 			uriBuilder.Append("&expires=");
-			uriBuilder.Append(expiry.TotalSeconds.ToString());
+			uriBuilder.Append(expiry.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			uriBuilder.Append("&expiry=");
 			uriBuilder.Append((DateTime.UtcNow + expiry).Ticks);
 
