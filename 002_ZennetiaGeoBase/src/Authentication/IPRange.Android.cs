@@ -42,6 +42,7 @@ namespace Zennetia.GeoBase.Authentication
 
 			var compareTo = ipAddress.GetAddressBytes();
 			var compareFrom = toMatch.GetAddressBytes();
+			uint bits = mask;
 
 			// coerce IP address types so they match
 			if(compareFrom.Length != compareTo.Length)
@@ -55,6 +56,7 @@ namespace Zennetia.GeoBase.Authentication
 				{
 					// from IPv6 to IPv4
 					compareTo = IPv4ToIPv6(compareTo);
+					bits = mask + 96;
 				}
 				else
 				{
@@ -65,7 +67,7 @@ namespace Zennetia.GeoBase.Authentication
 
 			for(int i = 0; i < compareTo.Length; i++)
 			{
-				int pass = (int)Math.Min(Math.Max(0, mask - i * 8), 8);
+				int pass = (int)Math.Min(Math.Max(0, bits - i * 8), 8);
 
 				if(pass == 0)
 				{
