@@ -656,7 +656,7 @@ namespace Zennetia.GeoBase
                     bbox.P1.Lat = lat1;
                     bbox.P2.Lat = lat2;
                     bbox.P1.Lon = other.P1.Lon;
-                    bbox.P2.Lon = P2.Lon;
+                    bbox.P2.Lon = Math.Min(P2.Lon, other.P2.Lon);
                     boundingBoxes.Add(bbox);
                 }
 
@@ -665,7 +665,7 @@ namespace Zennetia.GeoBase
                     var bbox = new BoundingBox();
                     bbox.P1.Lat = lat1;
                     bbox.P2.Lat = lat2;
-                    bbox.P1.Lon = P1.Lon;
+                    bbox.P1.Lon = Math.Max(P1.Lon, other.P1.Lon);
                     bbox.P2.Lon = other.P2.Lon;
                     boundingBoxes.Add(bbox);
                 }
@@ -791,12 +791,12 @@ namespace Zennetia.GeoBase
             }
             else
             {
-                if (Left > boundingBoxClip.Left)
+                if (Left < boundingBoxClip.Left)
                 {
                     Left = boundingBoxClip.Left;
                     clippedEdges |= BoxSides.Left;
                 }
-                if (Right < boundingBoxClip.Right)
+                if (Right > boundingBoxClip.Right)
                 {
                     Right = boundingBoxClip.Right;
                     clippedEdges |= BoxSides.Right;

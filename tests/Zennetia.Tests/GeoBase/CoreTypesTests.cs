@@ -95,6 +95,16 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void BoundingBox_IntersectionWithABoxInsideACrossingBoxIsThatBox()
+		{
+			var crossing = new BoundingBox { BottomLeft = new LatLon(-10, 170), TopRight = new LatLon(10, -170) };
+			var inside = new BoundingBox { BottomLeft = new LatLon(-5, 175), TopRight = new LatLon(5, 178) };
+			var piece = Assert.Single(crossing.Intersection(inside));
+			Assert.Equal(175, piece.BottomLeft.Lon, 4);
+			Assert.Equal(178, piece.TopRight.Lon, 4);
+		}
+
+		[Fact]
 		public void GeoBaseLicense_ChecksRefuse()
 		{
 			Assert.Throws<InvalidLicenseException>(() => GeoBaseLicense.CheckCanRoute());
