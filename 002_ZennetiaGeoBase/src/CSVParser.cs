@@ -127,6 +127,11 @@ namespace Zennetia.GeoBase
 						remainingStr = remainingStr.Substring (t + 1);
 						break;
 					}
+					else if (quoted && t < max - 1 && remainingStr.Substring (t, 2) == "\"\"")
+					{
+						// escaped quote inside a quoted field, step over both characters
+						t++;
+					}
 					else if (quoted && t < max - 1 && remainingStr.Substring (t, 2) == ("\"" + splitToken))
 					{
 						// quoted end
