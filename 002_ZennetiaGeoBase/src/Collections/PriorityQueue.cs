@@ -165,6 +165,17 @@ namespace Zennetia.GeoBase.Collections
 			if (index >= 0)
 			{
 				RemoveAtIndex(index);
+				if (index < Count)
+				{
+					// The item that filled the hole may rank before the hole's parent, so sift it up.
+					TItem movedItem = _internalHeap[index];
+					while (index > 0 && _priorityComparer(_internalHeap[(index - 1) / 2], movedItem) > 0)
+					{
+						_internalHeap[index] = _internalHeap[(index - 1) / 2];
+						index = (index - 1) / 2;
+					}
+					_internalHeap[index] = movedItem;
+				}
 				return true;	
 			}
 			return false;
