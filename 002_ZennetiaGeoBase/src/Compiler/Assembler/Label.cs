@@ -28,13 +28,13 @@ namespace Zennetia.GeoBase.Compiler.Assembler
 		{
 			var sb = new StringBuilder();
 			sb.Append("LABEL:");
-			// This string is the dedup key, but Overlay is not in it.
+			// This string is the dedup key.
 			foreach (
 				var attrib in
 					new object[]
 					{
 						Font, Buffer, Mindist, Priority, AuxiliaryLayer, Expandable, Upcase, Always, Center, Colname,
-						Position, Overflow, NoAbbrev, BendyLabels, StreetOverflow, CurveTolerance, SuperTilePeriodicity
+						Position, Overflow, Overlay, NoAbbrev, BendyLabels, StreetOverflow, CurveTolerance, SuperTilePeriodicity
 					})
 			{
 				sb.Append(attrib);
