@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using Zennetia.GeoBase.Exceptions;
 
@@ -11,9 +12,13 @@ namespace Zennetia.GeoBase.Compiler.Assembler
         public RenderMode Mode;
 
         /// <summary>
-        /// Static, so the order check carries over between compilations in the same process.
+        /// Per thread, and reset whenever a different program list is emitted, so the order check covers one compilation only.
         /// </summary>
+        [ThreadStatic]
         static RenderMode _previousRenderMode;
+
+        [ThreadStatic]
+        static ArrayList _previousProg;
 
         public override int SizeInWords
         {
@@ -25,6 +30,11 @@ namespace Zennetia.GeoBase.Compiler.Assembler
         /// </summary>
         public override void Emit(ArrayList prog)
         {
+            if (!ReferenceEquals(prog, _previousProg))
+            {
+                _previousRenderMode = default(RenderMode);
+                _previousProg = prog;
+            }
             if (_previousRenderMode > Mode)
                 throw new InvalidCamFileException("OVERLAY LAYER statements must appear in RenderMode order");
 
