@@ -44,7 +44,7 @@ namespace Zennetia.GeoBase.Compiler.Assembler
 			if(FilenameID != -1){
 				return new CreateFileIcon(this);
 			}else if(Type != 0){
-				return new Instruction(OpCodes.createSymbolResource, new[]{Type});
+				return new Instruction(OpCodes.createSymbolResource, new[]{Resname});
 			}else{
 				return new CreateDataIcon(this);
 			}
