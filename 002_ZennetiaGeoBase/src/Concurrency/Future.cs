@@ -14,6 +14,7 @@ namespace Zennetia.GeoBase.Concurrency
         private T _value;
         private Function<T> _generator;
         private Deferred _valueSet;
+        private Exception _error;
 
         internal Future(Function<T> generator)
         {
@@ -43,10 +44,19 @@ namespace Zennetia.GeoBase.Concurrency
 
             if (generator != null)
             {
-                // If the generator throws, it has already been cleared, so Set is never called and
-                // later waiters are not released.
-                _value = generator();
-                _hasValue = true;
+                // If the generator throws, the error is stored and Set is still called, so waiters
+                // are released and see the same error.
+                try
+                {
+                    _value = generator();
+                    _hasValue = true;
+                }
+                catch (Exception e)
+                {
+                    _error = e;
+                    _valueSet.Set();
+                    throw;
+                }
 
                 _valueSet.Set();
             }
@@ -57,6 +67,9 @@ namespace Zennetia.GeoBase.Concurrency
         internal T EndGet(IAsyncResult result)
         {
             _valueSet.EndWait(result);
+
+            if (_error != null)
+                throw _error;
 
             return _value;
         }
