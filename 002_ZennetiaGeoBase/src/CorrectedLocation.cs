@@ -142,7 +142,7 @@ namespace Zennetia.GeoBase
 			}
 			Match streetNumberMatch = __streetNumberRegex.Match (address);
 			var streetNumberGroup = streetNumberMatch.Groups["streetNumber"];
-			var streetNumber = streetNumberGroup.Value;
+			var streetNumber = streetNumberMatch.Groups["streetDigits"].Value;
 			if (streetNumber == string.Empty)
 			{
 				failureReason = NoValidStreetNumberInAddress;
@@ -238,6 +238,7 @@ namespace Zennetia.GeoBase
 				{
 					result.Location = location;
 					result.Intersection = intersection;
+					Intersection = intersection;
 					result.ConfidenceLevel = GetConfidenceLevel (tentativeLocation, streetNumberInt, streetName, match);
 					// A match with no confidence is treated as a failure, and its points are
 					// cleared.
@@ -474,7 +475,7 @@ namespace Zennetia.GeoBase
 		/// Requires digits with optional letters, followed by whitespace, at the start of the
 		/// address, so "12" alone or "Main St 12" yields no number.
 		/// </summary>
-		private static readonly Regex __streetNumberRegex = new Regex (@"^\s*(?:(?<streetNumber>\s*[0-9]+[a-z]*)\s)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+		private static readonly Regex __streetNumberRegex = new Regex (@"^\s*(?:(?<streetNumber>\s*(?<streetDigits>[0-9]+)[a-z]*)\s)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 		private static readonly Regex __streetNameRegex = new Regex (@"^\s*(?<streetName>[^,]*)", RegexOptions.Compiled);
 		#endregion
 
