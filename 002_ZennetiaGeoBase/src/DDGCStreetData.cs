@@ -62,6 +62,8 @@ namespace Zennetia.GeoBase {
         public override GeocodeAddress GetAddressForMileMarker(float mileMarkerNumber) {
             GeocodeAddress fail = new GeocodeMileMarkerAddress();
             string streetName = CollatedName;
+            if (_region_searched == null)
+                return fail;
             // Only the first marker found is used; with no match, an empty mile marker address is
             // returned instead of null.
             foreach (GeocodeUtility.MileMarkerInfo mileMarker in GeocodeUtility.SearchForMileMarkers(Repository.CurrentThreadRepository, Country, streetName, _region_searched.Displayname, mileMarkerNumber))
