@@ -60,12 +60,13 @@ namespace Zennetia.GeoBase.Database
 			{
 				if (ownHandle)
 				{
-					// A close failure is logged, not thrown, and the pointer is cleared anyway.
+					// A close failure is logged, not thrown, and the pointer is kept so a later Dispose can close it.
 					if ((SL_Result)GBDBInterop.gbdb_close(pDB) != SL_Result.OK)
 					{
 						string error = GBMarshal.PtrToStringAnsi(GBDBInterop.gbdb_errmsg(pDB));
 						var e = new DatabaseException(error);
 						Diagnostics.Log.LogException(e);
+						return;
 					}
 				}
 				// Cleared for non-owned handles too, so Ptr throws from here on.
