@@ -185,7 +185,8 @@ namespace Zennetia.GeoBase.Database
 		/// <param name="value">The value to bind</param>
 		public void Bind(int col, int value)
 		{
-			GBDBInterop.gbdb_bind_int(stmt, col, value);
+			var res = GBDBInterop.gbdb_bind_int(stmt, col, value);
+			CheckError(res);
 		}
 
 		/// <summary>
@@ -199,7 +200,7 @@ namespace Zennetia.GeoBase.Database
 			// Zero is bound as NULL, so this overload can never store a real 0. A NULL read
 			// through ReadInt comes back as 0.
 			if(value == 0)
-				GBDBInterop.gbdb_bind_null(stmt, col);
+				CheckError(GBDBInterop.gbdb_bind_null(stmt, col));
 			else
 			{
 				var res = GBDBInterop.gbdb_bind_int(stmt, col, value);
