@@ -186,8 +186,8 @@ namespace Zennetia.GeoBase.Diagnostics
 
     public override void WriteEntry(LogEntry entry)
     {
-      // Entries with a null RequestString throw here; a null filter drops every entry.
-      if (Filter != null && entry.RequestString.IndexOf(Filter) >= 0)
+      // Entries with a null RequestString are dropped; a null filter drops every entry.
+      if (Filter != null && entry.RequestString != null && entry.RequestString.IndexOf(Filter) >= 0)
         Parent.WriteEntry(entry);
     }
   }
