@@ -68,10 +68,13 @@ namespace Zennetia.GeoBase
             else
             {
                 // At the route end, nextPoint is set to -1 so the recursive call lands on point 0
-                // of the last skipped intersection; if none was skipped, lastIntersection is null.
-                nextIntersection = lastIntersection;
-                nextPoint = -1;
-                AdvancePoint();
+                // of the last skipped intersection; if none was skipped, the position stays put.
+                if (lastIntersection != null)
+                {
+                    nextIntersection = lastIntersection;
+                    nextPoint = -1;
+                    AdvancePoint();
+                }
             }
             // False means the end of the route was reached rather than a new segment.
             return nextNextIntersection != null;
