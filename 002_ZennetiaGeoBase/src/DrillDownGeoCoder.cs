@@ -647,9 +647,8 @@ namespace Zennetia.GeoBase
             if (_lowestRegion == null)
                 return false;
 
-            // A level counts as set when the lowest set region's UserVisibleLevel is at or below
-            // it.
-            if (_lowestRegion.UserVisibleLevel <= level)
+            // A level counts as set when it is at or above the lowest set region's level.
+            if (FlipRegionLevel(_lowestRegion.UserVisibleLevel) >= level)
                 return true;
             else
                 return false;
@@ -715,7 +714,7 @@ namespace Zennetia.GeoBase
                 throw new InvalidLevelNumberException();
 
             // Nothing to clear when no region is set or the set region lies above the given level.
-            if (_lowestRegion == null || _lowestRegion.Level > level)
+            if (_lowestRegion == null || _lowestRegion.Level < level)
                 return;
 
             _setExplicitly[level] = false;

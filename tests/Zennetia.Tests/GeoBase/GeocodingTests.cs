@@ -313,6 +313,18 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void G2_TheSetStateIsReportedSetAndResettingItClearsTheCity()
+		{
+			var ddgc = DrillDown(Country.USA);
+			ddgc.SetRegion(Assert.Single(ddgc.GetRegions(0).Results));
+			Assert.True(ddgc.IsSet(0));
+			Assert.False(ddgc.IsSet(1));
+			ddgc.SetRegion(Assert.Single(ddgc.GetRegions(1, "test").Results));
+			ddgc.Reset(0);
+			Assert.Empty(ddgc.ListSetRegions());
+		}
+
+		[Fact]
 		public void APointFartherThanMaxDistanceFromAnyStreetHasNoAddress()
 		{
 			var args = ReverseArgs(40.0030, -105.0200);
