@@ -361,7 +361,7 @@ namespace Zennetia.GeoBase
 		/// </summary>
 		public object this[string column]
 		{
-			get { return m_values.ContainsKey(column.ToLower()) ? m_values[column.ToLower()] : null; }
+			get { return m_values.ContainsKey(column) ? m_values[column] : m_values.ContainsKey(column.ToLower()) ? m_values[column.ToLower()] : null; }
 			set
 			{
 				// Adds the column name on first assignment so Columns lists every key that was
