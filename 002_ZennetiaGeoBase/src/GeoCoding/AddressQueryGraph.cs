@@ -257,6 +257,9 @@ namespace Zennetia.GeoBase.Geocoding
 				this.SubstituteType = baseNode.SubstituteType;
 				this.ExtraData = baseNode.ExtraData;
 				this.NodeIndex = baseNode.NodeIndex;
+				this.ComponentPosition = baseNode.ComponentPosition;
+				this.RegionLevelMask = baseNode.RegionLevelMask;
+				this.IsStartOfSubstitute = baseNode.IsStartOfSubstitute;
 				this.AddMatchErrors(baseNode.MatchErrors);
 			}
 			#endregion
@@ -907,7 +910,7 @@ namespace Zennetia.GeoBase.Geocoding
 					if (!streetState.SearchForStreet1Candidates(maxCost))
 						CandidatesImpossible = true;
 
-					stillRunning = stillRunning && !streetState.FinishedInnerSearch;
+					stillRunning = stillRunning || !streetState.FinishedInnerSearch;
 				}
 				return stillRunning;
 			}
@@ -2098,10 +2101,13 @@ namespace Zennetia.GeoBase.Geocoding
 				int matchIndex = suffixToMatch.IndexOf(node.Query, StringComparison.Ordinal);
 				while (matchIndex >= 0)
 				{
-					if (matchIndex > 0)
-						candidates.Add(new Pair<Node, string>(node, suffixToMatch.Substring(0, matchIndex)));
-					else
-						suffixRoots.Add(node.NodeIndex);
+					if (matchIndex + node.Query.Length == suffixToMatch.Length)
+					{
+						if (matchIndex > 0)
+							candidates.Add(new Pair<Node, string>(node, suffixToMatch.Substring(0, matchIndex)));
+						else
+							suffixRoots.Add(node.NodeIndex);
+					}
 
 					matchIndex = suffixToMatch.IndexOf(node.Query, matchIndex + 1, StringComparison.Ordinal);
 				}
