@@ -1071,7 +1071,7 @@ namespace Zennetia.GeoBase.Geocoding
 		internal static PostCodeMatchType CheckPostCodeMatch(Func<string> longPostCodeFunc, string shortPostCode,
 			TokenizedQuery.PostCodeData postCodeData, PostCodeMatchFlags matchFlags, Postcoder postcoder)
 		{
-			if (string.IsNullOrEmpty(postCodeData.StrippedPostCodeQuery))
+			if (postCodeData == null || string.IsNullOrEmpty(postCodeData.StrippedPostCodeQuery))
 				return PostCodeMatchType.NoMatch;
 
 			string string1 = shortPostCode.ToLower();
