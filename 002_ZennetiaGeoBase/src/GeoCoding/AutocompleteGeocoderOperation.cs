@@ -1015,7 +1015,7 @@ namespace Zennetia.GeoBase.Geocoding
 			if (region.PostCodeData != null && region.PostCodeData.PostCodeCentroid != LatLon.Empty && region.BoundingBox != null)
 			{
 				var postCodeAddr = GeoCoder.ReverseGeoCode(location.IsValid ? location : region.BoundingBox.Center);
-				if (postCodeAddr != null && !postCodeAddr.PostalCode.StartsWith(region.PostCodeData.MatchedShortPostCode, StringComparison.Ordinal))
+				if (postCodeAddr != null && postCodeAddr.PostalCode != null && !postCodeAddr.PostalCode.StartsWith(region.PostCodeData.MatchedShortPostCode, StringComparison.Ordinal))
 				{
 					if (region.BoundingBox.Contains(region.PostCodeData.PostCodeCentroid))
 					{
