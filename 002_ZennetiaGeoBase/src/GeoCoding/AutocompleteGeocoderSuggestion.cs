@@ -269,9 +269,9 @@ namespace Zennetia.GeoBase.Geocoding
 
     public override int GetHashCode()
     {
-      // Built from the formatted address text, location and box; suggestions that compare equal by
-      // Equals can still hash differently when their locations differ.
-      return ToString().GetHashCode() + Location.GetHashCode() + (BoundingBox == null ? 0 : BoundingBox.GetHashCode());
+      // Built from the formatted address text and box; location is left out because Equals only
+      // compares it for suggestions with cross street details.
+      return ToString().GetHashCode() + (BoundingBox == null ? 0 : BoundingBox.GetHashCode());
     }
 
     /// <summary>Gets an IAddress result which can be used for more detailed processing.</summary>
@@ -280,7 +280,7 @@ namespace Zennetia.GeoBase.Geocoding
       get
       {
         var subregions = Subregions;
-        var regions = Regions;
+        var regions = Regions ?? new string[0];
         if(ResultType == AutocompleteGeocoder.ResultType.Region)
         {
           // A negative RegionLevel makes the region's own name the only subregion; otherwise it is
