@@ -425,8 +425,12 @@ namespace Zennetia.GeoBase.Geocoding
 
                         initialLinks = QueryLinksCached(points2[p2Index].WithNoZLevel);
 
-                        if (CheckPossibleConnectorLinkMatch(linkTypes, linkEnds1Set, points1, points2, p2Index, street2Candidate.Candidate, initialLinks, out intersections))
+                        List<IntersectionPoint> connectorIntersections;
+                        if (CheckPossibleConnectorLinkMatch(linkTypes, linkEnds1Set, points1, points2, p2Index, street2Candidate.Candidate, initialLinks, out connectorIntersections))
+                        {
+                            intersections.AddRange(connectorIntersections);
                             return true;
+                        }
                         // Only the first grid cell that hits is tried for each link end.
                         break;
                     }
@@ -591,7 +595,7 @@ namespace Zennetia.GeoBase.Geocoding
                     if (p2Link == null)
                         p2Link = link;
                     
-                    if (points1Set.Contains(linkInfo.LastPoint))
+                    if (points1Set.Contains(linkInfo.LastPointWithoutZ))
                     {
                         var p1Index = ArrayUtils.FindIndex(points1, p => p.Equals(linkInfo.LastPointWithoutZ));
                        
