@@ -294,7 +294,7 @@ namespace Zennetia.GeoBase.Geocoding
 		{
 			// Each match consumes one name to match. It returns true only when every name has
 			// matched in order, and level is then the index of the last match.
-			for(level = searchRegions.Length - 1; level >= 0; level--)
+			for(level = searchRegions.Length - 1; level >= 0 && regionsToMatchIndex >= 0; level--)
 			{
 				if(searchRegions[level] == regionsToMatch[regionsToMatchIndex])
 				{
