@@ -428,8 +428,8 @@ namespace Zennetia.GeoBase.GeoCoding
 			if (index >= 0)
 			{
 				value = str;
-				// The high bit of a stored id is masked off here; TryLexicon masks with 0x7F
-				// instead.
+				// The high bit of a stored id is masked off here; TryLexicon masks the same
+				// way.
 				return LexiconTokens[index] & 0x7FFFFFFF;
 			}
 
@@ -580,7 +580,7 @@ namespace Zennetia.GeoBase.GeoCoding
 			{
 				Tokenization t = new Tokenization();
 				t.misc = "";
-				t.tokNum = token == "\0" ? 0u : LexiconTokens[index] & 0x7F;
+				t.tokNum = token == "\0" ? 0u : LexiconTokens[index] & 0x7FFFFFFF;
 				t.tokenizer = token == "\0" ? TokenizedBy.EndOfLine : TokenizedBy.Lexicon;
 				soFar.Add(new KeyValuePair<Tokenization, string>(t, token));
 				DoTokenise(address, soFar, next, callback);
