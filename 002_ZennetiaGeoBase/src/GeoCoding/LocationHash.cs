@@ -289,9 +289,9 @@ namespace Zennetia.GeoBase.Geocoding
 
             if (wraps)
             {
-                // 8192 cells span one axis at 13 quadrants; the other way round can be shorter
+                // 2^n cells span one axis at n quadrants (8192 at 13); the other way round can be shorter
                 // when wrapping is allowed.
-                var wrappedDist = 8192 - (accumulatorHash1 > accumulatorHash2 ? accumulatorHash1 - maxAccumulator : accumulatorHash2 - accumulatorHash1);
+                var wrappedDist = (1u << (int)numQuadrantsHash1) - (accumulatorHash1 > accumulatorHash2 ? accumulatorHash1 - maxAccumulator : accumulatorHash2 - accumulatorHash1);
                 direct = Math.Min(direct, wrappedDist);
             }
 
