@@ -91,7 +91,7 @@ namespace Zennetia.GeoBase.Geocoding {
 
                 if (source != null)
                 {
-                    foreach (var key in CustomArgs.Keys)
+                    foreach (var key in originalArgs.CustomArgs.Keys)
                     {
                         var prefix = source.ArgPrefix;
                         // Only keys that start with the source's prefix reach that source, with
@@ -100,7 +100,7 @@ namespace Zennetia.GeoBase.Geocoding {
                         if (key.StartsWith(prefix, StringComparison.Ordinal))
                         {
                             var argKey = key.Substring(prefix.Length);
-                            clone.CustomArgs[argKey] = CustomArgs[key];
+                            clone.CustomArgs[argKey] = originalArgs.CustomArgs[key];
                         }
                     }
                 }
