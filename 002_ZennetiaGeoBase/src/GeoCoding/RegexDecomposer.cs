@@ -107,7 +107,9 @@ namespace Zennetia.GeoBase.Geocoding
 				{
 					if (prevQuantifier != null)
 						endIndex = prevQuantifier.QuantifierIndex - 1;
-					if (regexString[endIndex] == ')')
+					if (IsEscapedAtIndex(regexString, endIndex))
+						endIndex -= 2;
+					else if (regexString[endIndex] == ')')
 					{
 						var bracketStart = FindMatchingBracket(regexString, endIndex) + 1;
 						var decomposedForms = ParseBrackets(regexString, prevQuantifier, bracketStart, endIndex);
