@@ -69,7 +69,7 @@ namespace Zennetia.GeoBase.Geocoding
 					// offset.
 					this.regionStream.Seek(parentOffset + 2, System.IO.SeekOrigin.Begin);
 
-					parentOffset = this.ReadUInt();
+					parentOffset = this.ReadUInt() & 0x3fffffff;
 
 					// Only the low 29 bits carry the name offset, the same mask that ReadRegion
 					// applies.
@@ -96,7 +96,7 @@ namespace Zennetia.GeoBase.Geocoding
 		{
 			foreach (uint childOffset in parent.ChildOffsets)
 			{
-				if (token.Cancelled)
+				if (token.Cancelled || results.Count >= limit)
 					return;
 
 				Region child = this.ReadFullRegion(childOffset);
