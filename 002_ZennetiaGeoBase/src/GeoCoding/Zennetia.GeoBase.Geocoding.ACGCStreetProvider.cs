@@ -530,7 +530,7 @@ namespace Zennetia.GeoBase.Geocoding
 				overriddenStreetNumbers,
 				validationFunction,
 				validationSkippedFunction);
-			SearchResult searchResult;
+			SearchResult searchResult = SearchResult.Searching;
 			if (offsetStreetData != null)
 			{
 				tentativeResults.Add(offsetStreetData);
@@ -546,7 +546,7 @@ namespace Zennetia.GeoBase.Geocoding
 			{
 				searchResult = SearchResult.SearchCancelled;
 			}
-			else
+			else if (searchResult != SearchResult.TooManyResults)
 			{
 				searchResult = SearchResult.Searching;
 			}
