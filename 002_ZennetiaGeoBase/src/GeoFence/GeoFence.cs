@@ -372,7 +372,7 @@ namespace Zennetia.GeoBase.GeoFence
         public LatLon[] Points
         {
             get { return m_points.ToArray(); }
-	        set { m_points = new List<LatLon>(value); }
+	        set { m_points = new List<LatLon>(value); RecalculateBoundingBox(); }
         }
 
 		public BoundingBox BoundingBox
@@ -606,7 +606,7 @@ namespace Zennetia.GeoBase.GeoFence
 		public object this[int index]
 		{
 			get { return m_points[index]; }
-			set { m_points[index] = (LatLon) value; }
+			set { m_points[index] = (LatLon) value; RecalculateBoundingBox(); }
 		}
 
 		#endregion

@@ -55,6 +55,19 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void G19_AFenceMovedByNewPointsContainsThePointsInsideItsNewPlace()
+		{
+			var yard = BehindTheCheck<PolygonFence>();
+			yard.Points = new[] { new LatLon(40.0005, -104.9996), new LatLon(40.0005, -104.9978), new LatLon(40.0015, -104.9978), new LatLon(40.0015, -104.9996) };
+			yard.RecalculateBoundingBox();
+			// The yard moves out to the highway.
+			yard.Points = new[] { new LatLon(40.0060, -104.9930), new LatLon(40.0060, -104.9910), new LatLon(40.0070, -104.9910), new LatLon(40.0070, -104.9930) };
+
+			Assert.True(yard.Contains(Highway));
+			Assert.False(yard.Contains(Depot));
+		}
+
+		[Fact]
 		public void VertexPointsAndOtherObjectsAreRefusedAndTheConstructorsAskForALicence()
 		{
 			var yard = BehindTheCheck<PolygonFence>();
