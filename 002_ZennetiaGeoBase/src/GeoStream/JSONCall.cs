@@ -477,7 +477,14 @@ namespace Zennetia.GeoBase.GeoStream
                                     }
                                     finally
                                     {
-                                        waitHandle.Set();
+                                        try
+                                        {
+                                            waitHandle.Set();
+                                        }
+                                        catch (ObjectDisposedException)
+                                        {
+                                            // The waiting thread has already left; nothing to signal.
+                                        }
                                     }
                                 };
 
@@ -493,7 +500,11 @@ namespace Zennetia.GeoBase.GeoStream
                                 }
                             }
 
-                            waitHandle.WaitOne();
+                            if (!waitHandle.WaitOne(geoStreamRequest.Timeout))
+                            {
+                                geoStreamRequest.Abort();
+                                throw new WebException("The request timed out.", WebExceptionStatus.Timeout);
+                            }
 
                             if (exception != null)
                                 throw exception;
