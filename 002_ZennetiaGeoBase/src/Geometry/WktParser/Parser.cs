@@ -170,8 +170,9 @@ namespace Zennetia.GeoBase.Geometry.WktParser
 				    LineString();
 			    }
 		    }
-		    // Lines[0] throws if no list followed the keyword.
-		    Objects.Add(Lines[0]); Lines.Clear();
+		    // Reports an error if no list followed the keyword.
+		    if (Lines.Count > 0) Objects.Add(Lines[0]); else SynErr(4);
+		    Lines.Clear();
 	    }
 
 	    private void WktPolygon() {
@@ -184,7 +185,8 @@ namespace Zennetia.GeoBase.Geometry.WktParser
 				    Polygon();
 			    }
 		    }
-		    Objects.Add(Polygons[0]); Polygons.Clear();
+		    if (Polygons.Count > 0) Objects.Add(Polygons[0]); else SynErr(4);
+		    Polygons.Clear();
 	    }
 
 	    private void WktPoint() {
@@ -201,7 +203,8 @@ namespace Zennetia.GeoBase.Geometry.WktParser
 				    Expect(5);
 			    }
 		    }
-		    Objects.Add(Points[0]); Points.Clear();
+		    if (Points.Count > 0) Objects.Add(Points[0]); else SynErr(4);
+		    Points.Clear();
 	    }
 
 	    private void WktLineStringZ() {
