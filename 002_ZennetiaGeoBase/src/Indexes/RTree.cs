@@ -190,6 +190,8 @@ namespace Zennetia.GeoBase.Indexes
 
 		private RTreeDimension[] dims = new RTreeDimension[2];
 
+		private bool empty;
+
 		/// <summary>
 		/// The leftside (X) of this rectangle.
 		/// </summary>
@@ -245,6 +247,7 @@ namespace Zennetia.GeoBase.Indexes
 		/// </summary>
 		public RTreeRect()
 		{
+			empty = true;
 		}
 
 		/// <summary>
@@ -303,6 +306,13 @@ namespace Zennetia.GeoBase.Indexes
 		/// <param name="lon">The longitude of the point.</param>
 		public void AddPoint(double lat, double lon)
 		{
+			if (empty)
+			{
+				dims[0].l = dims[0].h = LatLon.from_real(lon);
+				dims[1].l = dims[1].h = LatLon.from_real(lat);
+				empty = false;
+				return;
+			}
 			if (LatLon.from_real(lon) > dims[0].h)
 				dims[0].h = LatLon.from_real(lon);
 			if (LatLon.from_real(lon) < dims[0].l)
@@ -375,6 +385,13 @@ namespace Zennetia.GeoBase.Indexes
 		/// <param name="other">The rectangle to add.</param>
 		public RTreeRect AddBox(RTreeRect other)
 		{
+			if (empty)
+			{
+				dims[0] = other.dims[0];
+				dims[1] = other.dims[1];
+				empty = other.empty;
+				return this;
+			}
 			for (int i = 0; i != NumDims; ++i)
 			{
 				dims[i].l = Math.Min(dims[i].l, other.dims[i].l);
@@ -405,6 +422,7 @@ namespace Zennetia.GeoBase.Indexes
 			RTreeRect ret = new RTreeRect();
 			ret.dims[0] = dims[0];
 			ret.dims[1] = dims[1];
+			ret.empty = empty;
 			return ret;
 		}
 
@@ -414,6 +432,7 @@ namespace Zennetia.GeoBase.Indexes
 		/// <param name="rect">The rectangle.</param>
 		public void AddBox(Rectangle rect)
 		{
+			empty = false;
 			dims[0].l = rect.x1;
 			dims[0].h = rect.x2;
 			dims[1].l = rect.y1;
@@ -426,6 +445,7 @@ namespace Zennetia.GeoBase.Indexes
 		/// <param name="bb">The bounding box.</param>
 		public void AddBox(BoundingBox bb)
 		{
+			empty = false;
 			dims[0].l = bb.P1._x;
 			dims[0].h = bb.P2._x;
 			dims[1].l = bb.P1._y;
