@@ -462,19 +462,25 @@ namespace Zennetia.GeoBase
 				
 				BoundingBox regionArea = trieRegion.BoundingBox;
 				
-				// Neighbour boxes are merged into the region box only on the first call; later
-				// calls reuse the cached box.
+				// Neighbour boxes are merged into a copy of the region box only on the first call;
+				// later calls reuse the cached box.
 				if (searchNeighbours && trieRegion.NeighbourOffsets.Count > 0)
 				{
 					if (trieRegion.BoundingBoxWithNeighbours == null)
 					{
+						regionArea = new BoundingBox();
+						regionArea.Add(trieRegion.BoundingBox);
 						foreach (uint offset in trieRegion.NeighbourOffsets)
 						{
 							BoundingBox neighbourArea = _regionReader.ReadRegion(offset).BoundingBox;
 							regionArea.Add(neighbourArea);
 						}
+						trieRegion.BoundingBoxWithNeighbours = regionArea;
 					}
-					trieRegion.BoundingBoxWithNeighbours = regionArea;
+					else
+					{
+						regionArea = trieRegion.BoundingBoxWithNeighbours;
+					}
 				}
 				
 				finalArea.Add(regionArea);
