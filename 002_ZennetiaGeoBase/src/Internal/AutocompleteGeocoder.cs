@@ -150,7 +150,7 @@ namespace Zennetia.GeoBase.Internal
 			var lossyChars = SeparatorsLostToNormalisation(normLevel);
 
 			// Basename must be non-empty here, or indexing throws.
-			var firstChar = Basename[0];
+			var firstChar = GetNameComponentWithSeparator(NameComponent.Basename)[0];
 
 			// The first character of the whole basename is a seperator
 			if (lossyChars.Contains(firstChar))
@@ -171,7 +171,8 @@ namespace Zennetia.GeoBase.Internal
 			}
 
 			// The last character of the whole basename is a separator
-			var lastChar = Basename[Basename.Length - 1];
+			var rawBasename = GetNameComponentWithSeparator(NameComponent.Basename);
+			var lastChar = rawBasename[rawBasename.Length - 1];
 			// Mirror of the step above: a separator that closes the basename goes onto the start
 			// of TypeAfter, or Suffix if TypeAfter is empty.
 			if (lossyChars.Contains(lastChar))
@@ -543,16 +544,16 @@ namespace Zennetia.GeoBase.Internal
 							// We've got all the results we'll ever get
 							CurrentAsyncSearch = NoSearch;
 						}
+
+						// Releases waiters on the request captured above, even if it has just been
+						// replaced by NoSearch.
+						waitHandle.Set();
 					}
 					else
 					{
 						// There's more work to be done
 						SearchRequestEvent.Set();
 					}
-
-					// Releases waiters on the request captured above, even if it has just been
-					// replaced by NoSearch.
-					waitHandle.Set();
 				}
 
 				ThreadWaiting.Set();
