@@ -314,6 +314,7 @@ namespace Zennetia.GeoBase.Internal
 
                     switch (t.Tok)
                     {
+                        case Token.TokenType.EndOfStream:
                         case Token.TokenType.EndMemberName:
                             break;
                         case Token.TokenType.IDRef:
@@ -525,7 +526,7 @@ namespace Zennetia.GeoBase.Internal
                 int tmpInt;
                 do
                 {
-                    tmpInt = NextChar();
+                    tmpInt = EndOfStream ? -1 : NextChar();
                     if (tmpInt == -1)
                     {
                         return Token.EndOfStream;
@@ -589,7 +590,7 @@ namespace Zennetia.GeoBase.Internal
                         int next = PeekChar();
                         if (!IsStartNumber(next))
                         {
-                            tmpStr = NextUnquotedString((char)next);
+                            tmpStr = NextUnquotedString(c).Substring(1);
                             if (tmpStr == "Infinity")
                             {
                                 if (c == '-')
@@ -707,7 +708,7 @@ namespace Zennetia.GeoBase.Internal
                 bool escape = false;
                 while (true)
                 {
-                    int tmp = NextChar();
+                    int tmp = EndOfStream ? -1 : NextChar();
                     if (tmp == -1)
                     {
                         return null;
@@ -2114,11 +2115,13 @@ namespace Zennetia.GeoBase.Internal
             if (graph == null)
             {
                 w.WriteNull();
+                w.Flush();
                 return;
             }
             else if (IsValueType(graph.GetType()) || graph is string && ((string)graph).Length < REF_STRING_MIN_LENGTH)
             {
                 w.WriteValue(graph);
+                w.Flush();
                 return;
             }
             if (format == JSONFormat.StandardJSON)

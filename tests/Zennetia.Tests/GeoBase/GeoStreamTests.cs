@@ -15,6 +15,7 @@ using Zennetia.GeoBase.GeoStream.Authentication;
 using Zennetia.GeoBase.GeoStream.Server;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Internal;
+using Zennetia.GeoBase.JSON;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
@@ -238,6 +239,20 @@ namespace Zennetia.Tests.GeoBase
 			var args = new OneLineGeoCodeArgs { OneLineAddress = "150 Main St, Testville, CO", Country = Country.USA };
 			e = Assert.Throws<GeoStreamRPCException>(() => Call(servers, "Geocoder.ashx", "GeoCode", args));
 			Assert.Equal("The GeoBase licence does not grant geocoding.", Assert.IsType<ServerException>(e.InnerException).Message);
+		}
+
+		[Fact]
+		public void AnAnswerWithANegativeInfinityAndATrailingNewlineIsReadBack()
+		{
+			using (var formatter = new InternalJSONFormatter())
+			{
+				var written = new MemoryStream();
+				formatter.Serialize(written, new JSONResponse { result = double.NegativeInfinity, id = 7 }, InternalJSONFormatter.JSONFormat.StandardJSON);
+				written.WriteByte((byte)'\n');
+				var answer = (JSONResponse)formatter.Deserialize(new MemoryStream(written.ToArray()));
+				Assert.Equal(double.NegativeInfinity, answer.result);
+				Assert.Equal(7, answer.id);
+			}
 		}
 
 		[Fact]
