@@ -319,7 +319,7 @@ namespace Zennetia.GeoBase.Internal.Routing.ContractionHierarchy
 				}
 				foreach (var violation in detourDirections.Violations)
 				{
-					if (violation.milesPerHour == 0 || violation.TimePenalty.TotalMilliseconds > uTurnPenalty)
+					if (violation.milesPerHour == 0 || violation.TimePenalty.TotalMilliseconds > uTurnPenalty * 10.0)
 					{
 						noEvilViolation = false;
 						break;
