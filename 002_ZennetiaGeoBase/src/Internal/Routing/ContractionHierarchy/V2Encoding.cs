@@ -292,7 +292,7 @@ namespace Zennetia.GeoBase.Internal.Routing.ContractionHierarchy
 			options.put(RoutingOptionsPropertyVehicleType, (vehicle.VehicleType & VehicleType.Truck) != 0 ? "Truck" : "Auto");
 			// For example, a local start of 08:30 at UTC+2 is sent as 06:30 with the literal Z
 			// appended.
-			options.put(RoutingOptionsPropertyRoutingDateTime, startTime.ToUniversalTime().ToString(PathServiceDateTimeFormat));
+			options.put(RoutingOptionsPropertyRoutingDateTime, startTime.ToUniversalTime().ToString(PathServiceDateTimeFormat, CultureInfo.InvariantCulture));
 
 			// An explicit customer id wins. Otherwise the first access key that is not the string
 			// "0" is used and the rest are ignored. If every key is "0", no CustomerId is sent at
