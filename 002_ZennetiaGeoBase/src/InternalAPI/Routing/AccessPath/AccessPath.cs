@@ -393,11 +393,14 @@ namespace Zennetia.GeoBase.InternalAPI.Routing.AccessPath
                                       (dlIndex == 0 && pointIndex == 0) ||
                                       (dlIndex == dirLinks.Length - 1 && pointIndex == dirLink.Points.Length - 1) ||
                                       forceNextType != null;
-                    // This assumes the routed shape contains every requested point in order. If
-                    // the last requested point is matched before the shape ends, the index runs
-                    // past the end of segment.Points.
-                    bool isRequestedPoint = segment.Points[segmentPointIndex].Point.Equals(point);
-                    PathPoint.PointType pathPointType = GetPointType(isRequestedPoint, point, segment.Points[segmentPointIndex]);
+                    // This assumes the routed shape contains every requested point in order. Once
+                    // the last requested point is matched, later shape points are treated as
+                    // direction points.
+                    bool isRequestedPoint = segmentPointIndex < segment.Points.Count &&
+                                            segment.Points[segmentPointIndex].Point.Equals(point);
+                    PathPoint.PointType pathPointType = isRequestedPoint
+                                                        ? GetPointType(true, point, segment.Points[segmentPointIndex])
+                                                        : PathPoint.PointType.Direction;
 
                     if (isRequestedPoint)
                         segmentPointIndex++;
