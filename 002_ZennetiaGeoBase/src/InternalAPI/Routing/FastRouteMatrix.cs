@@ -383,7 +383,17 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
             // thread runs, not when it is created.
             Repository repo = Repository.CurrentThreadRepository;
 
-            ThreadStart ts = () => { Initialize(repo, _firstRow, _lastRow); };
+            ThreadStart ts = () =>
+            {
+                try
+                {
+                    Initialize(repo, _firstRow, _lastRow);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Unable to create matrix asynchronously. {0}", ex.Message);
+                }
+            };
 
             var thread = new Thread(ts)
             {
@@ -544,7 +554,17 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
 
             Repository repo = Repository.CurrentThreadRepository;
 
-            ThreadStart ts = () => { Initialize(repo, _firstRow, _lastRow); };
+            ThreadStart ts = () =>
+            {
+                try
+                {
+                    Initialize(repo, _firstRow, _lastRow);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Unable to create matrix asynchronously. {0}", ex.Message);
+                }
+            };
 
             var thread2 = new Thread(ts)
             {
@@ -588,7 +608,17 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
 
             Repository repo = Repository.CurrentThreadRepository;
 
-            ThreadStart ts = () => { Initialize(repo, _firstRow, _lastRow); };
+            ThreadStart ts = () =>
+            {
+                try
+                {
+                    Initialize(repo, _firstRow, _lastRow);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Unable to create matrix asynchronously. {0}", ex.Message);
+                }
+            };
 
             var thread2 = new Thread(ts)
             {
@@ -1775,7 +1805,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
                             // its contents replace the costs without any calculation.
                             if (_persist && TryLoadPersistableMatrixFromFile(matrixFilename))
                             {
-                                return;
+                                break;
                             }
 
                             CreateTemporaryHeader();
