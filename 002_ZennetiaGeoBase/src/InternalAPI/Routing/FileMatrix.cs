@@ -114,7 +114,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
 
             using (Stream outputStream = new FileStream(this._filename, FileMode.Create))
             {
-                Save(outputStream);
+                Save(outputStream, this.Version);
             }
         }
 
