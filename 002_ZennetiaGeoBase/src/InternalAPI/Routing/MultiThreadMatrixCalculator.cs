@@ -324,13 +324,13 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
 			    try
 			    {
 			        // With a journal, workers run one at a time under the lock because they share
-			        // the journal file. In that case the row step passed is 1, so each worker
-			        // computes every row from its own offset.
+			        // the journal file. Each worker still takes only every numThreads-th row from
+			        // its own offset.
 			        if (!String.IsNullOrEmpty(this._journalFileName))
 			        {
 			            lock (this._journalLock)
 			            {
-			                CalculateMatrixInt(stops, strategy, vehicleSpec, obeyConstraints, currentTime, 1, maxCost,
+			                CalculateMatrixInt(stops, strategy, vehicleSpec, obeyConstraints, currentTime, numThreads, maxCost,
 			                                   maxStops, sameDistanceThreshold, rowHandler, firstRow, lastRow, initialOffset,
 			                                   partition);
 			            }
