@@ -88,7 +88,14 @@ namespace Zennetia.GeoBase.Internationalization
 				// Process this directory
 				var xmlDoc = new XmlDocument();
 				xmlDoc.XmlResolver = null;
-				xmlDoc.Load(d.FullName + Path.DirectorySeparatorChar + bundleFilename);
+				try
+				{
+					xmlDoc.Load(d.FullName + Path.DirectorySeparatorChar + bundleFilename);
+				}
+				catch(Exception)
+				{
+					continue;
+				}
 				var cultures = xmlDoc.SelectNodes("Lang/Cultures/Culture");
 
 				foreach (XmlNode cultNode in cultures)
