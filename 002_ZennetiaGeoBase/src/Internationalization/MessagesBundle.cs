@@ -350,7 +350,7 @@ namespace Zennetia.GeoBase.Internationalization
 			double num = Convert.ToDouble(value);
 			
 			if (node.Attributes["DivideBy"] != null)
-				num /= Convert.ToDouble(node.Attributes["DivideBy"].Value);
+				num /= Convert.ToDouble(node.Attributes["DivideBy"].Value, CultureInfo.InvariantCulture);
 			
 			string format = "0";
 			
@@ -440,8 +440,8 @@ namespace Zennetia.GeoBase.Internationalization
 						if (node.Attributes["Selector"] != null)
 						{
 							// FirstMatch stops at the first item whose Regexp entry matches.
-							// GetRegexpString returns Empty rather than null when nothing matches,
-							// so the first item always ends the loop.
+							// GetRegexpString returns null when nothing matches, so items that
+							// match no entry are skipped.
 							if (node.Attributes["Selector"].Value == "FirstMatch")
 							{
 			    				if (group.Type == "Regexp")
@@ -735,9 +735,9 @@ namespace Zennetia.GeoBase.Internationalization
 				double max = double.MaxValue;
 				
 				if (n.Attributes["Min"] != null)
-					min = Convert.ToDouble(n.Attributes["Min"].Value);
+					min = Convert.ToDouble(n.Attributes["Min"].Value, CultureInfo.InvariantCulture);
 				if (n.Attributes["Max"] != null)
-					max = Convert.ToDouble(n.Attributes["Max"].Value);
+					max = Convert.ToDouble(n.Attributes["Max"].Value, CultureInfo.InvariantCulture);
 				
 				// An entry with neither Min nor Max is the default. It is only used when no
 				// bounded range holds the value, wherever it sits in the list. Min and Max are
@@ -923,7 +923,7 @@ namespace Zennetia.GeoBase.Internationalization
 			}
 			
 			if (bestNode == null)
-				return LazyString.Empty;
+				return null;
 
 			return GeneratePhraseFromGrammar(groups, group, bestNode, subValue, bestMatch);
 		}
