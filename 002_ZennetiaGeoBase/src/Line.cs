@@ -69,7 +69,7 @@ namespace Zennetia.GeoBase
 		public LatLon[] Points
 		{
 			// Reads only the first geometry; later ones are ignored.
-			get { return Geometries[0].Points; }
+			get { return (Geometries != null && Geometries.Length > 0) ? Geometries[0].Points : null; }
 			set
 			{
 				// Replaces all geometries with a single line built from the points.
@@ -85,7 +85,7 @@ namespace Zennetia.GeoBase
 		{
 			get
 			{
-				if (Geometries != null)
+				if (Geometries != null && Geometries.Length > 0)
 					return Geometries[0];
 				return null;
 			}
