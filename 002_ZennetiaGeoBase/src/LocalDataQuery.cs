@@ -493,14 +493,14 @@ namespace Zennetia.GeoBase
                         searchState = incrementalCallback(poi);
                         // Any state other than Searching makes QueryPoi stop scanning, and the
                         // loop below then returns.
-                        return searchState != DataQuery.PoiSearchState.Searching;
+                        return searchState == DataQuery.PoiSearchState.Searching;
                     }
                     , new CancellationToken());
                 // An empty pass leaves the earlier results as they are.
                 searchedEntireArea = nextResults.Length != 0;
                 if (searchedEntireArea)
                 {
-                    currentResults = currentResults.Length != 0 ? ArrayUtils.Concat(currentResults, nextResults) : nextResults;
+                    currentResults = currentResults.Length != 0 ? ArrayUtils.Concat(currentResults, ArrayUtils.FindAll(nextResults, p => !ArrayUtils.Exists(currentResults, e => e.Location.Equals(p.Location) && e.Name == p.Name))) : nextResults;
                 }
                 if (searchState != DataQuery.PoiSearchState.Searching)
                     return currentResults;
