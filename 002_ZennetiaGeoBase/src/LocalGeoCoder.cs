@@ -946,8 +946,9 @@ namespace Zennetia.GeoBase
                     }
                     else
                     {
-                        // On this path the earlier state pointer is overwritten without
-                        // FreeHGlobal, unlike the full-name path.
+                        // On this path the earlier state pointer is freed before it is
+                        // overwritten, as on the full-name path.
+                        GBMarshal.FreeHGlobal(addrs[i].state);
                         addrs[i].state = GBMarshal.StringToHGlobalAnsi(shortname);
                         matches[i].region = shortname;
                     }
