@@ -448,6 +448,7 @@ namespace Zennetia.GeoBase
 			_tilesPerSuperTile = other._tilesPerSuperTile;
 			_zooms = (int[])other._zooms.Clone();
 			_zoomLevel = other._zoomLevel;
+			_isVector = other._isVector;
 		}
 
 		/// <summary>
@@ -515,6 +516,7 @@ namespace Zennetia.GeoBase
 			equality &= _tilesPerSuperTile.Equals(o._tilesPerSuperTile);
 			equality &= ArrayUtils.AreEqual(_zooms, o._zooms);
 			equality &= _zoomLevel.Equals(o._zoomLevel);
+			equality &= _isVector.Equals(o._isVector);
 
 			// Null and empty layer names count as the same, so names are compared only when both
 			// are set.
