@@ -137,7 +137,7 @@ namespace Zennetia.GeoBase
         internal string ShortId {
             get {
                 string id = Id;
-                if (id.Length > 32) {
+                if (id != null && id.Length > 32) {
                     id = id.Substring(0, 32);
                 }
 
