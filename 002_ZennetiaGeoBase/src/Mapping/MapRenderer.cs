@@ -69,6 +69,7 @@ namespace Zennetia.GeoBase.Mapping
 
         private double _x1, _y1, _x2, _y2;
         private GLSurfaceView _glSurfaceView;
+        private Renderer _renderer;
         private double _startX, _startY;
         private GestureDetector _tapDetector;
         private const double PanMoveThreshold = 10;
@@ -78,6 +79,11 @@ namespace Zennetia.GeoBase.Mapping
         protected override void OnElementChanged(ElementChangedEventArgs<Map> e)
         {
             base.OnElementChanged(e);
+
+            if (e.NewElement == null)
+            {
+                return;
+            }
 
             var view = Control;
             if (view == null)
@@ -94,11 +100,19 @@ namespace Zennetia.GeoBase.Mapping
                 _glSurfaceView = view;
             }
 
-            // SetRenderer runs on every element change, but GLSurfaceView allows SetRenderer only
-            // once per view, so this path assumes Control is new each time.
+            // GLSurfaceView allows SetRenderer only once per view, so a kept control reuses its
+            // renderer with the new element.
             Element.SaveImageAction = SaveImage;
 
-            view.SetRenderer(new Renderer(Element));
+            if (_renderer == null)
+            {
+                _renderer = new Renderer(Element);
+                view.SetRenderer(_renderer);
+            }
+            else
+            {
+                _renderer.SetMap(Element);
+            }
             Control.RenderMode = Rendermode.Continuously;
             _tapDetector = new GestureDetector(new GestureListener(Element));
         }
@@ -290,9 +304,14 @@ namespace Zennetia.GeoBase.Mapping
 
         private class Renderer : Java.Lang.Object, GLSurfaceView.IRenderer
         {
-            private readonly Map _map;
+            private Map _map;
 
             public Renderer(Map map)
+            {
+                _map = map;
+            }
+
+            public void SetMap(Map map)
             {
                 _map = map;
             }
