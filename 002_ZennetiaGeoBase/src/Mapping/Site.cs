@@ -22,7 +22,7 @@ namespace Zennetia.GeoBase.Mapping
         private readonly LatLon[] _gates;
         private readonly LatLon[][] _entryPaths;
         private readonly LatLon[][] _departurePaths;
-        private bool _arePathsVisible;
+        private bool _arePathsVisible = true;
         private static readonly Color AccessPath = new Color(180645887);
         private static readonly Color DepartureYardFill = new Color(4287779447);
         private static readonly Color DepartureYardOutline = new Color(4287779583);
@@ -111,8 +111,8 @@ namespace Zennetia.GeoBase.Mapping
                     _native.AddDeparturePaths(path);
                 }
                 _native.BorderWidth = 3;
-                _native.EntryPathVisibility = true;
-                _native.DeparturePathVisibility = true;
+                _native.EntryPathVisibility = _arePathsVisible;
+                _native.DeparturePathVisibility = _arePathsVisible;
                 _native.StreetWidth = 3;
                 _native.StreetOutlineWidth = 5;
                 _siteIcon = world.CreateBillboardIcon(IsCurrentDestination ? "textures/destination_site" : "textures/departure_site");
@@ -172,9 +172,10 @@ namespace Zennetia.GeoBase.Mapping
                     var fromPrev = MathUtil.GetHeading(prev, current);
                     var toNext = MathUtil.GetHeading(current, next);
                     // This averages the two edge headings, e.g. with 0 and 90 it gives 45 + 90 =
-                    // 135. When the headings straddle the 0/360 seam, the plain mean lands on the
-                    // opposite side.
-                    return (fromPrev + toNext) / 2 + 90; // direction that the gate is facing (angle assumes that 0 is in the direction of the Y+ axis, but it is CW)
+                    // 135. The difference is taken the short way round, so headings that straddle
+                    // the 0/360 seam average to the correct side.
+                    var delta = ((toNext - fromPrev) % 360 + 540) % 360 - 180;
+                    return fromPrev + delta / 2 + 90; // direction that the gate is facing (angle assumes that 0 is in the direction of the Y+ axis, but it is CW)
                 }
             }
 
