@@ -10,6 +10,7 @@ namespace Zennetia.GeoBase.Mapping
 		private LatLon _location;
 		private LatLon _unfilteredLocation;
 		private readonly Map _map;
+		private bool _hidden;
 
 		public int Size
 		{
@@ -41,7 +42,8 @@ namespace Zennetia.GeoBase.Mapping
 			set
 			{
 				_withHeading.Heading = value;
-				UpdateVisibilty();
+				if (!_hidden)
+					UpdateVisibilty();
 			}
 		}
 
@@ -62,6 +64,7 @@ namespace Zennetia.GeoBase.Mapping
 			set
 			{
 				// Showing picks arrow or dot from the current heading instead of showing both.
+				_hidden = !value;
 				if (value)
 				{
 					UpdateVisibilty();
