@@ -239,6 +239,7 @@ namespace Zennetia.GeoBase.Navigation
             lock (this)
             {
                 _path = new List<LatLon>(path);
+                _segmentProgress = 0;
                 if (_path.Count > 0)
                 {
                     _currentLocation = _path[0];
@@ -570,9 +571,6 @@ namespace Zennetia.GeoBase.Navigation
                     return;
                 }
 
-                // The leftover distance below was still computed at the old speed; the new speed
-                // applies from the next step.
-                UpdateVehicleSpeed();
                 // How far did we go past the end?
                 deltaMeters = segmentLengthMeters*(_segmentProgress - 1);
                 _segmentProgress = 0;
@@ -580,6 +578,9 @@ namespace Zennetia.GeoBase.Navigation
                 _previousSegmentHeading = MathUtil.GetHeading(_path[0], _path[1]);
                 _path.RemoveAt(0);
                 _currentLocation = _path[0];
+                // The leftover distance above was still computed at the old speed; the new speed
+                // applies from the next step.
+                UpdateVehicleSpeed();
                 // Reaching the last point ends the path; the vehicle stays there.
                 if (_path.Count == 1)
                 {

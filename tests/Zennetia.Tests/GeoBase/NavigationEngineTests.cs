@@ -35,6 +35,21 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void ANewPathStartsTheSimulatedVehicleAtItsFirstPoint()
+		{
+			var west = new LatLon(40.0, -105.0);
+			using (var simulated = new SimulatedGps(west, (location, heading) => 10.0) { Mode = SimulationMode.Manual })
+			{
+				// 300 m along the first path, a new one is given: the vehicle starts at its first point.
+				simulated.SetPath(new[] { west, new LatLon(40.0, -104.99) });
+				simulated.Step(TimeSpan.FromSeconds(30));
+				var start = new LatLon(40.004, -105.0);
+				simulated.SetPath(new[] { start, new LatLon(40.004, -104.99) });
+				Assert.Equal(start, simulated.Position.location);
+			}
+		}
+
+		[Fact]
 		public void G9_ASimulatedDriveAlongTheRouteRaisesItsMovementsAnnouncementsAndArrival()
 		{
 			using (var repo = new MultiRepository(UncheckedRoute.DataFolder))
