@@ -248,12 +248,13 @@ namespace Zennetia.GeoBase
 		}
 
 		/// <summary>
-		/// Only clears the working flag. The worker stops at its next check, so a query already
+		/// Clears the working flag and signals the handle so a waiting consumer wakes. The worker stops at its next check, so a query already
 		/// running still finishes. Pass true to wait for the thread to exit.
 		/// </summary>
 		internal void CancelQuery(bool isSynchronous)
 		{
 			m_working = false;
+			m_handle.Set();
 
 			if ( isSynchronous )
 				m_worker.Join();
