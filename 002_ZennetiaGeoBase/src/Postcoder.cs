@@ -90,6 +90,8 @@ namespace Zennetia.GeoBase
 				Marshal.WriteByte(
 					new IntPtr(prefixptr.ToInt64() + count2),
 					0);
+				Marshal.WriteByte(suffixptr,
+					0);
 				return 1;
 			}
 
@@ -337,6 +339,7 @@ namespace Zennetia.GeoBase
 					{
 						foreach (var postcodeReader in _postcodeReaders)
 						{
+							count = (uint)fakeZips.Length;
 							GBInterop.PostcodeReaderGetFakezipsFromPrefix(postcodeReader, prefixPtr, new IntPtr(fakezipsPtr), ref count);
 							if (count > 0)
 								break;
