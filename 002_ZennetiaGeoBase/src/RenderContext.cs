@@ -189,11 +189,11 @@ namespace Zennetia.GeoBase
             if (x < 0 || y < 0 || width >= Map.Size.Width || height >= Map.Size.Height)
                 return false;
 
-            // Cells are covered only up to the floor of the end divided by 5. A box from 0 to 4
-            // checks no cells, and a box from 3 to 12 checks only cell 0.
-            for (int col = Math.Max(x, 0) / MaskPixelFraction; col < Math.Min(x + width, Map.Size.Width) / MaskPixelFraction; col++)
+            // Cells are covered up to the ceiling of the end divided by 5, so every cell the box
+            // touches, including partly covered cells, is checked.
+            for (int col = Math.Max(x, 0) / MaskPixelFraction; col < (Math.Min(x + width, Map.Size.Width) + MaskPixelFraction - 1) / MaskPixelFraction; col++)
             {
-                for (int row = Math.Max(y, 0) / MaskPixelFraction; row < Math.Min(y + height, Map.Size.Height) / MaskPixelFraction; row++)
+                for (int row = Math.Max(y, 0) / MaskPixelFraction; row < (Math.Min(y + height, Map.Size.Height) + MaskPixelFraction - 1) / MaskPixelFraction; row++)
                 {
                     if (!TestCell(col, row, which)) return false;
                 }
@@ -219,9 +219,9 @@ namespace Zennetia.GeoBase
                 throw new MapLabelException("Cannot place labels after labelling");
 
             // Same cell range as Test, so a place always matches an earlier test of the same box.
-            for (int col = Math.Max(x, 0) / MaskPixelFraction; col < Math.Min(x + width, Map.Size.Width) / MaskPixelFraction; col++)
+            for (int col = Math.Max(x, 0) / MaskPixelFraction; col < (Math.Min(x + width, Map.Size.Width) + MaskPixelFraction - 1) / MaskPixelFraction; col++)
             {
-                for (int row = Math.Max(y, 0) / MaskPixelFraction; row < Math.Min(y + height, Map.Size.Height) / MaskPixelFraction; row++)
+                for (int row = Math.Max(y, 0) / MaskPixelFraction; row < (Math.Min(y + height, Map.Size.Height) + MaskPixelFraction - 1) / MaskPixelFraction; row++)
                 {
                     PlaceCell(col, row, which);
                 }
