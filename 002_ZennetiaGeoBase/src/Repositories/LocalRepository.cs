@@ -250,9 +250,10 @@ namespace Zennetia.GeoBase.Repositories
 			var links = DataQuery.QueryLinks(new BoundingBox(new [] {location}));
 			
 			lock(__queryLinksCacheLock) {
-				// ClearDataQueryCache may null the cache between the two locks, so this write may
-				// hit a null cache.
-				__queryLinksCache[location] = links;
+				// ClearDataQueryCache may null the cache between the two locks; the result is then
+				// not stored.
+				if (__queryLinksCache != null)
+					__queryLinksCache[location] = links;
 			}
 			return links;
 		}
@@ -270,7 +271,8 @@ namespace Zennetia.GeoBase.Repositories
 			var streets = DataQuery.QueryStreets(new [] {location}, StreetType.ALL);
 			
 			lock (__queryStreetsCacheLock) {
-				__queryStreetsCache[location] = streets;
+				if (__queryStreetsCache != null)
+					__queryStreetsCache[location] = streets;
 			}
 			return streets;
 		}
