@@ -412,7 +412,7 @@ namespace Zennetia.GeoBase
 						_lastReverseGeoCodeResult = GeoCoder.ReverseGeoCodeFull(new ReverseGeoCodeArgs(Location) { Mode = ReverseGeoCodeMode.AllLinks });
 					}
 				}
-				catch (RouteStopTooFarAwayException) { }
+				catch (RouteStopTooFarAwayException) { _lastReverseGeoCodeResult = null; }
 				_lastReverseGeoCodeLocation = Location;
 			}
 			return _lastReverseGeoCodeResult;
