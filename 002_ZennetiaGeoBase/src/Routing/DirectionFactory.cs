@@ -805,6 +805,7 @@ namespace Zennetia.GeoBase.Routing
             prevInfo = info;
             prevType = type;
             prevNoteType = null;
+            prevStartIndex = departureIndex;
         }
 
         /// <summary>
@@ -842,14 +843,6 @@ namespace Zennetia.GeoBase.Routing
                 Direction dir = o as Direction;
                 if (dir != null)
                 {
-                    if (dir.Dir != null && dir.Dir.LastLink != null)
-                    {
-                        // Link times are kept in hundredths, so they are divided by 100 here.
-                        // After the accumulation pass below, a last link stored as 2500 becomes a
-                        // duration of 25. Integer division drops any remainder.
-                        dir.Dir.Duration = dir.Dir.LastLink.Time / 100;
-                    }
-
                     if (dir is DepartureMovement)
                     {
                         depMovs.Add(dir as DepartureMovement);
@@ -881,6 +874,18 @@ namespace Zennetia.GeoBase.Routing
                 }
 
                 link.Time += prevTime;
+            }
+
+            foreach (object o in dirs)
+            {
+                Direction dir = o as Direction;
+                if (dir != null && dir.Dir != null && dir.Dir.LastLink != null)
+                {
+                    // Link times are kept in hundredths, so they are divided by 100 here.
+                    // After the accumulation pass above, a last link stored as 2500 becomes a
+                    // duration of 25. Integer division drops any remainder.
+                    dir.Dir.Duration = dir.Dir.LastLink.Time / 100;
+                }
             }
         }
 
