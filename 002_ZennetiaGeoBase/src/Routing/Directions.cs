@@ -357,7 +357,7 @@ namespace Zennetia.GeoBase.Routing
 			// sent to whichever edge is nearer.
 			if (rect.x1 > rect.x2)
 			{
-				if (p._x <= rect.x2 && p._x >= rect.x1)
+				if (p._x >= rect.x2 && p._x <= rect.x1)
 				{
 					// Each bound is halved before adding so the sum cannot overflow uint.
 					uint middle = rect.x1 / 2 + rect.x2 / 2;
@@ -868,13 +868,16 @@ namespace Zennetia.GeoBase.Routing
 			populatePointsCache();
 
 			Generator = new DirectionsGenerator(routing, startLink ?? m_Start, directs, this, startTimeOffset, dcr);
+			if (wp_count == 0)
+				for (DirectionLink link = m_Start; link != null; link = link.Next)
+					wp_count++;
 			try
 			{
 				// denom sets how often progress is reported: every tenth of the links, or for
-				// fewer than 10 links every 10 / wp_count steps. A wp_count of 0 causes division
-				// by zero, and with 10 to 19 links denom is 1.
+				// fewer than 10 links every 10 / wp_count steps. A wp_count of 0 is treated as 1,
+				// and with 10 to 19 links denom is 1.
 				int denom = wp_count / 10;
-				if (wp_count < 10) denom = 10 / wp_count;
+				if (wp_count < 10) denom = 10 / Math.Max(wp_count, 1);
 				int j = 0;
 				int lastCount = directs.Count;
 				while (Generator.DescribeNext())
