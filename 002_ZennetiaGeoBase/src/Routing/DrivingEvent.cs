@@ -223,12 +223,9 @@ namespace Zennetia.GeoBase.Routing
 					// order.
 					result.Reverse();
 
-					// If the backward walk stopped on the count limit, link is the one before the
-					// oldest collected link, and its Next is that oldest link. The middle walk
-					// therefore starts from there, and links already collected can appear again.
-					// If the walk ran off the start, link is null and the middle section is
-					// skipped.
-					link = link?.Next;
+					// The links up to FirstLink are already collected, so the middle walk starts
+					// just after FirstLink.
+					link = FirstLink == LastLink ? null : FirstLink.Next;
 
 					while (link != null && link != LastLink)
 					{
@@ -540,7 +537,7 @@ namespace Zennetia.GeoBase.Routing
 			// Below zoom 20, or when forced, fits the map to the first and last path points.
 			if (aMap.Zoom < 20 | force)
 			{
-				if (renderPoints != null)
+				if (renderPoints != null && renderPoints.Length > 0)
 				{
 					var b_box = new BoundingBox(new[]
 					                            {
@@ -554,7 +551,7 @@ namespace Zennetia.GeoBase.Routing
 					aMap.ZoomToBoundingBox(b_box, 10);
 				}
 			}
-			else if (!aMap.Contains(renderPoints[0][0]))
+			else if (renderPoints.Length > 0 && !aMap.Contains(renderPoints[0][0]))
 			{
 				aMap.Center = renderPoints[0][0];
 			}
