@@ -42,7 +42,7 @@ namespace Zennetia.GeoBase.Routing
 			}
 
 			/// <summary>
-			/// Copies only the order; d is copied by neither this nor the caller.
+			/// Copies only the order; the caller copies or recomputes d.
 			/// </summary>
 			public void CopyFrom(GASol other)
 			{
@@ -248,6 +248,7 @@ namespace Zennetia.GeoBase.Routing
 				for (int i = 0; i < 6; i++)
 				{
 					m_PopulationCur[i].CopyFrom(m_PopulationLast[i]);
+					m_PopulationCur[i].d = m_PopulationLast[i].d;
 				}
 				for (int i = 6; i < POPULATION; i++)
 				{
