@@ -727,7 +727,7 @@ namespace Zennetia.GeoBase.Routing
 					bool nameMatches = false;
 					foreach (var name in otherLink.Names)
 					{
-						if (inbound.Name.IndexOf(name) != -1)
+						if (outbound.Name.IndexOf(name) != -1)
 						{
 							nameMatches = true;
 							break;
@@ -754,7 +754,7 @@ namespace Zennetia.GeoBase.Routing
 					}
 
 					var diff = MathUtil.HeadingDiff(
-						inbound.EndHeading,
+						outbound.StartHeading,
 						MathUtil.GetHeading(links[0], links[1])
 					) * direction;
 
