@@ -243,8 +243,8 @@ namespace Zennetia.GeoBase.Routing
 
         /// <summary>
         /// Runs the calculation with the traffic link-speed override removed from the strategy,
-        /// then puts back the saved override. The override is only restored if one existed and the
-        /// calculation did not throw.
+        /// then puts back the saved override. The override is only restored if one existed, even
+        /// when the calculation throws.
         /// </summary>
         private void CalculateWithoutTraffic(CalcuationDelegate calculation)
         {
@@ -254,11 +254,16 @@ namespace Zennetia.GeoBase.Routing
             //Remove traffic settings to calculate standard matrix
             TrafficRouting.RemoveTrafficFromRouteStrategy(Strategy);
 
-            calculation();
-
-            //Restore traffic settings
-            if (linkSpeedOverride != IntPtr.Zero)
-                TrafficInterop.TrafficSetLinkSpeedOverride(linkSpeedOverride, Strategy.UnmanagedStrategy);
+            try
+            {
+                calculation();
+            }
+            finally
+            {
+                //Restore traffic settings
+                if (linkSpeedOverride != IntPtr.Zero)
+                    TrafficInterop.TrafficSetLinkSpeedOverride(linkSpeedOverride, Strategy.UnmanagedStrategy);
+            }
         }
 
 
@@ -785,7 +790,7 @@ namespace Zennetia.GeoBase.Routing
                     // is 30 minutes.
                     if (i < superLegs.Count - 1)
                     {
-                        var idx = superLegs[i].StartLegIndex + 1;
+                        var idx = superLegs[i].StartLegIndex + superLegs[i].NumberOfLegs;
                         totaltime += FullStops[idx].theStop.AverageTime;
                     }
 

@@ -99,6 +99,23 @@ namespace Zennetia.Tests.GeoBase
 			}
 		}
 
+		[Fact]
+		public void TheDwellOfTheStopAfterAWaypointIsAddedToTheRouteTime()
+		{
+			using (var repo = new MultiRepository(UncheckedRoute.DataFolder))
+			using (new WithRepository(repo))
+			{
+				// The waypoint on 2nd Ave ends no leg, so the dwell counted is the one at the stop on Pine St.
+				var onSecondAve = new LatLon(40.002, -104.9974);
+				TimeSpan without, with;
+				using (var route = new UncheckedRoute(new RouteStop(OnMainSt), new Waypoint(onSecondAve), new RouteStop(OnPineStWest), new RouteStop(OnPineStEast)))
+					route.Meters(out without);
+				using (var route = new UncheckedRoute(new RouteStop(OnMainSt), new Waypoint(onSecondAve), new RouteStop(OnPineStWest) { AverageTime = TimeSpan.FromMinutes(5) }, new RouteStop(OnPineStEast)))
+					route.Meters(out with);
+				Assert.Equal(TimeSpan.FromMinutes(5), with - without);
+			}
+		}
+
 		/// <summary>The point of a street along the given latitude nearest the stop.</summary>
 		static LatLon Near(LatLon stop, double streetLat)
 		{
