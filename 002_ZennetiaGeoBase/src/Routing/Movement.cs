@@ -119,7 +119,7 @@ namespace Zennetia.GeoBase.Routing
 			{
 				// When both the first and last links are off-street, no street name is chosen, so
 				// the result starts out empty.
-				bool bdlt = dir.FirstLink.OffStreet && dir.LastLink.OffStreet;
+				bool bdlt = dir.FirstLink.OffStreet && dir.LastLink != null && dir.LastLink.OffStreet;
 				string current = string.Empty;
 				if (!bdlt)
 				{
@@ -247,7 +247,7 @@ namespace Zennetia.GeoBase.Routing
 				return Street;
 			if (!string.IsNullOrEmpty(Dir.inter.PrimaryExitStreetName))
 				return Dir.inter.PrimaryExitStreetName;
-			if (!string.IsNullOrEmpty(Dir.LastLink.DetailedStreetName.PrimaryName))
+			if (Dir.LastLink != null && !string.IsNullOrEmpty(Dir.LastLink.DetailedStreetName.PrimaryName))
 				return Dir.LastLink.DetailedStreetName.PrimaryName;
 			if (!string.IsNullOrEmpty(Dir.inter.ExitStreetName))
 				return Dir.inter.ExitStreetName;
