@@ -759,7 +759,7 @@ namespace Zennetia.GeoBase.Routing
 					if (ia.RouteTo != null)
 						distanceMeters += ia.RouteTo.distance*2.0;
 					else
-						distanceMeters += ia.Location.DistanceTo(ia.Route.Location, DistanceUnit.METERS)/2.0;
+						distanceMeters += ia.Location.DistanceTo(ia.Route.Location, DistanceUnit.METERS);
 				}
 				++count;
 			}
