@@ -201,6 +201,7 @@ namespace Zennetia.GeoBase.Routing
 		internal void IncludeIntersection(Intersection inter)
 		{
 			NetworkNode equivalentNode = new NetworkNode();
+			equivalentNode.InterPtr = inter.Ptr;
 			network.Add(inter.LocationWithOverlay, equivalentNode);
 
 			if (inter is VirtualIntersection)
