@@ -99,6 +99,7 @@ namespace Zennetia.GeoBase.Routing
 
 				if (checkLink == CheckLink.CanCheckAsUncertain && ThroughLinkUncertain(turnAngle, nextLink.StreetLink, inbound))
 					return null;
+				if (checkLink == CheckLink.CanCheckAsUncertain) continue;
 
 				var nextClass = GetRoadClass(nextLink.StreetLink.Flags);
 
