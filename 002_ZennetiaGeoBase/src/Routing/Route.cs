@@ -523,6 +523,7 @@ namespace Zennetia.GeoBase.Routing
             set
             {
                 this.local.DisableValidationOnAddStop = value;
+                this.remote.DisableValidationOnAddStop = value;
             }
         }
 
