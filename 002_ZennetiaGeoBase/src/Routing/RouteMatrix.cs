@@ -132,8 +132,8 @@ namespace Zennetia.GeoBase.Routing
         public void RecalculateFull()
         {
             BeginQuery();
-            rm.RecalculateFull();
-            FinishQuery();
+            try { rm.RecalculateFull(); }
+            finally { FinishQuery(); }
         }
 
         public RouteStop[] Stops
