@@ -82,7 +82,7 @@ namespace Zennetia.GeoBase.Routing
 		/// </summary>
 		/// <param name="intr">An IntersectionDescription</param>
 		/// <param name="directions">A Directions</param>
-		public SplitMovementEvent(IntersectionDescription intr, Directions directions) : base(intr, directions) { }
+		public SplitMovementEvent(IntersectionDescription intr, Directions directions) : base(intr, directions) { idesc = intr; }
 		
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SplitMovementEvent"/> class.
