@@ -125,7 +125,7 @@ class TspGA : IComparer
 			for (int i = 0; i < numRuns; i++)
 			{
 				var gaSol = Solve(fix_first, fix_last, out d);
-                if (d < best)
+                if (d < best || GA == null)
 				{
                     best = d;
 					GA   = gaSol;   
@@ -523,10 +523,10 @@ class TspGA : IComparer
 							else
 								curTime += ConvertToTimeSpan(legCost);
 						}
-						CalcStopCost(curTime, stops[i], out endTime);
+						curLegCost += CalcStopCost(curTime, stops[i], out endTime);
 
 						// add up the legCost using whatever algorithm we settled on
-						curLegCost += LegCostOrTime(i-1, i, endTime, CostTime.Time, trafficMode);
+						curLegCost += LegCostOrTime(prevIndex, i, endTime, CostTime.Time, trafficMode);
 					}
 				}
 
