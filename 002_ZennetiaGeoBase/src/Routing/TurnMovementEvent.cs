@@ -157,7 +157,7 @@ namespace Zennetia.GeoBase.Routing
 			}
 
 			//if it's something greater than 135, we need to do some more checking to see if it's a one or two part instruction
-			if (idesc.MovementDegrees < -135d)
+			if (degrees > 135d)
 			{
 				var intFlags = idesc.inbound.Flags;
 				var outFlags = idesc.outbound.Flags;
