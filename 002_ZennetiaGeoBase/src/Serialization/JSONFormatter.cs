@@ -236,7 +236,19 @@ namespace Zennetia.GeoBase.Serialization
             foreach (var obj in array)
             {
                 var newObj = obj;
-                if (newObj is JSONObject)
+                if (newObj is IJSONSerializable)
+                {
+                    if (parentSerializations.Contains(newObj))
+                        throw new CircularReferenceException("JSONObject contains circular references. This is not allowed.");
+                    var serializableObject = newObj as IJSONSerializable;
+                    var geoBaseJSON = serializableObject.ToJSON();
+                    CheckValidJSONNames(geoBaseJSON);
+                    geoBaseJSON[_JSONNameTag] = serializableObject.JSONName;
+                    var newParentSerializations = new Set<object>(parentSerializations);
+                    newParentSerializations.Add(newObj);
+                    newObj = ConvertToStandardJSON(newParentSerializations, geoBaseJSON);
+                }
+                else if (newObj is JSONObject)
                     newObj = ConvertToStandardJSON(parentSerializations, newObj as JSONObject);
                 else if (newObj is JSONArray)
                     newObj = ConvertToNiiArray(parentSerializations, newObj as JSONArray);
