@@ -111,6 +111,7 @@ namespace Zennetia.GeoBase
                 newStream.Write(buffer, 0, nRead);
             }
 
+            newStream.Position = 0;
             return newStream;
         }
 
