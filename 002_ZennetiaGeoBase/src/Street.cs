@@ -436,7 +436,7 @@ namespace Zennetia.GeoBase
 			{
 				// This assumes every queried street has at least one link. Streets whose first
 				// link is an interchange are handled by GetCrossViaIntersection instead.
-				if (!street.Links[0].Flags.INTERINTER && street != this)
+				if (!street.Links[0].Flags.INTERINTER && !this.Equals(street))
 				{
 					var crossName = GetAllNames(street);
 					LatLon locationOfCross;
@@ -469,7 +469,7 @@ namespace Zennetia.GeoBase
 
 			foreach (var street in streets)
 			{
-				if (street != original)
+				if (!original.Equals(street))
 				{
 					foreach (var link in street.Links)
 					{
@@ -495,7 +495,7 @@ namespace Zennetia.GeoBase
 			var streets = DataQuery.QueryStreets(new BoundingBox(intersection), StreetType.ALL);
 			foreach (var street in streets)
 			{
-				if (street != original)
+				if (!original.Equals(street))
 				{
 					foreach (var link in street.Links)
 					{
