@@ -1389,8 +1389,8 @@ namespace Zennetia.GeoBase
                        Intersection = intersection,
                        Country = rgcAddress.Country,
                        MatchType = GeoCodeMatch.MATCH_STREET,
-                       MaxNumber = _maxAddr,
-                       MinNumber = _minAddr,
+                       MaxNumber = MaxAddress,
+                       MinNumber = MinAddress,
                        Number = number,
                        Confidence = 1.0f,
                        RawAddress = rgcAddress.RawAddress
