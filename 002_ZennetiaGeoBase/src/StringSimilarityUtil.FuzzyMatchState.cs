@@ -57,7 +57,7 @@ namespace Zennetia.GeoBase
 				{
 					// Looks for a space among the unmatched string 1 suffixes, longest first, and
 					// returns how many characters follow it, or Disallowed when none does.
-					for (int i = MaxUnmatchedString1SuffixLength; i >= MinUnmatchedString1SuffixLength; --i)
+					for (int i = MaxUnmatchedString1SuffixLength; i >= MinUnmatchedString1SuffixLength && i > 0; --i)
 					{
 						if (PartiallyProcessedString1Increment [PartiallyProcessedString1Increment.Length - i] == ' ')
 							return i - 1;
