@@ -445,10 +445,11 @@ namespace Zennetia.GeoBase
 			var upperWordBound = Math.Min (words.Length, stringA.Length + maxDistance);
 			var lowerWordBound = Math.Max (1, stringA.Length - maxDistance);
 			int distance = Disallowed;
+			string prefix = stringA [stringA.Length - 1];
 
 			for (int i = lowerWordBound; i <= upperWordBound; ++i)
 			{
-				if (words [i - 1].StartsWith (stringA [stringA.Length - 1], StringComparison.Ordinal))
+				if (words [i - 1].StartsWith (prefix, StringComparison.Ordinal))
 				{
 					// Try with the word this is a prefix for.
 					stringA [stringA.Length - 1] = words [i - 1];
@@ -459,9 +460,9 @@ namespace Zennetia.GeoBase
 
 					if (dist != Disallowed)
 					{
-						// A result replaces the stored one when it is larger, so the largest
+						// A result replaces the stored one when it is smaller, so the smallest
 						// accepted distance is returned.
-						if (distance == Disallowed || distance < dist)
+						if (distance == Disallowed || dist < distance)
 							distance = dist;
 					}
 				}
