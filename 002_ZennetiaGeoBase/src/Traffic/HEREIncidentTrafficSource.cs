@@ -48,7 +48,7 @@ namespace Zennetia.GeoBase.Traffic
                     else if (reader.Name.Equals("RDS-TMC_LOCATIONS"))
                     {
                         // RDS TMC locations take priority; once one is seen, GEOLOC locations are
-                        // ignored.
+                        // ignored for that incident.
                         if (reader.ReadToDescendant("RDS-TMC") && reader.ReadToDescendant("ORIGIN"))
                         {
                             tmcs.AddRange(HEREXMLHelper.ReadTMC(reader));
@@ -111,6 +111,7 @@ namespace Zennetia.GeoBase.Traffic
                             }
                         }
                         tmcs.Clear();
+                        _rdsLocation = false;
                     }
                     else
                     {
