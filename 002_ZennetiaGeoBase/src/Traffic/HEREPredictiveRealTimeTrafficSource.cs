@@ -55,7 +55,7 @@ namespace Zennetia.GeoBase.Traffic
                         reader.ReadToDescendant("LOCATION");
                         tmcs = HEREXMLHelper.ReadTMC(reader);
                     }
-                    else if (reader.Name == "LANE_TYPE")
+                    else if (reader.Name == "LANE_TYPE" && speeds.Count == 0)
                     {
                         reader.ReadToDescendant("PREDICTIVE_FLOW_AVERAGE_SPEED");
                         // Eight slots, MIN15 to MIN120; a missing or "0" value is stored as -1 so
