@@ -41,8 +41,10 @@ namespace Zennetia.GeoBase.Traffic {
 			TMC[] TrafficLocation = null;
 
 			bool ProcessCurrentTravelTime = false;
+			bool skipRead = false;
 
-			while (reader.Read()) {
+			while (skipRead || reader.Read()) {
+				skipRead = false;
 				// 3.0 and newer documents
 				if(_realTimeHeader.DocumentVersion >= HEREXMLHelper._here3Traffic) {
 					// Version 3 documents hand every node to the V3 reader; the element switch
@@ -52,9 +54,12 @@ namespace Zennetia.GeoBase.Traffic {
 					switch (reader.Name) {
 					case "ID":
 						Id = reader.ReadElementContentAsString();
+						skipRead = true;
 						break;
 					case "LOCATION":
 						TrafficLocation = HEREXMLHelper.ReadTMC(Id, reader);
+						// An attribute location is skipped onto the next node; others stay on their tag.
+						skipRead = reader.Name != "LOCATION";
 						break;
 					case "TRAVEL_TIME":
 						// Only the travel-time block whose first attribute is "current" enables

@@ -3,7 +3,9 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Exceptions;
@@ -111,6 +113,23 @@ namespace Zennetia.Tests.GeoBase
 				traffic.Dispose();
 
 				Assert.Throws<InvalidLicenseException>(() => fetcher.GetLatestTraffic(TimeSpan.FromSeconds(10)));
+			}
+		}
+
+		[Fact]
+		public void AFeedWrittenWithoutWhitespaceGivesTheSameSpeeds()
+		{
+			var compact = Regex.Replace(Feed, @">\s+<", "><");
+			using (var repo = new SimpleRepository(Streets))
+			using (new WithRepository(repo))
+			using (var source = new HERERealTimeTrafficSource(XmlReader.Create(new StringReader(compact))))
+			{
+				var traffic = new TrafficSpeeds { native = TrafficInterop.TrafficCreateUnmanaged() };
+				TrafficInterop.TrafficRegisterSource(traffic.native, ((INativeTrafficSource)source).UnmanagedSource);
+				var during = new DateTime(2024, 5, 1, 10, 5, 0, DateTimeKind.Utc);
+				Assert.Equal(18, traffic.GetSpeed(111, TrafficDirectionType.ToRef, during, SpeedUnit.MilesPerHour), 6);
+				Assert.Equal(40, traffic.GetSpeed(112, TrafficDirectionType.FromRef, during, SpeedUnit.MilesPerHour), 6);
+				traffic.Dispose();
 			}
 		}
 
