@@ -92,7 +92,7 @@ namespace Zennetia.GeoBase.Traffic
 				direction = reader.GetAttribute("RDS_DIRECTION");
 				// Skip moves past the whole element so the caller's read loop continues after it.
 				reader.Skip();
-			} else {
+			} else if (!reader.IsEmptyElement) {
 				// Walks children until the matching end tag; ReadElementContentAsString already
 				// advances, so only unknown nodes need Read.
 				while (reader.Name != element || reader.NodeType != XmlNodeType.EndElement) {
