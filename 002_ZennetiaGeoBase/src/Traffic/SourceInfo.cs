@@ -375,6 +375,8 @@ namespace Zennetia.GeoBase.Traffic
             Timer retryTimer = null;
             retryTimer = new Timer(state =>
             {
+                try
+                {
                 FetchLatestDataAsync(ExitFailingState, exception =>
                 {
                     string logMessage = "Traffic fetch failed.";
@@ -395,8 +397,16 @@ namespace Zennetia.GeoBase.Traffic
 
                     Logger.LogException(exception, logMessage);
                 }, TrafficFetchTimeout);
-
-                retryTimer.Dispose();
+                }
+                catch (Exception)
+                {
+                    // The exception was already logged when the request failed to start.
+                    ExitFailingState();
+                }
+                finally
+                {
+                    retryTimer.Dispose();
+                }
             }, null, MinimumTimeBetweenRetries, TimeSpan.FromMilliseconds(-1));
         }
 
