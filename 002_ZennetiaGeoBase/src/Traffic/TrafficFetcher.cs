@@ -183,8 +183,11 @@ namespace Zennetia.GeoBase.Traffic
                     }
                     catch (Exception ex)
                     {
-                        fetchExceptions.Add(ex);
-                        failedSources.Add(source);
+                        lock (fetchExceptions)
+                        {
+                            fetchExceptions.Add(ex);
+                            failedSources.Add(source);
+                        }
                         sources[closureTrap].Logger.LogException(ex, "Exception fetching traffic");
                     }
                 };
