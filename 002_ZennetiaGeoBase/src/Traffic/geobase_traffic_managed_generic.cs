@@ -72,7 +72,8 @@ namespace Zennetia.GeoBase.Traffic
 
 		string[] ExpandGlob(string fileGlob)
 		{
-			var i = new DirectoryInfo(Path.GetDirectoryName(fileGlob));
+			var dir = Path.GetDirectoryName(fileGlob);
+			var i = new DirectoryInfo(string.IsNullOrEmpty(dir) ? "." : dir);
 			var relevantFiles = i.GetFiles(Path.GetFileName(fileGlob));
 			var files	      = ArrayUtils.ConvertAll(relevantFiles, info => info.FullName);
 			return files;
