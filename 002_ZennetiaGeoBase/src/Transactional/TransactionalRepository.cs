@@ -260,6 +260,8 @@ namespace Zennetia.GeoBase.Transactional
             lock (_transactionLock)
             {
                 ValidateName(ref name);
+                if (!InTransaction)
+                    throw new OperationOutsideTransactionException();
                 // Each table starts with only an integer primary key; other columns are added
                 // later through Table.
                 var sql = String.Format("CREATE TABLE gbtx_{0} (id INTEGER PRIMARY KEY)", name);

@@ -88,6 +88,27 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void ATableRefusedOutsideATransactionIsCreatedInTheNextOne()
+		{
+			var file = TempFile();
+			try
+			{
+				using (var repo = new TransactionalRepository(file, true, FileAccess.ReadWrite))
+				{
+					Assert.Throws<OperationOutsideTransactionException>(() => repo.CreateTable("depots"));
+					repo.BeginTransaction();
+					repo.CreateTable("depots");
+					repo.EndTransaction();
+					Assert.Equal(new[] { "depots" }, repo.Tables.Names);
+				}
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void WritesOutsideATransactionAndValuesOfTheWrongTypeAreRefused()
 		{
 			var file = TempFile();
