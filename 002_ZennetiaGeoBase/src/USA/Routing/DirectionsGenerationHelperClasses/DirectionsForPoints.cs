@@ -568,7 +568,8 @@ namespace Zennetia.GeoBase.USA.Routing.DirectionsGenerationHelperClasses
                     }
                 }
 
-                ptIdx++;
+                if (connectionNo == 1)
+                    ptIdx++;
                 // Consumes recorded points until the next stop location is reached. Cancellation
                 // ends the walk early, but the leg is still closed at the stop below.
                 while (ptIdx < points.Count && points[ptIdx] != stops[connectionNo].theStop.Location &&
@@ -1131,7 +1132,7 @@ namespace Zennetia.GeoBase.USA.Routing.DirectionsGenerationHelperClasses
             {
                 percent = final/initial;
             }
-            if (!double.IsNaN(percent))
+            if (!double.IsNaN(percent) && !double.IsInfinity(percent))
             {
                 foreach (var appearance in route)
                 {
@@ -1143,9 +1144,9 @@ namespace Zennetia.GeoBase.USA.Routing.DirectionsGenerationHelperClasses
             }
             else if (route.Count > 0)
             {
-                route[route.Count - 1]._cost = new LinkCost(Convert.ToUInt32(final),
+                route[route.Count - 1]._cost = new LinkCost(Convert.ToUInt32(final + startingCost.Cost),
                     route[route.Count - 1].Cost.Meters,
-                    Convert.ToUInt32(final));
+                    Convert.ToUInt32(final + startingCost.Time));
             }
             // Violations are looked up after rescaling, so constraint times use the scaled arrival
             // times.
@@ -1179,12 +1180,12 @@ namespace Zennetia.GeoBase.USA.Routing.DirectionsGenerationHelperClasses
                     {
                         apToCheck++;
                         linkToCheck++;
-                        break;
+                        continue;
                     }
                     if (route[apToCheck - 1].RouteTo.LinkId == route[apToCheck].RouteTo.LinkId)
                     {
                         apToCheck++;
-                        break;
+                        continue;
                     }
                     break;
                 }
@@ -1517,6 +1518,8 @@ namespace Zennetia.GeoBase.USA.Routing.DirectionsGenerationHelperClasses
 
                 if (sameStreet)
                 {
+                    if (incomingRouteTo.LinkNo == outgoingRouteTo.LinkNo)
+                        return false;
                     if (incomingRouteTo.LinkNo < outgoingRouteTo.LinkNo)
                         dir = 1;
                     else
