@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Routing;
 
@@ -18,7 +19,7 @@ namespace Zennetia.Routing.GeoBase.Utility
         /// </summary>
         public static bool GetUsePathservice(Route gbRoute)
         {
-            return (bool)typeof(Route).GetProperty("UseContractionHierarchies").GetValue(gbRoute);
+            return (bool)typeof(Route).GetProperty("UseContractionHierarchies", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(gbRoute);
         }
 
         /// <summary>
@@ -26,7 +27,7 @@ namespace Zennetia.Routing.GeoBase.Utility
         /// </summary>
         public static string GetPathserviceServerHostName(Route gbRoute)
         {
-            return (string)typeof(Route).GetProperty("ContractionHierarchyServerHostName").GetValue(gbRoute);
+            return (string)typeof(Route).GetProperty("ContractionHierarchyServerHostName", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(gbRoute);
         }
 
         /// <summary>
