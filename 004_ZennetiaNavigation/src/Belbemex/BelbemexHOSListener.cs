@@ -79,6 +79,11 @@ namespace Zennetia.Navigation.Belbemex
                 _timer.Elapsed += (s, e) => { RefreshHOS(); };
                 _timer.Enabled = true;
             }
+            else if (_hosService != null)
+            {
+                RefreshHOS();
+                _timer.Start();
+            }
         }
 
         public void OnServiceDisconnected(ComponentName name)
