@@ -368,7 +368,7 @@ namespace Zennetia.Navigation.Data
                     return;
                 }
                 
-                if (HasError())
+                if (HasError() || AreAllDownloadsInFinalState())
 	            {
                     Status = DataDownloadStatus.DownloadFailed;
                     FireDownloadCompletedEvent();
