@@ -43,7 +43,7 @@ namespace Zennetia.Navigation.Helpers
 				{
 					if (!currentImageFileName.EndsWith(suffix_night, StringComparison.OrdinalIgnoreCase))
 					{
-						currentImageFileName = currentImageFileName.Replace(suffix_day, suffix_night);
+						currentImageFileName = currentImageFileName.Substring(0, currentImageFileName.Length - suffix_day.Length) + suffix_night;
 					}
 				}
 			}
