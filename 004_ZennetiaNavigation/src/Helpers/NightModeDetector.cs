@@ -73,6 +73,10 @@ namespace Zennetia.Navigation.Helpers
                 }
                 UpdateMode(newMode);
             }
+            else
+            {
+                StopAutoDetector();
+            }
         }
 
         void UpdateMode(NightMode mode)
