@@ -107,7 +107,7 @@ namespace Zennetia.Navigation.Mapping
                         else if (newState == EnumTouchState.Pinch)
                         {
                             _isPinchStarted = true;
-                            OnPinchMoved();
+                            OnPinchStarted();
                         }
 
                         TouchState = newState;
