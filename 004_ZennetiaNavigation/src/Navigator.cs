@@ -1309,7 +1309,7 @@ namespace Zennetia.Navigation {
             if (position.speed > 0)
             {
                 double distanceToPoint = position.location.DistanceTo(_points[pointIndex], DistanceUnit.METERS);
-                double arrivalToPoint = distanceToPoint / MathUtil.ConvertUnits(position.speed, position.units, SpeedUnit.MilesPerHour);
+                double arrivalToPoint = distanceToPoint / MathUtil.ConvertUnits(position.speed, position.units, SpeedUnit.MetersPerSecond);
                 if (arrivalToPoint < arrivalSeconds)
                 {
                     return arrivalToPoint;
