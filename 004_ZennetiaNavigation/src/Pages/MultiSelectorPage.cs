@@ -102,7 +102,7 @@ namespace Zennetia.Navigation.Pages
 
             foreach (var selectable in _options)
             {
-                selectable.Selected = _selectedValues.Contains(selectable.Value);
+                selectable.Selected = _selectedValues?.Contains(selectable.Value) ?? selectable.Selected;
             }
         }
 
