@@ -79,7 +79,10 @@ namespace Zennetia.Navigation.PoiSearch
 
         public void StartSearch()
         {
-            Process(_poiSearchRequest);
+            lock (_lockRequests)
+            {
+                Process(_poiSearchRequest);
+            }
         }
 
         /// <summary>
@@ -146,6 +149,8 @@ namespace Zennetia.Navigation.PoiSearch
         public void WhenSearchCompleted(SubSearchComplete subSearchComplete)
         {
             SearchRequest request;
+            PoiSearchRequest completedRequest = null;
+            PoiSearchResponse completedResponse = null;
             lock (_lockRequests)
             {
                 if (!_isRunning)
@@ -197,14 +202,17 @@ namespace Zennetia.Navigation.PoiSearch
                             // The response holds an immutable snapshot, so clearing the list here
                             // does not change it.
                             _searchResults.Clear();
-                            // Raised while holding _lockRequests. The manager's handler calls
-                            // Dispose on this searcher, which re-enters the same lock on the same
-                            // thread.
-                            OnPoiSearchCompleted(true, _poiSearchRequest, poiSearchResponse);
+                            // Raised after _lockRequests is released. The manager's handler calls
+                            // Dispose on this searcher, which takes the same lock again.
+                            completedRequest = _poiSearchRequest;
+                            completedResponse = poiSearchResponse;
                         }
                     }
                 }
             }
+
+            if (completedResponse != null)
+                OnPoiSearchCompleted(true, completedRequest, completedResponse);
         }
 
         internal class SearchRequest
