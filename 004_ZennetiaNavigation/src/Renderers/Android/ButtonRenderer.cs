@@ -39,6 +39,7 @@ namespace Zennetia.Navigation.Renderers.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Button> e)
         {
             base.OnElementChanged(e);
+            if (e.NewElement == null) return;
 
             if (Element.FontFamily != null)
             {
@@ -83,12 +84,11 @@ namespace Zennetia.Navigation.Renderers.Android
             if (width > 0) _button.SetWidth(width);
             if (height > 0) _button.SetHeight(height);
 
-            // Executes the bound Command directly on click, passing CommandParameter; with no
-            // Command set, a click does nothing.
+            // Raises the Forms click on tap, which runs the bound Command with CommandParameter
+            // and fires any Clicked handlers.
             _button.Click += (s, args) =>
             {
-                if (Element.Command != null)
-                    Element.Command.Execute(Element.CommandParameter);
+                ((IButtonController) Element).SendClicked();
             };
 
             SetNativeControl(_button);
