@@ -93,7 +93,7 @@ namespace Zennetia.Navigation.ScaleableVectorGraphics
                 ParseNodeName(linkValue, out filename, out nodeName);
                 // parentSVGs holds only the links on the current nesting chain, so a cycle is cut
                 // while the same link in a sibling branch is still inlined.
-                bool alreadyIncluded = parentSVGs.Contains(linkValue) || filename == Path.GetFileName(_fileName);
+                bool alreadyIncluded = parentSVGs.Contains(linkValue) || filename.Length == 0 || filename == Path.GetFileName(_fileName);
                 //Don't include links to ourselves, it'll cause some infinite (out of memory) trouble.
                 if (!alreadyIncluded)
                 {
@@ -102,6 +102,8 @@ namespace Zennetia.Navigation.ScaleableVectorGraphics
                     if (!_loadedNodes.ContainsKey(linkValue))
                     {
                         var node = GetXMLFromSVG(filename, nodeName);
+                        if (node == null)
+                            continue;
                         var newParentSVGs = new List<string>(parentSVGs);
                         newParentSVGs.Add(linkValue);
                         CombineSVGFiles(node, new List<string>(newParentSVGs));
@@ -258,8 +260,8 @@ namespace Zennetia.Navigation.ScaleableVectorGraphics
 
         public void SetOpacity(IEnumerable<string> ids, double opacity)
         {
-            // One attribute serves every match; once it has a parent, later Adds attach copies. A
-            // matched group that already has an opacity attribute makes Add throw.
+            // One attribute value serves every match. A matched group that already has an opacity
+            // attribute gets it overwritten.
             var opacityAttribute = new XAttribute("opacity", opacity);
             if (ids != null)
             {
@@ -268,7 +270,7 @@ namespace Zennetia.Navigation.ScaleableVectorGraphics
                     XElement match;
                     if (TryFindGraphicById(id, out match))
                     {
-                        match.Add(opacityAttribute);
+                        match.SetAttributeValue(opacityAttribute.Name, opacityAttribute.Value);
                     }
                 }
             }
