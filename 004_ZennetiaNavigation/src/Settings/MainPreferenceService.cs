@@ -280,13 +280,13 @@ namespace Zennetia.Navigation.Settings
         }
 
         /// <summary>
-        /// Reads and writes the "WasVehicleSettingsModified" key, the same key as
-        /// WasVehicleSettingsModified, so setting either property changes both.
+        /// Reads and writes its own "WasRoutingSettingsModified" key, kept apart from
+        /// WasVehicleSettingsModified.
         /// </summary>
         public bool WasRoutingSettingsModified
         {
-            get { return Preferences.Get<bool>("com.zennetia.navglobal.WasVehicleSettingsModified"); }
-            set { Preferences.Set("com.zennetia.navglobal.WasVehicleSettingsModified", value); }
+            get { return Preferences.Get<bool>("com.zennetia.navglobal.WasRoutingSettingsModified"); }
+            set { Preferences.Set("com.zennetia.navglobal.WasRoutingSettingsModified", value); }
         }
 
         public bool AllowDriverChangeRoutingSettings
@@ -638,12 +638,12 @@ namespace Zennetia.Navigation.Settings
         }
 
         /// <summary>
-        /// The getter reads an int, while the setter stores the value through Set&lt;double&gt;.
+        /// The getter reads an int, and the setter stores the value as an int.
         /// </summary>
         public int LocationPersistenceThresholdKM
         {
             get { return Preferences.Get<int>("com.zennetia.navglobal.settings.locationPersistenceThresholdKM"); }
-            set { Preferences.Set<double>("com.zennetia.navglobal.settings.locationPersistenceThresholdKM", value); }
+            set { Preferences.Set("com.zennetia.navglobal.settings.locationPersistenceThresholdKM", value); }
         }
 
         public string LastStoredLocation
