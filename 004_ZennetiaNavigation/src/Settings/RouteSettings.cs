@@ -228,13 +228,17 @@ namespace Zennetia.Navigation.Settings
                 // Cleared first so a duplicate reply or a later timeout for the same request is
                 // not handled again.
                 _requestSyncRouteSetting = None;
-                // On error nothing is updated and the button stays disabled, since only UpdateUI
-                // and the timeout handler turn it back on.
+                // On error the UI shows the current preferences, as on timeout, and UpdateUI
+                // turns the button back on.
                 if (reply.Error == null)
                 {
                     UpdateUI(_preferenceService);
                     _oldRouteSettingsData = RouteSettingsData.From(_preferenceService);
                     _preferenceService.WasRoutingSettingsModified = false;
+                }
+                else
+                {
+                    UpdateUI(_preferenceService);
                 }
             }));
         }
