@@ -143,7 +143,7 @@ namespace Zennetia.Navigation.TDE
 			set { _tags = DriverTags.ToTagString(value); }
 		}
 
-		private int _id;
+		private Option<int> _id;
 		[JsonProperty("id", DefaultValueHandling = DefaultValueHandling.Ignore)]
 		public int Id
 		{
@@ -159,8 +159,8 @@ namespace Zennetia.Navigation.TDE
 			set { _emailAddress = value; }
 		}
 
-		[JsonProperty("navLanguage", DefaultValueHandling = DefaultValueHandling.Ignore)]
 		private Option<LocaleType> _localeType;
+		[JsonProperty("navLanguage", DefaultValueHandling = DefaultValueHandling.Ignore)]
 		[JsonConverter(typeof(LocaleConverter))]
 		public LocaleType LocaleType
 		{

@@ -158,6 +158,16 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
+        public void N10_TheDriversLanguageIsReadFromTheReply_AndAReplyWithoutAnIdKeepsTheStoredId()
+        {
+            Directory.CreateDirectory(_storage);
+            Zennetia.Navigation.Preferences.Initialize(_storage);
+            var preferences = new MainPreferenceService { DriverId = 1001 };
+            var settings = new Zennetia.Navigation.TDE.DriversSettings("{\"firstname\":\"Ann\",\"navLanguage\":\"de_DE\"}", preferences);
+            Assert.Equal((Zennetia.Navigation.Locale.LocaleType.de_DE, 1001), (settings.LocaleType, settings.Id));
+        }
+
+        [Fact]
         public void N12_FeedbackIsSent_AndKeptWhileTheServerIsDown_ThenSentAfterwards()
         {
             var host = SignedIn();
