@@ -19,8 +19,8 @@ namespace Zennetia.Navigation.Util
                 if (i > 0)
                 {
                     i = fn.IndexOf('_', i + 1);
-                    // With only one underscore IndexOf returns -1 here and Substring throws.
-                    return fn.Substring(0, i);
+                    // With only one underscore IndexOf returns -1 here and the whole name is the pkgid.
+                    return i > 0 ? fn.Substring(0, i) : fn;
                 }
                 if (IsRoadEditsFile(filename))
                 {
