@@ -178,9 +178,9 @@ namespace Zennetia.Navigation.Util
                         firstIteration = false;
                         UpdateSelfAndPrevious(ref previous, xltX, xltY);
 
-                        // ToString uses the current culture, so a comma decimal separator would
+                        // ToString uses the invariant culture, so no comma decimal separator can
                         // clash with the "," and ";" separators.
-                        XletedPtsC.Add($"{locTrace.Lat.ToString(df)},{locTrace.Lon.ToString(df)}");
+                        XletedPtsC.Add($"{locTrace.Lat.ToString(df, System.Globalization.CultureInfo.InvariantCulture)},{locTrace.Lon.ToString(df, System.Globalization.CultureInfo.InvariantCulture)}");
                     }
                     else
                     {

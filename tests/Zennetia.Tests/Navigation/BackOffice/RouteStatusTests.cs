@@ -87,5 +87,22 @@ namespace Zennetia.Tests.Navigation.BackOffice
             Assert.Null(_server.LastEta("JOB-8"));
             Assert.Empty(_server.Positions("JOB-8"));
         }
+
+        [Fact]
+        public void N14_EncodedPositionsKeepTheirDecimalPointsUnderACommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var encoded = new RoutePositionEncoder().EncodePoints(new[] { new LatLon(-43.531, 172.636), new LatLon(-43.532, 172.637) });
+                using var gzip = new System.IO.Compression.GZipStream(new System.IO.MemoryStream(Convert.FromBase64String(encoded)), System.IO.Compression.CompressionMode.Decompress);
+                Assert.StartsWith("-43.531000,172.636000;", new System.IO.StreamReader(gzip).ReadToEnd());
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }
