@@ -65,7 +65,7 @@ namespace Zennetia.Navigation.Util
 
             // FileMode.Open throws if the file does not exist, so a missing file never yields an
             // empty hash.
-            using (var s = new FileStream(filename, FileMode.Open))
+            using (var s = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 hash = ComputeHash(s);
             }
