@@ -40,7 +40,7 @@ namespace Zennetia.Navigation
 			{
 				double projection = 0;
 				double quickDist = MathUtil.QuickDistanceFromPointToLine(position.Position.location, _directionsPoints[routeIndex - 1], _directionsPoints[routeIndex], DistanceUnit.METERS, out projection);
-				double quickHeadingDist = Math.Abs(position.Position.heading - MathUtil.GetHeading(_directionsPoints[routeIndex - 1], _directionsPoints[routeIndex])) / 10.0;
+				double quickHeadingDist = Math.Abs(MathUtil.HeadingDiff(MathUtil.GetHeading(_directionsPoints[routeIndex - 1], _directionsPoints[routeIndex]), position.Position.heading)) / 10.0;
 
 				// This is not an actual distance -- we will use this temporarily to determine the nearest route point.
 				// This will be replaced with an actual distance in the next phase.
@@ -64,12 +64,12 @@ namespace Zennetia.Navigation
 		/// <summary>
 		/// Builds a candidate on the two-point segment that starts at pointIndex. It replaces
 		/// bestCandidate only when none exists or the new one costs less. Returns early without
-		/// change when pointIndex is the last point or beyond.
+		/// change when pointIndex is negative, the last point or beyond.
 		/// </summary>
 		private bool TryLocalizeToSegment(VehiclePosition vehiclePosition, VehicleRoutePointConfiguration config, int pointIndex, ref VehicleRoutePoint bestCandidate)
 		{
 			bool localizedToSegment = false;
-			if (pointIndex >= _directionsPoints.Length - 1) { return localizedToSegment; }
+			if (pointIndex < 0 || pointIndex >= _directionsPoints.Length - 1) { return localizedToSegment; }
 
 			LatLon[] nearbyRoute = new LatLon[] { _directionsPoints[pointIndex], _directionsPoints[pointIndex + 1] };
 
