@@ -178,7 +178,10 @@ namespace Zennetia.Navigation.ViewModels.Feedback
                 Logger.Log("It is 'sendfeedback' message");
                 // Going through the command keeps the WasSent guard in effect for
                 // message-triggered sends.
-                _invoker.Run(() => SendFeedbackCommand.Execute(null),Logging.LogSeverity.Warning);
+                if (_invoker != null)
+                    _invoker.Run(() => SendFeedbackCommand.Execute(null),Logging.LogSeverity.Warning);
+                else
+                    SendFeedbackCommand.Execute(null);
             }
             else
             {
