@@ -52,6 +52,7 @@ namespace Zennetia.Navigation.ViewModels.Feedback
 
         private Option<LatLon> _nextLocation;
         private bool _isProcessingPan = false;
+        private bool _replayingPan = false;
 
         private object _locationLock = new object();
 
@@ -78,7 +79,7 @@ namespace Zennetia.Navigation.ViewModels.Feedback
         {
             // This is an exact double comparison, so only pans to an identical location are
             // dropped.
-            if (Feedback.MarkedLocation.Lat == location.Lat && Feedback.MarkedLocation.Lon == location.Lon)
+            if (!_replayingPan && Feedback.MarkedLocation.Lat == location.Lat && Feedback.MarkedLocation.Lon == location.Lon)
             {
                 // Panning by one pixel and releasing can cause two "pan to" actions with marginally different
                 // locations, so filter out any that are already the case.
@@ -87,7 +88,10 @@ namespace Zennetia.Navigation.ViewModels.Feedback
             }
 
             // (1) Generate the raw coordinates
-            AdjustFeedbackMarkedLocation(location, Feedback);
+            lock (_locationLock)
+            {
+                AdjustFeedbackMarkedLocation(location, Feedback);
+            }
             // The display is refreshed with the new location right away, before its address is
             // known.
             HandleFeedbackChanged(Feedback);
@@ -134,7 +138,15 @@ namespace Zennetia.Navigation.ViewModels.Feedback
                                 _nextLocation.IfSome((loc) =>
                                 {
                                     _nextLocation = Option<LatLon>.None;
-                                    OnPanToLocation(loc);
+                                    _replayingPan = true;
+                                    try
+                                    {
+                                        OnPanToLocation(loc);
+                                    }
+                                    finally
+                                    {
+                                        _replayingPan = false;
+                                    }
                                 });
                             }
                         }
@@ -247,6 +259,10 @@ namespace Zennetia.Navigation.ViewModels.Feedback
             if (!WasSent)
             {
                 WasSent = true;
+                lock (_mapDelegate.Lock)
+                {
+                    _mapDelegate.OnPanToLocation -= OnPanToLocation;
+                }
 
                 // Save failures are logged and swallowed, so the result is still reported and the
                 // page popped even when saving fails.
@@ -271,6 +287,10 @@ namespace Zennetia.Navigation.ViewModels.Feedback
         {
             // The feedback is saved here as well. Acting on the "delete" result is left to the
             // page that reads EditResult.
+            lock (_mapDelegate.Lock)
+            {
+                _mapDelegate.OnPanToLocation -= OnPanToLocation;
+            }
             SaveFeedback();
             EditResult.EditedFeedback = Feedback;
             EditResult.Result = "delete";
@@ -305,8 +325,12 @@ namespace Zennetia.Navigation.ViewModels.Feedback
             {
                 _mapDelegate.OnPanToLocation -= OnPanToLocation;
             }
-            Feedback.MarkedLocation = _originalMarkedLocation;
-            Feedback.GeocodedLocation = _originalGeocodedLocation;
+            lock (_locationLock)
+            {
+                _nextLocation = Option<LatLon>.None;
+                Feedback.MarkedLocation = _originalMarkedLocation;
+                Feedback.GeocodedLocation = _originalGeocodedLocation;
+            }
            
             App.PopPage();
         }
@@ -400,10 +424,13 @@ namespace Zennetia.Navigation.ViewModels.Feedback
             var geocodedLocationResult = _geoCoder.ReverseGeocode(location);
             // When the geocoder returns null, the address stays as the empty string set when the
             // pin moved.
-            if (geocodedLocationResult != null)
+            lock (_locationLock)
             {
-                // The address is stored as JSON, which FormatAddress parses back for display.
-                feedback.GeocodedLocation = JSONFormatter.Serialize(geocodedLocationResult.FoundAddress);
+                if (geocodedLocationResult != null && feedback.MarkedLocation.Lat == location.Lat && feedback.MarkedLocation.Lon == location.Lon)
+                {
+                    // The address is stored as JSON, which FormatAddress parses back for display.
+                    feedback.GeocodedLocation = JSONFormatter.Serialize(geocodedLocationResult.FoundAddress);
+                }
             }
         }
     }
