@@ -156,11 +156,15 @@ namespace Zennetia.Navigation.ViewModels.LocalDataDownload
             Logger.Log("Set local download task");
 
             // The copy starts about one second later on the invoker, after the constructor and any
-            // object initializer have run.
+            // object initializer have run, unless the page was built already stopped.
             Task.Delay(1000).ContinueWith((t) =>
             {
                 _invoker.Run(() =>
                 {
+                    if (!IsDownloadInProgress)
+                    {
+                        return;
+                    }
                     Logger.Log("1s delay has passed, starting download!");
                     _dataManager.StartSDCardDownload();
 
@@ -177,6 +181,7 @@ namespace Zennetia.Navigation.ViewModels.LocalDataDownload
             var model = new LocalDataDownloadPageViewModel(() => { }, threadInvoker, dataManager)
             {
                 IsDownloadInProgress = false,
+                HadErrors = true,
                 Message = "Navigation is unable to install its data files. Please contact support."
             };
 
