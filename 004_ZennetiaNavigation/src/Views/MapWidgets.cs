@@ -579,7 +579,8 @@ namespace Zennetia.Navigation.Views
                 UIHelper.LayoutToAbsoluteLocation(MapOverlay, frame);
 
             var status = _mapControlStatusFactory();
-            if (_mapControlBox is null)
+            var isNewBox = _mapControlBox is null;
+            if (isNewBox)
             {
                 _mapControlBox = new MapControlBoxView(_translator, status);
             }
@@ -589,31 +590,34 @@ namespace Zennetia.Navigation.Views
             }
             //To prevent MapControlBox being override by zoom buttons
             _mapControlBox.Margin = (Thickness)0;
-            // These handlers are added each time the box opens and never removed, so after several
-            // openings one click raises the forwarded event once per opening.
-            _mapControlBox.SwitchToDefaultMapType += () => SwitchToDefaultMapType();
-            _mapControlBox.SwitchToSatelliteMapType += () => SwitchToSatelliteMapType();
-            _mapControlBox.SearchPOIs += () => SearchPOIs();
-            _mapControlBox.RemovePOIs += () => RemovePOIs();
-            _mapControlBox.SearchCustomMarkers += () => SearchCustomMarkers();
-            _mapControlBox.RemoveCustomMarkers += () => RemoveCustomMarkers();
-            _mapControlBox.OnClose += () => DismissMapControlBox();
-            // The traffic choice goes on the event bus for route calculation. Handle below
-            // receives the same event and mirrors the state back into the box.
-            _mapControlBox.SetTrafficStatus += (isTrafficEnabled) =>
+            // These handlers are added once, when the box is first created, and stay with the
+            // cached instance.
+            if (isNewBox)
             {
-                //Post Traffic switch status event for traffic taken into consideration as part of route calc
-                _eventBus.Post(new EvtSetTrafficSupplementStatus(isTrafficEnabled));
+                _mapControlBox.SwitchToDefaultMapType += () => SwitchToDefaultMapType();
+                _mapControlBox.SwitchToSatelliteMapType += () => SwitchToSatelliteMapType();
+                _mapControlBox.SearchPOIs += () => SearchPOIs();
+                _mapControlBox.RemovePOIs += () => RemovePOIs();
+                _mapControlBox.SearchCustomMarkers += () => SearchCustomMarkers();
+                _mapControlBox.RemoveCustomMarkers += () => RemoveCustomMarkers();
+                _mapControlBox.OnClose += () => DismissMapControlBox();
+                // The traffic choice goes on the event bus for route calculation. Handle below
+                // receives the same event and mirrors the state back into the box.
+                _mapControlBox.SetTrafficStatus += (isTrafficEnabled) =>
+                {
+                    //Post Traffic switch status event for traffic taken into consideration as part of route calc
+                    _eventBus.Post(new EvtSetTrafficSupplementStatus(isTrafficEnabled));
 
-                if (isTrafficEnabled)
-                {
-                    _mapDelegate.TrafficManager?.OnUserTurnOnTraffic();
-                }
-                else
-                {
-                    _mapDelegate.TrafficManager?.OnUserTurnOffTraffic();
-                }
-            };
+                    if (isTrafficEnabled)
+                    {
+                        _mapDelegate.TrafficManager?.OnUserTurnOnTraffic();
+                    }
+                    else
+                    {
+                        _mapDelegate.TrafficManager?.OnUserTurnOffTraffic();
+                    }
+                };
+            }
             OnMapControlBoxStatusChanged(true);
         }
 
