@@ -691,9 +691,15 @@ namespace Zennetia.Navigation.Views
                 if (_isRendering)
                 {
                     _isBusy = true;
-                    PerformUpdate(_mapDelegate);
-                    ManageTraffic();
-                    _isBusy = false;
+                    try
+                    {
+                        PerformUpdate(_mapDelegate);
+                        ManageTraffic();
+                    }
+                    finally
+                    {
+                        _isBusy = false;
+                    }
                 }
             });
         }
