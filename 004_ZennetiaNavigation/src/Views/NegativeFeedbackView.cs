@@ -30,7 +30,7 @@ namespace Zennetia.Navigation.Views
 		{
 #pragma warning disable 0618
 			// Twice the small-button font size, e.g. font 14 gives a 28-unit row. This height is
-			// shared by the last declared row and the button row.
+			// used by the button row.
 			var height = (UISizeManager.GetFontSize(UISizeManager.FontSizeIds.SmallButton, false) * 2.0);
 
 			// The question and the reasons take their natural height, and the message area takes
@@ -40,6 +40,7 @@ namespace Zennetia.Navigation.Views
 				new RowDefinition {Height = new GridLength(1, GridUnitType.Auto)},
 				new RowDefinition {Height = new GridLength(1, GridUnitType.Auto)},
 				new RowDefinition {Height = new GridLength(1, GridUnitType.Star)},
+				new RowDefinition {Height = new GridLength(1, GridUnitType.Auto)},
 				new RowDefinition {Height = new GridLength(height)},
 			};
 
