@@ -10,6 +10,13 @@ namespace Zennetia.Sites.Core.Models
 	public class Attribute : IAttribute
 	{
 		[JsonConstructor]
+		private Attribute(ulong id, string name, AttributeDataType? type)
+		{
+			Id = id;
+			Name = name;
+			DataType = type;
+		}
+
 		public Attribute(ulong id, string name, AttributeDataType dataType)
 		{
 			Id = id;

@@ -130,5 +130,14 @@ namespace Zennetia.Tests.Sites
 			Assert.Single(error.Stop.Departures);
 			Assert.Empty(error.Stop.Approaches);
 		}
+
+		[Fact]
+		public void AttributeWithoutATypeHasNoDataType()
+		{
+			var site = SiteSerializer.SiteFromMobileApiJson(@"{""id"":""43"",""name"":""Yard"",""position"":{""lat"":40.25,""lon"":-75.5},
+				""attributes"":[{""id"":3,""value"":""yes"",""attribute"":{""id"":9,""name"":""Gate code""}}]}");
+
+			Assert.Null(site.AttributeValues[0].Attribute.DataType);
+		}
 	}
 }
