@@ -61,7 +61,7 @@ namespace Zennetia.Sites.Core.Serialization
 				{
 					enumValue = parsedValue;
 				}
-				else if (GetMaxLevenshteinDistance(string.Empty) != LEVENSHTEIN_DISTANCE_NOT_SUPPORTED)
+				else if (enumString != null && GetMaxLevenshteinDistance(string.Empty) != LEVENSHTEIN_DISTANCE_NOT_SUPPORTED)
 				{
 					// OrderBy is stable, so on equal distance the name listed first by GetNames
 					// wins.
