@@ -16,7 +16,8 @@ namespace Zennetia.Sites.Core.Serialization
 
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) 
 		{
-			// The incoming tokens are not consumed here.
+			// The incoming tokens are skipped here.
+			reader.Skip();
 			return new Gate[0];
 		}
 

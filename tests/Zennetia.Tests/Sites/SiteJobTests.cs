@@ -87,6 +87,14 @@ namespace Zennetia.Tests.Sites
 		}
 
 		[Fact]
+		public void MembersAfterTheGatesAreStillRead()
+		{
+			var site = TdeSite("\"gates\":[{\"id\":\"6f9619ff-8b86-d011-b42d-00cf4fc964ff\",\"location\":\"51.5,-0.12\"}], \"radiusMeters\":50");
+
+			Assert.Equal(50, site.RadiusMeters);
+		}
+
+		[Fact]
 		public void S2_SiteBecomesRouteStopWithItsPathsAndTheImpliedDeparture()
 		{
 			var site = TdeSite(@"""radiusMeters"":50, ""hasIntersection"":true, ""intersection"":""51.501,-0.121"",
