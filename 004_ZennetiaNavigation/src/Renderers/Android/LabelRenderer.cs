@@ -33,6 +33,7 @@ namespace Zennetia.Navigation.Renderers.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Label> e)
         {
             base.OnElementChanged(e);
+            if (e.NewElement == null) return;
             UpdateTypeface();
         }
 
