@@ -22,6 +22,7 @@ namespace Zennetia.Navigation.Renderers.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
         {
             base.OnElementChanged(e);
+            if (e.NewElement == null) return;
 
             // Element is always a TextEntry here, because the export attribute registers this
             // renderer only for TextEntry.
