@@ -106,7 +106,7 @@ namespace Zennetia.GeoBase
         {
             get
             {
-                if (Geometries != null)
+                if (Geometries != null && Geometries.Length > 0)
                     return Geometries[0];
                 return null;
             }
