@@ -19,6 +19,7 @@ namespace Zennetia.GeoBase.Routing
 		public TurnMovementEvent(IntersectionDescription intr, Directions directions)
 			: base(intr, directions)
 		{
+			idesc = intr;
 		}
 
 		[Serialize]				  public int NumLefts;
