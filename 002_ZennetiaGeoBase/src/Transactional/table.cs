@@ -207,6 +207,7 @@ namespace Zennetia.GeoBase.Transactional
 		public Index CreateIndex(string idxname, params IndexColumn[] indexColumn)
 		{
 			TransactionalRepository.ValidateName(ref idxname);
+			if (!repos.InTransaction) throw new OperationOutsideTransactionException();
 			var sqlStatement = "";
 			// The first column decides the index kind. GetIndexType has already rejected empty,
 			// unknown or mismatched columns, so the statement is never left empty here.
