@@ -33,7 +33,7 @@ namespace Zennetia.NavigationHost
 
         public void BeginInvokeOnMainThread(Action action) => _mainThread.Invoke(action);
 
-        public Ticker CreateTicker() => new HostTicker();
+        public Ticker CreateTicker() => new HostTicker(_mainThread);
 
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
 
@@ -99,9 +99,16 @@ namespace Zennetia.NavigationHost
 
         class HostTicker : Ticker
         {
+            readonly MainThread _mainThread;
             Timer _timer;
 
-            protected override void EnableTimer() => _timer = new Timer(_ => SendSignals(), null, 16, 16);
+            public HostTicker(MainThread mainThread)
+            {
+                _mainThread = mainThread;
+            }
+
+            // Animations are inserted on the UI thread, so their signals are sent there too.
+            protected override void EnableTimer() => _timer = new Timer(_ => _mainThread.Invoke(() => SendSignals()), null, 16, 16);
 
             protected override void DisableTimer()
             {
