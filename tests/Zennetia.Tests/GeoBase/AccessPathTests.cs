@@ -10,7 +10,7 @@ using Zennetia.GeoBase.Routing;
 namespace Zennetia.Tests.GeoBase
 {
 	/// <summary>
-	/// G15: an access path from a site south of Main St onto the street, over the test streets'
+	/// An access path from a site south of Main St onto the street, over the test streets'
 	/// link ids (101: Main St from node 1 to node 2), and the site route stop that carries it.
 	/// </summary>
 	public class AccessPathTests
@@ -34,7 +34,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G15_ASitePathOntoMainStBecomesTheApproachAndDepartureOfItsRouteStop()
+		public void ASitePathOntoMainStBecomesTheApproachAndDepartureOfItsRouteStop()
 		{
 			var path = new AccessPath(SiteToStreet(MainSt));
 			var stop = new SiteRouteStop(Site, 60);

@@ -15,7 +15,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G12_AnAddressIsFormattedByItsCountrysFormat()
+		public void AnAddressIsFormattedByItsCountrysFormat()
 		{
 			var formatter = AddressFormatter.Default;
 			var address = Address("150", "Main St", new[] { new AddressUnit(UnitType.Apartment, "4") });

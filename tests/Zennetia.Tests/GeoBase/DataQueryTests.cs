@@ -15,7 +15,7 @@ using Zennetia.GeoBase.Transactional;
 namespace Zennetia.Tests.GeoBase
 {
 	/// <summary>
-	/// G10: data queries over the test streets (tests/data/streets). The local queries stop at
+	/// Data queries over the test streets (tests/data/streets). The local queries stop at
 	/// the licence check; the tests call the marshalling work behind it. Speed limits have no
 	/// check and go through DataQuery itself.
 	/// </summary>
@@ -47,7 +47,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G10_StreetsSpeedLimitsAndFeaturesNearAPoint()
+		public void StreetsSpeedLimitsAndFeaturesNearAPoint()
 		{
 			var oakAnd2nd = new LatLon(40.0020, -104.9974);
 			var inThePark = new LatLon(40.0010, -104.9987);

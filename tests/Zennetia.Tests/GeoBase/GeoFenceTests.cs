@@ -10,7 +10,7 @@ using Zennetia.GeoBase.GeoFence;
 namespace Zennetia.Tests.GeoBase
 {
 	/// <summary>
-	/// G19: geofences. Every fence's constructor is the licence check, so the tests take the
+	/// Geofences. Every fence's constructor is the licence check, so the tests take the
 	/// fences as they are after it and set them up through their own members.
 	/// </summary>
 	public class GeoFenceTests
@@ -24,7 +24,7 @@ namespace Zennetia.Tests.GeoBase
 		static readonly LatLon Highway = new LatLon(40.0066, -104.9921);
 
 		[Fact]
-		public void G19_PointsInsideAndOutsideThePolygonCircleAndRectangleFencesAndTheirCollection()
+		public void PointsInsideAndOutsideThePolygonCircleAndRectangleFencesAndTheirCollection()
 		{
 			var yard = BehindTheCheck<PolygonFence>();
 			yard.Points = new[] { new LatLon(40.0005, -104.9996), new LatLon(40.0005, -104.9978), new LatLon(40.0015, -104.9978), new LatLon(40.0015, -104.9996) };
@@ -55,7 +55,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G19_AFenceMovedByNewPointsContainsThePointsInsideItsNewPlace()
+		public void AFenceMovedByNewPointsContainsThePointsInsideItsNewPlace()
 		{
 			var yard = BehindTheCheck<PolygonFence>();
 			yard.Points = new[] { new LatLon(40.0005, -104.9996), new LatLon(40.0005, -104.9978), new LatLon(40.0015, -104.9978), new LatLon(40.0015, -104.9996) };

@@ -116,7 +116,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G17_SettingsAreFetchedFromTheFirstServerThatAnswers()
+		public void SettingsAreFetchedFromTheFirstServerThatAnswers()
 		{
 			var token = Token();
 			Assert.Throws<InvalidLicenseException>(() =>
@@ -143,7 +143,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G17_ARemoteReverseGeocodeIsAnsweredFromTheServersStreets()
+		public void ARemoteReverseGeocodeIsAnsweredFromTheServersStreets()
 		{
 			var servers = Servers(Token(), null, _server.Url);
 			// Half way along Main St's first block, on its north side: the left of 101-199 going east.
@@ -160,7 +160,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G17_ARemoteRoutesTimeAndDistanceAreAnsweredOverTheServersStreets()
+		public void ARemoteRoutesTimeAndDistanceAreAnsweredOverTheServersStreets()
 		{
 			var servers = Servers(Token(), null, _server.Url);
 			// From 1st Ave and Main St to Pine St and 3rd Ave: every way on the grid is 888 m, the
@@ -175,7 +175,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G17_RemoteDataQueriesAreAnsweredFromTheServersStreets()
+		public void RemoteDataQueriesAreAnsweredFromTheServersStreets()
 		{
 			_server.Work = new UncheckedGeoBaseWork();
 			var servers = Servers(Token(), null, _server.Url);
@@ -192,7 +192,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G17_ARemoteForwardGeocodeAndItsSuggestionsComeFromTheServersStreets()
+		public void ARemoteForwardGeocodeAndItsSuggestionsComeFromTheServersStreets()
 		{
 			_server.Work = new UncheckedGeoBaseWork();
 			var servers = Servers(Token(), null, _server.Url);
@@ -208,7 +208,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G17_RemoteDirectionsNameTheStreetsAndTurnsOfTheServersRoute()
+		public void RemoteDirectionsNameTheStreetsAndTurnsOfTheServersRoute()
 		{
 			_server.Work = new UncheckedGeoBaseWork();
 			var servers = Servers(Token(), null, _server.Url);

@@ -81,7 +81,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G2_OneLineAndStructuredAddressesGeocodeToTheirStreetAndPoint()
+		public void OneLineAndStructuredAddressesGeocodeToTheirStreetAndPoint()
 		{
 			var found = GeocodeOneLine("150 Main Street, Testville, CO 80301")[0];
 			Assert.Equal("Main St", found.Street);
@@ -140,7 +140,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G4_TypingPartOfAStreetNameSuggestsIt()
+		public void TypingPartOfAStreetNameSuggestsIt()
 		{
 			var result = Search("Mai");
 			Assert.Equal(SearchResult.SearchCompleted, result.Status);
@@ -179,7 +179,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G4_APointAddressMakesItsNumberAHouseNumberAndItsDataIsWalked()
+		public void APointAddressMakesItsNumberAHouseNumberAndItsDataIsWalked()
 		{
 			// "A250" is no plain house number: Main St's point address makes it one.
 			Assert.Equal("Main St", Assert.Single(Search("A250 Main").Suggestions).StreetName);
@@ -223,7 +223,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G3_APointReverseGeocodesToItsStreetNumberSideAndCity()
+		public void APointReverseGeocodesToItsStreetNumberSideAndCity()
 		{
 			// A quarter of the way along Main St (101-199 left, 100-198 right, eastbound), 5 m south.
 			var found = GBMarshalHelper.ReverseGeoCodeFull(ReverseArgs(39.99995, -104.99935), GBMarshalHelper.ZLevelInfo.NoZLevel);
@@ -241,7 +241,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G3_ABatchOfPointsReverseGeocodesPointByPoint()
+		public void ABatchOfPointsReverseGeocodesPointByPoint()
 		{
 			var points = new[] { new LatLon(39.99995, -104.99935), new LatLon(40.0030, -105.0200), new LatLon(40.0041, -104.9961) };
 			Assert.Throws<InvalidLicenseException>(() => new ReverseGeoCoder().BatchReverseGeocode(points, Country.USA));
@@ -294,7 +294,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G2_DrillDownFromStateToCityToStreetToANumbersPlace()
+		public void DrillDownFromStateToCityToStreetToANumbersPlace()
 		{
 			var ddgc = DrillDown(Country.USA);
 			var state = Assert.Single(ddgc.GetRegions(0).Results);
@@ -313,7 +313,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G2_TheSetStateIsReportedSetAndResettingItClearsTheCity()
+		public void TheSetStateIsReportedSetAndResettingItClearsTheCity()
 		{
 			var ddgc = DrillDown(Country.USA);
 			ddgc.SetRegion(Assert.Single(ddgc.GetRegions(0).Results));

@@ -17,7 +17,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G18_TheWorldRendersAFrameAndItsCameraFollowsTheGestures()
+		public void TheWorldRendersAFrameAndItsCameraFollowsTheGestures()
 		{
 			using (var world = new World("styles/Style.bcm", 400, 300, 1))
 			{
@@ -70,7 +70,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G18_MercatorAndLambertProjectionsRoundTrip()
+		public void MercatorAndLambertProjectionsRoundTrip()
 		{
 			var size = new Size(400, 300);
 			foreach (var perspective in new[] { MapPerspective.TwoD, MapPerspective.TwoPointFiveD })

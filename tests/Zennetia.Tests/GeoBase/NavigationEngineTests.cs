@@ -50,7 +50,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G9_ASimulatedDriveAlongTheRouteRaisesItsMovementsAnnouncementsAndArrival()
+		public void ASimulatedDriveAlongTheRouteRaisesItsMovementsAnnouncementsAndArrival()
 		{
 			using (var repo = new MultiRepository(UncheckedRoute.DataFolder))
 			using (new WithRepository(repo))

@@ -17,7 +17,7 @@ namespace Zennetia.Tests.GeoBase
 	public class NavigoTests
 	{
 		[Fact]
-		public void G5_NavigoDirectionsFollowTheStreetsFromStopToStop()
+		public void NavigoDirectionsFollowTheStreetsFromStopToStop()
 		{
 			var data = new DirectoryInfo(AppContext.BaseDirectory);
 			while (!File.Exists(Path.Combine(data.FullName, "Zennetia.sln"))) data = data.Parent;

@@ -29,7 +29,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G13_TheProfileSubstitutesStreetTypesAffixesAndNames()
+		public void TheProfileSubstitutesStreetTypesAffixesAndNames()
 		{
 			using (var repo = new SimpleRepository(StreetsFolder))
 			{

@@ -35,7 +35,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G1_OpensTheTestStreetsAsDefaultAndThreadRepository()
+		public void OpensTheTestStreetsAsDefaultAndThreadRepository()
 		{
 			using (var all = new MultiRepository(DataFolder))
 			{

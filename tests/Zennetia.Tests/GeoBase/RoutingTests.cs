@@ -74,7 +74,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G5_ARouteOverThreeStopsTakesTheTimeDistanceAndPathOfItsStreets()
+		public void ARouteOverThreeStopsTakesTheTimeDistanceAndPathOfItsStreets()
 		{
 			using (var repo = new MultiRepository(UncheckedRoute.DataFolder))
 			using (new WithRepository(repo))
@@ -123,7 +123,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G5_StrategiesVehicleSpecAndConstraintsChangeTheRoute()
+		public void StrategiesVehicleSpecAndConstraintsChangeTheRoute()
 		{
 			using (var repo = new MultiRepository(UncheckedRoute.DataFolder))
 			using (new WithRepository(repo))
@@ -229,7 +229,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G6_DirectionsNameTheStreetsAndTurnsInTwoLanguages()
+		public void DirectionsNameTheStreetsAndTurnsInTwoLanguages()
 		{
 			using (var repo = new MultiRepository(UncheckedRoute.DataFolder))
 			using (new WithRepository(repo))
@@ -257,7 +257,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G7_AMatrixOfFourPointsMatchesTheSingleRoutesAndRoundTripsThroughAFile()
+		public void AMatrixOfFourPointsMatchesTheSingleRoutesAndRoundTripsThroughAFile()
 		{
 			var points = new[] { OnMainSt, OnPineStWest, OnMainStEast, OnPineStEast };
 			var folder = Path.Combine(Path.GetTempPath(), "zennetia-" + Guid.NewGuid().ToString("N"));
@@ -309,7 +309,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G8_OptimisationReordersTheStopsIntoAShorterTour()
+		public void OptimisationReordersTheStopsIntoAShorterTour()
 		{
 			using (var repo = new MultiRepository(UncheckedRoute.DataFolder))
 			using (new WithRepository(repo))

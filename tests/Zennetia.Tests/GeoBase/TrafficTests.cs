@@ -16,7 +16,7 @@ using TrafficSpeeds = Zennetia.GeoBase.Traffic.Traffic;
 namespace Zennetia.Tests.GeoBase
 {
 	/// <summary>
-	/// G11: a HERE real-time feed fetched from a small server on this machine; its speeds reach
+	/// A HERE real-time feed fetched from a small server on this machine; its speeds reach
 	/// the test streets' links through their TMC codes. Traffic's constructor stops at the licence
 	/// check, so the test builds the native traffic behind it.
 	/// </summary>
@@ -88,7 +88,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G11_AFetchedHereFeedGivesTheLinksOfItsTmcCodesTheirSpeeds()
+		public void AFetchedHereFeedGivesTheLinksOfItsTmcCodesTheirSpeeds()
 		{
 			using (var server = new FeedServer(200, Feed))
 			using (var repo = new SimpleRepository(Streets))

@@ -11,7 +11,7 @@ using Record = Zennetia.GeoBase.Transactional.Record;
 namespace Zennetia.Tests.GeoBase
 {
 	/// <summary>
-	/// G14: user tables in a transactional repository. The public constructors stop at the
+	/// User tables in a transactional repository. The public constructors stop at the
 	/// licence check; the tests open the repository behind it.
 	/// </summary>
 	public class TransactionalTests
@@ -36,7 +36,7 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
-		public void G14_RowsAreReadBackThroughTheRTreeAndARolledBackWriteIsGone()
+		public void RowsAreReadBackThroughTheRTreeAndARolledBackWriteIsGone()
 		{
 			var file = TempFile();
 			var town = new BoundingBox(new LatLon(40.0, -105.0), new LatLon(40.01, -104.99));

@@ -30,7 +30,7 @@ namespace Zennetia.Tests.Navigation
         }
 
         [Fact]
-        public void N1_StartMigratesTheDatabaseAndShowsLogin_OrTheMainPageWhenLoggedIn()
+        public void StartMigratesTheDatabaseAndShowsLogin_OrTheMainPageWhenLoggedIn()
         {
             var storage = NewStorage();
             var host = Host.Start(storage, LatLon.Empty);
@@ -44,7 +44,7 @@ namespace Zennetia.Tests.Navigation
         }
 
         [Fact]
-        public void N3_EachMenuEntryOpensItsPage_BackOrThePagesArrowReturns()
+        public void EachMenuEntryOpensItsPage_BackOrThePagesArrowReturns()
         {
             var host = StartLoggedIn(NewStorage(), LatLon.Empty);
             var withArrow = new[] { "Feedback", "Alerts", "Settings", "Help" };
@@ -61,7 +61,7 @@ namespace Zennetia.Tests.Navigation
         }
 
         [Fact]
-        public void N19_NightModeRuleSwitchesThePaletteAtTheHoursItComputes()
+        public void NightModeRuleSwitchesThePaletteAtTheHoursItComputes()
         {
             // Greenwich at the March equinox: sunrise and sunset near 06:00 and 18:00 UTC.
             var (sunrise, sunset) = DaytimeCalculator.SunriseSunset(51.48, 0, new DateTime(2024, 3, 20));

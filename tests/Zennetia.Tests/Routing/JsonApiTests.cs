@@ -69,7 +69,7 @@ namespace Zennetia.Tests.Routing
 
         [Theory]
         [MemberData(nameof(Versions))]
-        public void R1_RequestAndEveryResponseKindReadBackEqual(APIVersion version)
+        public void RequestAndEveryResponseKindReadBackEqual(APIVersion version)
         {
             var request = new Request(RoutingProcedure.Path, Arguments());
             Assert.Equal(request, RoundTrip(version, request));

@@ -43,7 +43,7 @@ namespace Zennetia.Tests.Routing
         }
 
         [Fact]
-        public void R2_ArgumentsReachTheCallersRouterAndFitter_AndTheVersionStringIsBuilt()
+        public void ArgumentsReachTheCallersRouterAndFitter_AndTheVersionStringIsBuilt()
         {
             var backend = new RecordingBackend();
             var strategy = new RoutingStrategy(allowUTurns: Resolvable.Create(true));

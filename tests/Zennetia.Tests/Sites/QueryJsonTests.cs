@@ -19,7 +19,7 @@ namespace Zennetia.Tests.Sites
 		}
 
 		[Fact]
-		public void S3_RequestsAndResponsesRoundTripWithErrorsAndVersion()
+		public void RequestsAndResponsesRoundTripWithErrorsAndVersion()
 		{
 			var proximity = RoundTrip(new SitesSearchByProximity
 			{

@@ -34,7 +34,7 @@ namespace Zennetia.Tests.Sites
 		}
 
 		[Fact]
-		public void S1_BackOfficeAndMobileSitesAndSubscriptionsRoundTrip()
+		public void BackOfficeAndMobileSitesAndSubscriptionsRoundTrip()
 		{
 			var tde = TdeSite(@"""addresses"":[{""streetnumber"":""10"",""streetname"":""High St"",""city"":""London"",""postalCode"":""EC1A 1AA"",""country"":""GB""}],
 				""phoneNumbers"":[{""type"":""office"",""contact"":""Ann"",""number"":""+44 20 7946 0000""}],
@@ -95,7 +95,7 @@ namespace Zennetia.Tests.Sites
 		}
 
 		[Fact]
-		public void S2_SiteBecomesRouteStopWithItsPathsAndTheImpliedDeparture()
+		public void SiteBecomesRouteStopWithItsPathsAndTheImpliedDeparture()
 		{
 			var site = TdeSite(@"""radiusMeters"":50, ""hasIntersection"":true, ""intersection"":""51.501,-0.121"",
 				""accessPaths"":" + Paths(Point(51.51, -0.12, true) + "," + Point(51.5, -0.12, false)));

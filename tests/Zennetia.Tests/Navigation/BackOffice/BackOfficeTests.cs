@@ -96,7 +96,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N2_WrongAndEmptyPasswordsAreRefusedWithTheirMessages_TheRightOneEnters_LogoutReturns()
+        public void WrongAndEmptyPasswordsAreRefusedWithTheirMessages_TheRightOneEnters_LogoutReturns()
         {
             var host = StartApp();
             Assert.Null(host.Execute("type Username=ann.driver"));
@@ -123,7 +123,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N2_AUserOfSeveralRegionsChoosesOneOnTheRegionPage_N10_HisUnitWithoutAVehicleEndsTheSettingsFetchAtOnce()
+        public void AUserOfSeveralRegionsChoosesOneOnTheRegionPage_N10_HisUnitWithoutAVehicleEndsTheSettingsFetchAtOnce()
         {
             var host = StartApp();
             SignIn(host, "bo.driver", "road456");
@@ -138,7 +138,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N2_AnUnreachableServerIsReported()
+        public void AnUnreachableServerIsReported()
         {
             var host = StartApp();
             _server.Stop();
@@ -147,7 +147,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N10_TheDriversVehicleSettingsComeDownIntoThePreferences()
+        public void TheDriversVehicleSettingsComeDownIntoThePreferences()
         {
             var host = SignedIn();
             var preferences = new MainPreferenceService();
@@ -158,7 +158,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N10_TheDriversLanguageIsReadFromTheReply_AndAReplyWithoutAnIdKeepsTheStoredId()
+        public void TheDriversLanguageIsReadFromTheReply_AndAReplyWithoutAnIdKeepsTheStoredId()
         {
             Directory.CreateDirectory(_storage);
             Zennetia.Navigation.Preferences.Initialize(_storage);
@@ -168,7 +168,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N12_FeedbackIsSent_AndKeptWhileTheServerIsDown_ThenSentAfterwards()
+        public void FeedbackIsSent_AndKeptWhileTheServerIsDown_ThenSentAfterwards()
         {
             var host = SignedIn();
             Open(host, "/pages/feedback/feedback");
@@ -193,7 +193,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N13_FleetAlertsAreShown_AndTheHelpPageOpensItsLocalPage()
+        public void FleetAlertsAreShown_AndTheHelpPageOpensItsLocalPage()
         {
             var host = SignedIn();
             var monitor = TinyIoCContainer.Current.Resolve<AlertMonitor>();

@@ -9,7 +9,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
     public partial class BackOfficeTests
     {
         [Fact]
-        public void N12_AMarkedLocationIsSentFromTheMarkedLocationsPage()
+        public void AMarkedLocationIsSentFromTheMarkedLocationsPage()
         {
             var host = SignedIn();
             // A place the driver marked on the map, kept on the device until it is sent.

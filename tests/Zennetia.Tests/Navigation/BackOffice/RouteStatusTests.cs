@@ -55,7 +55,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N14_EtaAndPositionsReachNavMonDuringARoute()
+        public void EtaAndPositionsReachNavMonDuringARoute()
         {
             var host = SignedIn();
             var preferences = new MainPreferenceService();
@@ -78,7 +78,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N14_NothingIsReportedWhileReportingIsOff()
+        public void NothingIsReportedWhileReportingIsOff()
         {
             var host = SignedIn();
             Assert.False(new MainPreferenceService().EnableRouteStatusReporting);
@@ -89,7 +89,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N14_EncodedPositionsKeepTheirDecimalPointsUnderACommaCulture()
+        public void EncodedPositionsKeepTheirDecimalPointsUnderACommaCulture()
         {
             var culture = System.Globalization.CultureInfo.CurrentCulture;
             System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");

@@ -26,7 +26,7 @@ namespace Zennetia.Tests.Navigation.Data
         }
 
         [Fact]
-        public void N17_MenuOffersTheIntegratedAppTheDeviceHas_AndBringsItUpThroughTheIntent()
+        public void MenuOffersTheIntegratedAppTheDeviceHas_AndBringsItUpThroughTheIntent()
         {
             var host = StartLoggedIn();
             host.StartedBy("WorkPlan:com.example.workplan");
@@ -43,7 +43,7 @@ namespace Zennetia.Tests.Navigation.Data
         }
 
         [Fact]
-        public void N18_DataUsedDuringATripIsCountedAndLogged()
+        public void DataUsedDuringATripIsCountedAndLogged()
         {
             var host = StartLoggedIn();
             var trip = TinyIoCContainer.Current.Resolve<IDataUsageMonitor>("tripDataUsageMonitor");

@@ -16,7 +16,7 @@ namespace Zennetia.Tests.Navigation.Data
         static string[] Shown() => ((StackLayout)((ContentView)App.HosView).Content).Children.OfType<Label>().Select(l => l.Text).ToArray();
 
         [Fact]
-        public void N11_HoursFromTheDevicesHosServiceShowOnTheMapPage()
+        public void HoursFromTheDevicesHosServiceShowOnTheMapPage()
         {
             var storage = Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(storage);

@@ -9,7 +9,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
     public partial class BackOfficeTests
     {
         [Fact]
-        public void N18_TheLogIsWritten_AndItsNewestPartGoesWithTheLogsFeedback()
+        public void TheLogIsWritten_AndItsNewestPartGoesWithTheLogsFeedback()
         {
             var host = SignedIn();
             new MainPreferenceService().SendLogsMaxSizeBytes = 300;

@@ -73,7 +73,7 @@ namespace Zennetia.Tests.Navigation.Data
         }
 
         [Fact]
-        public void N9_MapDataPageListsTheRegions_ARegionIsDownloadedCheckedInstalledSearchedAndRoutedOver_ADamagedFileIsRefused()
+        public void MapDataPageListsTheRegions_ARegionIsDownloadedCheckedInstalledSearchedAndRoutedOver_ADamagedFileIsRefused()
         {
             using var server = new FileServer();
             // The region file the fleet server stand-in holds: Testville (tests/data/streets) as a GBFS.
@@ -127,7 +127,7 @@ namespace Zennetia.Tests.Navigation.Data
         }
     
         [Fact]
-        public void N9_WithNoMapDataInstalled_ThePromptOffersTheMapDataPage()
+        public void WithNoMapDataInstalled_ThePromptOffersTheMapDataPage()
         {
             var storage = Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(storage);

@@ -125,7 +125,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 		}
 
 		[Fact]
-		public void N6_ARouteFromTheTraceGivesDirectionsTheTimeToGoAndTheCurrentRoad_TrafficOnTheRoute_ReroutesOffCourse_AndArrives()
+		public void ARouteFromTheTraceGivesDirectionsTheTimeToGoAndTheCurrentRoad_TrafficOnTheRoute_ReroutesOffCourse_AndArrives()
 		{
 			BehindTheRoutingCheck(() =>
 			{
@@ -157,7 +157,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 		}
 
 		[Fact]
-		public void N7_StepsAreSpoken_SpeedOverTheLimitAlerts_AndMovingLocksTheSearch()
+		public void StepsAreSpoken_SpeedOverTheLimitAlerts_AndMovingLocksTheSearch()
 		{
 			BehindTheRoutingCheck(() =>
 			{
@@ -180,7 +180,7 @@ namespace Zennetia.Tests.Navigation.Guidance
 		}
 
 		[Fact]
-		public void N6_TheRoutingLicenceIsRefused_AsIsATrucksVehicle_AndTheAppSaysTheRouteFailed()
+		public void TheRoutingLicenceIsRefused_AsIsATrucksVehicle_AndTheAppSaysTheRouteFailed()
 		{
 			var (host, gps) = StartDriving(Trace(MainTo2ndToPine));
 			Drive(host, gps, fixes: 1);

@@ -10,7 +10,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
 	public partial class BackOfficeTests
 	{
 		[Fact]
-		public void N14_PositionsDrivenOnARouteReachNavMonUnderTheFakeJobId_AndTheRoutesFeedbackIsSentOnArrival()
+		public void PositionsDrivenOnARouteReachNavMonUnderTheFakeJobId_AndTheRoutesFeedbackIsSentOnArrival()
 		{
 			GuidanceTests.BehindTheRoutingCheck(() =>
 			{
@@ -29,7 +29,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
 				Assert.Contains(90, headings);
 				Assert.Contains(0, headings);
 
-				// N12: on arrival the driver says the route was bad, and why; it is asked once.
+				// On arrival the driver says the route was bad, and why; it is asked once.
 				Assert.Null(host.Execute("tap Bad route"));
 				Assert.Null(host.Execute("tap The route was poor"));
 				Assert.Null(host.Execute("tap Send"));

@@ -17,13 +17,13 @@ using TrafficSpeeds = Zennetia.GeoBase.Traffic.Traffic;
 
 namespace Zennetia.Tests.Navigation.BackOffice
 {
-    /// <summary>Places (N8), traffic (N15) and the map view (N16), signed in at the fleet server stand-in.</summary>
+    /// <summary>Places, traffic and the map view, signed in at the fleet server stand-in.</summary>
     public partial class BackOfficeTests
     {
         static readonly LatLon Testville = new LatLon(40.0, -105.0);
 
         [Fact]
-        public void N8_ADestinationBecomesARecentPlace_AFavouriteAfterARestart_ThenIsRemoved()
+        public void ADestinationBecomesARecentPlace_AFavouriteAfterARestart_ThenIsRemoved()
         {
             var host = SignedIn();
             host.MainThread.Invoke(() => App.NavigationManager.QueueSetDestination(Some<INavSite>(new NavSite(Testville, "North Depot")), None));
@@ -41,7 +41,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N15_LiveTrafficComesFromTheFeedTheBackOfficeNames_AndTheSmartTrafficManagerShowsItOnTheMap()
+        public void LiveTrafficComesFromTheFeedTheBackOfficeNames_AndTheSmartTrafficManagerShowsItOnTheMap()
         {
             var host = SignedIn();
             var preferences = new MainPreferenceService();
@@ -69,7 +69,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void N16_TheMapFollowsTheVehicle_TakesItsStyleAndTilesFromTheGeoStreamTheBackOfficeNames_IntoItsTileCache_AtNightTheNightStyle()
+        public void TheMapFollowsTheVehicle_TakesItsStyleAndTilesFromTheGeoStreamTheBackOfficeNames_IntoItsTileCache_AtNightTheNightStyle()
         {
             var host = SignedIn();
             var map = ScreenPrinter.Views(host.VisiblePage).OfType<MapboxMap>().Single();

@@ -83,7 +83,7 @@ namespace Zennetia.Tests.Navigation.Search
         }
 
         [Fact]
-        public void N5_AnAddressIsFoundInTheMapData_AndThePickedOneBecomesTheDestination()
+        public void AnAddressIsFoundInTheMapData_AndThePickedOneBecomesTheDestination()
         {
             var screen = Search("Main St");
             Assert.Contains("Main St - 730 ft\nTestville, CO 80301", screen);
@@ -93,7 +93,7 @@ namespace Zennetia.Tests.Navigation.Search
         }
 
         [Fact]
-        public void N5_ThePoisATruckLooksForAreListedNearestFirst()
+        public void ThePoisATruckLooksForAreListedNearestFirst()
         {
             var screen = MapDetail("POIs");
             Assert.Matches(@"Pine Fuel - [^\n]*\n210 Pine St[^\n]*\n(.*\n)*Testville Truck Stop - ", screen);
@@ -102,7 +102,7 @@ namespace Zennetia.Tests.Navigation.Search
         }
 
         [Fact]
-        public void N5_ACustomerLocationIdFindsItsSiteAtTheBackOffice()
+        public void ACustomerLocationIdFindsItsSiteAtTheBackOffice()
         {
             var screen = Search("CL-1001");
             Assert.Contains("Main St Warehouse - 1/4 mi\n240 Main St, Testville, CO 80301", screen);
@@ -110,7 +110,7 @@ namespace Zennetia.Tests.Navigation.Search
         }
 
         [Fact]
-        public void N5_TheFleetsMarkersAreListed()
+        public void TheFleetsMarkersAreListed()
         {
             var screen = MapDetail("Markers");
             Assert.Contains("Fleet Diesel - 1/4 mi\n300 Main St", screen);

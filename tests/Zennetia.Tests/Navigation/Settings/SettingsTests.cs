@@ -43,7 +43,7 @@ namespace Zennetia.Tests.Navigation.Settings
         static string NewStorage() => Path.Combine(Path.GetTempPath(), "nav-test-" + Guid.NewGuid().ToString("N"));
 
         [Fact]
-        public void N4_ASwitchASelectorChoiceAndANumberChangeThePreferences_KeptAfterRestart()
+        public void ASwitchASelectorChoiceAndANumberChangeThePreferences_KeptAfterRestart()
         {
             var storage = NewStorage();
             var host = Start(storage);
@@ -104,7 +104,7 @@ namespace Zennetia.Tests.Navigation.Settings
         }
 
         [Fact]
-        public void N4_TheDeveloperSectionsShowOnlyForADeveloper()
+        public void TheDeveloperSectionsShowOnlyForADeveloper()
         {
             var host = Start(NewStorage());
             Assert.Null(host.Execute("menu"));
