@@ -892,9 +892,9 @@ namespace Zennetia.GeoBase.Geocoding
 				}
 
 				var info = CrossStreetsByPrimaryQueryEndIndex[primaryQueryEndIndexKey];
-				bool impossible;
-				var couldBeNewCandidate = info.RecordStreet2Candidate(candidate, searchNode, out impossible);
-				if (!impossible)
+				bool candidatesPossible;
+				var couldBeNewCandidate = info.RecordStreet2Candidate(candidate, searchNode, out candidatesPossible);
+				if (!candidatesPossible)
 					CandidatesImpossible = true;
 				return couldBeNewCandidate;
 			}
