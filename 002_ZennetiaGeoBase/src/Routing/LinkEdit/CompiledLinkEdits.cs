@@ -31,11 +31,11 @@ namespace Zennetia.GeoBase.Routing.LinkEdit
     /// </summary>
     public bool Lookup(ulong linkid, TrafficDirectionType direction, SpeedUnit units, out double speed)
     {
-      int kmph;
-      bool found = (RoutingInterop.LinkEditLookup(m_native, linkid, direction, out kmph) != 0);
+      int mph;
+      bool found = (RoutingInterop.LinkEditLookup(m_native, linkid, direction, out mph) != 0);
       if (found)
       {
-        speed = MathUtil.ConvertUnits(kmph, SpeedUnit.MilesPerHour, units);
+        speed = MathUtil.ConvertUnits(mph, SpeedUnit.MilesPerHour, units);
       }
       else
       {
