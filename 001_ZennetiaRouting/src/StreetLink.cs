@@ -198,8 +198,7 @@ namespace Zennetia.Routing
             // repeated flags. Null means no flags.
             Flags = flags != null ? flags.ToImmutableSortedSet(new RoadFlagComparer()) : Enumerable.Empty<RoadFlags>();
             AllowedVehicles = vehicles != null
-                                  ? (IEnumerable<VehicleType>)
-                                  vehicles.ToImmutableSortedSet(new VehiTypeComparer())
+                                  ? vehicles.ToImmutableSortedSet(new VehiTypeComparer())
                                   : Enumerable.Empty<VehicleType>();
             OnStreet = onStreet;
             FunctionalClass = funcClass;

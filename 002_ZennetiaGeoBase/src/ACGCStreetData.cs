@@ -847,7 +847,7 @@ namespace Zennetia.GeoBase
                 // The region matches are equal but held in different objects. Their fakezips are
                 // merged into the existing object so only one is kept, and the preferred-region
                 // flag is recomputed.
-                if ((object)existingMatchingRegionMatches.FakezipsMatched != (object)newRegionMatches.FakezipsMatched)
+                if (existingMatchingRegionMatches.FakezipsMatched != newRegionMatches.FakezipsMatched)
 				{
 					if (existingMatchingRegionMatches.FakezipsMatched == null)
 					{

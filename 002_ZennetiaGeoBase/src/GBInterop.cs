@@ -1010,7 +1010,7 @@ namespace Zennetia.GeoBase
             {
                 try
                 {
-                    void* _road = (void*)road;
+                    void* _road = road;
                     GBError _delegateError_;
                     IntPtr _delegateErrorMessage_;
                     _interop_GeoBaseCleanupQueryStreets(_road, out _delegateError_, out _delegateErrorMessage_);
@@ -1042,7 +1042,7 @@ namespace Zennetia.GeoBase
                 try
                 {
                     GBMarshalHelper.gb_street* _retval_ = default(GBMarshalHelper.gb_street*);
-                    void* _road = (void*)road;
+                    void* _road = road;
                     GBError _delegateError_;
                     IntPtr _delegateErrorMessage_;
                     _retval_ = _interop_GeoBaseNextStreet(_road, out _delegateError_, out _delegateErrorMessage_);
@@ -1103,7 +1103,7 @@ namespace Zennetia.GeoBase
             {
                 try
                 {
-                    void* _buffer = (void*)buffer;
+                    void* _buffer = buffer;
                     GBError _delegateError_;
                     IntPtr _delegateErrorMessage_;
                     _interop_GeoBaseQueryLinks(ref rect, _buffer, ref buffersize, cancelHandle, out _delegateError_, out _delegateErrorMessage_);
@@ -3429,7 +3429,7 @@ namespace Zennetia.GeoBase
             {
                 try
                 {
-                    void* _items = (void*)items;
+                    void* _items = items;
                     GBError _delegateError_;
                     IntPtr _delegateErrorMessage_;
                     _interop_BKResultGetResultItems(bktreeiter, _items, out _delegateError_, out _delegateErrorMessage_);

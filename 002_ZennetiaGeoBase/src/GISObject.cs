@@ -307,13 +307,13 @@ namespace Zennetia.GeoBase
 		internal unsafe GISObject(GBMarshalHelper.NativeFeature* feature)
 		{
 			uint file = (*feature).offset.file;
-			byte* columns = (byte*)(*feature).columnData.columns;
+			byte* columns = (*feature).columnData.columns;
 			int numColumns = (*feature).columnData.numColumns;
 
 			m_values = new Hashtable();
 			m_columns = new string[numColumns];
 
-			var basePtr = (byte*)(*feature).columnData.values;
+			var basePtr = (*feature).columnData.values;
 
 			for (int i = 0; i < numColumns; i++)
 			{

@@ -511,8 +511,8 @@ namespace Zennetia.GeoBase
             
             foreach(byte b in hash)
             {
-                sb.Append( (char)((int)'A' + (b & 15)) );
-                sb.Append( (char)((int)'A' + ((b >> 4) & 15)) );
+                sb.Append( (char)('A' + (b & 15)) );
+                sb.Append( (char)('A' + ((b >> 4) & 15)) );
                 
                 if(sb.Length >= maxLength)
                     break;
@@ -911,7 +911,7 @@ namespace Zennetia.GeoBase
                 // Start times are stored in half hours. For example, 4 gives 2:00.
                 return HasDST
                     ? TimeSpan.FromHours(startTime * .5)
-                    : (TimeSpan?)null;
+                    : null;
             }
         }
         
@@ -922,7 +922,7 @@ namespace Zennetia.GeoBase
             {
                 return HasDST
                     ? TimeSpan.FromHours(endTime * .5)
-                    : (TimeSpan?)null;
+                    : null;
             }
         }
         
@@ -954,7 +954,7 @@ namespace Zennetia.GeoBase
             {
                 return HasDST
                     ? startType
-                    : (DayType?)null;
+                    : null;
             }
         }
 
@@ -964,7 +964,7 @@ namespace Zennetia.GeoBase
             {
                 return HasDST
                     ? endType
-                    : (DayType?)null;
+                    : null;
             }
         }
         
@@ -1036,7 +1036,7 @@ namespace Zennetia.GeoBase
                 // Day numbers are 1-based from Sunday, so 1 is Sunday and 7 is Saturday.
                 return HasDST && startType == DayType.DayOfWeek
                     ? (DayOfWeek)((int)DayOfWeek.Sunday + startDay - 1)
-                    : (DayOfWeek?)null;
+                    : null;
             }
         }
         
@@ -1047,7 +1047,7 @@ namespace Zennetia.GeoBase
             {
                 return HasDST && endType == DayType.DayOfWeek
                     ? (DayOfWeek)((int)DayOfWeek.Sunday + endDay - 1)
-                    : (DayOfWeek?)null;
+                    : null;
             }
         }
     }

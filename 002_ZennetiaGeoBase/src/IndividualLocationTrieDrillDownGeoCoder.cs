@@ -111,7 +111,7 @@ namespace Zennetia.GeoBase
 			using (var stream = repo.GetFileStream(filename, LocationTrieBufferSize))
 			{
 				// Set parameters for the search
-				LocationTrieSearchOperation search = new LocationTrieSearchOperation(stream, queryGraph, new LocationTrieSearchOperation.SearchProgress(0), LatLon.Empty, (RequestContext.Token) request,
+				LocationTrieSearchOperation search = new LocationTrieSearchOperation(stream, queryGraph, new LocationTrieSearchOperation.SearchProgress(0), LatLon.Empty, request,
 				                                                                     AddressQueryGraph.SubstituteType.Region, AddressQueryGraph.SubstituteType.Region, new List<string>(), queryGraph.StartIndex, candidateFunc);
 				search.PrimaryQueryPrefixAllowed = LocationTrieSearchOperation.PrefixAllowance.AlwaysAllowed;
 				search.ComponentBoundaries = LocationTrieSearchOperation.AllowedComponentChanges.ExplicitOnly;
@@ -289,7 +289,7 @@ namespace Zennetia.GeoBase
 			using (var stream = repo.GetFileStream(filename, LocationTrieBufferSize))
 			{
 				// Set parameters for the search
-				LocationTrieSearchOperation search = new LocationTrieSearchOperation(stream, queryGraph, new LocationTrieSearchOperation.SearchProgress(0), LatLon.Empty, (RequestContext.Token) request,
+				LocationTrieSearchOperation search = new LocationTrieSearchOperation(stream, queryGraph, new LocationTrieSearchOperation.SearchProgress(0), LatLon.Empty, request,
 				                                                                     AddressQueryGraph.SubstituteType.Street, AddressQueryGraph.SubstituteType.Region, new List<string>(), queryGraph.StartIndex, candidateFunc);
 				search.PrimaryQueryPrefixAllowed = LocationTrieSearchOperation.PrefixAllowance.AlwaysAllowed;
 				search.ComponentBoundaries = LocationTrieSearchOperation.AllowedComponentChanges.ExplicitOnly;

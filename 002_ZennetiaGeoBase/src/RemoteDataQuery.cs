@@ -30,7 +30,7 @@ namespace Zennetia.GeoBase
 			// not change it. For example, a local 14:05:09 at UTC+2 is sent as 12:05:09 with a
 			// trailing Z.
 			var t = time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
-			return (SpeedLimit)(object)GSRepo.Invoke("DataQuery.ashx", "QuerySpeedLimit", location, heading, spec, t);
+			return (SpeedLimit)GSRepo.Invoke("DataQuery.ashx", "QuerySpeedLimit", location, heading, spec, t);
 		}
 
 		public static Street[] QueryStreets(BoundingBox bbox, StreetType type, CancellationToken token)

@@ -4,9 +4,9 @@ namespace Zennetia.GeoBase {
         /// Each mask bit reuses a RenderMode bit, so a mask can be tested directly against a
         /// RenderMode value. Both is 3.
         /// </summary>
-        None = (int) RenderMode.None,
-        Primary = (int) RenderMode.PreMap,
-        Overlay = (int) RenderMode.PreLabelling,
+        None = RenderMode.None,
+        Primary = RenderMode.PreMap,
+        Overlay = RenderMode.PreLabelling,
         Both = Primary | Overlay,
     }
 }

@@ -131,7 +131,7 @@ namespace Zennetia.GeoBase
 			streetName = new StreetAddressMatch();
 			if (mno.prefix.len != 0)
 			{
-				streetName.prefix = normalize(Encoding.UTF8.GetString(nameInBytes.Substring((int)mno.prefix.pos, (int)mno.prefix.len)));
+				streetName.prefix = normalize(Encoding.UTF8.GetString(nameInBytes.Substring(mno.prefix.pos, mno.prefix.len)));
 			}
 			else
 			{
@@ -139,7 +139,7 @@ namespace Zennetia.GeoBase
 			}
 			if (mno.typBef.len != 0)
 			{
-				streetName.bf_type = normalize(Encoding.UTF8.GetString(nameInBytes.Substring((int)mno.typBef.pos, (int)mno.typBef.len)));
+				streetName.bf_type = normalize(Encoding.UTF8.GetString(nameInBytes.Substring(mno.typBef.pos, mno.typBef.len)));
 			}
 			else
 			{
@@ -155,7 +155,7 @@ namespace Zennetia.GeoBase
 			}
 			if (mno.typAft.len != 0)
 			{
-				streetName.af_type = normalize(Encoding.UTF8.GetString(nameInBytes.Substring((int)mno.typAft.pos, (int)mno.typAft.len)));
+				streetName.af_type = normalize(Encoding.UTF8.GetString(nameInBytes.Substring(mno.typAft.pos, mno.typAft.len)));
 			}
 			else
 			{
@@ -163,7 +163,7 @@ namespace Zennetia.GeoBase
 			}
 			if (mno.suffix.len != 0)
 			{
-				streetName.suffix = normalize(Encoding.UTF8.GetString(nameInBytes.Substring((int)mno.suffix.pos, (int)mno.suffix.len)));
+				streetName.suffix = normalize(Encoding.UTF8.GetString(nameInBytes.Substring(mno.suffix.pos, mno.suffix.len)));
 			}
 			else
 			{
@@ -190,10 +190,10 @@ namespace Zennetia.GeoBase
 			// base name is always cut.
 			if (ninfo.hasNameInfo != 0)
 			{
-				prefix = Encoding.UTF8.GetString(nameInBytes.Substring((int)ninfo.mno.prefix.pos, (int)ninfo.mno.prefix.len));
-				typbef = Encoding.UTF8.GetString(nameInBytes.Substring((int)ninfo.mno.typBef.pos, (int)ninfo.mno.typBef.len));
-				typaft = Encoding.UTF8.GetString(nameInBytes.Substring((int)ninfo.mno.typAft.pos, (int)ninfo.mno.typAft.len));
-				suffix = Encoding.UTF8.GetString(nameInBytes.Substring((int)ninfo.mno.suffix.pos, (int)ninfo.mno.suffix.len));
+				prefix = Encoding.UTF8.GetString(nameInBytes.Substring(ninfo.mno.prefix.pos, ninfo.mno.prefix.len));
+				typbef = Encoding.UTF8.GetString(nameInBytes.Substring(ninfo.mno.typBef.pos, ninfo.mno.typBef.len));
+				typaft = Encoding.UTF8.GetString(nameInBytes.Substring(ninfo.mno.typAft.pos, ninfo.mno.typAft.len));
+				suffix = Encoding.UTF8.GetString(nameInBytes.Substring(ninfo.mno.suffix.pos, ninfo.mno.suffix.len));
 			}
 			bn = Encoding.UTF8.GetString(nameInBytes.Substring(ninfo.baseLoc, ninfo.baseLen));
 		}

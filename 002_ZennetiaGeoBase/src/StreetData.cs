@@ -470,7 +470,7 @@ namespace Zennetia.GeoBase
 
         internal StreetData AddOffset(uint offsetToAdd)
         {
-            return AddOffset(offsetToAdd, (OffsetValidator)null);
+            return AddOffset(offsetToAdd, null);
         }
 
         internal virtual StreetData AddOffset(uint offsetToAdd, OffsetValidator regionValidationFunction)

@@ -126,19 +126,19 @@ namespace Zennetia.Routing.GeoBase
 				case ConstraintBlockType.Height_cm:
 					return new HeightCondition(new Distance(Distance.Unit.Centimeters, cb.blockValue));
 				case ConstraintBlockType.NumberOfAxles:
-					return new MaxNumberOfAxlesCondition((int)cb.blockValue);
+					return new MaxNumberOfAxlesCondition(cb.blockValue);
 				case ConstraintBlockType.NumberOfAxlesUpTo:
-					return new MinNumberOfAxlesCondition((int)cb.blockValue);
+					return new MinNumberOfAxlesCondition(cb.blockValue);
 				case ConstraintBlockType.NumberOfAxlesOnTrailersGTE:
-					return new MinNumberOfTrailerAxlesCondition((int)cb.blockValue);
+					return new MinNumberOfTrailerAxlesCondition(cb.blockValue);
 				case ConstraintBlockType.NumberOfAxlesOnTrailers:
-					return new MaxNumberOfTrailerAxlesCondition((int)cb.blockValue);
+					return new MaxNumberOfTrailerAxlesCondition(cb.blockValue);
 				case ConstraintBlockType.NumberOfWheels:
-					return new MaxNumberOfWheelsCondition((int)cb.blockValue);
+					return new MaxNumberOfWheelsCondition(cb.blockValue);
 				case ConstraintBlockType.NumberOfTrailers:
-					return new MaxNumberOfTrailersCondition((int)cb.blockValue);
+					return new MaxNumberOfTrailersCondition(cb.blockValue);
 				case ConstraintBlockType.NumberOfTrailersMax:
-					return new MinNumberOfTrailersCondition((int)cb.blockValue);
+					return new MinNumberOfTrailersCondition(cb.blockValue);
 				case ConstraintBlockType.ATrainConverter:
 				case ConstraintBlockType.BTrainConverter:
 				case ConstraintBlockType.CTrainConverter:

@@ -135,21 +135,19 @@ namespace Zennetia.Routing.Vehicle
 
         public override int GetHashCode()
         {
-            // The object casts select the object overload of HashUtils, so each resolvable is
-            // hashed as one value rather than as a sequence.
             var restHashes = new[]
             {
-                HashUtils.GetHashCode((object) Type),
-                HashUtils.GetHashCode((object) Height),
-                HashUtils.GetHashCode((object) Length),
-                HashUtils.GetHashCode((object) Width),
-                HashUtils.GetHashCode((object) KingpinToLastAxle),
-                HashUtils.GetHashCode((object) NumberOfAxles),
-                HashUtils.GetHashCode((object) NumberOfTrailers),
-                HashUtils.GetHashCode((object) NumberOfWheels),
-                HashUtils.GetHashCode((object) UnladenWeight),
-                HashUtils.GetHashCode((object) GrossWeight),
-                HashUtils.GetHashCode((object) Loads)
+                HashUtils.GetHashCode(Type),
+                HashUtils.GetHashCode(Height),
+                HashUtils.GetHashCode(Length),
+                HashUtils.GetHashCode(Width),
+                HashUtils.GetHashCode(KingpinToLastAxle),
+                HashUtils.GetHashCode(NumberOfAxles),
+                HashUtils.GetHashCode(NumberOfTrailers),
+                HashUtils.GetHashCode(NumberOfWheels),
+                HashUtils.GetHashCode(UnladenWeight),
+                HashUtils.GetHashCode(GrossWeight),
+                HashUtils.GetHashCode(Loads)
             };
             // Order matters here. The combiner rotates before each XOR, so swapping two fields'
             // positions changes the hash.

@@ -56,7 +56,7 @@ namespace Zennetia.GeoBase.Addresses
             // If parameter is null return false.
             var other = obj as SubStreetInfo;
 
-            if ((object)other == null)
+            if (other == null)
             {
                 return false;
             }

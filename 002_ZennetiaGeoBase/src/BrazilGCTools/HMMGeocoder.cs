@@ -1042,8 +1042,8 @@ namespace BrazilGCTools
             {
                 // Each byte becomes two letters from 'A' to 'P', low nibble first. Example: 0x1F
                 // gives "PB".
-                sb.Append((char)('A' + ((int)i & 0x0F)));
-                sb.Append((char)('A' + (((int)i >> 4) & 0x0F)));
+                sb.Append((char)('A' + (i & 0x0F)));
+                sb.Append((char)('A' + ((i >> 4) & 0x0F)));
             }
 
             return sb.ToString();

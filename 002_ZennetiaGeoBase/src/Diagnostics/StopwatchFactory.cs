@@ -6,7 +6,7 @@ namespace Zennetia.GeoBase.Diagnostics
     {
       // The native counter is only usable where kernel32 exists; every other platform uses
       // System.Diagnostics.Stopwatch.
-      return PlatformUtils.OnWindows ? (IStopwatch)new NativeStopwatch() : new SystemStopwatch();
+      return PlatformUtils.OnWindows ? new NativeStopwatch() : new SystemStopwatch();
     }
   }
 }

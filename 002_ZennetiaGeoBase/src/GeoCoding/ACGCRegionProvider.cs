@@ -119,7 +119,7 @@ namespace Zennetia.GeoBase.Geocoding
 				                                                   candidateFunc);
 				// PreferHighest with a maximum of 8 favours regions with larger size numbers.
 				_searchOperation.NumberRangeFilterType = LocationTrieSearchOperation.NumberFilterType.PreferHighest;
-				_searchOperation.MaxNumberRangeValue = (ushort)MaxRegionSizeFlag;
+				_searchOperation.MaxNumberRangeValue = MaxRegionSizeFlag;
 				_searchOperation.DistanceCostMultiplier = RegionDistanceCostMultiplier;
 				// Below High depth, the search may stop at the first good match and caps fuzzy
 				// leaf counts.

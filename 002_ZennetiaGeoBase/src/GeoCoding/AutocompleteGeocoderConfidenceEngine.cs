@@ -816,7 +816,7 @@ namespace Zennetia.GeoBase.Geocoding
             /// </summary>
             private double CalculateSizeScore(AutocompleteGeocoderSuggestion suggestion)
             {
-                return ((double)suggestion.RegionSize + 1) / (double)(MaxRegionSize + 1);
+                return ((double)suggestion.RegionSize + 1) / (MaxRegionSize + 1);
             }
 
             private double CalculateLegacySizeScore(AutocompleteGeocoderSuggestion suggestion)

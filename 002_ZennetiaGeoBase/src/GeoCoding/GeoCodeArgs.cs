@@ -39,7 +39,7 @@ namespace Zennetia.GeoBase.Geocoding {
 		/// </summary>
 		internal GeocodeAddress[] GeoCode()
 		{
-			return GeoCode((RequestContext.Token)null);
+			return GeoCode(null);
 		}
 
 		virtual internal GeocodeAddress[] GeoCode(RequestContext.Token cancelToken)

@@ -103,7 +103,7 @@ namespace Zennetia.GeoBase.Geocoding
             /// <summary>
             /// The top two bits are kept for encoding and must not be reused for flags.
             /// </summary>
-            public const ushort HeaderBits         = (ushort)0xC000;	// 2 upper bits are reserved for encoding
+            public const ushort HeaderBits         = 0xC000;	// 2 upper bits are reserved for encoding
 
             public const ushort HasSizeFlag	 = 0x0080;
             /// <summary>

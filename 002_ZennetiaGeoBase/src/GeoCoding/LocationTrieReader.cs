@@ -293,7 +293,7 @@ namespace Zennetia.GeoBase.Geocoding
             var result = new TrieLeaf();
 
             _stream.Seek(leafOffset, SeekOrigin.Begin);
-            result.SubtrieOffset = (uint) (hasSubtrieOffset ? ReadUInt() : 0);
+            result.SubtrieOffset = hasSubtrieOffset ? ReadUInt() : 0;
             // The location tree starts right after the optional subtrie offset.
             result.LocationTreeOffset = (uint) _stream.Position;
 

@@ -471,7 +471,7 @@ namespace Zennetia.GeoBase.Indexes
 		/// </summary>
 		public Int64 Area
 		{
-			get { return ((Int64)dims[0].h - (Int64)dims[0].l) * ((Int64)dims[1].h - (Int64)dims[1].l); }
+			get { return (dims[0].h - (Int64)dims[0].l) * (dims[1].h - (Int64)dims[1].l); }
 		}
 
 		/// <summary>

@@ -2157,7 +2157,7 @@ namespace Zennetia.GeoBase.Internal
             {
                 return;
             }
-            var oo = t.IsValueType || graph is string ? graph : (object)ctx.GetId(graph);
+            var oo = t.IsValueType || graph is string ? graph : ctx.GetId(graph);
             if (ctx.Objects.ContainsKey(oo))
             {
                 ((FormattedObject)ctx.Objects[oo]).Visit(ref ctx.IDSeq);
@@ -2446,7 +2446,7 @@ namespace Zennetia.GeoBase.Internal
                 w.WriteValue(graph);
                 return;
             }
-            var oo = t.IsValueType || graph is string ? graph : (object)ctx.GetId(graph);
+            var oo = t.IsValueType || graph is string ? graph : ctx.GetId(graph);
             var m = (FormattedObject)ctx.Objects[oo];
             if (option == SerializeOption.SerializeDefault)
             {

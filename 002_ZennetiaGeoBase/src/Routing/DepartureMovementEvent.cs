@@ -86,7 +86,7 @@ namespace Zennetia.GeoBase.Routing
 		public override MovementType GetMovementType()
 		{
 			// Depart is combined with Left or Right from the intersection's turn side.
-			return (MovementType)(MovementType.Depart | ( inter.TurnLeft ? MovementType.Left : MovementType.Right ));
+			return MovementType.Depart | (inter.TurnLeft ? MovementType.Left : MovementType.Right);
 		}
 
 		public override Movement CreateMovement()

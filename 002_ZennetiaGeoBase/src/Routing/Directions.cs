@@ -174,7 +174,7 @@ namespace Zennetia.GeoBase.Routing
 					// from the previous link's end time is spread evenly over this link's points.
 					// Example: previous end 100, link end 160 with 4 points gives 15 per point, so
 					// the points get 115, 130, 145, 160.
-					double time_per_point = (double)(link_total_time - time) / (double)link.Points.Length;
+					double time_per_point = (link_total_time - time) / (double)link.Points.Length;
 					uint pointsAdded = 1;
 					foreach (LatLon pt in link.points)
 					{

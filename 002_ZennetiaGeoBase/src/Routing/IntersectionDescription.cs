@@ -1004,8 +1004,8 @@ namespace Zennetia.GeoBase.Routing
 			var type = Intersection != null
 					   && Intersection.routing != null 
 					   && Intersection.routing.RoutingPtr != System.IntPtr.Zero 
-					? (VehicleType)Intersection.routing.VehicleSpec.VehicleType
-					: VehicleType.Default;
+					? Intersection.routing.VehicleSpec.VehicleType
+                    : VehicleType.Default;
 
 			return LinkCanBeTraversedFromHere(link, type, loc);
 		}

@@ -705,13 +705,13 @@ namespace Zennetia.GeoBase.Routing
         internal void Calculate(CalculateMode mode, RouteTypes routeType, out TimeSpan totaltime, out double totaldist,
             LinkCost maxCost, IAsyncDirectionsHandler handler)
         {
-            Calculate(mode, routeType, out totaltime, out totaldist, maxCost, handler, (MessagesBundle) null, new CancellationToken());
+            Calculate(mode, routeType, out totaltime, out totaldist, maxCost, handler, null, new CancellationToken());
         }
 
         internal void Calculate(CalculateMode mode, RouteTypes routeType, out TimeSpan totaltime, out double totaldist,
             LinkCost maxCost, IAsyncDirectionsHandler handler, CancellationToken cancelToken)
         {
-            Calculate(mode, routeType, out totaltime, out totaldist, maxCost, handler,  (MessagesBundle) null, cancelToken);
+            Calculate(mode, routeType, out totaltime, out totaldist, maxCost, handler, null, cancelToken);
         }
 
         internal void Calculate(CalculateMode mode, RouteTypes routeType, out TimeSpan totaltime, out double totaldist,

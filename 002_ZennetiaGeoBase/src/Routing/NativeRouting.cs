@@ -226,7 +226,7 @@ namespace Zennetia.GeoBase.Routing
 			double percent = ProgressOffset + (complete * SegmentWeight);
 			GBDebug.AssertAndRecover(percent >= 0, delegate { percent = 0; });
 			GBDebug.AssertAndRecover(percent <= RouteWeight, delegate { percent = RouteWeight; });
-			((RouteProgress)progress).Invoke(percent, GBMarshal.PtrToStringAnsi(doing));
+            progress.Invoke(percent, GBMarshal.PtrToStringAnsi(doing));
 		}
 
 		/// <summary>
@@ -896,7 +896,7 @@ namespace Zennetia.GeoBase.Routing
 					
 					var points = 0;
 					// A null point buffer asks only for the address, not for the geometry.
-					RouteMarshalHelper.GeoBaseQueryLinkInfo(link_street, (uint)link_linkNo, ref info, null, ref points);
+					RouteMarshalHelper.GeoBaseQueryLinkInfo(link_street, link_linkNo, ref info, null, ref points);
 					AddressEx addr = GBMarshalHelper.gb_addressToAddressEx(info);
 					dir.AddLink(virtualpts, addr, start_int, next, temp_link);
 				} else {
@@ -957,7 +957,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			addr = new GBMarshalHelper.gb_address();
 			var length = 0;
-			var gotUnderlyingLink = RouteMarshalHelper.GeoBaseQueryLinkInfo(link_street, (uint)link_linkNo, ref addr, points, ref length);
+			var gotUnderlyingLink = RouteMarshalHelper.GeoBaseQueryLinkInfo(link_street, link_linkNo, ref addr, points, ref length);
 
 			p = new LatLon[length];
 			// On failure p is still assigned, with length entries, before returning false.

@@ -336,7 +336,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			// Example: FUNC_CLASS 3 with ROUTE_TYPE '2' gives 32. A blank route type adds 9, so it
 			// ranks after any digit.
-			int roadclass = (int)flags.FUNC_CLASS * 10;
+			int roadclass = flags.FUNC_CLASS * 10;
 			roadclass += flags.ROUTE_TYPE == ' ' ? 9 : flags.ROUTE_TYPE - '0';
 			return roadclass;
 		}

@@ -44,7 +44,7 @@ namespace Zennetia.GeoBase.Routing
                     return 0;
                 }
                 byte[] bytes = Encoding.ASCII.GetBytes(key);
-                return (uint) (((uint) bytes[1] << 8) + bytes[0]);
+                return ((uint)bytes[1] << 8) + bytes[0];
             });
         }
 
@@ -1158,7 +1158,7 @@ namespace Zennetia.GeoBase.Routing
         private double GetVehicleSpeedLimitMph(StreetLink link, bool forwards)
         {
             SpeedLimit speedLimit = GBMarshalHelper.GetSpeedLimit(link.linkid, link.linkno, forwards, this.VehicleSpec, Zennetia.GeoBase.RegionalSpeedLimits.RegionalSpeedLimitProfile.Default, this.CurrentTime);
-            double inputSpeedMph = MathUtil.ConvertUnits((double) speedLimit.Speed.Value, speedLimit.Speed.Units, SpeedUnit.MilesPerHour);
+            double inputSpeedMph = MathUtil.ConvertUnits(speedLimit.Speed.Value, speedLimit.Speed.Units, SpeedUnit.MilesPerHour);
             return this.ReturnNegativeSpeedIfUnset(inputSpeedMph);
         }
 

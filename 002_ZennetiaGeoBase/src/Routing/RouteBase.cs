@@ -133,7 +133,7 @@ namespace Zennetia.GeoBase.Routing
 			get { return ArrayUtils.ToArray<string>(Strategy.CustomRoutingAccessKeys); }
 			set
 			{
-				Strategy.CustomRoutingAccessKeys = new Set<string>((IEnumerable<string>)value);
+				Strategy.CustomRoutingAccessKeys = new Set<string>(value);
 				// Only a change in the key set's hash code forces recalculation. Strategy
 				// assignment also comes through here, so a new strategy with keys of the same hash
 				// does not force recalculation on its own.

@@ -1000,7 +1000,7 @@ namespace Zennetia.GeoBase.Routing
 				try {
 					// The typed pointer is cast to void* only to match the native declaration. The
 					// bytes are not copied.
-					void* _links = (void*)links;
+					void* _links = links;
 					GBError delegateError;
 					IntPtr delegateErrorMessage;
 					_interop_RoutingSetBondedLinks (router, _links, numLinks, out delegateError, out delegateErrorMessage);
@@ -1415,7 +1415,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			if (Settings.LoadError == null) {
 				try {
-					void* _stop = (void*)stop;
+					void* _stop = stop;
 					GBError delegateError;
 					IntPtr delegateErrorMessage;
 					_interop_RoutingAddStopNode (routing, _stop, stopIndex, isWaypoint, cancelHandle, out delegateError, out delegateErrorMessage);
@@ -1438,7 +1438,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			if (Settings.LoadError == null) {
 				try {
-					void* _stops = (void*)stops;
+					void* _stops = stops;
 					GBError delegateError;
 					IntPtr delegateErrorMessage;
 					_interop_RoutingInitNetwork (routing, _stops, numStops, strat, quick, routeType, cancelHandle, out delegateError, out delegateErrorMessage);
@@ -1485,7 +1485,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			if (Settings.LoadError == null) {
 				try {
-					void* _stops = (void*)stops;
+					void* _stops = stops;
 					GBError delegateError;
 					IntPtr delegateErrorMessage;
 					_interop_RoutingAddStreetLinksAroundLocations (routing, routeType, _stops, numStops, quick, cancelHandle, out delegateError, out delegateErrorMessage);
@@ -2300,7 +2300,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			if (Settings.LoadError == null) {
 				try {
-					void* _customRoutingAccessKeys = (void*)customRoutingAccessKeys;
+					void* _customRoutingAccessKeys = customRoutingAccessKeys;
 					GBError delegateError;
 					IntPtr delegateErrorMessage;
 					_interop_RoutingSetCustomRoutingAccessKeys (routing, _customRoutingAccessKeys, out delegateError, out delegateErrorMessage);
@@ -2446,7 +2446,7 @@ namespace Zennetia.GeoBase.Routing
 		{
 			if (Settings.LoadError == null) {
 				try {
-					void* _stops = (void*)stops;
+					void* _stops = stops;
 					GBError delegateError;
 					IntPtr delegateErrorMessage;
 					_interop_RoutingInitNetworkForDirections (routing, _stops, numStops, strat, pointsAsUInt64, length, cancelHandle, out delegateError, out delegateErrorMessage);

@@ -100,22 +100,22 @@ namespace Zennetia.GeoBase.Serialization
 		public void Add(object item)
 		{
 			JSONObject.ValidateType(item);
-            ((ICollection<object>)backing).Add(item);
+            backing.Add(item);
 		}
 
 		public void Clear()
 		{
-            ((ICollection<object>)backing).Clear();
+            backing.Clear();
 		}
 
 		public bool Contains(object item)
 		{
-			return ((ICollection<object>)backing).Contains(item);
+			return backing.Contains(item);
 		}
 
 		public void CopyTo(object[] array, int arrayIndex)
 		{
-            ((ICollection<object>)backing).CopyTo(array, arrayIndex); 
+            backing.CopyTo(array, arrayIndex); 
 		}
 		
 		/// <summary>
@@ -136,7 +136,7 @@ namespace Zennetia.GeoBase.Serialization
 		{
 			get
 			{
-				return ((ICollection<object>)backing).Count;
+				return backing.Count;
 			}
 		}
 		
@@ -150,17 +150,17 @@ namespace Zennetia.GeoBase.Serialization
 		
 		public bool Remove(object item)
 		{
-			return ((ICollection<object>)backing).Remove(item);
+			return backing.Remove(item);
 		}
 
 		public IEnumerator<object> GetEnumerator()
 		{
-			return ((IEnumerable<object>)backing).GetEnumerator();
+			return backing.GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return ((IEnumerable<object>)backing).GetEnumerator();
+			return backing.GetEnumerator();
 		}
 
 		#endregion ICollection<object> & IEnumerable<object>

@@ -194,12 +194,12 @@ namespace Zennetia.GeoBase.Serialization
 		public void Add(KeyValuePair<string, object> item)
 		{
 			ValidateType(item.Value);
-            ((ICollection<KeyValuePair<string, object>>)backing).Add(item);
+            backing.Add(item);
 		}
 
 		public void Clear()
 		{
-            ((ICollection<KeyValuePair<string, object>>)backing).Clear();
+            backing.Clear();
 		}
 
 		public bool Contains(KeyValuePair<string, object> item)
@@ -209,14 +209,14 @@ namespace Zennetia.GeoBase.Serialization
 
 		public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
 		{
-            ((ICollection<KeyValuePair<string, object>>)backing).CopyTo(array, arrayIndex); 
+            backing.CopyTo(array, arrayIndex); 
 		}
 
 		public int Count
 		{
 			get
 			{
-				return ((ICollection<KeyValuePair<string, object>>)backing).Count;
+				return backing.Count;
 			}
 		}
 
@@ -230,17 +230,17 @@ namespace Zennetia.GeoBase.Serialization
 
 		public bool Remove(KeyValuePair<string, object> item)
 		{
-			return ((ICollection<KeyValuePair<string, object>>)backing).Remove(item);
+			return backing.Remove(item);
 		}
 
 		public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
 		{
-			return ((IEnumerable<KeyValuePair<string, object>>)backing).GetEnumerator();
+			return backing.GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return ((IEnumerable<KeyValuePair<string, object>>)backing).GetEnumerator();
+			return backing.GetEnumerator();
 		}
 
 		#endregion ICollection<KeyValuePair<string, object>> & IEnumerable<KeyValuePair<string, object>>

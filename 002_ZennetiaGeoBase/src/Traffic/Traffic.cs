@@ -160,7 +160,7 @@ namespace Zennetia.GeoBase.Traffic
 				return -1.0;
 
 			// Native speeds are always in mph. For example, 30 mph becomes about 48.28 km/h.
-			return MathUtil.ConvertUnits((double)info.trafficSpeedMph, SpeedUnit.MilesPerHour, units);
+			return MathUtil.ConvertUnits(info.trafficSpeedMph, SpeedUnit.MilesPerHour, units);
 		}
 
 		/// <summary>

@@ -105,7 +105,7 @@ namespace Zennetia.GeoBase.Traffic
 					var timeZone = TimeZone.GetTimeZone((int)curLink2.Street.file, curLink2.TimeZone);
 					speedInt = traffic.GetSpeedInt(null, linkId, endTime, timeZone, curLink2.Flags.SPEED_UNITS, curLink2.TrafficDirection);
 					
-					newTime = (curLink2.distance * 2) / MathUtil.ConvertUnits(curLink2.Flags.ImpliedSpeedLimit, (SpeedUnit)curLink2.Flags.SPEED_UNITS, SpeedUnit.MetersPerSecond);
+					newTime = (curLink2.distance * 2) / MathUtil.ConvertUnits(curLink2.Flags.ImpliedSpeedLimit, curLink2.Flags.SPEED_UNITS, SpeedUnit.MetersPerSecond);
 				}
 				if(speedInt == -1)
 				{

@@ -659,14 +659,14 @@ namespace Zennetia.GeoBase.Transactional
 						// The bounding-box columns are filled from the polygon's rectangle each
 						// time, so they stay in step with the stored shape.
 						statement.Bind(field.Key, insert.WritePolygon(poly));
-						statement.Bind(field.Key+"_minx", (long)bbox.Rectangle.x1);
-						statement.Bind(field.Key+"_maxx", (long)bbox.Rectangle.x2);
-						statement.Bind(field.Key+"_miny", (long)bbox.Rectangle.y1);
-						statement.Bind(field.Key+"_maxy", (long)bbox.Rectangle.y2);
+						statement.Bind(field.Key+"_minx", bbox.Rectangle.x1);
+						statement.Bind(field.Key+"_maxx", bbox.Rectangle.x2);
+						statement.Bind(field.Key+"_miny", bbox.Rectangle.y1);
+						statement.Bind(field.Key+"_maxy", bbox.Rectangle.y2);
 						break;
 					case DataType.LatLon:
-						statement.Bind(field.Key + "_x", (long)((LatLon)record[field.Key])._x);
-						statement.Bind(field.Key + "_y", (long)((LatLon)record[field.Key])._y);
+						statement.Bind(field.Key + "_x", ((LatLon)record[field.Key])._x);
+						statement.Bind(field.Key + "_y", ((LatLon)record[field.Key])._y);
 						break;
 				}
 			}

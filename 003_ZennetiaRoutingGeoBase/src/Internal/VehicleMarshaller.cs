@@ -52,9 +52,9 @@ namespace Zennetia.Routing.GeoBase.Internal
             var length = new Distance(Distance.Unit.Centimeters, gbVehicleSpec.Length_cm);
             var width = new Distance(Distance.Unit.Centimeters, gbVehicleSpec.Width_cm);
             var kingpinToLastAxle = new Distance(Distance.Unit.Centimeters, gbVehicleSpec.KingpinToLastAxle_cm);
-            var numAxles = (int)gbVehicleSpec.NumberOfAxles;
-            var numTrailers = (int)gbVehicleSpec.NumberOfTrailers;
-            var numWheels = (int)gbVehicleSpec.NumberOfWheels;
+            var numAxles = gbVehicleSpec.NumberOfAxles;
+            var numTrailers = gbVehicleSpec.NumberOfTrailers;
+            var numWheels = gbVehicleSpec.NumberOfWheels;
             var vehicleType = new VehicleTypeMarshaller().FromGeoBase(gbVehicleSpec.VehicleType).FirstOrDefault();
             var loadTypeMarshaller = new LoadTypeMarshaller();
             var loads = new List<ILoadSpec>();

@@ -29,14 +29,14 @@ namespace Zennetia.Navigation.Feedback
         [JsonProperty("lat", NullValueHandling = NullValueHandling.Ignore)]
         public double? MarkedLatitude
         {
-            get => MarkedLocation.IsValid ? MarkedLocation.Lat : (double?)null;
+            get => MarkedLocation.IsValid ? MarkedLocation.Lat : null;
             set { if (value.HasValue) MarkedLocation = new LatLon(value.Value, MarkedLocation.IsValid ? MarkedLocation.Lon : 0); }
         }
 
         [JsonProperty("lon", NullValueHandling = NullValueHandling.Ignore)]
         public double? MarkedLongitude
         {
-            get => MarkedLocation.IsValid ? MarkedLocation.Lon : (double?)null;
+            get => MarkedLocation.IsValid ? MarkedLocation.Lon : null;
             set { if (value.HasValue) MarkedLocation = new LatLon(MarkedLocation.IsValid ? MarkedLocation.Lat : 0, value.Value); }
         }
 

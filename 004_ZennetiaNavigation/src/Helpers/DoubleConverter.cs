@@ -19,7 +19,7 @@ namespace Zennetia.Navigation.Helpers
         {
             return double.TryParse(value as string, NumberStyles.Float, culture, out var number) && !double.IsInfinity(number)
                 ? number
-                : (object)null;
+                : null;
         }
     }
 }

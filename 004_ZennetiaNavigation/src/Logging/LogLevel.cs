@@ -6,7 +6,7 @@ namespace Zennetia.Navigation.Logging
     /// </summary>
     public enum LogLevel
     {
-        Default = (int)Info,
+        Default = Info,
         Error = 2,
         Warn = 1,
         Info = 0,

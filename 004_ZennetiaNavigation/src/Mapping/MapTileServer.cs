@@ -60,7 +60,7 @@ namespace Zennetia.Navigation.Mapping
         public string CalculateDataSetHash(string url, AuthVersion authVersion)
         {
             var text = Encoding.UTF8.GetBytes(MapTileServerInfo.DataSetNamesString + "|" + url);
-            using (HashAlgorithm hash = authVersion == AuthVersion.Version1_MD5 ? (HashAlgorithm)MD5.Create() : SHA512.Create())
+            using (HashAlgorithm hash = authVersion == AuthVersion.Version1_MD5 ? MD5.Create() : SHA512.Create())
             {
                 return string.Concat(hash.ComputeHash(text).Select(b => b.ToString("x2")));
             }

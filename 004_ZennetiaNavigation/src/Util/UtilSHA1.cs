@@ -148,7 +148,7 @@ namespace Zennetia.Navigation.Util
                         {
                             time1 = time2;
                             // For example, 64 MB read of a 256 MB file gives 25.0.
-                            progressArgs.ProgressPercentage = 100.0 * ((double)totalBytesRead / (double)lengthOfStream);
+                            progressArgs.ProgressPercentage = 100.0 * (totalBytesRead / (double)lengthOfStream);
                             FireProgressChangedEvent(progressArgs);
                         }
                     }

@@ -258,31 +258,31 @@ namespace Zennetia.Navigation.Views
       _emailTitle = new Label { TextColor = ColorScheme.MenuText, Style = StyleHelper.GetStyle(StyleHelper.FontStyle.BoldStyle, StyleHelper.UIElementType.Label), VerticalTextAlignment = TextAlignment.Center };
       _emailTitle.SetBinding(Label.FontSizeProperty,
                              "InvalidateFlipSignal",
-                             converter: new GenericFunctionConverter(_ => (object)UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
+                             converter: new GenericFunctionConverter(_ => UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
 
       UIHelper.BindText(_emailTitle, "/pages/common/email_address");
       _email = new Label { TextColor = ColorScheme.MenuText, VerticalTextAlignment = TextAlignment.Center };
       _email.SetBinding(Label.FontSizeProperty,
                         "InvalidateFlipSignal",
-                        converter: new GenericFunctionConverter(_ => (object)UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
+                        converter: new GenericFunctionConverter(_ => UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
       _email.SetBinding(Label.TextProperty, "Email");
 
       _phoneNumberTitle = new Label { TextColor = ColorScheme.MenuText, Style = StyleHelper.GetStyle(StyleHelper.FontStyle.BoldStyle, StyleHelper.UIElementType.Label), VerticalTextAlignment = TextAlignment.Center };
       _phoneNumberTitle.SetBinding(Label.FontSizeProperty,
                                    "InvalidateFlipSignal",
-                                   converter: new GenericFunctionConverter(_ => (object)UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
+                                   converter: new GenericFunctionConverter(_ => UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
 
       UIHelper.BindText(_phoneNumberTitle, "phrase/phone_number");
 
       _phoneNumber = new Label { TextColor = ColorScheme.MenuText, VerticalTextAlignment = TextAlignment.Center };
       _phoneNumber.SetBinding(Label.FontSizeProperty,
                               "InvalidateFlipSignal",
-                              converter: new GenericFunctionConverter(_ => (object)UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
+                              converter: new GenericFunctionConverter(_ => UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
       _phoneNumber.SetBinding(Label.TextProperty, "PhoneNumber");
       _logOutButton = new Button { TextColor = ColorScheme.MenuText, Command = new Command(() => App.Logout()), BackgroundColor = Color.Transparent, HorizontalOptions = LayoutOptions.StartAndExpand };
       _logOutButton.SetBinding(Button.FontSizeProperty,
                                "InvalidateFlipSignal",
-                               converter: new GenericFunctionConverter(_ => (object)UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
+                               converter: new GenericFunctionConverter(_ => UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
 
       UIHelper.BindText(_logOutButton, "phrase/log_out");
       _logOutButton.AutomationId = "NavMenu.Logout";
@@ -310,7 +310,7 @@ namespace Zennetia.Navigation.Views
                                                                          // The inset is added before scaling. For example, an
                                                                          // inset of 30 gives ScaledX(46) on the left and
                                                                          // ScaledX(16) elsewhere.
-                                                                         return (object)new Thickness(UISizeManager.ScaledX(paddingX + insets.Left),
+                                                                         return new Thickness(UISizeManager.ScaledX(paddingX + insets.Left),
                                                                                                       UISizeManager.ScaledX(paddingX));
                                                                        }));
       return driverOptions;
@@ -429,7 +429,7 @@ namespace Zennetia.Navigation.Views
                   };
       _username.SetBinding(Label.FontSizeProperty,
                            "InvalidateFlipSignal",
-                           converter: new GenericFunctionConverter(_ => (object)UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
+                           converter: new GenericFunctionConverter(_ => UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
 
       _username.SetBinding(Label.TextProperty, "FullName");
 
@@ -472,7 +472,7 @@ namespace Zennetia.Navigation.Views
              };
       userRow.SetBinding(StackLayout.PaddingProperty,
                          "InvalidateFlipSignal",
-                         converter: new GenericFunctionConverter(_ => (object)new Thickness(getPaddingX(), 0)));
+                         converter: new GenericFunctionConverter(_ => new Thickness(getPaddingX(), 0)));
       return userRow;
     }
     /// <summary>
@@ -482,7 +482,7 @@ namespace Zennetia.Navigation.Views
     {
       return _preferenceService.IsDeveloper()
         ? BuildButton(name, icon, "", action)
-        : (View)new Rule(Rule.RuleOrientation.Horizontal, 0.5);
+        : new Rule(Rule.RuleOrientation.Horizontal, 0.5);
     }
 
     /// <summary>
@@ -520,7 +520,7 @@ namespace Zennetia.Navigation.Views
       btn.SetBinding(MenuButton.FontSizeProperty,
                      "InvalidateFlipSignal",
                      BindingMode.OneWay,
-                     new GenericFunctionConverter(_ => (object)UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
+                     new GenericFunctionConverter(_ => UISizeManager.GetFontSize(UISizeManager.FontSizeIds.ContentRow)));
 
       btn.SetBinding(MenuButton.TextColorProperty, "CurrentPalette.MenuText");
 

@@ -1262,7 +1262,7 @@ namespace Zennetia.Navigation.Views
                 // The option is Some(true) only when a route path is held and it is a different
                 // list instance from the delegate's current one; comparison is by reference, so a
                 // route changed in place inside the same list is not redrawn.
-                var option = _routePath.Some(x => x != (object)Delegate.RoutePath);
+                var option = _routePath.Some(x => x != Delegate.RoutePath);
                 // The current route keeps being drawn only when the stored path is the same
                 // instance as the delegate's. A changed instance, or no stored path while the
                 // delegate has points, falls to the rebuild branch; no stored path with an empty

@@ -386,7 +386,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
                         {
                             count += nullCount;
                             countCheck += nullCount;
-                            writer.Write((uint)(nullCount | 0x80000000));
+                            writer.Write(nullCount | 0x80000000);
                             nullCount = 0;
                         }
 
@@ -407,7 +407,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
                 {
                     count += nullCount;
                     countCheck += nullCount;
-                    writer.Write((uint)(nullCount | 0x80000000));
+                    writer.Write(nullCount | 0x80000000);
                 }
             }
         }

@@ -188,7 +188,7 @@ namespace Zennetia.GeoBase.InternalAPI.Routing
             /// </summary>
             protected override TimeAndDistance? ReadValueFromMatrix(BinaryReader reader, ushort size, ushort fromSlot, ushort toSlot)
             {
-                uint desiredPosition = (uint)fromSlot * (uint)size + (uint)toSlot;
+                uint desiredPosition = fromSlot * (uint)size + toSlot;
                 uint currentPosition = 0;
                 while (currentPosition < desiredPosition)
                 {

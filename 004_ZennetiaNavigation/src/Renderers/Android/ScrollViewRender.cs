@@ -19,7 +19,7 @@ namespace Zennetia.Navigation.Renderers.Android
         {
             // Clipping applies only when the Forms scroll view asks for IsClippedToBounds;
             // otherwise drawing is left to the base renderer.
-            var scrollView = Element as Xamarin.Forms.ScrollView;
+            var scrollView = Element;
             if (scrollView != null && scrollView.IsClippedToBounds)
                 canvas.ClipRect(canvas.ClipBounds);
             base.Draw(canvas);

@@ -120,7 +120,7 @@ namespace Zennetia.Navigation.Renderers.Android
                     paint.SetStyle(Paint.Style.Stroke);
                     // The outline is inset by 1 px on each side with 2 px corners, in the text
                     // colour at 54% of its alpha.
-                    canvas.DrawRoundRect(new RectF(1, 1, (float) (Width - 2), (float) (Height - 2)), 2, 2, paint);
+                    canvas.DrawRoundRect(new RectF(1, 1, Width - 2, Height - 2), 2, 2, paint);
                 }
             }
         }

@@ -43,7 +43,7 @@ namespace Zennetia.Routing.Internal.Api.v1_0
             {
                 // The first inferer that accepts the object wins; dictionary order decides between
                 // several matches.
-                var inferType = _typeInferers.FirstOrDefault(p => p.Value((JObject) token as JObject)).Key;
+                var inferType = _typeInferers.FirstOrDefault(p => p.Value((JObject) token)).Key;
                 if (inferType != null)
                 {
                     try

@@ -33,7 +33,7 @@ namespace Zennetia.Routing.Internal.Api.v2_0
             if (jToken is JValue)
                 return ((JValue)jToken).Value;
             if (jToken is JArray)
-                return ((JToken)jToken).ToObject<object[]>(serializer);
+                return jToken.ToObject<object[]>(serializer);
             if (jToken is JObject)
             {
                 // ImmutableDictionary has no fixed enumeration order, so when several detectors
@@ -45,7 +45,7 @@ namespace Zennetia.Routing.Internal.Api.v2_0
                     {
                         // A failed conversion is swallowed, and the raw JObject is returned
                         // instead.
-                        return ((JToken)jToken).ToObject(objType, serializer);
+                        return jToken.ToObject(objType, serializer);
                     }
                     catch
                     {

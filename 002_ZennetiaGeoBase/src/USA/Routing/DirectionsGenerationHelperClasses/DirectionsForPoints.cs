@@ -1051,7 +1051,7 @@ namespace Zennetia.GeoBase.USA.Routing.DirectionsGenerationHelperClasses
                         // taken at arrival at the preceding appearance (time in hundredths,
                         // divided by 100 to get seconds).
                         var speedLimit =
-                            GBMarshalHelper.GetSpeedLimit(appearance.RouteTo.Street, (uint) appearance.RouteTo.LinkNo, isFromFirstToLast,
+                            GBMarshalHelper.GetSpeedLimit(appearance.RouteTo.Street, appearance.RouteTo.LinkNo, isFromFirstToLast,
                                 routing.VehicleSpec, RegionalSpeedLimitProfile.Default, routing.CurrentTime + TimeSpan.FromSeconds(route[i-1].Cost.Time/100d));
                         if (speedLimit.Source != SpeedLimitSource.None && speedLimit.Source != SpeedLimitSource.None &&
                             speedLimit.Speed.IsValid)
