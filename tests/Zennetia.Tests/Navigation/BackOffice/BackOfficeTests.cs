@@ -123,7 +123,7 @@ namespace Zennetia.Tests.Navigation.BackOffice
         }
 
         [Fact]
-        public void AUserOfSeveralRegionsChoosesOneOnTheRegionPage_N10_HisUnitWithoutAVehicleEndsTheSettingsFetchAtOnce()
+        public void AUserOfSeveralRegionsChoosesOneOnTheRegionPage_HisUnitWithoutAVehicleEndsTheSettingsFetchAtOnce()
         {
             var host = StartApp();
             SignIn(host, "bo.driver", "road456");
