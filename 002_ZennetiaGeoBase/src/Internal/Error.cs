@@ -10,7 +10,7 @@ namespace Zennetia.GeoBase.Internal
 	{
 		/// <summary>
 		/// Turns a native error code into a managed exception and frees the native message. It
-		/// returns normally only for NoError.
+		/// returns normally only for None.
 		/// </summary>
 		internal static void HandleError(GBError error, IntPtr nativeErrorMessage)
 		{
