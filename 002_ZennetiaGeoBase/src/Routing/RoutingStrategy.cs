@@ -361,8 +361,9 @@ abstract public class RoutingStrategy : IDisposable
 
 	public void RegisterProfile(RoutingProfile profile, Country country, VehicleSpec vehicleSpec)
 	{
-		// profile is used here only through its UnmanagedProfile. vehicleSpec is not passed on,
-		// and nothing is added to _profiles.
+		// The native call takes no spec, so vehicleSpec goes onto the native profile first.
+		_profiles[country] = profile;
+		RoutingInterop.RoutingUnmanagedProfileSetVehicleSpec(profile.UnmanagedProfile, vehicleSpec);
 		RoutingInterop.RoutingStrategySetProfileWithVehicleSpec(UnmanagedStrategy, country, profile.UnmanagedProfile);
 	}
 
