@@ -182,6 +182,17 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void AProfileRegisteredWithAVehicleSpecIsTheProfileOfItsCountry()
+		{
+			using (var profile = new RoutingProfile())
+			using (var strategy = new RoutingStrategyFastest())
+			{
+				strategy.RegisterProfile(profile, Country.USA, new VehicleSpec { VehicleType = VehicleType.TractorSemiTrailer });
+				Assert.Same(profile, strategy.GetProfile(Country.USA));
+			}
+		}
+
+		[Fact]
 		public void AStopNoRoadReachesThrowsRouteNotFound()
 		{
 			var town = TownWithANoTrucksRoad();
