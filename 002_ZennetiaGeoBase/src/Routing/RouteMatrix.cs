@@ -62,6 +62,9 @@ namespace Zennetia.GeoBase.Routing
                 // throw here.
                 if (journalling != JournalMode.None) { throw new NotSupportedException("Journalling is only supported for local Route Matrices"); }
                 if (cancelToken != null) { throw new NotSupportedException("Cancellation of RouteMatrix is not supported over GeoStream"); }
+                // rm has no GeoStream implementation, so the matrix is refused rather than left
+                // without one.
+                throw new NotSupportedException("Route Matrices are only supported for local repositories");
             }
             else
             {
