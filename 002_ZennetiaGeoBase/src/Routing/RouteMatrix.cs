@@ -197,7 +197,7 @@ namespace Zennetia.GeoBase.Routing
                 FinishQuery();
                 return ret;
             }
-            set { BeginQuery(); rm.VehicleSpec = value; FinishQuery(); } 
+            set { BeginQuery(); try { rm.VehicleSpec = value; } finally { FinishQuery(); } } 
         }
 
         public bool ObeyConstraints
