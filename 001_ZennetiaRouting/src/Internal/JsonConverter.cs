@@ -12,7 +12,7 @@ namespace Zennetia.Routing.Internal
         {
             JsonSettings = new JsonSerializerSettings
             {
-                TypeNameHandling = TypeNameHandling.Auto,
+                TypeNameHandling = TypeNameHandling.None,
                 DateFormatHandling = DateFormatHandling.IsoDateFormat,
                 DateParseHandling = DateParseHandling.DateTimeOffset,
                 ContractResolver = contractResolver,
