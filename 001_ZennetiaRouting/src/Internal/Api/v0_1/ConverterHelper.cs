@@ -20,7 +20,8 @@ namespace Zennetia.Routing.Internal.Api.v0_1
         }
 
         /// <summary>
-        /// Gives null when the token is not an object or carries no type field.
+        /// Gives null when the token is not an object or carries no type field. Only types of this
+        /// assembly are named; any other type is unknown.
         /// </summary>
         public static Type GetTypeFromJsonTypeField(JToken json)
         {
@@ -29,7 +30,10 @@ namespace Zennetia.Routing.Internal.Api.v0_1
             {
                 return null;
             }
-            return Type.GetType(typeName, false) ?? throw new JsonSerializationException(string.Format("Unknown type {0}", typeName));
+            var ownAssembly = typeof(ConverterHelper).Assembly;
+            return Type.GetType(typeName, name => name.Name == ownAssembly.GetName().Name ? ownAssembly : null,
+                       (assembly, name, ignoreCase) => (assembly ?? ownAssembly).GetType(name, false, ignoreCase), false)
+                   ?? throw new JsonSerializationException(string.Format("Unknown type {0}", typeName));
         }
 
         /// <summary>
