@@ -138,6 +138,19 @@ namespace Zennetia.Tests.Routing
             Assert.Equal("Zennetia.Routing.Path, Zennetia.Routing", (string)json["Payload"]["$type"]);
         }
 
+        [Fact]
+        public void V01RemoteErrorWhoseInnerErrorIsOfAServiceOnlyTypeReadsBack()
+        {
+            var converter = GetInstance(APIVersion.v0_1).JsonConverter;
+            var json = JObject.Parse(converter.Serialise(new Response("r", new RemoteExceptionPayload(new InvalidOperationException("No route", new ArgumentException("No street"))))));
+            var inner = (JObject)json["Payload"]["Exception"]["InnerException"];
+            inner.Remove("$type");
+            inner.AddFirst(new JProperty("$type", "Zennetia.Service.NoStreetException, Zennetia.Service"));
+
+            var error = (RemoteExceptionPayload)converter.Deserialise<Response>(json.ToString()).Payload;
+            Assert.Equal("No street", error.Exception.InnerException.Message);
+        }
+
         public static IEnumerable<object[]> InferredPayloads() =>
             from version in new[] { APIVersion.v1_0, APIVersion.v2_0 }
             from payload in new object[]
