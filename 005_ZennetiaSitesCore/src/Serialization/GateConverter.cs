@@ -25,7 +25,7 @@ namespace Zennetia.Sites.Core.Serialization
 		{
 			using(var stringWriter = new StringWriter())
 			{
-				writer.WriteValue(emptyArray);
+				writer.WriteRawValue(emptyArray);
 			}
 		}
 	}
