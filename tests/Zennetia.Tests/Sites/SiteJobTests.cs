@@ -1,5 +1,6 @@
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.InternalAPI.Routing.AccessPath;
@@ -92,6 +93,14 @@ namespace Zennetia.Tests.Sites
 			var site = TdeSite("\"gates\":[{\"id\":\"6f9619ff-8b86-d011-b42d-00cf4fc964ff\",\"location\":\"51.5,-0.12\"}], \"radiusMeters\":50");
 
 			Assert.Equal(50, site.RadiusMeters);
+		}
+
+		[Fact]
+		public void GatesAreWrittenAsAnEmptyArray()
+		{
+			var site = TdeSite("\"gates\":[{\"id\":\"6f9619ff-8b86-d011-b42d-00cf4fc964ff\",\"location\":\"51.5,-0.12\"}]");
+
+			Assert.Equal("[]", JObject.Parse(SiteSerializer.ToJson(site))["gates"].ToString(Formatting.None));
 		}
 
 		[Fact]
