@@ -232,10 +232,10 @@ namespace Zennetia.GeoBase.Concurrency
                     throw new AsyncException(ex);
                 }
                 m_exception = ex;
-                // Completes with a null result; Result then throws an AsyncException wrapping the
-                // stored exception.
-                SetResult(default(T));
             }
+            // Completes with a null result, outside the lock so that the callback runs without it;
+            // Result then throws an AsyncException wrapping the stored exception.
+            SetResult(default(T));
         }
 
         #region IAsyncResult Implementation
