@@ -1,7 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Xunit;
 using Zennetia.GeoBase;
+using Zennetia.GeoBase.Concurrency;
 using Zennetia.GeoBase.Exceptions;
 using CancellationToken = Zennetia.GeoBase.Concurrency.CancellationToken;
 
@@ -92,6 +94,22 @@ namespace Zennetia.Tests.GeoBase
 			token.RequestReturn();
 			Assert.True(token.IsReturnRequested());
 			Assert.False(token.IsCancellationRequested);
+		}
+
+		[Fact]
+		public void AsyncResult_AFailuresCallbackCanWaitForAnotherThreadAskingIfItIsComplete()
+		{
+			bool otherThreadDone = false;
+			var result = new AsyncResult<string>(ar =>
+			{
+				var reader = new Thread(() => _ = ar.IsCompleted);
+				reader.Start();
+				otherThreadDone = reader.Join(TimeSpan.FromSeconds(5));
+			}, null);
+
+			result.SetException(new InvalidOperationException("No tile"));
+
+			Assert.True(otherThreadDone);
 		}
 
 		[Fact]
