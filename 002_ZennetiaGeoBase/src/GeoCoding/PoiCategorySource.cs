@@ -30,7 +30,7 @@ namespace Zennetia.GeoBase.Geocoding {
             return false;
         }
 
-        public override LocationSearch.ResultType HandledResultTypes { get { return LocationSearch.ResultType.PointOfInterestCategory; } }
+        public override LocationSearch.ResultType HandledResultTypes { get { return LocationSearch.ResultType.LocalPointOfInterestCategory; } }
 
         /// <summary>
         /// Priority 60 is above the 50 used by the address sources.
