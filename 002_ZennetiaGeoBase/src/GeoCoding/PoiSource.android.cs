@@ -31,7 +31,7 @@ namespace Zennetia.GeoBase.Geocoding
 
         public override LocationSearch.ResultType HandledResultTypes
         {
-            get { return LocationSearch.ResultType.IndividualPointOfInterest; }
+            get { return LocationSearch.ResultType.IndividualLocalPointOfInterest; }
         }
 
         public override int PriorityForSearch(LocationSearchBaseArgs args)
