@@ -210,6 +210,18 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void ASearchForLocalPoisAsksTheLocalPoiSources()
+		{
+			// Both sources reach the data query, whose licence check refuses with each one's error.
+			var result = new LocationSearch(new LocationSearchArgs
+			{
+				Query = "fuel", LocationHint = new LatLon(40.0, -105.0), ResultsLimit = 5,
+				ResultTypes = LocationSearch.ResultType.IndividualLocalPointOfInterest | LocationSearch.ResultType.LocalPointOfInterestCategory,
+			}).Search();
+			Assert.Equal(new[] { "LocalPOI", "LocalPOICategory" }, result.Errors.Select(error => error.Split(':')[0]).OrderBy(name => name));
+		}
+
+		[Fact]
 		public void APostcodesFakeZipNamesItsArea()
 		{
 			using (var postcoder = new Postcoder((int)_streets.Id, Country.USA))
