@@ -53,7 +53,7 @@ namespace Zennetia.GeoBase.Geocoding
 
         public override LocationSearch.ResultType HandledResultTypes
         {
-            get { return LocationSearch.ResultType.RelativePointOfInterest; }
+            get { return LocationSearch.ResultType.RelativeLocalPointOfInterest; }
         }
 
         internal static bool IsRelativeQuery(string query, out string outQuery, out string relativeQuery, out RelativeQueryType relativeType)
@@ -110,7 +110,7 @@ namespace Zennetia.GeoBase.Geocoding
         public override LocationSearch.ResultType GetIgnoredTypesForApplicableSearches(LocationSearchBaseArgs args)
         {
             // When this source applies, every result type except relative POIs is ignored.
-            return LocationSearch.ResultType.All & ~LocationSearch.ResultType.RelativePointOfInterest;
+            return LocationSearch.ResultType.All & ~LocationSearch.ResultType.RelativeLocalPointOfInterest;
         }
     }
 }
