@@ -686,6 +686,7 @@ namespace Zennetia.GeoBase.Transactional
 		public void Delete(params Record[] records)
 		{
 			if (!repos.InTransaction) throw new OperationOutsideTransactionException();
+			if (records.Length == 0) return;
 			// Any record without an Id throws before the DELETE runs, so then nothing is deleted.
 			var recordsToDelete = ArrayUtils.ConvertAll(records, (record) => {
 				if (record.Id != null) return String.Format("ID='{0}'", record.Id);
