@@ -88,6 +88,31 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void DeletingNoRecordsDeletesNothing()
+		{
+			var file = TempFile();
+			try
+			{
+				using (var repo = new TransactionalRepository(file, true, FileAccess.ReadWrite))
+				using (new EnsureTransaction(repo))
+				{
+					var depots = repo.CreateTable("depots");
+					depots.AddField("name", DataType.String);
+					depots.AddField("location", DataType.LatLon);
+					depots.AddField("doors", DataType.Integer);
+					depots.Insert(Depot(depots, "North yard", new LatLon(40.004, -104.997), 4));
+					depots.Delete(new Record[0]);
+					depots.Delete(Enumerable.Empty<Record>());
+					Assert.Single(depots.QueryAll());
+				}
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void ATableRefusedOutsideATransactionIsCreatedInTheNextOne()
 		{
 			var file = TempFile();
