@@ -3452,8 +3452,8 @@ namespace Zennetia.GeoBase.Geocoding
 				if (startNode.ChildNodeInfo == null)
 				{
 					startNode.ChildNodeInfo = new NodeTransition();
-					newNode.ParentNodeInfo = startNode.ChildNodeInfo;
 				}
+				newNode.ParentNodeInfo = startNode.ChildNodeInfo;
 				startNode.ChildNodeInfo.AddChildNode(newNode);
 				return;
 			}
