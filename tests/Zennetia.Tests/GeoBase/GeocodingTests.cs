@@ -222,6 +222,19 @@ namespace Zennetia.Tests.GeoBase
 		}
 
 		[Fact]
+		public void EveryNodeUnderANeighbouringRegionPlaceholderHangsFromIt()
+		{
+			var graph = new AddressQueryGraph(new List<string> { "main", "testville" });
+			graph.AddNeighbouringRegionPlaceholder(graph.IndexByChangingToNode(graph.StartIndex, graph.Nodes.FindIndex(n => n.Query == "testville"), false), (g, at) => true);
+			var placeholder = graph.Nodes.Find(n => n.ExtraData is AddressQueryGraph.NeighbouringRegionPlaceholder);
+			var under = graph.IndexByChangingToNode(graph.StartIndex, placeholder.NodeIndex, false);
+			graph.AddNeighbouringRegionPlaceholder(under, (g, at) => true);
+			graph.AddNeighbouringRegionPlaceholder(under, (g, at) => true);
+			Assert.Equal(2, placeholder.ChildNodeInfo.ChildNodes.Count);
+			Assert.All(placeholder.ChildNodeInfo.ChildNodes, child => Assert.Same(placeholder.ChildNodeInfo, child.ParentNodeInfo));
+		}
+
+		[Fact]
 		public void APostcodesFakeZipNamesItsArea()
 		{
 			using (var postcoder = new Postcoder((int)_streets.Id, Country.USA))
