@@ -62,8 +62,8 @@ namespace Zennetia.Navigation.Pages
                 _alertBox = new AlertBoxView(_alertsViewModel.AlertMonitor.ActiveAlerts[0], _threadInvoker);
                 _alertBox.SetBinding(AlertBoxView.SourceAlertProperty, AlertsViewModel.SelectedAlertPropertyName,
                     BindingMode.TwoWay);
-                _alertBox.SetBinding(IsVisibleProperty, AlertsViewModel.ActiveAlertsPropertyName,
-                    BindingMode.OneWay, new IsNullConverter(true));
+                _alertBox.SetBinding(IsVisibleProperty, new Binding(
+                    AlertsViewModel.ActiveAlertsPropertyName, BindingMode.OneWay, new IEnumerableToIsEmptyConverter(), false));
             }
 
             Layout();
