@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Zennetia.Navigation.AppRequests;
 using Zennetia.Navigation.Colors;
 using Zennetia.Navigation.Data;
@@ -516,6 +517,9 @@ namespace Zennetia.Navigation.Views
       {
         UIHelper.BindText(btn, name);
       }
+
+      // The entry's label and view, so SetActiveButton can mark it.
+      _buttons.Add(Tuple.Create(((StackLayout)btn.Content).Children.OfType<Label>().Single(), (View)btn));
 
       btn.SetBinding(MenuButton.FontSizeProperty,
                      "InvalidateFlipSignal",
