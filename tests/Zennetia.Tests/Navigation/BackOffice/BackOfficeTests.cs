@@ -207,5 +207,18 @@ namespace Zennetia.Tests.Navigation.BackOffice
             Assert.Equal("Help", host.VisiblePage.Title);
             Assert.Contains("Navigation help", host.Screen());
         }
+
+        [Fact]
+        public void AlertsClearedWhileTheAlertsPageIsShownLeaveTheNoAlertsMessage()
+        {
+            var host = SignedIn();
+            var monitor = TinyIoCContainer.Current.Resolve<AlertMonitor>();
+            WaitFor(host, () => monitor.ActiveAlerts.Count == 2, "the alerts");
+            Open(host, "settings/menu/alerts");
+            host.MainThread.Invoke(() => monitor.RemoveAlerts(TypeOfAlert.AllAlerts));
+            host.MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(100));
+            Assert.Contains("No alerts", host.Screen());
+            Assert.DoesNotContain("Depot gate closed", host.Screen());
+        }
     }
 }
