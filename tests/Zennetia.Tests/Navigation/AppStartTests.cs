@@ -11,6 +11,7 @@ using Zennetia.Navigation.Event;
 using Zennetia.Navigation.NightDetection;
 using Zennetia.Navigation.Pages;
 using Zennetia.Navigation.Settings;
+using Zennetia.Navigation.Views;
 using Zennetia.NavigationHost;
 
 namespace Zennetia.Tests.Navigation
@@ -58,6 +59,18 @@ namespace Zennetia.Tests.Navigation
                 Assert.Null(host.Execute(back));
                 Assert.Equal("Map", host.VisiblePage.Title);
             }
+        }
+
+        [Fact]
+        public void TheMenuMarksTheEntryOfThePageOpened()
+        {
+            var host = StartLoggedIn(NewStorage(), LatLon.Empty);
+            Assert.Null(host.Execute("menu"));
+            Assert.Null(host.Execute("tap Favourites"));
+            Assert.Null(host.Execute("menu"));
+            var entries = ScreenPrinter.Views(host.VisiblePage).OfType<MenuButton>().ToList();
+            Assert.Equal(ColorPalette.CurrentPalette.MenuSelectedBackground, entries.Single(e => e.Text == "Favourites").BackgroundColor);
+            Assert.Equal(Color.Transparent, entries.Single(e => e.Text == "Map").BackgroundColor);
         }
 
         [Fact]
