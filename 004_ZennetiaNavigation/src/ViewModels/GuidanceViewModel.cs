@@ -435,7 +435,7 @@ namespace Zennetia.Navigation.ViewModels
                     Logger.Log($"Not turn icon for {NextStreet}");
                 
                 //Traffic things...
-                if (CurrentStreet == null)
+                if (string.IsNullOrEmpty(CurrentStreet))
                 {
                     _trafficManager?.OnRoutingStopped();
                 }
