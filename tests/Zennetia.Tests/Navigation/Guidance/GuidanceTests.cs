@@ -157,6 +157,22 @@ namespace Zennetia.Tests.Navigation.Guidance
 		}
 
 		[Fact]
+		public void StoppingTheRouteTellsTheTrafficManagerRoutingStopped()
+		{
+			BehindTheRoutingCheck(() =>
+			{
+				var (host, gps) = StartDriving(Trace(MainTo2ndToPine));
+				TinyIoC.TinyIoCContainer.Current.Register<Zennetia.Navigation.Guidance.IReverseGeoCoder>(new Data.UncheckedReverseGeoCoder());
+				Drive(host, gps, fixes: 1);
+				var traffic = TinyIoC.TinyIoCContainer.Current.Resolve<ITrafficManager>();
+				Assert.Contains("route Main St -> ", traffic.GetEventsString());
+				Assert.Null(host.Execute("tap Stop"));
+				var events = traffic.GetEventsString();
+				Assert.Contains(" stopped", events.Substring(events.LastIndexOf("route Main St -> ")));
+			});
+		}
+
+		[Fact]
 		public void StepsAreSpoken_SpeedOverTheLimitAlerts_AndMovingLocksTheSearch()
 		{
 			BehindTheRoutingCheck(() =>
