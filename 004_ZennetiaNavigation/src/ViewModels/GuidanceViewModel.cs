@@ -504,10 +504,9 @@ namespace Zennetia.Navigation.ViewModels
 //Log may be INSUFFICIENT_ROUTE_SEGMENT in that case
                 Logger.Log("Route changed...");
                 Route = route;
-                // Route is dereferenced right after assignment, so a null route throws before the
-                // null check below.
-                RouteId = Route.RouteId;
-                _isNewRoute = Route.IsNavigating;
+                // A null route, like the empty one, has no id and is not navigating.
+                RouteId = Route?.RouteId ?? Guid.Empty;
+                _isNewRoute = Route?.IsNavigating ?? false;
                 _newRouteGenerated = _isNewRoute;
                 _mapThreadInvoker(() => { MapDelegate.TurnArrow = LatLon.Empty; });
 
