@@ -751,8 +751,8 @@ namespace Zennetia.Navigation.ViewModels
                 return _translator.Translate("phrase/unnamed_street"); 
             }
             
-            // Reached only when Direction is null.
-            return navEvent.Direction.NavMovementName;
+            // Without a direction there is no name either, so the unnamed-street phrase is used.
+            return _translator.Translate("phrase/unnamed_street");
         }
 
         /// <summary>
