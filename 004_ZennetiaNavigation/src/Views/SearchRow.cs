@@ -174,10 +174,10 @@ namespace Zennetia.Navigation.Views
                                               {
                                                   new ColumnDefinition
                                                   {
-                                                      // The magnifier sits in the star column, and the
-                                                      // fixed-width spacer column keeps it apart from the
-                                                      // entry.
-                                                      Width = new GridLength(1, GridUnitType.Star), 
+                                                      // The magnifier takes its own width, the entry the star
+                                                      // column, and the fixed-width spacer column keeps them
+                                                      // apart.
+                                                      Width = new GridLength(1, GridUnitType.Auto), 
                                                   },
                                                   new ColumnDefinition
                                                   {
@@ -185,7 +185,7 @@ namespace Zennetia.Navigation.Views
                                                   },
                                                   new ColumnDefinition
                                                   {
-                                                      Width = new GridLength(1, GridUnitType.Auto), 
+                                                      Width = new GridLength(1, GridUnitType.Star), 
                                                   },
                                                   new ColumnDefinition
                                                   {
