@@ -222,9 +222,8 @@ namespace Zennetia.Navigation.Views
 
         public void AnimateBackgroundTo(Color color)
         {
-            // The animation starts from the background box's BackgroundColor, but each step sets
-            // its Color, so the two can differ.
-            var startColor = _background.BackgroundColor;
+            // The animation starts from the colour the background box shows, which each step sets.
+            var startColor = _background.Color;
             var endColor = color;
             _background.Animate("color", t => _background.Color = ThemeHelper.Interpolate(startColor, endColor, t));
         }
