@@ -230,9 +230,9 @@ namespace Zennetia.Navigation.Views
 
         public void EnableSearchText()
         {
-            // Focus is requested before the entry is enabled.
-            _search.Focus();
+            // The entry is enabled before focus is requested, since a disabled entry takes no focus.
             _search.IsEnabled = true;
+            _search.Focus();
         }
 
         public void DisableSearchText()
